@@ -1,0 +1,6 @@
+namespace Repositorio.Services.GerarDocumentoAutomatico
+{
+    public partial class GerarDocumentoAutomatico
+    {
+    }
+}

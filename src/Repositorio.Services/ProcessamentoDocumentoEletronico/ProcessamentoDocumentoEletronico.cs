@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web.UI;
+using System.Xml;
+using Repositorio.DAL;
+using Repositorio.DAL.Contexto;
+using Repositorio.DAL.Repositorios;
+using Repositorio.DAL.Repositorios.Base;
+using Repositorio.Entidades.Repositorios;
+using Repositorio.Entidades.Repositorios.Base;
+using Repositorio.Entidades.Repositorios.VO;
+using Repositorio.Services.Maintenance;
+using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Averbacao.Averbacao;
+
+namespace Repositorio.Services.ProcessamentoDocumentoEletronico
+{
+    public partial class ProcessamentoDocumentoEletronico
+    {
+        private void processarRetornoEnvioLote(Repositorio.Entidades.Repositorios.documentoeletronicolote docEleLote, Repositorio.Entidades.Repositorios.empresa_configuracao empresa_configuracao, Transacao pTransacao, Repositorio.Services.Maintenance.LogIncluir plog, bool bSleep = true)
+        {
+            bool bRetornoTentativa = false;
+
+            Repositorio.Services.WS.Drateviovirtual2.DrateVioVirtual2 EDIWS = new WS.Drateviovirtual2.DrateVioVirtual2();
+            EDIWS.Url = cUrlWebService + "DrateVio/EDIWS/DrateVioVirtual2.asmx";
+            EDIWS.Timeout = 600000;
+
+            Repositorio.Services.Averbacao.Averbacao pAverbacao = new Averbacao.Averbacao();
+            string pAverbacaoUrlWebService = cUrlWebService + "DrateVio/EDIWS/Averbacao.asmx";
+
+            try
+            {
+                if (docEleLote.numeroreciboentrega == null)
+                {
+                    string sMsgCancelar = "Não é possível consultar o retorno do Lote, número do recibo não informado.";
+
+                    plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, codigoRotina: 158, codigoAutomaticoEmpresa: docEleLote.grupo, codigoAutomaticoFilialEmpresa: docEleLote.empresa, codigoAutomaticoFilialEmissora: docEleLote.filial, codigoAutomaticoUnidadeEmpresa: docEleLote.unidade, tipoDocumento: docEleLote.tipodocumento, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+
+                    RegistraQtdDeTentativas(true, pTransacao, plog, docEleLote);
+
+                    return;
+                }
+
+                var EDIWSretorno = EDIWS.RetornoRecepcaoDocumentoEletronicoLote(empresa_configuracao.chaveacessowebservicedocumentoeletronico, docEleLote.tipodocumento, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, (long)docEleLote.numeroreciboentrega);
+                if (EDIWSretorno.Mensagem.ToUpper() != "LOTE PROCESSADO" && EDIWSretorno.Mensagem.ToUpper() != "ARQUIVO PROCESSADO")
+                {
+                    string sMensagemErro;
+                    sMensagemErro = "Retorno do EDIWS método \"RetornoRecepcaoDocumentoEletronicoLote\" paramêtros(" + "xxx"
+                                                                                                        + "," + docEleLote.tipodocumento
+                                                                                                        + "," + docEleLote.grupo
+                                                                                                        + "," + docEleLote.empresa
+                                                                                                        + "," + docEleLote.filial
+                                                                                                        + "," + docEleLote.unidade
+                                                                                                        + "," + (long)docEleLote.numeroreciboentrega
+                                                                                                        + "): " + Environment.NewLine
+                                                                                                        + EDIWSretorno.Mensagem;
+
+                    plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMensagemErro, codigoRotina: 158, codigoAutomaticoEmpresa: docEleLote.grupo, codigoAutomaticoFilialEmpresa: docEleLote.empresa, codigoAutomaticoFilialEmissora: docEleLote.filial, codigoAutomaticoUnidadeEmpresa: docEleLote.unidade, tipoDocumento: docEleLote.tipodocumento, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+
+                    RegistraQtdDeTentativas(true, pTransacao, plog, docEleLote);
+                }
+                else
+                {
+                    string sMensagemErro;
+                    sMensagemErro = "Retorno do EDIWS método \"RetornoRecepcaoDocumentoEletronicoLote\" paramêtros(" + "xxx"
+                                                        + "," + docEleLote.tipodocumento
+                                                        + "," + docEleLote.grupo
+                                                        + "," + docEleLote.empresa
+                                                        + "," + docEleLote.filial
+                                                        + "," + docEleLote.unidade
+                                                        + "," + (long)docEleLote.numeroreciboentrega
+                                                        + "): " + Environment.NewLine
+                                                        + EDIWSretorno.Mensagem;
+
+                    plog.GravarLog(enuTipoLog.Information, ToString() + ".processarRetornoEnvioLote", sMensagemErro, codigoRotina: 158, codigoAutomaticoEmpresa: docEleLote.grupo, codigoAutomaticoFilialEmpresa: docEleLote.empresa, codigoAutomaticoFilialEmissora: docEleLote.filial, codigoAutomaticoUnidadeEmpresa: docEleLote.unidade, tipoDocumento: docEleLote.tipodocumento, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+                }
+
+                using (Repositorio.DAL.Repositorios.documentoeletronicolote_documentoRepositorio repositorioDocEleLoteDoc = new Repositorio.DAL.Repositorios.documentoeletronicolote_documentoRepositorio(plog.GravaLog))
+                {
+                    List<Repositorio.Entidades.Repositorios.documentoeletronicolote_documento> lstDocEleLoteDoc = repositorioDocEleLoteDoc.Get(x => x.grupo == docEleLote.grupo && x.empresa == docEleLote.empresa && x.uf == docEleLote.uf && x.tipodocumento == docEleLote.tipodocumento && x.numerolote == docEleLote.numerolote).ToList();
+
+                    foreach (Repositorio.Entidades.Repositorios.documentoeletronicolote_documento docEleLoteDoc in lstDocEleLoteDoc)
+                    {
+                        if (docEleLoteDoc.situacao != 3)
+                        {
+                            string sMensagemErro;
+                            sMensagemErro = "Retorno do EDIWS método \"RetornoRecepcaoDocumentoEletronicoLote\" paramêtros(" + "xxx"
+                                                        + "," + docEleLote.tipodocumento
+                                                        + "," + docEleLote.grupo
+                                                        + "," + docEleLote.empresa
+                                                        + "," + docEleLote.filial
+                                                        + "," + docEleLote.unidade
+                                                        + "," + (long)docEleLote.numeroreciboentrega
+                                                        + "): " + Environment.NewLine
+                                                        + docEleLoteDoc.descricaostatusresposta;
+
+                            plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMensagemErro, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, null);
+
+                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
+                        }
+                        else
+                        {
+                            string sMensagemErro;
+                            sMensagemErro = "Retorno do EDIWS método \"RetornoRecepcaoDocumentoEletronicoLote\" paramêtros(" + "xxx"
+                                                        + "," + docEleLote.tipodocumento
+                                                        + "," + docEleLote.grupo
+                                                        + "," + docEleLote.empresa
+                                                        + "," + docEleLote.filial
+                                                        + "," + docEleLote.unidade
+                                                        + "," + (long)docEleLote.numeroreciboentrega
+                                                        + "): " + Environment.NewLine
+                                                        + docEleLoteDoc.descricaostatusresposta;
+
+                            plog.GravarLog(enuTipoLog.Information, ToString() + ".processarRetornoEnvioLote", sMensagemErro, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, null);
+
+                            if (docEleLoteDoc.tipodocumento == 6)
+                            {
+                                Repositorio.DAL.Repositorios.averbacaoseguroRepositorio repAverbacaoSeguro = new Repositorio.DAL.Repositorios.averbacaoseguroRepositorio(plog.GravaLog);
+
+                                Repositorio.Entidades.Repositorios.averbacaoseguro averbacaoSeguroProcessar = repAverbacaoSeguro.Get(x => x.evento == 1 && x.situacao == 1 && x.tipodocumento == 6
+                                                                                                                                                                && x.grupo == docEleLoteDoc.grupo && x.empresa == docEleLoteDoc.empresa && x.filialaverbacao == docEleLoteDoc.filialdocumento && x.unidadeaverbacao == docEleLoteDoc.unidadedocumento
+                                                                                                                                                                && x.diferenciadornumerodocumento == docEleLoteDoc.diferenciadornumerodocumento && x.seriedocumento == docEleLoteDoc.seriedocumento
+                                                                                                                                                                && x.numerodocumento == docEleLoteDoc.numerosequenciadocumento).ToList().FirstOrDefault();
+
+                                if (averbacaoSeguroProcessar != null)
+                                {
+                                    retornoaverbardocumento retornoAverbarDocMDFe = pAverbacao.AverbarDocumento(pAverbacaoUrlWebService, empresa_configuracao.chaveacessowebservicedocumentoeletronico, averbacaoSeguroProcessar.grupo, averbacaoSeguroProcessar.empresa, averbacaoSeguroProcessar.sequencia);
+
+                                    if (retornoAverbarDocMDFe.gravarlog)
+                                    {
+                                        plog.GravarLog(retornoAverbarDocMDFe.tipolog, retornoAverbarDocMDFe.rotina, retornoAverbarDocMDFe.mensagem, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, docEleLoteDoc.cnpjcpfcodigoemissordocumento);
+
+                                        if (retornoAverbarDocMDFe.tipolog == enuTipoLog.Warning || retornoAverbarDocMDFe.tipolog == enuTipoLog.Error)
+                                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, retornoAverbarDocMDFe.rotina, sMensagemErro, (int)docEleLote.usuario, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
+                                    }
+                                }
+
+                                repAverbacaoSeguro.Dispose();
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                string sMensagemErro = "Url WebService: " + EDIWS.Url + ",";
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".processarRetornoEnvioLote", sMensagemErro, codigoRotina: 158, codigoAutomaticoEmpresa: docEleLote.grupo, codigoAutomaticoFilialEmpresa: docEleLote.empresa, codigoAutomaticoFilialEmissora: docEleLote.filial, codigoAutomaticoUnidadeEmpresa: docEleLote.unidade, tipoDocumento: docEleLote.tipodocumento, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf, exception: ex, EventLogName: EventoWindowsLog, sourceName: EventoWindowsFonte);
+                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+
+                bRetornoTentativa = true;
+            }
+            finally
+            {
+                EDIWS.Dispose();
+            }
+
+            RegistraQtdDeTentativas(bRetornoTentativa, pTransacao, plog, docEleLote);
+        }
+
+
+        private void SincronizarLoteDocumento(Repositorio.Entidades.Repositorios.documentoeletronicolote_documento docEleLoteDoc, Repositorio.Entidades.Repositorios.empresa_configuracao empresa_configuracao, Transacao pTransacao, Repositorio.Services.Maintenance.LogIncluir plog)
+        {
+            Repositorio.Services.WS.Drateviovirtual2.DrateVioVirtual2 EDIWS = new WS.Drateviovirtual2.DrateVioVirtual2();
+            EDIWS.Url = cUrlWebService + "DrateVio/EDIWS/DrateVioVirtual2.asmx";
+            EDIWS.Timeout = 600000;
+            bool bRetornoTentativa = false;
+
+            try
+            {
+                XmlNode EDIWSXmlNodeRetorno;
+                XmlNode EDIWSXmlNodeSituacao;
+                XmlNode EDIWSXmlNodeMensagem;
+
+                EDIWSXmlNodeRetorno = EDIWS.ConsultarDocumentoEletronico(empresa_configuracao.chaveacessowebservicedocumentoeletronico, docEleLoteDoc.chaveacesso);
+
+                if (EDIWSXmlNodeRetorno != null)
+                {
+                    #region "LocalName='situacao'"
+                    string sValor = "";
+                    EDIWSXmlNodeSituacao = EDIWSXmlNodeRetorno.SelectSingleNode("//*[local-name()='situacao']");
+                    string XmlRetornoCompleto = EDIWSXmlNodeRetorno.InnerXml;
+                    if (EDIWSXmlNodeSituacao != null)
+                    {
+                        sValor = EDIWSXmlNodeSituacao.InnerXml.ToString();
+                    }
+                    if (sValor.ToUpper() == "ERRO")
+                    {
+                        EDIWSXmlNodeMensagem = EDIWSXmlNodeRetorno.SelectSingleNode("//*[local-name()='mensagem']");
+                        if (EDIWSXmlNodeMensagem != null)
+                        {
+                            string sMensagemErro;
+
+                            sMensagemErro = "Retorno do EDIWS método \"ConsultarDocumentoEletronico\" paramêtros(xxx," + docEleLoteDoc.chaveacesso + "): " + Environment.NewLine + EDIWSXmlNodeMensagem.InnerXml.ToString();
+                            plog.GravarLog(enuTipoLog.Error, ToString() + ".SincronizarLoteDocumento", sMensagemErro, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, docEleLoteDoc.cnpjcpfcodigoemissordocumento);
+                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".SincronizarLoteDocumento", sMensagemErro, 1, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
+
+                            bRetornoTentativa = true;
+                        }
+                    }
+                    #endregion
+                }
+            }
+            catch (Exception ex)
+            {
+                string sMensagemErro = " Url WebService: " + EDIWS.Url + ",";
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".SincronizarLoteDocumento", sMensagemErro, null, 158, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.tipodocumento, null, docEleLoteDoc.numerolote, docEleLoteDoc.uf, exception: ex, EventLogName: EventoWindowsLog, sourceName: EventoWindowsFonte);
+
+                bRetornoTentativa = true;
+            }
+            finally
+            {
+                EDIWS.Dispose();
+            }
+
+            RegistraQtdDeTentativas(bRetornoTentativa, pTransacao, plog, docEleLoteDoc: docEleLoteDoc);
+        }
+    }
+}

@@ -1,0 +1,452 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Repositorio.DAL.Contexto;
+using Repositorio.DAL.Funcoes;
+using Repositorio.DAL.Repositorios;
+using Repositorio.DAL.visualizacao;
+using Repositorio.Entidades.Repositorios;
+using Repositorio.Entidades.visualizacao;
+using Repositorio.Util;
+using Repositorio.Services.WS.Cultura.AutenticacaoIntegracao;
+using Repositorio.Services.WS.Cultura.ConsultaDownload;
+using Services.WS.FenleVexIntegracao;
+using Repositorio.Services.WS;
+using Repositorio.Services.WS.Cultura.Drateviows;
+using DrateVio.BlueSoft;
+using Helpers;
+using Repositorio.Services.Hbsis.Autenticacao;
+using Repositorio.Services.Hbsis.DocumentoEletronico;
+using Repositorio.Util.Integracao.Cultura;
+using Repositorio.Services.WS.Unidocs.Autenticacao;
+using Repositorio.Services.WS.Unidocs.ConsultaCte;
+using Repositorio.Services.WS.Unidocs.ConsultaDownloadCTe;
+using Repositorio.Services.WS.Unidocs.ObterConsultaGerencial;
+using UnidocsEnums = Repositorio.Services.WS.Unidocs;
+using Repositorio.DAL.HbsisDocumentoEletronico;
+using Repositorio.Services.Hbsis.DocumentoEletronico.Model;
+using Integracao.IntegracoesEventos.HBSISDocumentoEletronico;
+using DrateVio.Helpers;
+using System.Net.Http;
+using Repositorio.DAL;
+using DrateVio.Tools.Helpers;
+using DrateVio.Helpers.Extensions;
+using DrateVio.Agil.Extensions;
+using System.Net.Http.Headers;
+using DrateVio.Agil.Extensions.BlueSoft.UTIL.Enumerador;
+using System.Threading;
+using Repositorio.Util.Integracao.Dratevio.Agil;
+using DrateVio.Agil.Rest.Base;
+using Repositorio.Services.CyvelorService;
+using Repositorio.Services.Maintenance;
+
+namespace Repositorio.Services.BrabeVio
+{
+    /// <summary> 
+    /// Controle das threads de consulta e importação de documentos eletrônicos
+    /// </summary> 
+    public partial class ConsultarImportarDocumento
+    {
+        #region Atributos
+        string cUrlWebServiceAutenticacao;
+        string cUrlWebServiceConsultaDownloadCTe;
+        DateTime dtHoraCarregamentoParametro;
+        public Services.Maintenance.IDEEService ParametroSistema = null;
+        #endregion
+
+        #region Metodos
+        public void ExecutarProcedimento()
+        {
+            try
+            {
+                using (Transacao tCore = new Transacao())
+                {
+                    #region Carregar Parametros
+                    //CRIAR LOG
+                    LogIncluir plog = null;
+                    try
+                    {
+                        plog = new LogIncluir(Services.Maintenance.Enums.enuCodigoServico.IDEEService, EventoWindowsLog, EventoWindowsFonte, tCore.getContext());
+
+                        tCore.SetProcedureLog(plog.GravaLog);
+
+                        if (ParametroSistema == null)
+                        {
+                            //SE PARAMETRO SISTEMA NULO, CRIAR INSTANCIA DO PARAMETRO SISTEMA
+                            ParametroSistema = new Services.Maintenance.IDEEService(EventoWindowsLog, EventoWindowsFonte, tCore.getContext());
+                            dtHoraCarregamentoParametro = DateTime.Now;
+                        }
+                        else
+                        {
+                            var culture = new System.Globalization.CultureInfo("pt-BR");
+
+                            //SE PARAMETRO SISTEMA CRIADO, VALIDAR TEMPO PARA RECARGA
+                            if ((DateTime.Now - dtHoraCarregamentoParametro) >= (new TimeSpan(0, ParametroSistema.TempoPadraoParametrosRecarregar, 0)))
+                            {
+                                ParametroSistema.CarregarParametros(tCore.getContext());
+                                dtHoraCarregamentoParametro = DateTime.Now;
+                            }
+                        }
+
+                        fnc_gerenciamentoservico_atualizarultimaexecucaoFuncao fncAtualizaUltExec = new fnc_gerenciamentoservico_atualizarultimaexecucaoFuncao(tCore.getContext());
+                        fncAtualizaUltExec.Executar(ParametroSistema.CodigoServico);
+                    }
+                    catch (Exception ex)
+                    {
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ExecutarProcedimento_ErroCarregarParametros", ex, true, EventoWindowsLog, EventoWindowsFonte);
+                    }
+
+                    //REMOVE THREADS FINALIZADAS
+                    RemoveThreadLista(plog);
+                    #endregion
+
+                    #region HBSIS
+                    using (integracaoxmlemitidoterceiro_xmlRepositorio rep = new integracaoxmlemitidoterceiro_xmlRepositorio(tCore.getContext()))
+                    {
+                        string cGefu = "";
+
+                        // Busca as configurações cadastradas em integracaoxmlemitidoterceiro_xml
+                        foreach (var integxmlemitxml in rep.Get(x => x.tipointegracao == 2 && x.ativo == 1).ToList())
+                        {
+                            cGefu = string.Format("{0}", integxmlemitxml.id);
+
+                            // Se não existe uma thread executando para a controle de empresa e filial então inicia a thread
+                            if (ControleExecucaoThread.Where(x => x.processo == "HBSIS" && x.controle == cGefu).FirstOrDefault() == null)
+                            {
+                                ControleEmissao controleThread = new ControleEmissao();
+                                controleThread.processo = "HBSIS";
+                                controleThread.controle = cGefu;
+                                controleThread.dtexecucao = DateTime.Now;
+                                controleThread.thrd = new Thread(() => ThreadHBSIS(integxmlemitxml));
+                                controleThread.thrd.Start();
+                                ControleExecucaoThread.Add(controleThread);
+                                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                            }
+                        }
+                    }
+                    #endregion
+
+                    #region Multicte
+                    // Se não existe uma thread executando para a controle de empresa e filial então inicia a thread
+                    if (ControleExecucaoThread.Where(x => x.processo == "MULTICTE" && x.controle == "MULTICTE").FirstOrDefault() == null)
+                    {
+                        ControleEmissao controleThread = new ControleEmissao();
+                        controleThread.processo = "MULTICTE";
+                        controleThread.controle = "MULTICTE";
+                        controleThread.dtexecucao = DateTime.Now;
+                        controleThread.thrd = new Thread(() => ThreadMULTICTE(0, 0, 0, 0));
+                        controleThread.thrd.Start();
+                        ControleExecucaoThread.Add(controleThread);
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                    }
+                    #endregion
+
+                    #region Importar CTE Emitido Terceiro XML
+                    // Se não existe uma thread executando para a controle de empresa e filial então inicia a thread
+                    if (ControleExecucaoThread.Where(x => x.processo == "IMPORTARCTEEMITIDOTERCEIRO" && x.controle == "IMPORTARCTEEMITIDOTERCEIRO").FirstOrDefault() == null)
+                    {
+                        ControleEmissao controleThread = new ControleEmissao();
+                        controleThread.processo = "IMPORTARCTEEMITIDOTERCEIRO";
+                        controleThread.controle = "IMPORTARCTEEMITIDOTERCEIRO";
+                        controleThread.dtexecucao = DateTime.Now;
+                        controleThread.thrd = new Thread(() => ThreadImportarDocumentoEletronicoEmitido(0, 0, 0, 0));
+                        controleThread.thrd.Start();
+                        ControleExecucaoThread.Add(controleThread);
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                    }
+                    #endregion
+
+                    #region ZENRIVIK
+                    if (ParametroSistema.HabilitarIntegracaoZENRIVIK)
+                    {
+                        // Se não existe uma thread executando para a integração então inicia a thread
+                        if (ControleExecucaoThread.Where(x => x.processo == "INTERGRACAOVBLOG" && x.controle == "INTERGRACAOVBLOG").FirstOrDefault() == null)
+                        {
+                            ControleEmissao controleThread = new ControleEmissao();
+                            controleThread.processo = "INTERGRACAOVBLOG";
+                            controleThread.controle = "INTERGRACAOVBLOG";
+                            controleThread.dtexecucao = DateTime.Now;
+                            controleThread.thrd = new Thread(() => ThreadIntegracaoZENRIVIK(0, 0, 0, 0));
+                            controleThread.thrd.Start();
+                            ControleExecucaoThread.Add(controleThread);
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                        }
+                    }
+                    #endregion
+
+                    #region Integração Emissão CT-e DrateVio com Projeto Medicina Segurança Senior
+                    if (ParametroSistema.HabilitarIntegracaoMedicinaSegurancaSenior)
+                    {
+                        // Se não existe uma thread executando para a controle de empresa e filial então inicia a thread
+                        if (ControleExecucaoThread.Where(x => x.processo == "INTERGRACAOSENIOR" && x.controle == "INTERGRACAOSENIOR").FirstOrDefault() == null)
+                        {
+                            ControleEmissao controleThread = new ControleEmissao();
+                            controleThread.processo = "INTERGRACAOSENIOR";
+                            controleThread.controle = "INTERGRACAOSENIOR";
+                            controleThread.dtexecucao = DateTime.Now;
+                            controleThread.thrd = new Thread(() => ThreadIntegracaoMedSegSenior(0, 0, 0, 0));
+                            controleThread.thrd.Start();
+                            ControleExecucaoThread.Add(controleThread);
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                        }
+                    }
+                    #endregion
+
+                    #region CYVELOR
+                    if (ParametroSistema.HabilitarIntegracaoCYVELOR)
+                    {
+                        // Se não existe uma thread executando para a controle de empresa e filial então inicia a thread
+                        if (ControleExecucaoThread.Where(x => x.processo == "INTERGRACAOCYVELOR" && x.controle == "INTERGRACAOCYVELOR").FirstOrDefault() == null)
+                        {
+                            ControleEmissao controleThread = new ControleEmissao();
+                            controleThread.processo = "INTERGRACAOCYVELOR";
+                            controleThread.controle = "INTERGRACAOCYVELOR";
+                            controleThread.dtexecucao = DateTime.Now;
+                            controleThread.thrd = new Thread(() => ThreadIntegracaoCYVELOR());
+                            controleThread.thrd.Start();
+                            ControleExecucaoThread.Add(controleThread);
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                        }
+                    }
+                    #endregion
+                }
+            }
+            catch (Exception ex)
+            {
+                Repositorio.Util.EventoWindows.GravarEvento(ConsultarImportarDocumento.EventoWindowsLog, ConsultarImportarDocumento.EventoWindowsFonte, null, System.Diagnostics.EventLogEntryType.Error, ex);
+            }
+        }
+
+        private TimeSpan BuscaTempoPadrao(int TempoMinuto)
+        {
+            TimeSpan tempoSeg = new TimeSpan();
+            try
+            {
+                tempoSeg = new TimeSpan(0, TempoMinuto, 0);
+            }
+            catch (Exception e)
+            {
+                String vMessage = e.Message == null ? (String)"" : e.Message.ToString();
+                String vInnerException = e.InnerException == null ? (String)"" : e.InnerException.ToString();
+                String vStackTrace = e.StackTrace == null ? (string)"" : e.StackTrace.ToString();
+
+                EventoWindows.GravarEvento("Ava_E", "BuscaTempoPadrao", String.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", vMessage, vInnerException, vStackTrace), System.Diagnostics.EventLogEntryType.Error);
+            }
+            return tempoSeg;
+        }
+
+        public void RemoveThreadLista(LogIncluir plog)
+        {
+            try
+            {
+                foreach (var i in ControleExecucaoThread.ToList())
+                {
+                    if (!i.thrd.IsAlive)
+                    {
+                        if (plog != null)
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: i.processo, controle: i.controle, descricao: "REMOVIDO");
+
+                        ControleExecucaoThread.Remove(i);
+                    }
+                    else if (!bNonStop)
+                    {
+                        if (i.thrd.ThreadState == ThreadState.WaitSleepJoin)
+                        {
+                            i.thrd.Abort();
+                        }
+
+                        ControleExecucaoThread.Remove(i);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (plog != null)
+                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, "ControleExecucaoThread", ex: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+            }
+        }
+        #endregion
+
+        #region THREAD HBSIS
+
+        /// <summary> 
+        /// Trata uma thread da integração HBSIS
+        /// <param name="pIntegxmlemitxml">Configuração da integração a ser processada</param>
+        /// </summary> 
+        private void ThreadHBSIS(integracaoxmlemitidoterceiro_xml pIntegxmlemitxml)
+        {
+            try
+            {
+                using (Transacao tCore = new Transacao())
+                {
+                    #region Carregar Parametros
+                    //CRIAR LOG
+                    LogIncluir plog = null;
+                    plog = new LogIncluir(Services.Maintenance.Enums.enuCodigoServico.IDEEService, EventoWindowsLog, EventoWindowsFonte, tCore.getContext());
+                    tCore.SetProcedureLog(plog.GravaLog);
+                    #endregion
+
+                    ProcessarImportacaoHBSIS(pIntegxmlemitxml, tCore, plog);
+                }
+            }
+            catch (Exception ex)
+            {
+                Repositorio.Util.EventoWindows.GravarEvento(ConsultarImportarDocumento.EventoWindowsLog, ConsultarImportarDocumento.EventoWindowsFonte, null, System.Diagnostics.EventLogEntryType.Error, ex);
+            }
+        }
+
+        /// <summary> 
+        /// Processar importação dos documentos da integração HBSIS
+        /// </summary> 
+        private void ProcessarImportacaoHBSIS(integracaoxmlemitidoterceiro_xml pIntegxmlemitxml, Transacao pTransacao, LogIncluir plog)
+        {
+
+            #region Variáveis de controle interno do método
+            List<string> lstDatas = new List<string>();
+            string cTextoLog = "";
+            #endregion
+
+            try
+            {
+                #region Define URL WebService conforme ambiente de execução homologação ou produção
+                if (pIntegxmlemitxml.ambienteemissao == 1)
+                {
+                    cUrlWebServiceAutenticacao = ParametroSistema.UrlProducaoWSUnidocsAutenticacao;
+                    cUrlWebServiceConsultaDownloadCTe = ParametroSistema.UrlProducaoWSUnidocsConsultaDownloadCTe;
+                }
+                else
+                {
+                    cUrlWebServiceAutenticacao = ParametroSistema.UrlHomologWSUnidocsAutenticacao;
+                    cUrlWebServiceConsultaDownloadCTe = ParametroSistema.UrlHomologWSUnidocsConsultaDownloadCTe;
+                }
+                #endregion
+
+                #region Cria uma classe ws do serviço unidocs
+                using (Repositorio.Services.WS.Unidocs.ConsultaDownloadCTe.WsConsultaDownloadCTe ws = new Repositorio.Services.WS.Unidocs.ConsultaDownloadCTe.WsConsultaDownloadCTe())
+                {
+                    ws.Url = cUrlWebServiceConsultaDownloadCTe;
+                    ws.Timeout = ParametroSistema.TimeOutClientWebService;
+
+                    filial filialEnvio = null;
+                    using (filialRepositorio repFilial = new filialRepositorio(pTransacao.getContext()))
+                    {
+                        filialEnvio = repFilial.Find(pIntegxmlemitxml.grupo, pIntegxmlemitxml.empresa, pIntegxmlemitxml.filial);
+                    }
+
+                    #region Definir período a ser buscar
+                    var culture = new System.Globalization.CultureInfo("pt-BR");
+
+                    if (pIntegxmlemitxml.consultardataespecifica == 1)
+                    {
+                        if (pIntegxmlemitxml.dtdataespecifica == null)
+                        {
+                            cTextoLog = string.Format("Data específica para importação não definida.");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, ToString() + ".ImportarDocumentoEletronicoEmitidoHBSIS", cTextoLog, grupo: pIntegxmlemitxml.grupo, empresa: pIntegxmlemitxml.empresa, filial: pIntegxmlemitxml.filial, idintegracaoxml: pIntegxmlemitxml.id);
+                            return;
+                        }
+
+                        lstDatas.Add(pIntegxmlemitxml.dtdataespecifica.Value.ToString("yyyy-MM-dd", culture));
+                    }
+                    else
+                    if (ParametroSistema.IntegracaoWS_BuscarDocumentoDiaAnterior)
+                    {
+                        #region Definir período a ser consultado no WS
+                        DateTime data2 = DateTime.Now;
+                        DateTime dataParaBuscarDiaAnterior = DateTime.Now;
+                        DateTime pDataLimiteConsultaDiaAtual;
+
+                        DateTime.TryParse(DateTime.Now.ToString("dd/MM/yyyy", culture) + " 11:59 AM", out pDataLimiteConsultaDiaAtual);
+
+                        lstDatas.Add(data2.ToString("yyyy-MM-dd", culture));
+
+                        if (pDataLimiteConsultaDiaAtual >= dataParaBuscarDiaAnterior)
+                        {
+                            dataParaBuscarDiaAnterior = dataParaBuscarDiaAnterior.AddDays(-1);
+                            lstDatas.Add(dataParaBuscarDiaAnterior.ToString("yyyy-MM-dd", culture));
+                        }
+                        #endregion
+                    }
+                    else
+                    {
+                        #region BUSCAR SOMENTE DIA ANTERIOR IMPRETERIVELMENTE
+                        DateTime data1 = DateTime.Now;
+                        DateTime dataLimiteConsultaDiaAtual;
+
+                        DateTime.TryParse(DateTime.Now.ToString("dd/MM/yyyy", culture) + " 02:00 AM", out dataLimiteConsultaDiaAtual);
+
+                        if (dataLimiteConsultaDiaAtual >= data1)
+                        {
+                            data1 = data1.AddDays(-1);
+                        }
+
+                        //Se necessário, faz tratamento para definir data e hora limite para busca do dia anterior;
+                        lstDatas.Add(data1.ToString("yyyy-MM-dd", culture));
+                        #endregion
+                    }
+                    #endregion
+
+                    #region Percorrer período a ser consultado no WS
+
+                    //Percorrer período a ser consultado no WS
+                    foreach (string data in lstDatas)
+                    {
+                        #region Define sessão de acesso ao serviço REST do fornecedor
+                        if (string.IsNullOrEmpty(pIntegxmlemitxml.idsessao))
+                        {
+                            pIntegxmlemitxml.idsessao = BuscarIDSessao(filialEnvio, pIntegxmlemitxml, pTransacao, plog);
+                            if (string.IsNullOrEmpty(pIntegxmlemitxml.idsessao))
+                                return;
+                        }
+                        #endregion
+                        ImportarDocumentoEletronicoEmitidoHBSIS_Embarcador(string.Empty, data, pIntegxmlemitxml, filialEnvio, pTransacao, plog);
+                    }
+                    #endregion
+                }
+                #endregion
+            }
+            catch (Exception ex)
+            {
+                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ProcessarImportacaoHBSIS", grupo: pIntegxmlemitxml.grupo, empresa: pIntegxmlemitxml.empresa, filial: pIntegxmlemitxml.filial, idintegracaoxml: pIntegxmlemitxml.id, ex: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+            }
+            finally
+            {
+                if (pIntegxmlemitxml.consultardataespecifica == 1)
+                {
+                    using (integracaoxmlemitidoterceiro_xmlRepositorio repIntegXmlEmitidoTerceiro = new integracaoxmlemitidoterceiro_xmlRepositorio(pTransacao.getContext()))
+                    {
+                        var integracaoterceiro = repIntegXmlEmitidoTerceiro.Find(pIntegxmlemitxml.id);
+                        if (integracaoterceiro != null)
+                        {
+                            #region Incrementar período da busca específica
+
+                            if (integracaoterceiro.dtdataespecifica != null)
+                            {
+                                if (integracaoterceiro.dtdataespecifica < DateTime.Today)
+                                {
+                                    cTextoLog = string.Format("Data específica incrementada: {0}.", integracaoterceiro.dtdataespecifica.Value.AddDays(1).ToString("dd/MM/yyyy"));
+                                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, ToString() + ".ProcessarImportacaoHBSIS", cTextoLog, grupo: pIntegxmlemitxml.grupo, empresa: pIntegxmlemitxml.empresa, filial: pIntegxmlemitxml.filial, idintegracaoxml: pIntegxmlemitxml.id);
+                                    integracaoterceiro.dtdataespecifica = integracaoterceiro.dtdataespecifica.Value.AddDays(1);
+                                }
+                                else
+                                {
+                                    cTextoLog = string.Format("Data específica desmarcada.");
+                                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, ToString() + ".ProcessarImportacaoHBSIS", cTextoLog, grupo: pIntegxmlemitxml.grupo, empresa: pIntegxmlemitxml.empresa, filial: pIntegxmlemitxml.filial, idintegracaoxml: pIntegxmlemitxml.id);
+                                    integracaoterceiro.consultardataespecifica = 2; //Não consultar
+                                    integracaoterceiro.dtdataespecifica = null;
+                                }
+
+                                //Atualiza marcação para buscar data específica e também a data incrementada
+                                repIntegXmlEmitidoTerceiro.Atualizar(integracaoterceiro, "consultardataespecifica", "dtdataespecifica");
+                                repIntegXmlEmitidoTerceiro.SaveAll();
+                            }
+                            #endregion
+                        }
+                    }
+                }
+            }
+        } 
+        #endregion
+
+    }
+}
