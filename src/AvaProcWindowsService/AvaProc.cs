@@ -7,7 +7,7 @@ using System.Threading;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Entidades;
 using Repositorio.Entidades.Repositorios;
 using System.Security.Authentication;

@@ -14,7 +14,7 @@ using Repositorio.Entidades.Repositorios;
 using Repositorio.DAL.Repositorios.IRepositorios;
 using Repositorio.Entidades.Funcoes;
 using Repositorio.DAL.Contexto;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.DAL.Funcoes;
 using System.Collections.Generic;
 using System.Globalization;

@@ -9,7 +9,7 @@ using System.Xml;
 using Newtonsoft.Json;
 using Repositorio.DAL.Contexto;
 using Repositorio.Util;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 
 namespace Repositorio.Services.BrabeVio
 {

@@ -6,7 +6,7 @@ using Repositorio.DAL.Repositorios.Base;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Entidades.Stored_Procedures;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.Notificacao;
 using Repositorio.Services.Confianca;
 using Repositorio.Util;

@@ -17,7 +17,7 @@ using Repositorio.Services.Maintenance;
 using Repositorio.Services.Parceiro;
 using Repositorio.Services.Cobranca;
 using DrateVio.Helpers.Parallels;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 
 namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 {

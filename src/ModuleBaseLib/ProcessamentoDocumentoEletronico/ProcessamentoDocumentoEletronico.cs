@@ -14,7 +14,7 @@ using Repositorio.Entidades.Repositorios;
 using Repositorio.Util;
 using Repositorio.Services.ApiLogIntegracao;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Entidades.Entidades;
 using Repositorio.Entidades.Entidades.Base;
 

@@ -10,7 +10,7 @@ using Repositorio.Entidades.BrabeVio;
 using Repositorio.Entidades.BrabeVio.ZENRIVIK;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Repositorio.Entidades.Repositorios;

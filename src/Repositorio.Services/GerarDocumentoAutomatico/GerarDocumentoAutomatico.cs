@@ -14,7 +14,7 @@ using Repositorio.Util;
 using Repositorio.Services.Utilidades;
 using Newtonsoft.Json;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 
 namespace Repositorio.Services.GerarDocumentoAutomatico
 {

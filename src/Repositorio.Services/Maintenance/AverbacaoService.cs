@@ -16,7 +16,7 @@ namespace Repositorio.Services.Maintenance
             {
                 CodigoServico = 3;
 
-                Helpers.ConsultaParametro c = new Helpers.ConsultaParametro();
+                ConsultaParametro c = new ConsultaParametro();
 
                 c.VerificarSchemaManutencao();
 
@@ -56,7 +56,7 @@ namespace Repositorio.Services.Maintenance
 
         public void CarregarParametros()
         {
-            Helpers.ConsultaParametro c = new Helpers.ConsultaParametro();
+            ConsultaParametro c = new ConsultaParametro();
 
             logDebug = (bool)c.RetornaValor(CodigoServico, enuFormatoCampo.Boolean, "logDebug", "Habilita a gravação de mensagens de depuração no log.", "false");
             logError = (bool)c.RetornaValor(CodigoServico, enuFormatoCampo.Boolean, "logError", "Habilita a gravação de erros no log.", "true");

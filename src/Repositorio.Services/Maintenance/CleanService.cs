@@ -22,7 +22,7 @@ namespace Repositorio.Services.Maintenance
 
                 CodigoServico = 2;
 
-                var c = new Helpers.ConsultaParametro(ctxExterno);
+                var c = new ConsultaParametro(ctxExterno);
 
                 c.VerificarSchemaManutencao();
 
@@ -64,12 +64,12 @@ namespace Repositorio.Services.Maintenance
 
         public void CarregarParametros(DAL.Contexto.BancoContexto pctx = null)
         {
-            Helpers.ConsultaParametro c = null;
+            ConsultaParametro c = null;
 
             if (pctx != null)
-                c = new Helpers.ConsultaParametro(pctx);
+                c = new ConsultaParametro(pctx);
             else
-                c = new Helpers.ConsultaParametro(ctxExterno);
+                c = new ConsultaParametro(ctxExterno);
 
             AtualizarInformacoesServico = (bool)c.RetornaValor(CodigoServico, enuFormatoCampo.Boolean, "AtualizarInformacoesServico", "Atualiza as descrições e agrupadores dos parâmetros do serviço.", "true", false);
             c.SetAtualizarInformacoesServico(CodigoServico, AtualizarInformacoesServico, new List<string>() { "logArquivo", "nomeArquivoLog", "CaminhoLog" });

@@ -21,7 +21,7 @@ namespace Repositorio.Services.Maintenance
 
                 CodigoServico = 10;
 
-                var c = new Helpers.ConsultaParametro(ctxExterno);
+                var c = new ConsultaParametro(ctxExterno);
 
                 c.VerificarSchemaManutencao();
 
@@ -67,12 +67,12 @@ namespace Repositorio.Services.Maintenance
 
         public void CarregarParametros(DAL.Contexto.BancoContexto pctx = null)
         {
-            Helpers.ConsultaParametro c = null;
+            ConsultaParametro c = null;
 
             if (pctx != null)
-                c = new Helpers.ConsultaParametro(pctx);
+                c = new ConsultaParametro(pctx);
             else
-                c = new Helpers.ConsultaParametro(ctxExterno);
+                c = new ConsultaParametro(ctxExterno);
 
             AtualizarInformacoesServico = (bool)c.RetornaValor(CodigoServico, enuFormatoCampo.Boolean, "AtualizarInformacoesServico", "Atualiza as descrições e agrupadores dos parâmetros do serviço.", "true", false);
             c.SetAtualizarInformacoesServico(CodigoServico, AtualizarInformacoesServico, new System.Collections.Generic.List<string>() { "LimiteThreadAtiva" });

@@ -1,6 +1,5 @@
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
-using Repositorio.Services.Controlador;
 using Repositorio.Util;
 using System;
 using System.Configuration;

@@ -10,7 +10,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
     using System.Configuration;
     using System.Diagnostics;
     using System.Text.RegularExpressions;
-    using Repositorio.Services.Maintenance.Enums;
+    using static Repositorio.Services.Maintenance.Enums;
 
     public partial class ProcessamentoDocumentoEletronico
     {

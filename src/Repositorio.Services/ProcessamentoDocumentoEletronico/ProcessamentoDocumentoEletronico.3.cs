@@ -7,7 +7,7 @@ using Repositorio.Util;
 using Repositorio.DAL.Contexto;
 using Repositorio.Services.Averbacao;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using REP_ENT = Repositorio.Entidades.Repositorios;
 using REP_DAL = Repositorio.DAL.Repositorios;
 

@@ -11,7 +11,7 @@ using Repositorio.Entidades.Repositorios;
 using Repositorio.Entidades.Repositorios.Base;
 using Repositorio.Entidades.Repositorios.VO;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using static Repositorio.Services.Averbacao.Averbacao;
 
 namespace Repositorio.Services.ProcessamentoDocumentoEletronico

@@ -1,7 +1,7 @@
 using DrateVio.Tools.Helpers;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.WS.Unidocs.Autenticacao;
 using Repositorio.Services.WS.Unidocs.ConsultaDownloadCTe;
 using System;

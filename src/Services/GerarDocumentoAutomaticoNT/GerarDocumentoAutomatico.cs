@@ -9,7 +9,7 @@ using Repositorio.Entidades.Maintenance.Parametros;
 using Repositorio.Integration.Xml_Coletas;
 using Repositorio.Services.ManuaIntegradorXmlNotaFiscal;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.Models;
 using Repositorio.Util;
 using System;

@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using Repositorio.DAL.Funcoes;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.Maintenance;
 using Repositorio.Util;
 using System.Net.Http;

@@ -5,7 +5,7 @@ using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Helper;
 using Repositorio.Services.Helper.Integracao.Fusion;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Util;
 using Services.WS.AverbacaoWS;
 using Services.WS.REINF;

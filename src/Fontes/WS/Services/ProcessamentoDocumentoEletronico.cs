@@ -8,7 +8,7 @@ using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance.Class;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.WS.NFSe;
 using Repositorio.Services.WS.DrateVioFTP;
 using Repositorio.Services.WS.PagamentoEletronicoFrete;

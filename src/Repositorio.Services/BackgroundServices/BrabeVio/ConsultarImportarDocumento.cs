@@ -3,7 +3,7 @@ using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.BrabeVio.ZENRIVIK;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.WS.SistemaMedSegSenior.ResultadoExame;
 using Repositorio.Util;
 using System;

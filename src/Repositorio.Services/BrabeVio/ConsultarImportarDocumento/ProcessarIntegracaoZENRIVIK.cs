@@ -8,7 +8,7 @@ namespace Repositorio.Services.BrabeVio
     using DrateVio.Virtual.OpenAccess.Application;
     using Repositorio.Entidades.Repositorios;
     using Repositorio.Entidades.Funcoes;
-    using Repositorio.Services.Maintenance.Enums;
+    using static Repositorio.Services.Maintenance.Enums;
     using Repositorio.DAL.Funcoes;
     using Repositorio.Services.Maintenance;
     using Repositorio.Entidades.BrabeVio.ZENRIVIK;

@@ -10,7 +10,7 @@ using Repositorio.Entidades.Repositorios;
 using Repositorio.Entidades.Repositorios.Utils;
 using Repositorio.Services.Averbacao;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using DrateVio.Tools.Helpers;
 using Repositorio.Util;
 

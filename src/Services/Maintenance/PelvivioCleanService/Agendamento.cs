@@ -6,7 +6,7 @@ using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Funcoes;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using System.Globalization;
 using System.Threading;
 using System.Diagnostics;

@@ -7,7 +7,7 @@ using Repositorio.Entidades.Types.PelvivioImportaNotaFiscalSimples;
 using Repositorio.Services.PelvivioImportaNotaFiscalSimples.Helper;
 using Repositorio.Services.PelvivioImportEdi;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using System;
 using System.Collections.Generic;
 using System.IO;

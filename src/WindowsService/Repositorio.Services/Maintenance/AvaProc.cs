@@ -5,11 +5,8 @@ using System.Reflection.Emit;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 
-using Repositorio.Util.Atributos;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Entidades.Interfaces;
 using Repositorio.Entidades;
-using Repositorio.Entidades.VO;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios.Base;
 using Repositorio.DAL.Repositorios;

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using System.Configuration;
-using Repositorio.Util.Atributos;
 using System.Reflection.Emit;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Entidades.Interfaces;
 using Repositorio.Entidades;
-using Repositorio.Entidades.VO;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Repositorio.Util;

@@ -8,7 +8,7 @@ using Repositorio.Entidades.Funcoes;
 using Repositorio.Entidades.Comunicacao;
 using Repositorio.Entidades.DALEntidades;
 using Repositorio.Entidades.Enumeradores;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using DrateVio.Tools;
 using DrateVio.Virtual.OpenAccess;
 using Repositorio.Entidades;

@@ -83,7 +83,10 @@ namespace Repositorio.Services.Maintenance
             Debug = 1,
             Error = 2,
             Warning = 3,
-            SQL = 4
+            SQL = 4,
+            Erro = Error, ERRO = Error, ERROR = Error, TRATARERRO = Error, Exception = Error,
+            Alerta = Warning,
+            Info = Debug, Informacao = Debug, Information = Debug, Trace = Debug, Operacao = Debug, Pendencia = Debug, Success = Debug
         }
         #endregion enuTipoLog
         #endregion Enum Tipo Log Arquivo

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Diagnostics;
 using System.Threading;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.WS;
 using Repositorio.Services.NF;
 using Repositorio.Services.CTRC;

@@ -7,7 +7,7 @@ using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
 using Repositorio.Entidades.Repositorios.Maintenance;
 using Repositorio.Util;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Entidades.Funcoes;
 
 using System;

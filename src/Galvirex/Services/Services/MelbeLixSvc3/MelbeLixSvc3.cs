@@ -8,7 +8,7 @@ namespace Repositorio.Services.MelbeLixSvc3
     using Repositorio.Entidades.Repositorios;
     using Repositorio.Entidades.Virtual;
     using Repositorio.Services.Maintenance;
-    using Repositorio.Services.Maintenance.Enums;
+    using static Repositorio.Services.Maintenance.Enums;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -7,7 +7,7 @@ using Repositorio.Utilitarios;
 using Repositorio.DAL.Contexto;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.DAL.Repositorios;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Entidades.Decorator;
 using Repositorio.DAL.Funcoes;
 using Repositorio.Entidades.Funcoes;

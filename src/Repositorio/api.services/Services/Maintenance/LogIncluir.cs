@@ -114,9 +114,9 @@ namespace Repositorio.Services.Maintenance
             GravarLog(pTipoLog, pRotina, pMensagem, pContexto, pTipoDocumento, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumeroSequencia, pCnpjCpfCodigoEmissor, pDtEmissao, pChaveAcesso, null, null);
         }
 
-        public void GravarLog(enuTipoLog pTipoLog, string pRotina, string pMensagem, string pContexto, int? pTipoDocumento, int? pGrupo, int? pEmpresa,
-            int? pFilial, int? pUnidade, int? pDiferenciadorNumero, int? pSerie, long? pNumeroSequencia, string pCnpjCpfCodigoEmissor, DateTime? pDtEmissao,
-            string pChaveAcesso, long? pSeq_GerarDocumentoAutomatico, Exception ex = null, string pEventoWindowsLog = null, string pEventoWindowsFonte = null)
+        public void GravarLog(enuTipoLog pTipoLog, string pRotina, string pMensagem = null, string pContexto = null, int? pTipoDocumento = null, int? pGrupo = null, int? pEmpresa = null,
+            int? pFilial = null, int? pUnidade = null, int? pDiferenciadorNumero = null, int? pSerie = null, long? pNumeroSequencia = null, string pCnpjCpfCodigoEmissor = null, DateTime? pDtEmissao = null,
+            string pChaveAcesso = null, long? pSeq_GerarDocumentoAutomatico = null, Exception ex = null, string pEventoWindowsLog = null, string pEventoWindowsFonte = null)
         {
             try
             {
@@ -228,7 +228,7 @@ namespace Repositorio.Services.Maintenance
 
         public void GravarLogDocumentoAutomatico(int pTipolog, int pCodigoServico, long pSequenciaAutomatica, enuRotinaEmissaoAutomatica pRotinaEmissaoAutomatica,
             string pRotina, Exception pException, int pUsuario, int? pTipoDocumento, int? pGrupo, int? pEmpresa,
-            int? pFilial, int? pUnidade, int? pDiferenciadorNumero, int? pSerie, long? pNumeroSequencia, string pCnpjCpfCodigoEmissor, DateTime? pDtEmissao)
+            int? pFilial, int? pUnidade, int? pDiferenciadorNumero, int? pSerie, long? pNumeroSequencia, string pCnpjCpfCodigoEmissor = null, DateTime? pDtEmissao = null)
         {
             GravarLogDocumentoAutomatico(pTipolog, pCodigoServico, pSequenciaAutomatica, pRotinaEmissaoAutomatica, pRotina, null, pException, pUsuario, pTipoDocumento, pGrupo,
                 pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumeroSequencia, pCnpjCpfCodigoEmissor, pDtEmissao);
@@ -236,7 +236,7 @@ namespace Repositorio.Services.Maintenance
 
         public void GravarLogDocumentoAutomatico(int pTipolog, int pCodigoServico, long pSequenciaAutomatica, enuRotinaEmissaoAutomatica pRotinaEmissaoAutomatica,
             string pRotina, string pMensagem, int pUsuario, int? pTipoDocumento, int? pGrupo, int? pEmpresa,
-            int? pFilial, int? pUnidade, int? pDiferenciadorNumero, int? pSerie, long? pNumeroSequencia, string pCnpjCpfCodigoEmissor, DateTime? pDtEmissao)
+            int? pFilial, int? pUnidade, int? pDiferenciadorNumero, int? pSerie, long? pNumeroSequencia, string pCnpjCpfCodigoEmissor = null, DateTime? pDtEmissao = null)
         {
             GravarLogDocumentoAutomatico(pTipolog, pCodigoServico, pSequenciaAutomatica, pRotinaEmissaoAutomatica, pRotina, pMensagem, null, pUsuario, pTipoDocumento, pGrupo,
                 pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumeroSequencia, pCnpjCpfCodigoEmissor, pDtEmissao);

@@ -10,7 +10,7 @@ using System.Security.Cryptography;
 using System.Net.Security;
 using System.Net.Http;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Maintenance.Enums;
+using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Entidades;
 using Repositorio.DAL;

@@ -4,7 +4,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
     using Repositorio.DAL.Repositorios;
     using Repositorio.Entidades.Repositorios;
     using Repositorio.Services.Maintenance;
-    using Repositorio.Services.Maintenance.Enums;
+    using static Repositorio.Services.Maintenance.Enums;
     using Repositorio.Services.WS.Drateviovirtual2;
     using Repositorio.Util;
     using System;

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using Repositorio.DAL.Contexto;
+
+namespace Repositorio.DAL.Repositorios.Base
+{
+    /// <summary>
+    /// Repositório de uma tabela: a tabela e a chave vêm dos atributos [Table] e [Key, Column(Order)] da entidade;
+    /// inclusões, alterações e exclusões ficam pendentes até SaveAll.
+    /// </summary>
+    public abstract class RepositorioBase<T> : IDisposable where T : class, new()
+    {
+        private static readonly string Tabela;
+        private static readonly PropertyInfo[] Colunas;
+        private static readonly PropertyInfo[] Chaves;
+
+        private readonly BancoContexto contexto;
+        private readonly bool contextoProprio;
+        private readonly List<Action> pendentes = new List<Action>();
+
+        static RepositorioBase()
+        {
+            var tabela = typeof(T).GetCustomAttribute<TableAttribute>();
+            Tabela = tabela == null ? Nome(typeof(T).Name) : (tabela.Schema == null ? "" : Nome(tabela.Schema) + ".") + Nome(tabela.Name);
+            Colunas = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite).ToArray();
+            Chaves = Colunas.Where(p => p.GetCustomAttribute<KeyAttribute>() != null)
+                .OrderBy(p => p.GetCustomAttribute<ColumnAttribute>()?.Order ?? 0).ToArray();
+        }
+
+        private static string Nome(string nome)
+        {
+            return "\"" + nome + "\"";
+        }
+
+        protected RepositorioBase() : this(new BancoContexto(), true)
+        {
+        }
+
+        protected RepositorioBase(BancoContexto pContexto) : this(pContexto, false)
+        {
+        }
+
+        protected RepositorioBase(Action<string> pLog) : this(new BancoContexto { Log = pLog }, true)
+        {
+        }
+
+        private RepositorioBase(BancoContexto pContexto, bool pContextoProprio)
+        {
+            contexto = pContexto;
+            contextoProprio = pContextoProprio;
+        }
+
+        protected BancoContexto Contexto => contexto;
+
+        private List<T> Ler(string filtro, object[] valores)
+        {
+            return contexto.Consultar<T>("SELECT * FROM " + Tabela + filtro, valores);
+        }
+
+        private string CondicaoChave(int inicio)
+        {
+            return string.Join(" AND ", Chaves.Select((c, i) => Nome(c.Name) + " = @p" + (inicio + i)));
+        }
+
+        private object[] ValoresChave(T entidade)
+        {
+            return Chaves.Select(c => c.GetValue(entidade)).ToArray();
+        }
+
+        public IQueryable<T> Get(Expression<Func<T, bool>> predicate)
+        {
+            return Ler("", null).Where(predicate.Compile()).AsQueryable();
+        }
+
+        public IQueryable<T> GetAll()
+        {
+            return Ler("", null).AsQueryable();
+        }
+
+        public T Find(params object[] keyValues)
+        {
+            return Ler(" WHERE " + CondicaoChave(0), keyValues).FirstOrDefault();
+        }
+
+        public void Adicionar(T entidade)
+        {
+            string sql = "INSERT INTO " + Tabela + "(" + string.Join(",", Colunas.Select(c => Nome(c.Name))) + ") VALUES (" +
+                string.Join(",", Colunas.Select((c, i) => "@p" + i)) + ")";
+            pendentes.Add(() => contexto.Executar(sql, Colunas.Select(c => c.GetValue(entidade)).ToArray()));
+        }
+
+        public void Atualizar(T entidade, params string[] campos)
+        {
+            var alterar = campos == null || campos.Length == 0
+                ? Colunas.Except(Chaves).ToArray()
+                : campos.Select(c => Colunas.First(p => p.Name == c)).ToArray();
+            string sql = "UPDATE " + Tabela + " SET " + string.Join(",", alterar.Select((c, i) => Nome(c.Name) + " = @p" + i)) +
+                " WHERE " + CondicaoChave(alterar.Length);
+            pendentes.Add(() => contexto.Executar(sql, alterar.Select(c => c.GetValue(entidade)).Concat(ValoresChave(entidade)).ToArray()));
+        }
+
+        public void Excluir(Expression<Func<T, bool>> predicate)
+        {
+            foreach (var entidade in Get(predicate).ToList())
+                Excluir(entidade);
+        }
+
+        public void Excluir(T entidade)
+        {
+            string sql = "DELETE FROM " + Tabela + " WHERE " + CondicaoChave(0);
+            var chave = ValoresChave(entidade);
+            pendentes.Add(() => contexto.Executar(sql, chave));
+        }
+
+        public void SaveAll()
+        {
+            var executar = pendentes.ToList();
+            pendentes.Clear();
+            foreach (var acao in executar)
+                acao();
+        }
+
+        /// <summary>Próximo número da tabela (e chaves) por fnc_sequence.</summary>
+        public long Sequence(string tabela, string schema, params object[] chaves)
+        {
+            var argumentos = Enumerable.Range(0, 6).Select(i => Literal(chaves != null && i < chaves.Length ? chaves[i] : null));
+            return Convert.ToInt64(contexto.ExecutarEscalar("SELECT fnc_sequence('" + schema + "." + tabela + "'," + string.Join(",", argumentos) + ")"));
+        }
+
+        private static string Literal(object valor)
+        {
+            if (valor == null) return "null";
+            if (valor is string texto) return "'" + texto.Replace("'", "''") + "'";
+            return Convert.ToString(valor, CultureInfo.InvariantCulture);
+        }
+
+        public long NextVal(string sequence)
+        {
+            return Convert.ToInt64(contexto.ExecutarEscalar("SELECT nextval('" + sequence + "')"));
+        }
+
+        public IEnumerable<TR> ExecuteProc<TR>(string funcao, params string[] parametros) where TR : new()
+        {
+            return contexto.Consultar<TR>("SELECT * FROM " + funcao + "(" + string.Join(",", (parametros ?? new string[0]).Select((p, i) => "@p" + i)) + ")",
+                parametros, true);
+        }
+
+        public void Dispose()
+        {
+            if (contextoProprio)
+                contexto.Dispose();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using Repositorio.DAL.Contexto;
+using Repositorio.DAL.Repositorios.Base;
+using Repositorio.Entidades.Repositorios;
+
+namespace Repositorio.DAL.Repositorios
+{
+    public class gerenciamentoservico_parametroRepositorio : RepositorioBase<gerenciamentoservico_parametro>
+    {
+        public gerenciamentoservico_parametroRepositorio() { }
+        public gerenciamentoservico_parametroRepositorio(BancoContexto pContexto) : base(pContexto) { }
+        public gerenciamentoservico_parametroRepositorio(Action<string> pLog) : base(pLog) { }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using Repositorio.DAL.Contexto;
+using Repositorio.DAL.Repositorios.Base;
+using Repositorio.Entidades.Repositorios;
+
+namespace Repositorio.DAL.Repositorios
+{
+    public class gerenciamentoservico_parametro_listaRepositorio : RepositorioBase<gerenciamentoservico_parametro_lista>
+    {
+        public gerenciamentoservico_parametro_listaRepositorio() { }
+        public gerenciamentoservico_parametro_listaRepositorio(BancoContexto pContexto) : base(pContexto) { }
+        public gerenciamentoservico_parametro_listaRepositorio(Action<string> pLog) : base(pLog) { }
+    }
+}

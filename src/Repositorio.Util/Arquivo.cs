@@ -1,0 +1,15 @@
+using System;
+using System.IO;
+
+namespace Repositorio.Util
+{
+    public static class Arquivo
+    {
+        /// <summary>Acrescenta uma linha ao arquivo, criando a pasta quando não existe.</summary>
+        public static void GravarArquivo(string pCaminho, string pNomeArquivo, string pConteudo)
+        {
+            Directory.CreateDirectory(pCaminho);
+            File.AppendAllText(Path.Combine(pCaminho, pNomeArquivo), pConteudo + Environment.NewLine);
+        }
+    }
+}
