@@ -27,9 +27,9 @@ namespace Repositorio.Services.Tests
         {
             Banco.Valor(Apagar);
             Banco.Valor(Tabela("teste_limpeza_a") + Tabela("teste_limpeza_b") + Tabela("teste_limpeza_c") +
-                Agendamento(9101, "teste_limpeza_a", "now() - interval '1 minute'", "now() + interval '10 minutes'") +
+                Agendamento(9101, "teste_limpeza_a", "'2000-01-01 00:00:00'", "'2000-01-01 23:59:59'") +
                 Agendamento(9102, "teste_limpeza_b", "now() + interval '2 hours'", "now() + interval '3 hours'") +
-                Agendamento(9103, "teste_limpeza_c", "now() - interval '1 minute'", "now() + interval '10 minutes'", semanaSemHoje: "sim"));
+                Agendamento(9103, "teste_limpeza_c", "'2000-01-01 00:00:00'", "'2000-01-01 23:59:59'", semanaSemHoje: "sim"));
             Banco.Valor("UPDATE manutencao.gerenciamentoservico SET dtultimaexecucao = NULL WHERE codigoservico = 2");
             try
             {
