@@ -20,7 +20,7 @@ namespace Repositorio.Services.PelvivioAuditoria
         private static string EventoWindowsLog = "PelvivioAuditoria";
         private static string EventoWindowsFonte = "ServicoGerarAuditoriaDetalhada";
         private DateTime dtHoraCarregamentoParametro;
-        public Maintenance.PelvivioAuditoria ParametroSistema;
+        public Maintenance.AvaAuditoria ParametroSistema;
 
         public void ExecutarProcedimento()
         {
@@ -31,12 +31,12 @@ namespace Repositorio.Services.PelvivioAuditoria
                     LogIncluir log = null;
                     try
                     {
-                        log = new LogIncluir(enuCodigoServico.PelvivioAuditoria, EventoWindowsLog, EventoWindowsFonte, Transacao.getContext());
+                        log = new LogIncluir(enuCodigoServico.AvaAuditoria, EventoWindowsLog, EventoWindowsFonte, Transacao.getContext());
                         Transacao.SetProcedureLog(new Action<string>(log.GravaLog));
 
                         if (ParametroSistema == null)
                         {
-                            ParametroSistema = new Maintenance.PelvivioAuditoria(EventoWindowsLog, EventoWindowsFonte, Transacao.getContext());
+                            ParametroSistema = new Maintenance.AvaAuditoria(EventoWindowsLog, EventoWindowsFonte, Transacao.getContext());
                             dtHoraCarregamentoParametro = DateTime.Now;
                         }
                         else
@@ -154,7 +154,7 @@ namespace Repositorio.Services.PelvivioAuditoria
             {
                 using (Transacao Transacao = new Transacao())
                 {
-                    LogIncluir log = new LogIncluir(enuCodigoServico.PelvivioAuditoria, EventoWindowsLog, EventoWindowsFonte, Transacao.getContext());
+                    LogIncluir log = new LogIncluir(enuCodigoServico.AvaAuditoria, EventoWindowsLog, EventoWindowsFonte, Transacao.getContext());
                     Transacao.SetProcedureLog(new Action<string>(log.GravaLog));
                     GerarAuditoriaDetalhe((Entidades.Repositorios.auditoriadetalhe_controle)tabela, Transacao, log);
                 }
