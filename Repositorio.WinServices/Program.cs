@@ -27,6 +27,20 @@ namespace Repositorio.WinServices
                 var agendamento = new Repositorio.Services.PelvivioCleanService.Agendamento();
                 return new Servico { Executar = agendamento.ExecutarProcedimento, IntervaloMinutos = () => agendamento.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["AvaAuditoria"] = () =>
+            {
+                var auditoria = new Repositorio.Services.PelvivioAuditoria.Auditoria_Detalhada();
+                return new Servico { Executar = auditoria.ExecutarProcedimento, IntervaloMinutos = () => auditoria.ParametroSistema?.TempoPadraoProcessamento };
+            },
+            ["KnLogin"] = () =>
+            {
+                var exportacao = new Repositorio.Services.KnLogin.KnLoginExportacao();
+                return new Servico
+                {
+                    Executar = () => { exportacao.ExecutarProcedimento(); exportacao.GeraDocumento(); },
+                    IntervaloMinutos = () => exportacao.ParametroSistema.TempoPadraoProcessamento
+                };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

@@ -112,6 +112,7 @@ namespace Repositorio.Services.PelvivioAuditoria
                         if (executar)
                         {
                             //Realizando a carga de auditoria em Threads
+                            ControleExecucaoThread.RemoveAll(x => !x.thrd.IsAlive);
                             foreach (Entidades.Repositorios.auditoriadetalhe_controle tabela in repositorio.Get(x => x.ativo == true).OrderBy(x => x.tabela).ToList())
                             {
                                 if (ParametroSistema.ProcessoSimultaneoDeRegistro)
