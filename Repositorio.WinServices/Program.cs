@@ -27,6 +27,11 @@ namespace Repositorio.WinServices
                 var agendamento = new Repositorio.Services.PelvivioCleanService.Agendamento();
                 return new Servico { Executar = agendamento.ExecutarProcedimento, IntervaloMinutos = () => agendamento.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["AvaImportEdi"] = () =>
+            {
+                var importacao = new Repositorio.Services.AvaImportEdi.AvaImportEdi();
+                return new Servico { Executar = () => { importacao.executaAgendamentos(); importacao.executaProcessamento(); }, IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 
-using DrateVio.Tools.Helpers;
 using Repositorio.DAL.Repositorios;
 using Repositorio.DAL.Repositorios.Base;
 using Repositorio.Entidades.Repositorios;
@@ -11,7 +10,6 @@ using Repositorio.Util;
 using Repositorio.Services.Maintenance;
 using Repositorio.Services.AvaImportEdi;
 using Repositorio.Services.AvaImportNOTFIS;
-using Repositorio.Services.AvaImportaNotaFiscalSimples;
 
 namespace Repositorio.Services.AvaImportEdi
 {
@@ -31,7 +29,7 @@ namespace Repositorio.Services.AvaImportEdi
                 log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos", str);
                 if (agenda.origemimportacao == 1)
                 {
-                    moveArquivosEdi = new Repositorio.Util.EDIArquivo();
+                    moveArquivosEdi = new Repositorio.Util.EDIArquivo(agenda.mascaraarquivo);
                 }
                 else if (agenda.origemimportacao == 2)
                 {
@@ -57,7 +55,7 @@ namespace Repositorio.Services.AvaImportEdi
                 }
                 else if (new int[] { 3, 4 }.Contains(agenda.tipoimportacao))
                 {
-                    importExecutor = new AvaImportaNotaFiscalSimples.AvaImportaNotaFiscalSimples(this.log);
+                    importExecutor = new PelvivioImportaNotaFiscalSimples.PelvivioImportaNotaFiscalSimples(this.log);
                 }
                 this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos3", str);
                 foreach (FileInfo file in target1)
@@ -92,7 +90,7 @@ namespace Repositorio.Services.AvaImportEdi
                 }
                 else if (new int[] { 3, 4 }.Contains(agenda.tipoimportacao))
                 {
-                    importExecutor = new AvaImportaNotaFiscalSimples.AvaImportaNotaFiscalSimples(this.log);
+                    importExecutor = new PelvivioImportaNotaFiscalSimples.PelvivioImportaNotaFiscalSimples(this.log);
                 }
                 try
                 {

@@ -5,7 +5,7 @@ using Repositorio.Entidades.Funcoes;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Entidades.Types.PelvivioImportaNotaFiscalSimples;
 using Repositorio.Services.PelvivioImportaNotaFiscalSimples.Helper;
-using Repositorio.Services.PelvivioImportEdi;
+using Repositorio.Services.AvaImportEdi;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using System;
@@ -15,14 +15,14 @@ using System.Linq;
 
 namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 {
-    public class PelvivioImportaNotaFiscalSimples : Repositorio.Services.PelvivioImportEdi.IImport
+    public class PelvivioImportaNotaFiscalSimples : Repositorio.Services.AvaImportEdi.IImport
     {
         #region Propriedades
-        public Repositorio.Services.Maintenance.PelvivioImportaNotaFiscalSimples ParametroSistema = new Repositorio.Services.Maintenance.PelvivioImportaNotaFiscalSimples(EventoWindowsLog, EventoWindowsFonte);
+        public Repositorio.Services.Maintenance.AvaImportaNotaFiscalSimples ParametroSistema = new Repositorio.Services.Maintenance.AvaImportaNotaFiscalSimples(EventoWindowsLog, EventoWindowsFonte);
         public static string tipoImportacao = "CTF";
         private static string EventoWindowsLog = "PelvivioImportaNotaFiscalSimples";
         private static string EventoWindowsFonte = "ImportaNota";
-        private LogIncluir log = new LogIncluir(Repositorio.Services.Maintenance.Enums.enuCodigoServico.PelvivioImportaNotaFiscalSImples, EventoWindowsLog, EventoWindowsFonte);
+        private LogIncluir log = new LogIncluir(Repositorio.Services.Maintenance.Enums.enuCodigoServico.AvaImportaNotaFiscalSImples, EventoWindowsLog, EventoWindowsFonte);
         #endregion
 
         #region Construtores

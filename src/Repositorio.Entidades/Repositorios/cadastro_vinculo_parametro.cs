@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Repositorio.Entidades.Repositorios
+{
+    [Table("cadastro_vinculo_parametro", Schema = "public")]
+    public class cadastro_vinculo_parametro
+    {
+        [Key, Column(Order = 0)]
+        public int grupo { get; set; }
+        [Key, Column(Order = 1)]
+        public int empresa { get; set; }
+        [Key, Column(Order = 2)]
+        public string cnpjcpfcodigo { get; set; }
+        [Key, Column(Order = 3)]
+        public int tipovinculo { get; set; }
+        public int diasvencimento { get; set; }
+    }
+}
