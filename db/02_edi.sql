@@ -1,5 +1,7 @@
 -- Importação de EDI (serviço AvaImportEdi): programações, log, arquivos processados, NOTFIS (notas de clientes)
 -- e nota fiscal simples (combustível/CTF e pedágio) com os cadastros e as funções que o processamento usa.
+SET client_min_messages = warning;
+
 
 CREATE TABLE IF NOT EXISTS ediprogramacao (
     sequencia integer PRIMARY KEY,

@@ -145,8 +145,10 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                         statusNota = 3;
                     }
 
+                    int statusArquivo = statusNota;
                     foreach (var nf in listaPlanilha.ToList())
                     {
+                        statusNota = statusArquivo;
                         if (!pre_notafiscalsimplesrepositorio.verificaNotaImportada(agenda.tipoimportacao == 4 ? agenda.cnpjcpfcodigo : nf.fornecedor, nf.numero, nf.dtemissao, nf.veiculo))
                         {
                             int next = (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq");
@@ -211,14 +213,14 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             }
 
                             var veiculo = new veiculoRepositorio(transacao.getContext()).Find(nf.veiculo);
-                            if (nf.fornecedor == null)
+                            if (veiculo == null)
                             {
-                                prenotafiscalsimples_erroRepositorio.insereErro("Fornecedor não localizado no arquivo ", next, 1, 99);
+                                prenotafiscalsimples_erroRepositorio.insereErro("Veículo: " + nf.veiculo + " não cadastrado ", next, 1, 99);
                                 statusNota = 3;
                             }
                             else
                             {
-                                centroCusto = tipovecentro.Get(x => x.tipoveiculo == veiculo.tipoveiculo && x.empresalocado == veiculo.empresalocado && x.filiallocado == veiculo.filiallocado && veiculo.unidadelocado == veiculo.unidadelocado).FirstOrDefault();
+                                centroCusto = tipovecentro.Get(x => x.tipoveiculo == veiculo.tipoveiculo && x.empresalocado == veiculo.empresalocado && x.filiallocado == veiculo.filiallocado && x.unidadelocado == veiculo.unidadelocado).FirstOrDefault();
                                 string buscaMotorista = "";
 
                                 if (parametroEmpresa != null)
