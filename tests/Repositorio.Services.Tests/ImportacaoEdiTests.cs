@@ -22,7 +22,7 @@ namespace Repositorio.Services.Tests
             "DELETE FROM notafiscalsimples_item WHERE grupo = 94; DELETE FROM contapagar WHERE grupo = 94; DELETE FROM cadastro WHERE cnpjcpfcodigo LIKE '9400000000%'; " +
             "DELETE FROM unidade_parametro WHERE grupo = 94; DELETE FROM empresa_parametro WHERE grupo = 94; DELETE FROM cadastro_vinculo_parametro WHERE grupo = 94; " +
             "DELETE FROM cadastro_vinculo_parametrotipodocumento WHERE grupo = 94; DELETE FROM produto_clifor_fornecedor WHERE grupo = 94; " +
-            "DELETE FROM produto_agrupamento WHERE grupo = 94; DELETE FROM veiculo WHERE placa LIKE 'TST94%'";
+            "DELETE FROM produto_agrupamento WHERE grupo = 94; DELETE FROM veiculo WHERE placa LIKE 'TST94%'; DELETE FROM veiculo_motorista WHERE grupo = 94";
 
         private const string Cadastros =
             "INSERT INTO cadastro (cnpjcpfcodigo, razaosocial) VALUES ('" + Fornecedor + "', 'POSTO TESTE'); " +
@@ -169,6 +169,23 @@ namespace Repositorio.Services.Tests
 
             Assert.Equal(3L, Banco.Contar("SELECT status FROM pre_notafiscalsimples WHERE grupo = 94 AND numero = 701"));
             Assert.Equal("Veículo: TST9499 não cadastrado ", Banco.Valor("SELECT e.mensagem FROM pre_notafiscalsimples_erro e JOIN pre_notafiscalsimples p ON p.id = e.idnota WHERE p.grupo = 94"));
+        }
+
+        [Fact]
+        public void ProcessaNotaSimples_GeraNotaItemEContaAPagar()
+        {
+            Banco.Valor("INSERT INTO veiculo_motorista VALUES (94, 1, 'TST9401', 'MOTORISTA TESTE')");
+            var arquivo = Gravar(Pasta, "ctf2010.txt", "000;TESTE9406;20261210\r\n001;" + Fornecedor + ";801;20261210;TST9401;130000;1;80;6;480;");
+            var importacao = new PelvivioImportaNotaFiscalSimples.PelvivioImportaNotaFiscalSimples(new LogIncluir(Enums.enuCodigoServico.AvaImportEdi, "AvaImportEdi", "Teste"));
+            importacao.executeImport(arquivo, AgendaCombustivel());
+            var prenota = new Repositorio.DAL.Repositorios.pre_notafiscalsimplesRepositorio((Action<string>)null).Get(x => x.grupo == 94).Single();
+
+            importacao.processaNotaSimples(prenota, AgendaCombustivel());
+
+            Assert.Equal(2L, Banco.Contar("SELECT status FROM pre_notafiscalsimples WHERE grupo = 94"));
+            Assert.Equal(801L, Banco.Contar("SELECT numero FROM notafiscalsimples WHERE grupo = 94 AND diferenciadorsequencia = 5"));
+            Assert.Equal(480m, Banco.Valor("SELECT valortotal FROM notafiscalsimples_item WHERE grupo = 94"));
+            Assert.Equal(480m, Banco.Valor("SELECT valor FROM contapagar WHERE grupo = 94"));
         }
     }
 }

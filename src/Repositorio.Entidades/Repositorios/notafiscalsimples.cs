@@ -37,5 +37,30 @@ namespace Repositorio.Entidades.Repositorios
         public int? kmrodado { get; set; }
         public decimal? mediaconsumo { get; set; }
         public decimal? custokm { get; set; }
+
+        /// <summary>Chave e dados do cabeçalho vêm da pré-nota (a sequência já atribuída fica).</summary>
+        public void TransformaPreNotaEmNotaFiscalSimples(pre_notafiscalsimples prenota)
+        {
+            grupo = prenota.grupo;
+            empresa = prenota.empresa;
+            filial = prenota.filial;
+            unidade = prenota.unidade;
+            diferenciadorsequencia = prenota.diferenciadorsequencia ?? 0;
+            idprenota = prenota.id;
+            tipodocumento = prenota.tipodocumento;
+            fornecedor = prenota.fornecedor;
+            numero = prenota.numero;
+            dtemissao = prenota.dtemissao;
+            dtentrada = prenota.dtentrada;
+            veiculo = prenota.veiculo;
+            motorista = prenota.motorista;
+            hodometro = prenota.hodometro;
+            marcador = prenota.hodometro;
+            condicaopagamento = prenota.condicaopagamento;
+            formapagamento = prenota.formapagamento;
+            valortotal = prenota.valortotal;
+            valorapagar = prenota.valorapagar;
+            quantidadetotalcombustivel = prenota.quantidadetotalcombustivel;
+        }
     }
 }

@@ -462,6 +462,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 
                 //Retira a hora da nota
                 prenota.dtemissao = Convert.ToDateTime(prenota.dtemissao.ToString("yyyy-MM-dd"));
+                deTransformDiferenciador.TransformaPreNotaEmNotaFiscalSimples(prenota);
 
                 fnc_busca_marcador_veiculo fncbuscamarcadorveiculo = null;
                 fnc_calcula_notaFiscalsimplesinterna fnccalculainterna = null;
