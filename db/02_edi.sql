@@ -162,7 +162,7 @@ BEGIN
         RETURN 3;
     END IF;
     INSERT INTO cadastro (cnpjcpfcodigo, razaosocial, cidade, uf)
-    VALUES (p.cnpjdestinatario, p.razaodestinatario, p.cidadedestinatario, p.ufdestinatario) ON CONFLICT DO NOTHING;
+    SELECT p.cnpjdestinatario, p.razaodestinatario, p.cidadedestinatario, p.ufdestinatario WHERE p.cnpjdestinatario IS NOT NULL ON CONFLICT DO NOTHING;
     INSERT INTO notafiscalcliente (grupo, empresa, cnpjremetente, serie, numero, filial, unidade, cnpjdestinatario, dtemissao, volumes, peso, valortotal, idprenota)
     VALUES (p.grupo, p.empresa, p.cnpjremetente, p.serie, p.numero, p.filial, p.unidade, p.cnpjdestinatario, p.dtemissao, p.volumes, p.peso, p.valortotal, p.id);
     UPDATE pre_notafiscalcliente SET status = 2, mensagem = NULL WHERE id = pid;
