@@ -94,16 +94,17 @@ namespace Repositorio.Services.Tests
         [Fact]
         public void Notfis_PelaPartida_ImportaProcessaEMoveParaBackup()
         {
-            Gravar(Path.Combine(Pasta, "entrada"), "notfis.txt", ArquivoNotfis("NOTTESTE9401", 1234, 1235));
+            Gravar(Path.Combine(Pasta, "entrada"), "notfis1.txt", ArquivoNotfis("NOTTESTE9401", 1234, 1235));
+            Gravar(Path.Combine(Pasta, "entrada"), "notfis2.txt", ArquivoNotfis("NOTTESTE9411", 1236));
             Banco.Valor(Agenda(9401, 1, 1, Path.Combine(Pasta, "entrada")));
 
-            bool processou = Banco.ExecutarPartida("AvaImportEdi", () => Banco.Contar("SELECT count(*) FROM notafiscalcliente WHERE grupo = 94") == 2);
+            bool processou = Banco.ExecutarPartida("AvaImportEdi", () => Banco.Contar("SELECT count(*) FROM notafiscalcliente WHERE grupo = 94") == 3);
 
             Assert.True(processou, "as notas do NOTFIS não foram processadas");
             Assert.Equal(1500m, Banco.Valor("SELECT valortotal FROM notafiscalcliente WHERE grupo = 94 AND numero = 1234"));
             Assert.Equal("CURITIBA", Banco.Valor("SELECT cidade FROM cadastro WHERE cnpjcpfcodigo = '94000000000272'"));
-            Assert.Equal(2L, Banco.Contar("SELECT count(*) FROM ediprogramacao_log WHERE sequencia = 9401 AND mensagem LIKE '%importada'"));
-            Assert.True(File.Exists(Path.Combine(Pasta, "backup", "9401" + Fornecedor, "notfis.txt")));
+            Assert.Equal(3L, Banco.Contar("SELECT count(*) FROM ediprogramacao_log WHERE sequencia = 9401 AND mensagem LIKE '%importada'"));
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(Pasta, "backup", "9401" + Fornecedor)).Length);
             Assert.Empty(Directory.GetFiles(Path.Combine(Pasta, "trabalho", "9401" + Fornecedor)));
         }
 

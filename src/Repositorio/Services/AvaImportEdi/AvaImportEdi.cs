@@ -62,6 +62,7 @@ namespace Repositorio.Services.AvaImportEdi
                 {
                     try
                     {
+                        importExecutor.Complete -= new EventHandler<EdiExecuteCompleteEventArgs>(this.Edi_Complete);
                         importExecutor.Complete += new EventHandler<EdiExecuteCompleteEventArgs>(this.Edi_Complete);
                         importExecutor.executeImport(file, agenda);
                     }
