@@ -41,6 +41,11 @@ namespace Repositorio.WinServices
                     IntervaloMinutos = () => exportacao.ParametroSistema.TempoPadraoProcessamento
                 };
             },
+            ["AvaImportEdi"] = () =>
+            {
+                var importacao = new Repositorio.Services.AvaImportEdi.AvaImportEdi();
+                return new Servico { Executar = () => { importacao.executaAgendamentos(); importacao.executaProcessamento(); }, IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

@@ -5,7 +5,7 @@ using Repositorio.Entidades.Funcoes;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Entidades.Types.PelvivioImportaNotaFiscalSimples;
 using Repositorio.Services.PelvivioImportaNotaFiscalSimples.Helper;
-using Repositorio.Services.PelvivioImportEdi;
+using Repositorio.Services.AvaImportEdi;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using System;
@@ -15,14 +15,14 @@ using System.Linq;
 
 namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 {
-    public class PelvivioImportaNotaFiscalSimples : Repositorio.Services.PelvivioImportEdi.IImport
+    public class PelvivioImportaNotaFiscalSimples : Repositorio.Services.AvaImportEdi.IImport
     {
         #region Propriedades
-        public Repositorio.Services.Maintenance.PelvivioImportaNotaFiscalSimples ParametroSistema = new Repositorio.Services.Maintenance.PelvivioImportaNotaFiscalSimples(EventoWindowsLog, EventoWindowsFonte);
+        public Repositorio.Services.Maintenance.AvaImportaNotaFiscalSimples ParametroSistema = new Repositorio.Services.Maintenance.AvaImportaNotaFiscalSimples(EventoWindowsLog, EventoWindowsFonte);
         public static string tipoImportacao = "CTF";
         private static string EventoWindowsLog = "PelvivioImportaNotaFiscalSimples";
         private static string EventoWindowsFonte = "ImportaNota";
-        private LogIncluir log = new LogIncluir(Repositorio.Services.Maintenance.Enums.enuCodigoServico.PelvivioImportaNotaFiscalSImples, EventoWindowsLog, EventoWindowsFonte);
+        private LogIncluir log = new LogIncluir(Repositorio.Services.Maintenance.Enums.enuCodigoServico.AvaImportaNotaFiscalSImples, EventoWindowsLog, EventoWindowsFonte);
         #endregion
 
         #region Construtores
@@ -145,8 +145,10 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                         statusNota = 3;
                     }
 
+                    int statusArquivo = statusNota;
                     foreach (var nf in listaPlanilha.ToList())
                     {
+                        statusNota = statusArquivo;
                         if (!pre_notafiscalsimplesrepositorio.verificaNotaImportada(agenda.tipoimportacao == 4 ? agenda.cnpjcpfcodigo : nf.fornecedor, nf.numero, nf.dtemissao, nf.veiculo))
                         {
                             int next = (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq");
@@ -211,14 +213,14 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             }
 
                             var veiculo = new veiculoRepositorio(transacao.getContext()).Find(nf.veiculo);
-                            if (nf.fornecedor == null)
+                            if (veiculo == null)
                             {
-                                prenotafiscalsimples_erroRepositorio.insereErro("Fornecedor não localizado no arquivo ", next, 1, 99);
+                                prenotafiscalsimples_erroRepositorio.insereErro("Veículo: " + nf.veiculo + " não cadastrado ", next, 1, 99);
                                 statusNota = 3;
                             }
                             else
                             {
-                                centroCusto = tipovecentro.Get(x => x.tipoveiculo == veiculo.tipoveiculo && x.empresalocado == veiculo.empresalocado && x.filiallocado == veiculo.filiallocado && veiculo.unidadelocado == veiculo.unidadelocado).FirstOrDefault();
+                                centroCusto = tipovecentro.Get(x => x.tipoveiculo == veiculo.tipoveiculo && x.empresalocado == veiculo.empresalocado && x.filiallocado == veiculo.filiallocado && x.unidadelocado == veiculo.unidadelocado).FirstOrDefault();
                                 string buscaMotorista = "";
 
                                 if (parametroEmpresa != null)
@@ -460,6 +462,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 
                 //Retira a hora da nota
                 prenota.dtemissao = Convert.ToDateTime(prenota.dtemissao.ToString("yyyy-MM-dd"));
+                deTransformDiferenciador.TransformaPreNotaEmNotaFiscalSimples(prenota);
 
                 fnc_busca_marcador_veiculo fncbuscamarcadorveiculo = null;
                 fnc_calcula_notaFiscalsimplesinterna fnccalculainterna = null;
