@@ -46,6 +46,16 @@ namespace Repositorio.WinServices
                 var importacao = new Repositorio.Services.AvaImportEdi.AvaImportEdi();
                 return new Servico { Executar = () => { importacao.executaAgendamentos(); importacao.executaProcessamento(); }, IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["Ava_E"] = () =>
+            {
+                var processamento = new Repositorio.Services.ProcessamentoDocumentoEletronico.ProcessamentoDocumentoEletronico();
+                return new Servico
+                {
+                    Executar = processamento.ExecutarProcedimento,
+                    IntervaloMinutos = () => processamento.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { processamento.bNonStop = false; processamento.RemoveThreadLista(null); }
+                };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

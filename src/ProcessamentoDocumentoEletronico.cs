@@ -23,7 +23,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     if (!controle.thrd.IsAlive)
                     {
                         if (plog != null)
-                            plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadDadosAuxiliares", controle.processo, controle.controle, tipoProcesso: "REMOVIDO");
+                            plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadDadosAuxiliares", controle.processo, controle.controle, pCnpjCpfCodigoEmissor: "REMOVIDO");
                         ControleExecucaoThreadDadosAuxiliares.Remove(controle);
                     }
                     else if (!bNonStop)
@@ -36,7 +36,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             catch (Exception ex)
             {
                 if (plog != null)
-                    plog.GravarLog(Maintenance.Enums.enuTipoLog.Error, "ControleExecucaoThreadDadosAuxiliares", null, null, null, null, null, null, null, null, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
+                    plog.GravarLog(Maintenance.Enums.enuTipoLog.Error, "ControleExecucaoThreadDadosAuxiliares", null, null, null, null, null, null, null, null, null, null, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
             }
         }
 
@@ -80,7 +80,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                         controle.thrd.Start();
                                         ControleExecucaoThreadGNRE.Add(controle);
 
-                                        plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadGNRE", controle.processo, controle.controle, tipoProcesso: "ADICIONADO");
+                                        plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadGNRE", controle.processo, controle.controle, pCnpjCpfCodigoEmissor: "ADICIONADO");
                                     }
                                 }
                             }
@@ -138,7 +138,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     {
                         String cMessage = String.Format("Grupo: {0}, Empresa: {1} não possui configuração definida.", pGrupo, pEmpresa);
                         plog.GravarLog(Maintenance.Enums.enuTipoLog.Error, ToString() + ".ProcessarGNRE", cMessage, null,
-                            intGrupo: pGrupo, intEmpresa: pEmpresa, intFilial: pFilial);
+                            pGrupo: pGrupo, pEmpresa: pEmpresa, pFilial: pFilial);
                         return;
                     }
 
@@ -177,13 +177,13 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                        , docele.numerolote, docele.grupo, docele.empresa, docele.uf, lRetorno.idsessao, lRetorno.mensagem);
 
                     plog.GravarLog(Maintenance.Enums.enuTipoLog.Warning, ToString() + ".ProcessarLote", cMessage, null,
-                        intTipoDocumento: docele.tipodocumento, intGrupo: docele.grupo, intEmpresa: docele.empresa, bigNumeroLote: docele.numerolote, cUf: docele.uf);
+                        pTipoDocumento: docele.tipodocumento, pGrupo: docele.grupo, pEmpresa: docele.empresa, pNumeroSequencia: docele.numerolote, pCnpjCpfCodigoEmissor: docele.uf);
                 }
             }
             catch (Exception ex)
             {
                 plog.GravarLog(Maintenance.Enums.enuTipoLog.Error, ToString() + ".ProcessarLote", ex.Message, null,
-                        intTipoDocumento: docele.tipodocumento, intGrupo: docele.grupo, intEmpresa: docele.empresa, bigNumeroLote: docele.numerolote, cUf: docele.uf);
+                        pTipoDocumento: docele.tipodocumento, pGrupo: docele.grupo, pEmpresa: docele.empresa, pNumeroSequencia: docele.numerolote, pCnpjCpfCodigoEmissor: docele.uf);
             }
             finally
             {
@@ -201,7 +201,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     if (!controle.thrd.IsAlive)
                     {
                         if (plog != null)
-                            plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadGNRE", controle.processo, controle.controle, tipoProcesso: "REMOVIDO");
+                            plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadGNRE", controle.processo, controle.controle, pCnpjCpfCodigoEmissor: "REMOVIDO");
                         ControleExecucaoThreadGNRE.Remove(controle);
                     }
                     else if (!bNonStop)
@@ -214,7 +214,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             catch (Exception ex)
             {
                 if (plog != null)
-                    plog.GravarLog(Maintenance.Enums.enuTipoLog.Error, "ControleExecucaoThreadGNRE", null, null, null, null, null, null, null, null, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
+                    plog.GravarLog(Maintenance.Enums.enuTipoLog.Error, "ControleExecucaoThreadGNRE", null, null, null, null, null, null, null, null, null, null, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
             }
         }
 
@@ -262,7 +262,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                         controle.thrd.Start();
                                         ControleExecucaoThreadMDFe.Add(controle);
 
-                                        plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadMDFe", controle.processo, controle.controle, tipoProcesso: "ADICIONADO");
+                                        plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadMDFe", controle.processo, controle.controle, pCnpjCpfCodigoEmissor: "ADICIONADO");
                                     }
                                 }
                             }

@@ -39,7 +39,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                             {
                                 string strmensagem = string.Format("Grupo: {0}, Empresa: {1} não possui configuração definida.", empresa.grupo, empresa.codigo);
                                 plog.GravarLog(enuTipoLog.Debug, ToString() + ".ProcessarCTE_AguardandoProcessamento", strmensagem);
-                                return;
+                                continue;
                             }
 
 

@@ -1,37 +1,15 @@
-using DrateVio.Tools.Helpers;
 using Newtonsoft.Json;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
-using Repositorio.DAL.Repositorios.Base;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Entidades.Stored_Procedures;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
-using Repositorio.Services.Notificacao;
-using Repositorio.Services.Confianca;
 using Repositorio.Util;
-using RepositorioApiSefaz.ASMX;
-using RepositorioApiSefaz.Classes;
-using RepositorioApiSefaz.Classes.Interfaces;
-using RepositorioApiSefaz.Classes.Zeus;
-using RepositorioApiSefaz.Manager.Classes;
-using RepositorioApiSefaz.NFE.UTILS;
-using RepositorioApiSefaz.NFeInutilizacao2;
-using RepositorioApiSefaz.WScteOS;
-using RepositorioApiSefaz.WSmdf;
-using RepositorioApiSefaz.WSnfeAutorizacao4;
-using RepositorioApiSefaz.XUnit;
-using RepositorioApiSefaz.XUnit.Classes;
-using RepositorioApiSefaz.XUnit.Servico.Sieg;
-using RepositorioApiSefaz.XUnit.Validacao.Servico;
-using RepositorioApiSefaz.Zeus;
-using RepositorioExceptions;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using System.ServiceProcess;
 using System.Threading;
 using System.Web.Services.Description;
 using System.Xml.Serialization;
@@ -129,7 +107,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             }
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarMDFe", null, null, (int)enuTipoDocumento.MDFe, pGrupo, pEmpresa, exception: ex, Evento: EventoWindowsLog, EventoFonte: EventoWindowsFonte);
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarMDFe", null, null, (int)enuTipoDocumento.MDFe, pGrupo, pEmpresa, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -142,7 +120,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     if (!controleThread.thrd.IsAlive)
                     {
                         if (plog != null)
-                            plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadMDFe", controleThread.processo, controleThread.controle, errorDescription: "REMOVIDO");
+                            plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadMDFe", controleThread.processo, controleThread.controle, pCnpjCpfCodigoEmissor: "REMOVIDO");
 
                         ControleExecucaoThreadMDFe.Remove(controleThread);
                     }
@@ -159,7 +137,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             catch (Exception ex)
             {
                 if (plog != null)
-                    plog.GravarLog(enuTipoLog.Error, "ControleExecucaoThreadMDFe", exception: ex, Evento: EventoWindowsLog, EventoFonte: EventoWindowsFonte);
+                    plog.GravarLog(enuTipoLog.Error, "ControleExecucaoThreadMDFe", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -241,7 +219,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                         controle.thrd = new Thread(() => ThreadNFE(item.Grupo, item.Empresa, item.Filial));
                                         controle.thrd.Start();
                                         ControleExecucaoThreadNFe.Add(controle);
-                                        plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadNFe", controle.processo, controle.controle, errorDescription: "ADICIONADO");
+                                        plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadNFe", controle.processo, controle.controle, pCnpjCpfCodigoEmissor: "ADICIONADO");
                                     }
                                 }
                             }
@@ -354,7 +332,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     if (!controleThread.thrd.IsAlive)
                     {
                         if (plog != null)
-                            plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadNFe", controleThread.processo, controleThread.controle, errorDescription: "REMOVIDO");
+                            plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadNFe", controleThread.processo, controleThread.controle, pCnpjCpfCodigoEmissor: "REMOVIDO");
 
                         ControleExecucaoThreadNFe.Remove(controleThread);
                     }
@@ -371,7 +349,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             catch (Exception ex)
             {
                 if (plog != null)
-                    plog.GravarLog(enuTipoLog.Error, "ControleExecucaoThreadNFe", exception: ex, Evento: EventoWindowsLog, EventoFonte: EventoWindowsFonte);
+                    plog.GravarLog(enuTipoLog.Error, "ControleExecucaoThreadNFe", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
     }

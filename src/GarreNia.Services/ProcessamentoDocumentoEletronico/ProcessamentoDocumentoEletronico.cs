@@ -1,8 +1,4 @@
-using DrateVio.Integracao.OpenAccess;
-using DrateVio.Tools.Classes;
-using DrateVio.Tools.Helpers;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Services.ACBr.Classes;
 using Repositorio.Util;
 using System;
 using System.Collections.Generic;
@@ -12,11 +8,7 @@ using System.Threading;
 using System.Xml.Schema;
 using System.Xml.XPath;
 using Repositorio.Services.ProcessamentoDocumentoEletronico;
-using Repositorio.Services.Process;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.Parceiro;
-using Repositorio.Services.Cobranca;
-using DrateVio.Helpers.Parallels;
 using static Repositorio.Services.Maintenance.Enums;
 
 namespace Repositorio.Services.ProcessamentoDocumentoEletronico

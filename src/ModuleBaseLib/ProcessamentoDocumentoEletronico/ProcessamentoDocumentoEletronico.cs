@@ -5,18 +5,13 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using DrateVio.Tools.Helpers;
-using DrateVio.Tools.Helpers.Entities;
 
 using Repositorio.DAL.Repositorios;
 using Repositorio.DAL.Contexto;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Util;
-using Repositorio.Services.ApiLogIntegracao;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
-using Repositorio.Entidades.Entidades;
-using Repositorio.Entidades.Entidades.Base;
 
 namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 {

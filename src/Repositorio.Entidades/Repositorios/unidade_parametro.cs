@@ -18,5 +18,6 @@ namespace Repositorio.Entidades.Repositorios
         public int tipodocumento { get; set; }
         public int? condicaopagamento { get; set; }
         public int? diferenciadornumeropadrao { get; set; }
+        public int encerrarsetiveranterioremaberto { get; set; }
     }
 }

@@ -80,11 +80,11 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     plog.GravarLog(enuTipoLog.Error
                                    , this.ToString() + ".processarEventoDocumentoEletronico"
                                    , vMensagem
-                                   , tipodocumento: 143
-                                   , numerosequenciadocumento: pEvento.numerosequenciadocumento
+                                   , pTipoDocumento: 143
+                                   , pNumeroSequencia: pEvento.numerosequenciadocumento
                                    , ex: ex
-                                   , vEventoWindowsLog: EventoWindowsLog
-                                   , vEventoWindowsFonte: EventoWindowsFonte);
+                                   , pEventoWindowsLog: EventoWindowsLog
+                                   , pEventoWindowsFonte: EventoWindowsFonte);
                 }
             }
             if (retorno.erro)
@@ -106,11 +106,11 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 {
                     plog.GravarLog(enuTipoLog.Error
                                    , this.ToString() + ".processarEventoDocumentoEletronico"
-                                   , tipodocumento: 143
-                                   , numerosequenciadocumento: pEvento.numerosequenciadocumento
+                                   , pTipoDocumento: 143
+                                   , pNumeroSequencia: pEvento.numerosequenciadocumento
                                    , ex: ex
-                                   , vEventoWindowsLog: EventoWindowsLog
-                                   , vEventoWindowsFonte: EventoWindowsFonte);
+                                   , pEventoWindowsLog: EventoWindowsLog
+                                   , pEventoWindowsFonte: EventoWindowsFonte);
                 }
             }
             retorno.mensagem = vMensagem;
@@ -137,12 +137,12 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     plog.GravarLog(enuTipoLog.Warning
                                    , this.ToString() + ".processarEventoRegistrado"
                                    , vMensagem
-                                   , tipodocumento: pEvento.tipodocumento
-                                   , grupodocumento: pEvento.grupodocumento
-                                   , empresadocumento: pEvento.empresadocumento
-                                   , filialdocumento: pEvento.filialdocumento
-                                   , unidadedocumento: pEvento.unidadedocumento
-                                   , numerosequenciadocumento: pEvento.numerosequenciadocumento);
+                                   , pTipoDocumento: pEvento.tipodocumento
+                                   , pGrupo: pEvento.grupodocumento
+                                   , pEmpresa: pEvento.empresadocumento
+                                   , pFilial: pEvento.filialdocumento
+                                   , pUnidade: pEvento.unidadedocumento
+                                   , pNumeroSequencia: pEvento.numerosequenciadocumento);
                 }
                 else
                 {
@@ -168,12 +168,12 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                         plog.GravarLog(enuTipoLog.Debug
                                                        , this.ToString() + ".processarEventoRegistrado"
                                                        , vMensagem
-                                                       , tipodocumento: 141
-                                                       , grupodocumento: pEvento.grupodocumento
-                                                       , empresadocumento: pEvento.empresadocumento
-                                                       , filialdocumento: pEvento.filialdocumento
-                                                       , unidadedocumento: pEvento.unidadedocumento
-                                                       , numerosequenciadocumento: pEvento.numerosequenciadocumento);
+                                                       , pTipoDocumento: 141
+                                                       , pGrupo: pEvento.grupodocumento
+                                                       , pEmpresa: pEvento.empresadocumento
+                                                       , pFilial: pEvento.filialdocumento
+                                                       , pUnidade: pEvento.unidadedocumento
+                                                       , pNumeroSequencia: pEvento.numerosequenciadocumento);
                                     }
                                 }
                             }
@@ -183,12 +183,12 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                 plog.GravarLog(enuTipoLog.Warning
                                                , this.ToString() + ".processarEventoRegistrado"
                                                , vMensagem
-                                               , tipodocumento: 141
-                                               , grupodocumento: pEvento.grupodocumento
-                                               , empresadocumento: pEvento.empresadocumento
-                                               , filialdocumento: pEvento.filialdocumento
-                                               , unidadedocumento: pEvento.unidadedocumento
-                                               , numerosequenciadocumento: pEvento.numerosequenciadocumento);
+                                               , pTipoDocumento: 141
+                                               , pGrupo: pEvento.grupodocumento
+                                               , pEmpresa: pEvento.empresadocumento
+                                               , pFilial: pEvento.filialdocumento
+                                               , pUnidade: pEvento.unidadedocumento
+                                               , pNumeroSequencia: pEvento.numerosequenciadocumento);
                             }
                         }
                     }
@@ -198,15 +198,15 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             {
                 plog.GravarLog(enuTipoLog.Error
                                , this.ToString() + ".processarEventoRegistrado"
-                               , tipodocumento: pEvento.tipodocumento
-                               , grupodocumento: pEvento.grupodocumento
-                               , empresadocumento: pEvento.empresadocumento
-                               , filialdocumento: pEvento.filialdocumento
-                               , unidadedocumento: pEvento.unidadedocumento
-                               , numerosequenciadocumento: pEvento.numerosequenciadocumento
+                               , pTipoDocumento: pEvento.tipodocumento
+                               , pGrupo: pEvento.grupodocumento
+                               , pEmpresa: pEvento.empresadocumento
+                               , pFilial: pEvento.filialdocumento
+                               , pUnidade: pEvento.unidadedocumento
+                               , pNumeroSequencia: pEvento.numerosequenciadocumento
                                , ex: ex
-                               , vEventoWindowsLog: EventoWindowsLog
-                               , vEventoWindowsFonte: EventoWindowsFonte);
+                               , pEventoWindowsLog: EventoWindowsLog
+                               , pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -231,15 +231,15 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         plog.GravarLog(enuTipoLog.Warning
                                        , this.ToString() + ".processarCancelamentoDocumentoEletronico"
                                        , vMensagem
-                                       , tipodocumento: pTipoDocumento
-                                       , grupodocumento: pGrupo
-                                       , empresadocumento: pEmpresa
-                                       , filialdocumento: pFilial
-                                       , unidadedocumento: pUnidade
-                                       , diferenciador: pDiferenciadorNumero
-                                       , serie: pSerie
-                                       , numerodocumento: pNumero
-                                       , cnpjcpfemissorcodigocliente: pCnpjCpfCodigoEmissor);
+                                       , pTipoDocumento: pTipoDocumento
+                                       , pGrupo: pGrupo
+                                       , pEmpresa: pEmpresa
+                                       , pFilial: pFilial
+                                       , pUnidade: pUnidade
+                                       , pDiferenciadorNumero: pDiferenciadorNumero
+                                       , pSerie: pSerie
+                                       , pNumeroSequencia: pNumero
+                                       , pCnpjCpfCodigoEmissor: pCnpjCpfCodigoEmissor);
                     }
                     else
                     {
@@ -249,15 +249,15 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         plog.GravarLog(enuTipoLog.Debug
                                        , this.ToString() + ".processarCancelamentoDocumentoEletronico"
                                        , vMensagem
-                                       , tipodocumento: pTipoDocumento
-                                       , grupodocumento: pGrupo
-                                       , empresadocumento: pEmpresa
-                                       , filialdocumento: pFilial
-                                       , unidadedocumento: pUnidade
-                                       , diferenciador: pDiferenciadorNumero
-                                       , serie: pSerie
-                                       , numerodocumento: pNumero
-                                       , cnpjcpfemissorcodigocliente: pCnpjCpfCodigoEmissor);
+                                       , pTipoDocumento: pTipoDocumento
+                                       , pGrupo: pGrupo
+                                       , pEmpresa: pEmpresa
+                                       , pFilial: pFilial
+                                       , pUnidade: pUnidade
+                                       , pDiferenciadorNumero: pDiferenciadorNumero
+                                       , pSerie: pSerie
+                                       , pNumeroSequencia: pNumero
+                                       , pCnpjCpfCodigoEmissor: pCnpjCpfCodigoEmissor);
                     }
                 }
                 else
@@ -267,15 +267,15 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     plog.GravarLog(enuTipoLog.Warning
                                    , this.ToString() + ".processarCancelamentoDocumentoEletronico"
                                    , vMensagem
-                                   , tipodocumento: pTipoDocumento
-                                   , grupodocumento: pGrupo
-                                   , empresadocumento: pEmpresa
-                                   , filialdocumento: pFilial
-                                   , unidadedocumento: pUnidade
-                                   , diferenciador: pDiferenciadorNumero
-                                   , serie: pSerie
-                                   , numerodocumento: pNumero
-                                   , cnpjcpfemissorcodigocliente: pCnpjCpfCodigoEmissor);
+                                   , pTipoDocumento: pTipoDocumento
+                                   , pGrupo: pGrupo
+                                   , pEmpresa: pEmpresa
+                                   , pFilial: pFilial
+                                   , pUnidade: pUnidade
+                                   , pDiferenciadorNumero: pDiferenciadorNumero
+                                   , pSerie: pSerie
+                                   , pNumeroSequencia: pNumero
+                                   , pCnpjCpfCodigoEmissor: pCnpjCpfCodigoEmissor);
                 }
             }
             catch (Exception ex)
@@ -290,18 +290,18 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 retorno.mensagem = vMensagem;
                 plog.GravarLog(enuTipoLog.Error
                                , this.ToString() + ".processarCancelamentoDocumentoEletronico"
-                               , tipodocumento: pTipoDocumento
-                               , grupodocumento: pGrupo
-                               , empresadocumento: pEmpresa
-                               , filialdocumento: pFilial
-                               , unidadedocumento: pUnidade
-                               , diferenciador: pDiferenciadorNumero
-                               , serie: pSerie
-                               , numerodocumento: pNumero
-                               , cnpjcpfemissorcodigocliente: pCnpjCpfCodigoEmissor
+                               , pTipoDocumento: pTipoDocumento
+                               , pGrupo: pGrupo
+                               , pEmpresa: pEmpresa
+                               , pFilial: pFilial
+                               , pUnidade: pUnidade
+                               , pDiferenciadorNumero: pDiferenciadorNumero
+                               , pSerie: pSerie
+                               , pNumeroSequencia: pNumero
+                               , pCnpjCpfCodigoEmissor: pCnpjCpfCodigoEmissor
                                , ex: ex
-                               , vEventoWindowsLog: EventoWindowsLog
-                               , vEventoWindowsFonte: EventoWindowsFonte);
+                               , pEventoWindowsLog: EventoWindowsLog
+                               , pEventoWindowsFonte: EventoWindowsFonte);
             }
             finally
             {
@@ -331,14 +331,14 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         plog.GravarLog(enuTipoLog.Warning
                                        , this.ToString() + ".processarCancelamentoNFSe"
                                        , vMensagem
-                                       , tipodocumento: 10
-                                       , grupodocumento: pGrupo
-                                       , empresadocumento: pEmpresa
-                                       , filialdocumento: pFilial
-                                       , unidadedocumento: pUnidade
-                                       , diferenciador: pDiferenciadorNumero
-                                       , serie: pSerie
-                                       , numerodocumento: pNumero);
+                                       , pTipoDocumento: 10
+                                       , pGrupo: pGrupo
+                                       , pEmpresa: pEmpresa
+                                       , pFilial: pFilial
+                                       , pUnidade: pUnidade
+                                       , pDiferenciadorNumero: pDiferenciadorNumero
+                                       , pSerie: pSerie
+                                       , pNumeroSequencia: pNumero);
                     }
                     else
                     {
@@ -348,14 +348,14 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         plog.GravarLog(enuTipoLog.Debug
                                        , this.ToString() + ".processarCancelamentoNFSe"
                                        , vMensagem
-                                       , tipodocumento: 10
-                                       , grupodocumento: pGrupo
-                                       , empresadocumento: pEmpresa
-                                       , filialdocumento: pFilial
-                                       , unidadedocumento: pUnidade
-                                       , diferenciador: pDiferenciadorNumero
-                                       , serie: pSerie
-                                       , numerodocumento: pNumero);
+                                       , pTipoDocumento: 10
+                                       , pGrupo: pGrupo
+                                       , pEmpresa: pEmpresa
+                                       , pFilial: pFilial
+                                       , pUnidade: pUnidade
+                                       , pDiferenciadorNumero: pDiferenciadorNumero
+                                       , pSerie: pSerie
+                                       , pNumeroSequencia: pNumero);
                     }
                 }
                 else
@@ -365,14 +365,14 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     plog.GravarLog(enuTipoLog.Warning
                                    , this.ToString() + ".processarCancelamentoNFSe"
                                    , vMensagem
-                                   , tipodocumento: 10
-                                   , grupodocumento: pGrupo
-                                   , empresadocumento: pEmpresa
-                                   , filialdocumento: pFilial
-                                   , unidadedocumento: pUnidade
-                                   , diferenciador: pDiferenciadorNumero
-                                   , serie: pSerie
-                                   , numerodocumento: pNumero);
+                                   , pTipoDocumento: 10
+                                   , pGrupo: pGrupo
+                                   , pEmpresa: pEmpresa
+                                   , pFilial: pFilial
+                                   , pUnidade: pUnidade
+                                   , pDiferenciadorNumero: pDiferenciadorNumero
+                                   , pSerie: pSerie
+                                   , pNumeroSequencia: pNumero);
                 }
             }
             catch (Exception ex)
@@ -387,17 +387,17 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 retorno.mensagem = vMensagem;
                 plog.GravarLog(enuTipoLog.Error
                                , this.ToString() + ".processarCancelamentoNFSe"
-                               , tipodocumento: 10
-                               , grupodocumento: pGrupo
-                               , empresadocumento: pEmpresa
-                               , filialdocumento: pFilial
-                               , unidadedocumento: pUnidade
-                               , diferenciador: pDiferenciadorNumero
-                               , serie: pSerie
-                               , numerodocumento: pNumero
+                               , pTipoDocumento: 10
+                               , pGrupo: pGrupo
+                               , pEmpresa: pEmpresa
+                               , pFilial: pFilial
+                               , pUnidade: pUnidade
+                               , pDiferenciadorNumero: pDiferenciadorNumero
+                               , pSerie: pSerie
+                               , pNumeroSequencia: pNumero
                                , ex: ex
-                               , vEventoWindowsLog: EventoWindowsLog
-                               , vEventoWindowsFonte: EventoWindowsFonte);
+                               , pEventoWindowsLog: EventoWindowsLog
+                               , pEventoWindowsFonte: EventoWindowsFonte);
             }
             finally
             {

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web.UI;
 using System.Xml;
 using Repositorio.DAL;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using Repositorio.DAL.Repositorios.Base;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Entidades.Repositorios.Base;
-using Repositorio.Entidades.Repositorios.VO;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using static Repositorio.Services.Averbacao.Averbacao;
@@ -35,8 +32,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 {
                     string sMsgCancelar = "Não é possível consultar o retorno do Lote, número do recibo não informado.";
 
-                    plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, codigoRotina: 158, codigoAutomaticoEmpresa: docEleLote.grupo, codigoAutomaticoFilialEmpresa: docEleLote.empresa, codigoAutomaticoFilialEmissora: docEleLote.filial, codigoAutomaticoUnidadeEmpresa: docEleLote.unidade, tipoDocumento: docEleLote.tipodocumento, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
-                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+                    plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, pTipoDocumento: 158, pGrupo: docEleLote.grupo, pEmpresa: docEleLote.empresa, pFilial: docEleLote.filial, pUnidade: docEleLote.unidade, pSerie: docEleLote.tipodocumento, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
+                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
 
                     RegistraQtdDeTentativas(true, pTransacao, plog, docEleLote);
 
@@ -57,8 +54,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                                                                                         + "): " + Environment.NewLine
                                                                                                         + EDIWSretorno.Mensagem;
 
-                    plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMensagemErro, codigoRotina: 158, codigoAutomaticoEmpresa: docEleLote.grupo, codigoAutomaticoFilialEmpresa: docEleLote.empresa, codigoAutomaticoFilialEmissora: docEleLote.filial, codigoAutomaticoUnidadeEmpresa: docEleLote.unidade, tipoDocumento: docEleLote.tipodocumento, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
-                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+                    plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMensagemErro, pTipoDocumento: 158, pGrupo: docEleLote.grupo, pEmpresa: docEleLote.empresa, pFilial: docEleLote.filial, pUnidade: docEleLote.unidade, pSerie: docEleLote.tipodocumento, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
+                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
 
                     RegistraQtdDeTentativas(true, pTransacao, plog, docEleLote);
                 }
@@ -75,7 +72,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                                         + "): " + Environment.NewLine
                                                         + EDIWSretorno.Mensagem;
 
-                    plog.GravarLog(enuTipoLog.Information, ToString() + ".processarRetornoEnvioLote", sMensagemErro, codigoRotina: 158, codigoAutomaticoEmpresa: docEleLote.grupo, codigoAutomaticoFilialEmpresa: docEleLote.empresa, codigoAutomaticoFilialEmissora: docEleLote.filial, codigoAutomaticoUnidadeEmpresa: docEleLote.unidade, tipoDocumento: docEleLote.tipodocumento, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+                    plog.GravarLog(enuTipoLog.Information, ToString() + ".processarRetornoEnvioLote", sMensagemErro, pTipoDocumento: 158, pGrupo: docEleLote.grupo, pEmpresa: docEleLote.empresa, pFilial: docEleLote.filial, pUnidade: docEleLote.unidade, pSerie: docEleLote.tipodocumento, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
                 }
 
                 using (Repositorio.DAL.Repositorios.documentoeletronicolote_documentoRepositorio repositorioDocEleLoteDoc = new Repositorio.DAL.Repositorios.documentoeletronicolote_documentoRepositorio(plog.GravaLog))
@@ -147,8 +144,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             catch (Exception ex)
             {
                 string sMensagemErro = "Url WebService: " + EDIWS.Url + ",";
-                plog.GravarLog(enuTipoLog.Error, ToString() + ".processarRetornoEnvioLote", sMensagemErro, codigoRotina: 158, codigoAutomaticoEmpresa: docEleLote.grupo, codigoAutomaticoFilialEmpresa: docEleLote.empresa, codigoAutomaticoFilialEmissora: docEleLote.filial, codigoAutomaticoUnidadeEmpresa: docEleLote.unidade, tipoDocumento: docEleLote.tipodocumento, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf, exception: ex, EventLogName: EventoWindowsLog, sourceName: EventoWindowsFonte);
-                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, numeroDocumento: docEleLote.numerolote, estadoOrigem: docEleLote.uf);
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".processarRetornoEnvioLote", sMensagemErro, pTipoDocumento: 158, pGrupo: docEleLote.grupo, pEmpresa: docEleLote.empresa, pFilial: docEleLote.filial, pUnidade: docEleLote.unidade, pSerie: docEleLote.tipodocumento, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
 
                 bRetornoTentativa = true;
             }
@@ -206,7 +203,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             catch (Exception ex)
             {
                 string sMensagemErro = " Url WebService: " + EDIWS.Url + ",";
-                plog.GravarLog(enuTipoLog.Error, ToString() + ".SincronizarLoteDocumento", sMensagemErro, null, 158, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.tipodocumento, null, docEleLoteDoc.numerolote, docEleLoteDoc.uf, exception: ex, EventLogName: EventoWindowsLog, sourceName: EventoWindowsFonte);
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".SincronizarLoteDocumento", sMensagemErro, null, 158, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.tipodocumento, null, docEleLoteDoc.numerolote, docEleLoteDoc.uf, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
 
                 bRetornoTentativa = true;
             }

@@ -5,7 +5,6 @@ using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Util;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Threading;
 

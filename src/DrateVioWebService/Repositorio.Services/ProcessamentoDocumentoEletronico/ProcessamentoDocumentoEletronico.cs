@@ -1,20 +1,11 @@
 using Repositorio.DAL.Contexto;
-using Repositorio.DAL.Ordenacao;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Services.Helper;
-using Repositorio.Services.Helper.Integracao.Fusion;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Util;
 using Services.WS.AverbacaoWS;
 using Services.WS.REINF;
-using Services.WS.SVC;
-using Services.WS.SVC.CTe;
-using Services.WS.SVC.GR;
-using Services.WS.SVC.GRe;
-using Services.WS.SVC.MDFe;
-using Services.WS.SVC.NFSe;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,7 +56,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                             {
                                 string mensagem = string.Format("Grupo: {0}, Empresa: {1} não possui configuração definida.", item.grupo, item.empresa);
                                 plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarREINF", mensagem);
-                                return;
+                                continue;
                             }
 
                             foreach (var x in item.listDoc)

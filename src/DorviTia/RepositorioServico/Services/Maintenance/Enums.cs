@@ -72,7 +72,9 @@ namespace Repositorio.Services.Maintenance
             GerarManifestoEletronico = 10,
             GerarGerenciamentoRisco = 11,
             TrocarNumeroDefinitivo = 12,
-            Transmitir = 13
+            Transmitir = 13,
+            ProcessarRetornoLote = Transmitir, ProcessarDocumentoEletroncio = Transmitir, ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO = Transmitir,
+            EncerraMDFeAnteriorEmAberto = GerarManifestoEletronico, PEF = GerarPagamentoEletronico, AverbarDocumentoPosEmissao = 14, ProcessarValePedagio = 15
         }
         #endregion Rotinas de Emissão Automática
 
@@ -90,5 +92,27 @@ namespace Repositorio.Services.Maintenance
         }
         #endregion enuTipoLog
         #endregion Enum Tipo Log Arquivo
+
+        #region Processamento de documentos eletrônicos (Ava_E)
+        /// <summary>Tipo de documento dos logs de emissão automática (158 lote, 76 vale-pedágio).</summary>
+        public enum enuTipoDocumentoAutomatico { ValePedagio = 76, Lote = 158 }
+
+        /// <summary>Situação do lote de documentos eletrônicos (documentoeletronicolote.situacao).</summary>
+        public enum enuStatusLote { Gerado = 1, Transmitido = 2 }
+        public enum enuDocumentoSituacao { Erro = 4 }
+
+        /// <summary>Sincronizar com a sefaz (documentoeletronicolote_documento.sincronizarsefaz).</summary>
+        public enum enuSimNao { Sim = 1, Nao = 2, Concluido = 2 }
+
+        public enum enuDocumentoEletronicoTipo { Cte = 6, CTe = Cte }
+
+        /// <summary>Situação da NFS-e (notafiscalservico.situacaonfse) e do download do XML da manifestação.</summary>
+        public enum enuStatusAutorizacao { RetornoNaoComprovadoEnvio = 1, Todos = 2, Incluir = 5 }
+
+        /// <summary>Tipo do evento registrado (documentoeletronicoeventoregistrado.tipoevento).</summary>
+        public enum enutipoevento { EventoDocumentoEletronico = 1, ManifestacaoDestinatario = 2 }
+
+        public enum enuTipoRetornoJson { Grupo_Empresa = 1 }
+        #endregion Processamento de documentos eletrônicos (Ava_E)
     }
 }

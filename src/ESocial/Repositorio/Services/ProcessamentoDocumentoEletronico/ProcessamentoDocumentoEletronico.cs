@@ -6,17 +6,9 @@ using System.Threading;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.WS;
-using Repositorio.Services.NF;
-using Repositorio.Services.CTRC;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Entidades.Lib;
-using Repositorio.Entidades.Lib.NF;
-using Repositorio.Entidades.Views;
-using Repositorio.Entidades.Maintenance;
-using Repositorio.Services.Mail;
-using Repositorio.Services.NFTransp;
 using Repositorio.Util;
 using Newtonsoft.Json;
 

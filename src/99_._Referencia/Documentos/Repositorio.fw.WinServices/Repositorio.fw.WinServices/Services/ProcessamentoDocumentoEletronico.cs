@@ -18,11 +18,6 @@ using Repositorio.DAL.Repositorios;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Funcoes;
 using Repositorio.Util;
-using Repositorio.Util.sefaz.nfe_4_00.nfeInutilizacaoNF2Sincrono;
-using Repositorio.Util.sefaz.MDFe_3_00;
-using Repositorio.Util.sefaz.CTe_3_00;
-using Repositorio.Util.sefaz.nfeDevolucao4_00;
-using Repositorio.Util.sefaz.nfeAutorizacao4_00;
 
 namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 {

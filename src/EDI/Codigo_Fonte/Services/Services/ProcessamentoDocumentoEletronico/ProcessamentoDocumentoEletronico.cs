@@ -1,18 +1,14 @@
-using DrateVio.Virtual.OpenAccess.Services.Correios;
 using Newtonsoft.Json;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Runtime;
 using Repositorio.Services.Maintenance;
-using Repositorio.Services.WS.DocumentoEletronico.TodosDocumentosPostgre;
 using Repositorio.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
-using Repositorio.Services.WS.DocumentoEletronico.DownloadAutorizacoesEpecCte;
 
 namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 {

@@ -1,17 +1,12 @@
 using Newtonsoft.Json.Linq;
-using Repositorio.DAL.ConverterClass;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Funcoes;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Maintenance;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Util;
-using Repositorio.Util.Enum;
-using Repositorio.Util.Helpers;
 using Services.WS.SolriRa;
-using Sistema_GalneTro.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -60,8 +60,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                             manifestacaodestinatariorepositorio.SaveAll();
 
                                             eTexto = string.Format("Chave de acesso: {0}, já está disponível para grupo: {1}, empresa: {2}.", MDe.chaveacesso, MDe.grupo, MDe.empresa);
-                                            plog.GravarLog(enuTipoLog.Debug, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, CodigoServico: 141, Subrotina: evento.numerosequenciadocumento, GrupoReferencial: evento.grupodocumento,
-                                                                                                                    EmpresaReferencial: evento.empresadocumento, FilialReferencial: evento.filialdocumento, UnidadeRederencial: evento.unidadedocumento);
+                                            plog.GravarLog(enuTipoLog.Debug, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, pTipoDocumento: 141, pNumeroSequencia: evento.numerosequenciadocumento, pGrupo: evento.grupodocumento,
+                                                                                                                    pEmpresa: evento.empresadocumento, pFilial: evento.filialdocumento, pUnidade: evento.unidadedocumento);
                                         }
                                         else
                                         {
@@ -74,8 +74,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                                 manifestacaodestinatariorepositorio.SaveAll();
 
                                                 eTexto = string.Format("Erro (Retorno do EDIWS método \"DownloadNFeDistribuicaoDFe\" paramêtros({0},{1},{2},{3})): ", MDe.grupo, MDe.empresa, MDe.filial, MDe.chaveacesso) + retornoDownload.DescricaoRetorno;
-                                                plog.GravarLog(enuTipoLog.Warning, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, CodigoServico: 141, Subrotina: evento.numerosequenciadocumento, GrupoReferencial: evento.grupodocumento,
-                                                                                                                EmpresaReferencial: evento.empresadocumento, FilialReferencial: evento.filialdocumento, UnidadeRederencial: evento.unidadedocumento);
+                                                plog.GravarLog(enuTipoLog.Warning, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, pTipoDocumento: 141, pNumeroSequencia: evento.numerosequenciadocumento, pGrupo: evento.grupodocumento,
+                                                                                                                pEmpresa: evento.empresadocumento, pFilial: evento.filialdocumento, pUnidade: evento.unidadedocumento);
                                             }
                                             else
                                             {
@@ -85,8 +85,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                                                 eTexto = string.Format("Efetuada consulta com sucesso, método \"DownloadNFeDistribuicaoDFe\" paramêtros({0},{1},{2},{3})): ", MDe.grupo, MDe.empresa, MDe.filial, MDe.chaveacesso) +
                                                                        retornoDownload.DescricaoRetorno;
-                                                plog.GravarLog(enuTipoLog.Debug, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, CodigoServico: 141, Subrotina: evento.numerosequenciadocumento, GrupoReferencial: evento.grupodocumento,
-                                                                                                                   EmpresaReferencial: evento.empresadocumento, FilialReferencial: evento.filialdocumento, UnidadeRederencial: evento.unidadedocumento);
+                                                plog.GravarLog(enuTipoLog.Debug, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, pTipoDocumento: 141, pNumeroSequencia: evento.numerosequenciadocumento, pGrupo: evento.grupodocumento,
+                                                                                                                   pEmpresa: evento.empresadocumento, pFilial: evento.filialdocumento, pUnidade: evento.unidadedocumento);
                                             }
                                         }
                                     }
@@ -94,8 +94,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                 else
                                 {
                                     eTexto = string.Format("Manifestação destinatário de sequência: {0}, não foi encontrada.", evento.numerosequenciadocumento);
-                                    plog.GravarLog(enuTipoLog.Warning, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, CodigoServico: 141, Subrotina: evento.numerosequenciadocumento, GrupoReferencial: evento.grupodocumento,
-                                                                                                                   EmpresaReferencial: evento.empresadocumento, FilialReferencial: evento.filialdocumento, UnidadeRederencial: evento.unidadedocumento);
+                                    plog.GravarLog(enuTipoLog.Warning, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, pTipoDocumento: 141, pNumeroSequencia: evento.numerosequenciadocumento, pGrupo: evento.grupodocumento,
+                                                                                                                   pEmpresa: evento.empresadocumento, pFilial: evento.filialdocumento, pUnidade: evento.unidadedocumento);
                                 }
                             }
                         }
@@ -103,15 +103,15 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     catch (Exception ex)
                     {
                         eTexto = string.Format("Url WebService: {0}.", cEnderecoWebService);
-                        plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, CodigoServico: 141, Subrotina: evento.numerosequenciadocumento, GrupoReferencial: evento.grupodocumento,
-                                                                                                           EmpresaReferencial: evento.empresadocumento, FilialReferencial: evento.filialdocumento, UnidadeRederencial: evento.unidadedocumento,
-                                                                                                           Exception: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                        plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarNFe_EventoMDE_Download", eTexto, pTipoDocumento: 141, pNumeroSequencia: evento.numerosequenciadocumento, pGrupo: evento.grupodocumento,
+                                                                                                           pEmpresa: evento.empresadocumento, pFilial: evento.filialdocumento, pUnidade: evento.unidadedocumento,
+                                                                                                           ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                     }
                 }
             }
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarNFe_EventoMDE_Download", ex, GravarEventoWindows: true, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarNFe_EventoMDE_Download", ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -125,7 +125,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     {
                         if (plog != null)
                         {
-                            plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadMDe", controleExecucaoThread.processo, controleExecucaoThread.controle, Rotina: "REMOVIDO");
+                            plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadMDe", controleExecucaoThread.processo, controleExecucaoThread.controle, pCnpjCpfCodigoEmissor: "REMOVIDO");
                         }
                         ControleExecucaoThreadMDe.Remove(controleExecucaoThread);
                     }
@@ -143,7 +143,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             {
                 if (plog != null)
                 {
-                    plog.GravarLog(enuTipoLog.Error, "ControleExecucaoThreadMDe", Exception: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                    plog.GravarLog(enuTipoLog.Error, "ControleExecucaoThreadMDe", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                 }
             }
         }
@@ -193,7 +193,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                         controleExecucaoThread.thrd.Start();
                                         ControleExecucaoThreadNFSe.Add(controleExecucaoThread);
 
-                                        plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadNFSe", controleExecucaoThread.processo, controleExecucaoThread.controle, Rotina: "ADICIONADO");
+                                        plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadNFSe", controleExecucaoThread.processo, controleExecucaoThread.controle, pCnpjCpfCodigoEmissor: "ADICIONADO");
                                     }
                                 }
                             }

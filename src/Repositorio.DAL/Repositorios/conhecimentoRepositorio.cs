@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Repositorio.DAL.Contexto;
+using Repositorio.DAL.Repositorios.Base;
+using Repositorio.Entidades.Repositorios;
+
+namespace Repositorio.DAL.Repositorios
+{
+    public class conhecimentoRepositorio : RepositorioBase<conhecimento>
+    {
+        public conhecimentoRepositorio() { }
+        public conhecimentoRepositorio(BancoContexto pContexto) : base(pContexto) { }
+        public conhecimentoRepositorio(Action<string> pLog) : base(pLog) { }
+
+        /// <summary>CT-e pendentes (fora de lote ou em lote ainda não autorizado) incluídos desde a data; tipo de inclusão na lista, quando informada.</summary>
+        public List<conhecimento> BuscarCTePorTipoInclusao(List<int> pTipoInclusao, DateTime pDtInclusao)
+        {
+            return Contexto.Consultar<conhecimento>("SELECT * FROM public.conhecimento WHERE situacaocte IN (1, 2) AND dtinc >= @p0 " +
+                "AND (@p1::integer[] IS NULL OR tipoinclusao = ANY(@p1)) ORDER BY grupo, empresa, filial", new object[] { pDtInclusao, pTipoInclusao?.ToArray() });
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Repositorio.Entidades.Repositorios
+{
+    /// <summary>Lote de documentos eletrônicos enviado ao EDIWS (situacao 1 gerado, 2 transmitido, 3 processado, 4 erro).</summary>
+    [Table("documentoeletronicolote", Schema = "public")]
+    public class documentoeletronicolote
+    {
+        [Key, Column(Order = 0)]
+        public int grupo { get; set; }
+        [Key, Column(Order = 1)]
+        public int empresa { get; set; }
+        [Key, Column(Order = 2)]
+        public string uf { get; set; }
+        [Key, Column(Order = 3)]
+        public int tipodocumento { get; set; }
+        [Key, Column(Order = 4)]
+        public long numerolote { get; set; }
+        public int filial { get; set; }
+        public int unidade { get; set; }
+        public int situacao { get; set; }
+        public DateTime dtinc { get; set; }
+        public DateTime? dtenvio { get; set; }
+        public int qtdtentativatransmissao { get; set; }
+        public long? numeroreciboentrega { get; set; }
+        public int? usuario { get; set; }
+    }
+}

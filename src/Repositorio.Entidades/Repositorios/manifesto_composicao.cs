@@ -1,0 +1,23 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Repositorio.Entidades.Repositorios
+{
+    [Table("manifesto_composicao", Schema = "public")]
+    public class manifesto_composicao
+    {
+        [Key, Column(Order = 0)]
+        public int grupo { get; set; }
+        [Key, Column(Order = 1)]
+        public int empresa { get; set; }
+        [Key, Column(Order = 2)]
+        public long sequencia { get; set; }
+        public int? tipodocumento { get; set; }
+        public int? filialdocumento { get; set; }
+        public int? unidadedocumento { get; set; }
+        public int? diferenciadornumerodocumento { get; set; }
+        public int? seriedocumento { get; set; }
+        public long? numerodocumento { get; set; }
+        public int numero { get; set; }
+    }
+}
