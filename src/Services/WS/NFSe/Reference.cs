@@ -60,6 +60,20 @@ namespace Repositorio.Services.WS.NFSe {
                         pCodigoUsuario});
             return ((RetornoNFSe)(results[0]));
         }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.ediws.example/ediws/GerarDANFSe", RequestNamespace="http://www.ediws.example/ediws", ResponseNamespace="http://www.ediws.example/ediws", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [return: System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary")]
+        public byte[] GerarDANFSe(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pDiferenciadorNumero, int pSerie, long pNumero) {
+            object[] results = this.Invoke("GerarDANFSe", new object[] {
+                        pGrupo,
+                        pEmpresa,
+                        pFilial,
+                        pUnidade,
+                        pDiferenciadorNumero,
+                        pSerie,
+                        pNumero});
+            return ((byte[])(results[0]));
+        }
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.3752.0")]
