@@ -196,7 +196,7 @@ namespace Repositorio.Services.PelvivioCleanService
                         sMensagem = string.Format("Ocorre um erro ao montar a condição para o agendamento de sequencia {0}, retorno: {1}.", pAgendamento.sequencia, montar.mensagem);
                         plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarDeletarRegistro", sMensagem,
                         null, null, null, null, null, null, null, null, pAgendamento.sequencia);
-                        continue;
+                        break;
                     }
                     string condicao = montar.condicao.Replace("'", "''").Replace("/", "//");
                     if (!string.IsNullOrEmpty(condicao))
