@@ -50,11 +50,11 @@ namespace Repositorio.Services.Tests
             if (Directory.Exists(PastaFtp)) Directory.Delete(PastaFtp, true);
         }
 
-        private static string Agenda(int sequencia, int tipo, int origem, string pastaOrigem, string mascara = "*.txt")
+        private static string Agenda(int sequencia, int tipo, int origem, string pastaOrigem, string mascara = "*.txt", int codigoedi = 2000)
         {
             return "INSERT INTO ediprogramacao (sequencia, tipoimportacao, origemimportacao, codigoedi, diretorioorigemimportacao, usuarioftpimportacao, senhaftpimportacao, " +
                    "portaftpimportacao, caminhopastaftp, mascaraarquivo, diretoriodestino, diretoriobackup, cnpjcpfcodigo, grupo, empresa, filial, unidade, usuarioimportacao) " +
-                   $"VALUES ({sequencia}, {tipo}, {origem}, 2000, '{pastaOrigem}', 'edi', 'edi', 2121, 'edi9403', '{mascara}', '{Path.Combine(Pasta, "trabalho")}', " +
+                   $"VALUES ({sequencia}, {tipo}, {origem}, {codigoedi}, '{pastaOrigem}', 'edi', 'edi', 2121, 'edi9403', '{mascara}', '{Path.Combine(Pasta, "trabalho")}', " +
                    $"'{Path.Combine(Pasta, "backup")}', '{Fornecedor}', 94, 1, 1, 1, 7)";
         }
 
@@ -124,6 +124,22 @@ namespace Repositorio.Services.Tests
             Assert.Equal(3L, Banco.Contar("SELECT status FROM pre_notafiscalsimples WHERE grupo = 94 AND numero = 502"));
             Assert.Equal("Fornecedor: 94000000009999 não cadastrado ", Banco.Valor("SELECT string_agg(e.mensagem, '|') FROM pre_notafiscalsimples_erro e JOIN pre_notafiscalsimples p ON p.id = e.idnota WHERE p.grupo = 94"));
             Assert.True(File.Exists(Path.Combine(Pasta, "backup", "9402" + Fornecedor, "ctf.txt")));
+        }
+
+        [Fact]
+        public void Combustivel_PelaPartida_ArquivoIlegivelGravaOErroENaoFicaComoImportado()
+        {
+            Gravar(Path.Combine(Pasta, "entrada"), "ctf.txt", "000TESTE9407    20261210\r\n" + Nota2000(Fornecedor, 901, "TST9401", 120000) + "\r\n" +
+                Nota2000(Fornecedor, 902, "TST9401", 120300).Replace("20261210", "10/12/26") + "\r\n999");
+            Gravar(Path.Combine(Pasta, "entrada2"), "ctf.txt", "000TESTE9408    20261210\r\n" + Nota2000(Fornecedor, 903, "TST9401", 120000));
+            Banco.Valor(Agenda(9407, 3, 1, Path.Combine(Pasta, "entrada")) + "; " + Agenda(9408, 3, 1, Path.Combine(Pasta, "entrada2"), codigoedi: 1999));
+
+            bool gravou = Banco.ExecutarPartida("AvaImportEdi", () => Banco.Contar("SELECT count(*) FROM ediprogramacao_log WHERE sequencia IN (9407, 9408)") == 2);
+
+            Assert.True(gravou, "a falha dos arquivos não foi gravada no log da programação");
+            Assert.StartsWith("Arquivo: ctf.txt linha 3: ", (string)Banco.Valor("SELECT mensagem FROM ediprogramacao_log WHERE sequencia = 9407"));
+            Assert.Equal(0L, Banco.Contar("SELECT count(*) FROM ediprocessado WHERE identificador LIKE 'TESTE94%'"));   // o arquivo corrigido será importado
+            Assert.Equal(0L, Banco.Contar("SELECT count(*) FROM pre_notafiscalsimples WHERE grupo = 94"));
         }
 
         [Fact]

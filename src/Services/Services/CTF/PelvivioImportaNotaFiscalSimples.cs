@@ -346,8 +346,11 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 
                 arquivoAberto.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                sb.Add(new EdiProgramacao_Log(agenda.sequencia, "Arquivo: " + file.Name + " " + ex.Message));
+                ediprocessadoRepositorio.Excluir(new ediprocessado { identificador = identificadorRemessa });   // não importado: o arquivo corrigido pode vir de novo
+                ediprocessadoRepositorio.SaveAll();
             }
 
             //Grava arquivo como Processado

@@ -25,29 +25,38 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples.Helper
             return campos != null && campos[0] == "000" && campos.Length > 1 && campos[1] != "" ? campos[1] : null;
         }
 
-        /// <summary>Lê as notas (registros "001") a partir da posição atual do arquivo.</summary>
+        /// <summary>Lê as notas (registros "001") a partir da posição atual do arquivo; um registro ilegível interrompe a leitura com o número da sua linha.</summary>
         public List<pre_notafiscalsimples> trataArquivo(StreamReader arquivo)
         {
             var notas = new List<pre_notafiscalsimples>();
             string linha;
-            while ((linha = arquivo.ReadLine()) != null)
+            int numeroLinha = 1;   // a linha 1 (registro "000") já foi lida
+            try
             {
-                var c = Campos(linha);
-                if (c[0] != "001")
-                    continue;
-                notas.Add(new pre_notafiscalsimples
+                while ((linha = arquivo.ReadLine()) != null)
                 {
-                    fornecedor = c[1] == "" ? null : c[1],
-                    numero = Inteiro(c[2]),
-                    dtemissao = DateTime.ParseExact(c[3], "yyyyMMdd", CultureInfo.InvariantCulture),
-                    veiculo = c[4],
-                    hodometro = Inteiro(c[5]),
-                    tipocombustivel = Inteiro(c[6]),
-                    quantidadetotalcombustivel = Valor(c[7]) ?? 0,
-                    valorunitario = Valor(c[8]),
-                    valortotal = Valor(c[9]),
-                    complementodescricaoproduto = c.Length > 10 && c[10] != "" ? c[10] : null
-                });
+                    numeroLinha++;
+                    var c = Campos(linha);
+                    if (c[0] != "001")
+                        continue;
+                    notas.Add(new pre_notafiscalsimples
+                    {
+                        fornecedor = c[1] == "" ? null : c[1],
+                        numero = Inteiro(c[2]),
+                        dtemissao = DateTime.ParseExact(c[3], "yyyyMMdd", CultureInfo.InvariantCulture),
+                        veiculo = c[4],
+                        hodometro = Inteiro(c[5]),
+                        tipocombustivel = Inteiro(c[6]),
+                        quantidadetotalcombustivel = Valor(c[7]) ?? 0,
+                        valorunitario = Valor(c[8]),
+                        valortotal = Valor(c[9]),
+                        complementodescricaoproduto = c.Length > 10 && c[10] != "" ? c[10] : null
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new FormatException("linha " + numeroLinha + ": " + ex.Message, ex);
             }
             return notas;
         }
