@@ -120,6 +120,7 @@ namespace Repositorio.Services.Tests
             Assert.True(processou, "a nota simples não foi gerada");
             Assert.Equal(501L, Banco.Contar("SELECT numero FROM notafiscalsimples WHERE grupo = 94"));
             Assert.Equal("DIESEL", Banco.Valor("SELECT produto FROM notafiscalsimples_item WHERE grupo = 94"));
+            Assert.Equal(300, Banco.Valor("SELECT centrocusto FROM notafiscalsimples_item WHERE grupo = 94"));   // do produto: o arquivo não traz
             Assert.Equal(2L, Banco.Contar("SELECT status FROM pre_notafiscalsimples WHERE grupo = 94 AND numero = 501"));
             Assert.Equal(3L, Banco.Contar("SELECT status FROM pre_notafiscalsimples WHERE grupo = 94 AND numero = 502"));
             Assert.Equal("Fornecedor: 94000000009999 não cadastrado ", Banco.Valor("SELECT string_agg(e.mensagem, '|') FROM pre_notafiscalsimples_erro e JOIN pre_notafiscalsimples p ON p.id = e.idnota WHERE p.grupo = 94"));

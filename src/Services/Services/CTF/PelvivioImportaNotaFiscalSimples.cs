@@ -328,7 +328,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             item.sequenciaitem = 1;
                             item.dtinc = Convert.ToDateTime((DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss"));
                             item.idnota = nf.id;
-                            item.centrocusto = centrocustoedi;
+                            item.centrocusto = item.centrocusto ?? centrocustoedi;
                             item.complementodescricaoproduto = nf.complementodescricaoproduto;
                             item.quantidade = nf.quantidadetotalcombustivel > 0 ? nf.quantidadetotalcombustivel : 1;
                             item.valorunitario = nf.valorunitario == 0 ? nf.valortotal : nf.valorunitario;
