@@ -46,6 +46,11 @@ namespace Repositorio.WinServices
                 var importacao = new Repositorio.Services.AvaImportEdi.AvaImportEdi();
                 return new Servico { Executar = () => { importacao.executaAgendamentos(); importacao.executaProcessamento(); }, IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["CalteLio"] = () =>
+            {
+                var download = new Repositorio.Services.PelmeLia.DownloadDFe();
+                return new Servico { Executar = download.ExecutarProcedimento, IntervaloMinutos = () => download.ParametroSistema?.TempoPadraoProcessamento };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

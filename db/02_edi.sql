@@ -71,7 +71,8 @@ CREATE TABLE IF NOT EXISTS empresa_parametro (
     valorutilizaredictf integer NOT NULL DEFAULT 1, reduzido1 integer,
     PRIMARY KEY (grupo, empresa, tipodocumento));
 CREATE TABLE IF NOT EXISTS empresa_configuracao (
-    grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, empresa));
+    grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1,
+    importacaoxmlsefaz integer NOT NULL DEFAULT 1, numeroserialcertificadodigital text, PRIMARY KEY (grupo, empresa));
 CREATE TABLE IF NOT EXISTS cadastro_vinculo_parametro (
     grupo integer, empresa integer, cnpjcpfcodigo text, tipovinculo integer, diasvencimento integer NOT NULL DEFAULT 0,
     PRIMARY KEY (grupo, empresa, cnpjcpfcodigo, tipovinculo));

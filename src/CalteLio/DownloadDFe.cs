@@ -11,7 +11,6 @@ using Repositorio.Util;
 using System.Net;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.DAL.Repositorios.IRepositorios;
 using Repositorio.Entidades.Funcoes;
 using Repositorio.DAL.Contexto;
 using static Repositorio.Services.Maintenance.Enums;

@@ -11,5 +11,18 @@ namespace Repositorio.Util
             Directory.CreateDirectory(pCaminho);
             File.AppendAllText(Path.Combine(pCaminho, pNomeArquivo), pConteudo + Environment.NewLine);
         }
+
+        /// <summary>Cria a pasta (e as pastas acima) quando não existe.</summary>
+        public static void CreateFolder(string pCaminho)
+        {
+            Directory.CreateDirectory(pCaminho);
+        }
+
+        /// <summary>Exclui o arquivo quando existe.</summary>
+        public static void ExcluirArquivo(string pArquivo)
+        {
+            if (File.Exists(pArquivo))
+                File.Delete(pArquivo);
+        }
     }
 }

@@ -11,5 +11,8 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 1)]
         public int empresa { get; set; }
         public int checarduplicidadenotafiscalentrada { get; set; }
+        /// <summary>2 = não importa os XML da sefaz (distribuição DF-e).</summary>
+        public int importacaoxmlsefaz { get; set; }
+        public string numeroserialcertificadodigital { get; set; }
     }
 }

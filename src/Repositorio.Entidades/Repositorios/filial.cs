@@ -1,0 +1,20 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Repositorio.Entidades.Repositorios
+{
+    [Table("filial", Schema = "public")]
+    public class filial
+    {
+        [Key, Column(Order = 0)]
+        public int grupo { get; set; }
+        [Key, Column(Order = 1)]
+        public int empresa { get; set; }
+        [Key, Column(Order = 2)]
+        public int codigo { get; set; }
+        public int ativoinativo { get; set; }
+        public string cnpj { get; set; }
+        public string uf { get; set; }
+        public string pais { get; set; }
+    }
+}
