@@ -248,7 +248,7 @@ namespace Repositorio.Services.PelmeLia
             bool lGerouerro = false;
 
             string filename = pRetdistdfeintlotedistdfeintdoczip.NSU + ".xml";
-            string pasta = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"TEMP\CTE" + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
+            string pasta = AppDomain.CurrentDomain.BaseDirectory.ToString() + Path.Combine("TEMP", "CTE") + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
             try
             {
                 Arquivo.CreateFolder(pasta);
@@ -932,7 +932,7 @@ namespace Repositorio.Services.PelmeLia
             bool lGerouerro = false;
 
             string filename = pRetdistdfeintlotedistdfeintdoczip.NSU + ".xml";
-            string pasta = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"TEMP\NFE" + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
+            string pasta = AppDomain.CurrentDomain.BaseDirectory.ToString() + Path.Combine("TEMP", "NFE") + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
             try
             {
                 Arquivo.CreateFolder(pasta);
