@@ -1,1 +1,1 @@
-<%@ WebService Language="C#" Class="Repositorio.Stubs.NFeDistribuicaoDFe" %>
+<%@ WebService Language="C#" Class="Repositorio.Stubs.NFeDistribuicaoDFe, Repositorio.Stubs" %>
