@@ -56,6 +56,11 @@ namespace Repositorio.WinServices
                     Parar = () => { processamento.bNonStop = false; processamento.RemoveThreadLista(null); }
                 };
             },
+            ["CalteLio"] = () =>
+            {
+                var download = new Repositorio.Services.PelmeLia.DownloadDFe();
+                return new Servico { Executar = download.ExecutarProcedimento, IntervaloMinutos = () => download.ParametroSistema?.TempoPadraoProcessamento };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

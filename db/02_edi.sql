@@ -73,7 +73,8 @@ CREATE TABLE IF NOT EXISTS empresa_parametro (
     PRIMARY KEY (grupo, empresa, tipodocumento));
 CREATE TABLE IF NOT EXISTS empresa_configuracao (
     grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1,
-    chaveacessowebservicedocumentoeletronico text, prazocteaguardandoprocessarchaveacesso integer NOT NULL DEFAULT 0, PRIMARY KEY (grupo, empresa));
+    chaveacessowebservicedocumentoeletronico text, prazocteaguardandoprocessarchaveacesso integer NOT NULL DEFAULT 0,
+    importacaoxmlsefaz integer NOT NULL DEFAULT 1, numeroserialcertificadodigital text, PRIMARY KEY (grupo, empresa));
 CREATE TABLE IF NOT EXISTS cadastro_vinculo_parametro (
     grupo integer, empresa integer, cnpjcpfcodigo text, tipovinculo integer, diasvencimento integer NOT NULL DEFAULT 0,
     PRIMARY KEY (grupo, empresa, cnpjcpfcodigo, tipovinculo));

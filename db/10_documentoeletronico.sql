@@ -1,14 +1,9 @@
--- Documentos eletrônicos (serviço Ava_E, código 14): os cadastros de grupo, empresa e filial, os documentos (CT-e, NF-e, MDF-e,
+-- Documentos eletrônicos (serviço Ava_E, código 14): o cadastro de grupos, os documentos (CT-e, NF-e, MDF-e,
 -- NFS-e, PEF, gerenciamento de risco, vale-pedágio, averbação, REINF), os lotes enviados ao EDIWS, os eventos, a fila de
 -- cancelamento, os XML a baixar e as funções do processamento.
 SET client_min_messages = warning;
 
 CREATE TABLE IF NOT EXISTS grupo (codigo integer PRIMARY KEY, ativoinativo integer NOT NULL DEFAULT 1);
-CREATE TABLE IF NOT EXISTS empresa (
-    grupo integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, codigo));
-CREATE TABLE IF NOT EXISTS filial (
-    grupo integer, empresa integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, cnpj text, uf text, pais text,
-    PRIMARY KEY (grupo, empresa, codigo));
 
 -- Documentos: situação eletrônica 1 pendente (fora de lote), 2 em lote, 3 autorizado.
 CREATE TABLE IF NOT EXISTS conhecimento (
@@ -107,23 +102,11 @@ CREATE TABLE IF NOT EXISTS filacancelamento (
     diferenciadornumero integer, serie integer, numero bigint, cnpjcpfcodigoemissor text, usuario integer NOT NULL DEFAULT 1, justificativa text,
     situacao integer NOT NULL DEFAULT 1, mensagem text, dtalt timestamp);
 
--- XML de documentos eletrônicos: recebidos, a baixar pela chave de acesso, e a manifestação do destinatário.
-CREATE TABLE IF NOT EXISTS xmldocumentoeletronico (
-    grupo integer, empresa integer, filial integer, sequencia bigint,
-    dtinc timestamp NOT NULL, dtalt timestamp, tipodocumento integer NOT NULL, cnpjcpfcodigoemissor text, versaolayout text,
-    chaveacesso text NOT NULL, conteudoxml text, tipoinclusao integer, operacao integer, geradodocumentoidee integer NOT NULL DEFAULT 2,
-    cancelardocumentoidee integer NOT NULL DEFAULT 2, dtcancelamento timestamp, numeroprotocolocancelamento bigint, motivocancelamento text,
-    PRIMARY KEY (grupo, empresa, filial, sequencia));
-CREATE INDEX IF NOT EXISTS xmldocumentoeletronico_chaveacesso ON xmldocumentoeletronico (chaveacesso);
+-- XML a baixar pela chave de acesso (situacao 1 pendente, 2 baixado, 3 erro).
 CREATE TABLE IF NOT EXISTS manutencao.xmldownload (
     sequencia bigint PRIMARY KEY, grupo integer, empresa integer, filial integer, chaveacesso text, situacao integer NOT NULL DEFAULT 1,
     mensagem text, dtalt timestamp);
 CREATE TABLE IF NOT EXISTS dratevioi_empresa_configuracao (grupo integer, empresa integer, chaveacessosim text, PRIMARY KEY (grupo, empresa));
-CREATE TABLE IF NOT EXISTS manifestacaodestinatario (
-    sequencia bigint PRIMARY KEY, grupo integer NOT NULL, empresa integer NOT NULL, filial integer NOT NULL, unidade integer, chaveacesso text NOT NULL,
-    cnpjcpfemitente text, nomeemitente text, dtemissao timestamp, valortotal numeric(15,2), situacaonfe integer, tpamb integer,
-    dtinc timestamp NOT NULL DEFAULT now(), efetuadordownloadxml integer NOT NULL DEFAULT 2, qtdtentativadownloadxml integer NOT NULL DEFAULT 0,
-    UNIQUE (grupo, empresa, filial, chaveacesso));
 
 -- Agrupa em lotes novos, de no máximo pqtdporlote documentos por unidade, os CT-e pendentes da filial incluídos nos últimos pdiaanterior
 -- dias (com psomentetipoinclusao, só os dos tipos de inclusão do parâmetro TipoInclusaoCTe do Ava_E); devolve os lotes gerados.
@@ -131,7 +114,8 @@ CREATE OR REPLACE FUNCTION fnc_documentoeletronicolote_buscarlote(ptipodocumento
     pqtdporlote integer, pdiaanterior integer, psomentetipoinclusao boolean)
 RETURNS TABLE (erro boolean, mensagem text, grupo integer, empresa integer, uf text, tipodocumento integer, numerolote bigint) AS $$
 DECLARE
-    vfilial filial;
+    vuf text;
+    vcnpj text;
     vtipos integer[];
     vlote bigint;
     vunidade integer;
@@ -146,8 +130,8 @@ BEGIN
         RETURN QUERY SELECT true, format('Quantidade de documentos por lote inválida: %s.', pqtdporlote), pgrupo, pempresa, NULL::text, ptipodocumento, NULL::bigint;
         RETURN;
     END IF;
-    SELECT * INTO vfilial FROM filial f WHERE f.grupo = pgrupo AND f.empresa = pempresa AND f.codigo = pfilial;
-    IF vfilial.uf IS NULL THEN
+    SELECT f.uf, f.cnpj INTO vuf, vcnpj FROM filial f WHERE f.grupo = pgrupo AND f.empresa = pempresa AND f.codigo = pfilial;
+    IF vuf IS NULL THEN
         RETURN QUERY SELECT true, format('Filial %s da empresa %s do grupo %s sem UF cadastrada.', pfilial, pempresa, pgrupo), pgrupo, pempresa, NULL::text, ptipodocumento, NULL::bigint;
         RETURN;
     END IF;
@@ -165,13 +149,13 @@ BEGIN
             vunidade := c.unidade;
             vqtd := 0;
             INSERT INTO documentoeletronicolote (grupo, empresa, uf, tipodocumento, numerolote, filial, unidade, situacao, dtinc, usuario)
-            VALUES (pgrupo, pempresa, vfilial.uf, ptipodocumento, vlote, pfilial, c.unidade, 1, now(), coalesce(c.usuario, 1));
-            RETURN QUERY SELECT false, format('Lote %s gerado.', vlote), pgrupo, pempresa, vfilial.uf, ptipodocumento, vlote;
+            VALUES (pgrupo, pempresa, vuf, ptipodocumento, vlote, pfilial, c.unidade, 1, now(), coalesce(c.usuario, 1));
+            RETURN QUERY SELECT false, format('Lote %s gerado.', vlote), pgrupo, pempresa, vuf, ptipodocumento, vlote;
         END IF;
         vqtd := vqtd + 1;
         INSERT INTO documentoeletronicolote_documento (grupo, empresa, uf, tipodocumento, numerolote, sequencia, filialdocumento, unidadedocumento,
             diferenciadornumerodocumento, seriedocumento, numerosequenciadocumento, cnpjcpfcodigoemissordocumento, chaveacesso, situacao, tipoinclusao, dtinc)
-        VALUES (pgrupo, pempresa, vfilial.uf, ptipodocumento, vlote, vqtd, c.filial, c.unidade, c.diferenciadornumero, c.serie, c.numero, vfilial.cnpj,
+        VALUES (pgrupo, pempresa, vuf, ptipodocumento, vlote, vqtd, c.filial, c.unidade, c.diferenciadornumero, c.serie, c.numero, vcnpj,
             c.chaveacessocte, 1, c.tipoinclusao, now());
         UPDATE conhecimento k SET situacaocte = 2, numerolote = vlote
          WHERE k.grupo = c.grupo AND k.empresa = c.empresa AND k.filial = c.filial AND k.unidade = c.unidade

@@ -13,5 +13,11 @@ namespace Repositorio.Util
             string regex = "^" + Regex.Escape(pPadrao).Replace("%", ".*").Replace("_", ".") + "$";
             return Regex.IsMatch(pTexto, regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
+
+        /// <summary>Completa o texto à esquerda com o caractere até o tamanho informado.</summary>
+        public static string LPad(this string pTexto, int pTamanho, char pCaractere)
+        {
+            return (pTexto ?? "").PadLeft(pTamanho, pCaractere);
+        }
     }
 }
