@@ -166,12 +166,16 @@ $$ LANGUAGE plpgsql;
 
 -- Data e hora local da filial, pelo fuso horário da sua UF.
 CREATE OR REPLACE FUNCTION fnc_define_horariolocal(pgrupo integer, pempresa integer, pfilial integer) RETURNS timestamp AS $$
-    SELECT now() AT TIME ZONE CASE
-        WHEN f.uf = 'AC' THEN 'America/Rio_Branco'
-        WHEN f.uf IN ('AM', 'RR', 'RO', 'MT', 'MS') THEN 'America/Manaus'
-        ELSE 'America/Sao_Paulo' END
-      FROM (SELECT 1) x LEFT JOIN filial f ON f.grupo = pgrupo AND f.empresa = pempresa AND f.codigo = pfilial;
-$$ LANGUAGE sql;
+DECLARE
+    vuf text;
+BEGIN
+    SELECT f.uf INTO vuf FROM filial f WHERE f.grupo = pgrupo AND f.empresa = pempresa AND f.codigo = pfilial;
+    RETURN now() AT TIME ZONE CASE
+        WHEN vuf = 'AC' THEN 'America/Rio_Branco'
+        WHEN vuf IN ('AM', 'RR', 'RO', 'MT', 'MS') THEN 'America/Manaus'
+        ELSE 'America/Sao_Paulo' END;
+END;
+$$ LANGUAGE plpgsql;
 
 -- Mensagem do retorno da administradora de PEF, precedida do texto auxiliar cadastrado para o código da mensagem.
 CREATE OR REPLACE FUNCTION fnc_pef_mensagemauxiliar(padministradorapef integer, pcodigomensagem text, pmensagemcompleta text) RETURNS text AS $$

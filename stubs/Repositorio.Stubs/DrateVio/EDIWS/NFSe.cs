@@ -1,0 +1,46 @@
+// Substituto do EDIWS NFSe (DrateVio/EDIWS/NFSe.asmx, SOAP, namespace "http://www.ediws.example/ediws"), que transmite a NFS-e
+// (RPS) à prefeitura. Não fala com prefeitura alguma: o envio recusa a nota sem valor de serviços e marca a aceita como enviada
+// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3).
+using System;
+using System.Web.Services;
+using System.Xml.Serialization;
+
+namespace Repositorio.Stubs
+{
+    [WebService(Namespace = "http://www.ediws.example/ediws")]
+    public class NFSe : WebService
+    {
+        public enum SituacaoProcessamento { [XmlEnum("0")] Item0, [XmlEnum("1")] Item1, [XmlEnum("2")] Item2 }
+        public enum SituacaoArquivo { [XmlEnum("0")] Item0, [XmlEnum("1")] Item1, [XmlEnum("2")] Item2 }
+        public class RetornoNFSe { public SituacaoProcessamento SituacaoProcessamento; public SituacaoArquivo SituacaoNFSe; public string Mensagem; }
+
+        private const string Chave = "grupo = @p0 AND empresa = @p1 AND filial = @p2 AND unidade = @p3 AND diferenciadornumero = @p4 AND serie = @p5 AND numero = @p6";
+
+        [WebMethod]
+        public RetornoNFSe Enviar(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pDiferenciadorNumero, int pSerie, int pNumero)
+        {
+            var nota = DrateVioVirtual2.Consultar("SELECT situacaonfse, valorservico FROM notafiscalservico WHERE " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero);
+            if (nota.Count == 0)
+                return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não encontrada.");
+            if (Convert.ToInt32(nota[0][0]) != 5)
+                return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não está aguardando envio.");
+            if (Convert.ToDecimal(nota[0][1]) <= 0)
+                return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "RPS rejeitado: o valor dos serviços deve ser maior que zero.");
+            Banco.Executar("UPDATE notafiscalservico SET situacaonfse = 1 WHERE " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero);
+            return Retorno(SituacaoProcessamento.Item0, SituacaoArquivo.Item0, "RPS recebido, aguardando o processamento da prefeitura.");
+        }
+
+        [WebMethod]
+        public RetornoNFSe ProcessarRetornoNFSe(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pDiferenciadorNumero, int pSerie, int pNumero)
+        {
+            if (Banco.Executar("UPDATE notafiscalservico SET situacaonfse = 3 WHERE situacaonfse IN (1, 3) AND " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero) == 0)
+                return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não foi enviada à prefeitura.");
+            return Retorno(SituacaoProcessamento.Item1, SituacaoArquivo.Item1, "NFS-e " + pNumero + " autorizada.");
+        }
+
+        private static RetornoNFSe Retorno(SituacaoProcessamento processamento, SituacaoArquivo situacao, string mensagem)
+        {
+            return new RetornoNFSe { SituacaoProcessamento = processamento, SituacaoNFSe = situacao, Mensagem = mensagem };
+        }
+    }
+}
