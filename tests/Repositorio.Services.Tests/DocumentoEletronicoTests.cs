@@ -106,6 +106,7 @@ namespace Repositorio.Services.Tests
             Assert.Equal(4L, Contar("conhecimento WHERE grupo = 80 AND length(chaveacessocte) = 44"));
             Assert.Equal(1L, Contar("conhecimento WHERE grupo = 80 AND numero = 4 AND situacaocte = 1 AND numerolote IS NULL"));   // tipo de inclusão 5
             Assert.Equal(2, Convert.ToInt32(Banco.Valor("SELECT sincronizarsefaz FROM documentoeletronicolote_documento WHERE grupo = 80 AND numerolote = 9001")));
+            Assert.Equal(0L, Banco.Contar("SELECT qtdtentativatransmissao FROM documentoeletronicolote WHERE grupo = 80 AND numerolote = 9001"));   // a consulta respondeu
             Assert.Equal(5L, Contar("documentoeletronicolote_documento WHERE grupo = 80 AND situacao = 3"));
             Assert.True(Log(80, ".processarRetornoEnvioLote", "Autorizado o uso do CT-e"));
             Assert.True(Log(80, ".processarLote", "recibo"));
