@@ -60,7 +60,8 @@ CREATE TABLE IF NOT EXISTS notafiscalcliente (
 );
 
 -- cadastros usados pela nota fiscal simples
-CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial text, cidade text, uf text);
+CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial text, cidade text, uf text, codigointegracao text,
+    codigosistemaexterno text);
 CREATE TABLE IF NOT EXISTS unidade_parametro (
     grupo integer, empresa integer, filial integer, unidade integer, tipodocumento integer,
     condicaopagamento integer, diferenciadornumeropadrao integer,
@@ -71,7 +72,8 @@ CREATE TABLE IF NOT EXISTS empresa_parametro (
     valorutilizaredictf integer NOT NULL DEFAULT 1, reduzido1 integer,
     PRIMARY KEY (grupo, empresa, tipodocumento));
 CREATE TABLE IF NOT EXISTS empresa_configuracao (
-    grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, empresa));
+    grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1,
+    chaveacessowebservicedocumentoeletronico text, PRIMARY KEY (grupo, empresa));
 CREATE TABLE IF NOT EXISTS cadastro_vinculo_parametro (
     grupo integer, empresa integer, cnpjcpfcodigo text, tipovinculo integer, diasvencimento integer NOT NULL DEFAULT 0,
     PRIMARY KEY (grupo, empresa, cnpjcpfcodigo, tipovinculo));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 
 namespace Repositorio.Util
 {
@@ -10,6 +11,26 @@ namespace Repositorio.Util
         {
             Directory.CreateDirectory(pCaminho);
             File.AppendAllText(Path.Combine(pCaminho, pNomeArquivo), pConteudo + Environment.NewLine);
+        }
+
+        public static void CreateFolder(string pCaminho)
+        {
+            Directory.CreateDirectory(pCaminho);
+        }
+
+        public static void ExcluirArquivo(string pArquivo)
+        {
+            if (File.Exists(pArquivo))
+                File.Delete(pArquivo);
+        }
+
+        /// <summary>Extrai o zip na pasta de destino, substituindo os arquivos de mesmo nome.</summary>
+        public static void DescompactarZip(string pArquivoZip, string pPastaDestino)
+        {
+            using (ZipArchive zip = ZipFile.OpenRead(pArquivoZip))
+                foreach (ZipArchiveEntry entrada in zip.Entries)
+                    if (!string.IsNullOrEmpty(entrada.Name))
+                        entrada.ExtractToFile(Path.Combine(pPastaDestino, entrada.Name), true);
         }
     }
 }

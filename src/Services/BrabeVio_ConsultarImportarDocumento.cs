@@ -1,14 +1,8 @@
 using System;
 using System.Linq;
-using System.Threading;
-using System.Xml.Serialization;
-using System.Web.Script.Serialization;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
-using Newtonsoft.Json;
-using Repositorio.DAL.Contexto;
-using Repositorio.Util;
 using static Repositorio.Services.Maintenance.Enums;
 
 namespace Repositorio.Services.BrabeVio

@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Dynamic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Repositorio.DAL;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
-using Repositorio.DAL.Repositorios.Base;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;

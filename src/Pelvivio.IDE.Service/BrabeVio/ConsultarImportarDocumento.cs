@@ -1,23 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Repositorio.Services.Maintenance;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using System.Net;
 using System.IO;
-using Repositorio.Entidades.BrabeVio;
 using Repositorio.Entidades.BrabeVio.ZENRIVIK;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
 using static Repositorio.Services.Maintenance.Enums;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using Repositorio.Entidades.Repositorios;
-using DrateVio.Tools.Helpers;
-using Repositorio.DAL.Repositorios.Base;
 using System.Diagnostics;
-using System.Windows.Forms;
 using System.Text;
 
 namespace Repositorio.Services.BrabeVio
@@ -172,7 +164,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".DownloadNFeCTe", chaveacessocte: pXmlCte.chaveacesso, exception: ex, eventoWindowsLog: EventoWindowsLog, eventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".DownloadNFeCTe", pChaveAcesso: pXmlCte.chaveacesso, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -260,7 +252,7 @@ namespace Repositorio.Services.BrabeVio
                             }
                             catch (Exception ex)
                             {
-                                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".UploadCTeSubcontratacao", chaveacessocte: xmlRet.chDoc, exception: ex, eventoWindowsLog: EventoWindowsLog, eventoWindowsFonte: EventoWindowsFonte);
+                                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".UploadCTeSubcontratacao", pChaveAcesso: xmlRet.chDoc, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                             }
                         }
                     }
@@ -274,7 +266,7 @@ namespace Repositorio.Services.BrabeVio
 
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".UploadCTeSubcontratacao", exception: ex, eventoWindowsLog: EventoWindowsLog, eventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".UploadCTeSubcontratacao", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -332,7 +324,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".GravarRetornoZenrivik", exception: ex, eventoWindowsLog: EventoWindowsLog, eventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".GravarRetornoZenrivik", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 

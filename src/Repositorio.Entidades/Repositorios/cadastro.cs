@@ -9,5 +9,7 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 0)]
         public string cnpjcpfcodigo { get; set; }
         public string razaosocial { get; set; }
+        public string codigointegracao { get; set; }
+        public string codigosistemaexterno { get; set; }
     }
 }

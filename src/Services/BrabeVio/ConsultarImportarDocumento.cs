@@ -1,14 +1,10 @@
-using DrateVio.Tools.Helpers;
-using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Services.WS.Unidocs.Autenticacao;
 using Repositorio.Services.WS.Unidocs.ConsultaDownloadCTe;
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Web.Services;
 using System.Xml;
 using DAL = Repositorio.DAL;
 using Entities = Repositorio.Entidades;

@@ -6,7 +6,6 @@ using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Util;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -342,7 +341,7 @@ namespace Repositorio.Services.BrabeVio
                             novo.tipoinclusao = pTipoInclusaoXmlDocumentoEletronico;
                             novo.operacao = (int)enuOperacao.Insercao;
 
-                            novo.geradodocumentoidee = (int)enuGerarDocumentoIDEE.Nao;
+                            novo.geradodocumentoidee = (int)enuGeradoDocumentoIDEE.Nao;
                             novo.cnpjcpfcodigoseguradora = pCNPJSeguradora;
                             novo.nomeseguradora = pNomeSeguradora;
                             novo.numeroapoliceseguradora = pNumeroApoliceSeguradora;

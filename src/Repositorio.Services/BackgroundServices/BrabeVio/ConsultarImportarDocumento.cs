@@ -57,7 +57,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception pException)
             {
-                plog.GravarLog(enuTipoLog.Error, ToString() + ".ExecutarProcedimentoIntegracaoSistemaMedicinaSegurancaSenior", pException: pException, pWindowsFonte: EventoWindowsFonte, pWindowsLog: EventoWindowsLog);
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".ExecutarProcedimentoIntegracaoSistemaMedicinaSegurancaSenior", ex: pException, pGravarEvento: true, pEventoWindowsFonte: EventoWindowsFonte, pEventoWindowsLog: EventoWindowsLog);
             }
         }
 
@@ -187,7 +187,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception pException)
             {
-                plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarRetornoWSSenior.Serialize", pException: pException, pWindowsFonte: EventoWindowsFonte, pWindowsLog: EventoWindowsLog);
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarRetornoWSSenior.Serialize", ex: pException, pGravarEvento: true, pEventoWindowsFonte: EventoWindowsFonte, pEventoWindowsLog: EventoWindowsLog);
             }
 
             try
@@ -218,7 +218,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception pException)
             {
-                plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarRetornoWSSenior", pException: pException, pWindowsFonte: EventoWindowsFonte, pWindowsLog: EventoWindowsLog);
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarRetornoWSSenior", ex: pException, pGravarEvento: true, pEventoWindowsFonte: EventoWindowsFonte, pEventoWindowsLog: EventoWindowsLog);
             }
 
         }
@@ -251,7 +251,7 @@ namespace Repositorio.Services.BrabeVio
                         }
                         catch (Exception pException)
                         {
-                            plog.GravarLog(enuTipoLog.Error, ToString() + ".ThreadIntegracaoZENRIVIK", pException: pException, pWindowsFonte: EventoWindowsFonte, pWindowsLog: EventoWindowsLog);
+                            plog.GravarLog(enuTipoLog.Error, ToString() + ".ThreadIntegracaoZENRIVIK", ex: pException, pGravarEvento: true, pEventoWindowsFonte: EventoWindowsFonte, pEventoWindowsLog: EventoWindowsLog);
                         }
                     }
 
@@ -359,14 +359,14 @@ namespace Repositorio.Services.BrabeVio
                                                 }
                                                 catch (Exception pException)
                                                 {
-                                                    plog.GravarLog(enuTipoLog.Error, ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK", pXml: grupoDoc.xXMLCTe?.InnerText, pChave: grupoDoc.NSU, pException: pException, pWindowsFonte: EventoWindowsFonte, pWindowsLog: EventoWindowsLog);
+                                                    plog.GravarLog(enuTipoLog.Error, ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK", pContexto: grupoDoc.xXMLCTe?.InnerText, pChaveAcesso: grupoDoc.NSU, ex: pException, pEventoWindowsFonte: EventoWindowsFonte, pEventoWindowsLog: EventoWindowsLog);
                                                 }
                                             }
                                         }
                                     }
                                     catch (Exception pException)
                                     {
-                                        plog.GravarLog(enuTipoLog.Error, ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK", pXml: grupoDoc.xXMLCTe?.InnerText, pChave: grupoDoc.NSU, pException: pException, pWindowsFonte: EventoWindowsFonte, pWindowsLog: EventoWindowsLog);
+                                        plog.GravarLog(enuTipoLog.Error, ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK", pContexto: grupoDoc.xXMLCTe?.InnerText, pChaveAcesso: grupoDoc.NSU, ex: pException, pEventoWindowsFonte: EventoWindowsFonte, pEventoWindowsLog: EventoWindowsLog);
                                         break;
                                     }
                                 }
@@ -382,7 +382,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception pException)
             {
-                plog.GravarLog(enuTipoLog.Error, ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK", pException: pException, pWindowsFonte: EventoWindowsFonte, pWindowsLog: EventoWindowsLog);
+                plog.GravarLog(enuTipoLog.Error, ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK", ex: pException, pGravarEvento: true, pEventoWindowsFonte: EventoWindowsFonte, pEventoWindowsLog: EventoWindowsLog);
             }
         }
 

@@ -5,9 +5,6 @@ namespace Repositorio.Services.BrabeVio
     using System.Linq;
     using Repositorio.DAL.Contexto;
     using Repositorio.DAL.Repositorios;
-    using DrateVio.Virtual.OpenAccess.Application;
-    using Repositorio.Entidades.Repositorios;
-    using Repositorio.Entidades.Funcoes;
     using static Repositorio.Services.Maintenance.Enums;
     using Repositorio.DAL.Funcoes;
     using Repositorio.Services.Maintenance;
@@ -71,13 +68,13 @@ namespace Repositorio.Services.BrabeVio
                                                     else
                                                     {
                                                         string msg = String.Format("Já consta dados de cancelamento para este documento.");
-                                                        plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", msg, nprotocolo: xmlCanc.nProt_CANC, chaveacesso: xmlCanc.CHV_CTE);
+                                                        plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", msg, pContexto: xmlCanc.nProt_CANC, pChaveAcesso: xmlCanc.CHV_CTE);
                                                     }
                                                 }
                                                 else
                                                 {
                                                     string msg = String.Format("Chave de acesso: {0}, não encontrada.", xmlCanc.CHV_CTE);
-                                                    plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", msg, nprotocolo: xmlCanc.nProt_CANC, chaveacesso: xmlCanc.CHV_CTE);
+                                                    plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", msg, pContexto: xmlCanc.nProt_CANC, pChaveAcesso: xmlCanc.CHV_CTE);
                                                 }
                                             }
 
@@ -102,14 +99,14 @@ namespace Repositorio.Services.BrabeVio
                                                     }
                                                     catch (Exception ex)
                                                     {
-                                                        plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", nprotocolo: xmlCanc.NSU, chaveacesso: xmlCanc.CHV_CTE, Exceptions: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                                                        plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", pContexto: xmlCanc.NSU, pChaveAcesso: xmlCanc.CHV_CTE, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                                                     }
                                                 }
                                             }
                                         }
                                         catch (Exception ex)
                                         {
-                                            plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", nprotocolo: xmlCanc.NSU, chaveacesso: xmlCanc.CHV_CTE, Exceptions: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                                            plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", pContexto: xmlCanc.NSU, pChaveAcesso: xmlCanc.CHV_CTE, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                                         }
                                     }
                                 }
@@ -125,7 +122,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", Exceptions: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -148,14 +145,14 @@ namespace Repositorio.Services.BrabeVio
                             else
                             {
                                 string msg = String.Format("Chave de acesso: {0}, não encontrada.", xmlIntZENRIVIK.chaveacessocte);
-                                plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_DownloadNFe", msg, chaveacesso: xmlIntZENRIVIK.chaveacessocte);
+                                plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_DownloadNFe", msg, pChaveAcesso: xmlIntZENRIVIK.chaveacessocte);
                             }
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_DownloadNFe", Exceptions: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                    plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_DownloadNFe", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                 }
             }
         }
@@ -190,18 +187,18 @@ namespace Repositorio.Services.BrabeVio
                                     else
                                     {
                                         string msg = String.Format("Chave de acesso: {0}, não foi possível obter o xml de autorização.", rConhecimento.chaveacessocte);
-                                        plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_UploadCTe", msg, chaveacesso: oDocParaEnvio.chaveacessocte);
+                                        plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_UploadCTe", msg, pChaveAcesso: oDocParaEnvio.chaveacessocte);
                                     }
                                 }
                                 catch (Exception ex)
                                 {
-                                    plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_UploadCTe", chaveacesso: oDocParaEnvio.chaveacessocte, Exceptions: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                                    plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_UploadCTe", pChaveAcesso: oDocParaEnvio.chaveacessocte, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                                 }
                             }
                             else
                             {
                                 string msg = String.Format("Chave de acesso: {0}, não encontrada.", oDocParaEnvio.chaveacessocte);
-                                plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_UploadCTe", msg, chaveacesso: oDocParaEnvio.chaveacessocte);
+                                plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_UploadCTe", msg, pChaveAcesso: oDocParaEnvio.chaveacessocte);
                             }
 
                             if (lstUploadCTe.Count() == 50)
@@ -219,7 +216,7 @@ namespace Repositorio.Services.BrabeVio
                 }
                 catch (Exception ex)
                 {
-                    plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_UploadCTe", Exceptions: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                    plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_UploadCTe", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                 }
             }
         }

@@ -1,44 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Funcoes;
 using Repositorio.DAL.Repositorios;
-using Repositorio.DAL.visualizacao;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Entidades.visualizacao;
 using Repositorio.Util;
-using Repositorio.Services.WS.Cultura.AutenticacaoIntegracao;
-using Repositorio.Services.WS.Cultura.ConsultaDownload;
-using Services.WS.FenleVexIntegracao;
-using Repositorio.Services.WS;
-using Repositorio.Services.WS.Cultura.Drateviows;
-using DrateVio.BlueSoft;
-using Helpers;
-using Repositorio.Services.Hbsis.Autenticacao;
-using Repositorio.Services.Hbsis.DocumentoEletronico;
-using Repositorio.Util.Integracao.Cultura;
-using Repositorio.Services.WS.Unidocs.Autenticacao;
-using Repositorio.Services.WS.Unidocs.ConsultaCte;
-using Repositorio.Services.WS.Unidocs.ConsultaDownloadCTe;
-using Repositorio.Services.WS.Unidocs.ObterConsultaGerencial;
-using UnidocsEnums = Repositorio.Services.WS.Unidocs;
-using Repositorio.DAL.HbsisDocumentoEletronico;
-using Repositorio.Services.Hbsis.DocumentoEletronico.Model;
-using Integracao.IntegracoesEventos.HBSISDocumentoEletronico;
-using DrateVio.Helpers;
-using System.Net.Http;
-using Repositorio.DAL;
-using DrateVio.Tools.Helpers;
-using DrateVio.Helpers.Extensions;
-using DrateVio.Agil.Extensions;
-using System.Net.Http.Headers;
-using DrateVio.Agil.Extensions.BlueSoft.UTIL.Enumerador;
 using System.Threading;
-using Repositorio.Util.Integracao.Dratevio.Agil;
-using DrateVio.Agil.Rest.Base;
-using Repositorio.Services.CyvelorService;
 using Repositorio.Services.Maintenance;
 
 namespace Repositorio.Services.BrabeVio
@@ -121,7 +89,7 @@ namespace Repositorio.Services.BrabeVio
                                 controleThread.thrd = new Thread(() => ThreadHBSIS(integxmlemitxml));
                                 controleThread.thrd.Start();
                                 ControleExecucaoThread.Add(controleThread);
-                                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", pContexto: controleThread.processo, pChaveAcesso: controleThread.controle, pMensagem: "ADICIONADO");
                             }
                         }
                     }
@@ -138,7 +106,7 @@ namespace Repositorio.Services.BrabeVio
                         controleThread.thrd = new Thread(() => ThreadMULTICTE(0, 0, 0, 0));
                         controleThread.thrd.Start();
                         ControleExecucaoThread.Add(controleThread);
-                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", pContexto: controleThread.processo, pChaveAcesso: controleThread.controle, pMensagem: "ADICIONADO");
                     }
                     #endregion
 
@@ -153,7 +121,7 @@ namespace Repositorio.Services.BrabeVio
                         controleThread.thrd = new Thread(() => ThreadImportarDocumentoEletronicoEmitido(0, 0, 0, 0));
                         controleThread.thrd.Start();
                         ControleExecucaoThread.Add(controleThread);
-                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", pContexto: controleThread.processo, pChaveAcesso: controleThread.controle, pMensagem: "ADICIONADO");
                     }
                     #endregion
 
@@ -170,7 +138,7 @@ namespace Repositorio.Services.BrabeVio
                             controleThread.thrd = new Thread(() => ThreadIntegracaoZENRIVIK(0, 0, 0, 0));
                             controleThread.thrd.Start();
                             ControleExecucaoThread.Add(controleThread);
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", pContexto: controleThread.processo, pChaveAcesso: controleThread.controle, pMensagem: "ADICIONADO");
                         }
                     }
                     #endregion
@@ -188,7 +156,7 @@ namespace Repositorio.Services.BrabeVio
                             controleThread.thrd = new Thread(() => ThreadIntegracaoMedSegSenior(0, 0, 0, 0));
                             controleThread.thrd.Start();
                             ControleExecucaoThread.Add(controleThread);
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", pContexto: controleThread.processo, pChaveAcesso: controleThread.controle, pMensagem: "ADICIONADO");
                         }
                     }
                     #endregion
@@ -206,7 +174,7 @@ namespace Repositorio.Services.BrabeVio
                             controleThread.thrd = new Thread(() => ThreadIntegracaoCYVELOR());
                             controleThread.thrd.Start();
                             ControleExecucaoThread.Add(controleThread);
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: controleThread.processo, controle: controleThread.controle, descricao: "ADICIONADO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", pContexto: controleThread.processo, pChaveAcesso: controleThread.controle, pMensagem: "ADICIONADO");
                         }
                     }
                     #endregion
@@ -245,7 +213,7 @@ namespace Repositorio.Services.BrabeVio
                     if (!i.thrd.IsAlive)
                     {
                         if (plog != null)
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", processo: i.processo, controle: i.controle, descricao: "REMOVIDO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", pContexto: i.processo, pChaveAcesso: i.controle, pMensagem: "REMOVIDO");
 
                         ControleExecucaoThread.Remove(i);
                     }
@@ -263,7 +231,7 @@ namespace Repositorio.Services.BrabeVio
             catch (Exception ex)
             {
                 if (plog != null)
-                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, "ControleExecucaoThread", ex: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, "ControleExecucaoThread", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
         #endregion
@@ -342,7 +310,7 @@ namespace Repositorio.Services.BrabeVio
                         if (pIntegxmlemitxml.dtdataespecifica == null)
                         {
                             cTextoLog = string.Format("Data específica para importação não definida.");
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, ToString() + ".ImportarDocumentoEletronicoEmitidoHBSIS", cTextoLog, grupo: pIntegxmlemitxml.grupo, empresa: pIntegxmlemitxml.empresa, filial: pIntegxmlemitxml.filial, idintegracaoxml: pIntegxmlemitxml.id);
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, ToString() + ".ImportarDocumentoEletronicoEmitidoHBSIS", cTextoLog, pGrupo: pIntegxmlemitxml.grupo, pEmpresa: pIntegxmlemitxml.empresa, pFilial: pIntegxmlemitxml.filial, pSeq_GerarDocumentoAutomatico: pIntegxmlemitxml.id);
                             return;
                         }
 
@@ -399,7 +367,7 @@ namespace Repositorio.Services.BrabeVio
                                 return;
                         }
                         #endregion
-                        ImportarDocumentoEletronicoEmitidoHBSIS_Embarcador(string.Empty, data, pIntegxmlemitxml, filialEnvio, pTransacao, plog);
+                        ImportarDocumentoEletronicoEmitidoZALVETRA_Embarcador(string.Empty, data, pIntegxmlemitxml, filialEnvio, pTransacao, plog);
                     }
                     #endregion
                 }
@@ -407,7 +375,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception ex)
             {
-                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ProcessarImportacaoHBSIS", grupo: pIntegxmlemitxml.grupo, empresa: pIntegxmlemitxml.empresa, filial: pIntegxmlemitxml.filial, idintegracaoxml: pIntegxmlemitxml.id, ex: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ProcessarImportacaoHBSIS", pGrupo: pIntegxmlemitxml.grupo, pEmpresa: pIntegxmlemitxml.empresa, pFilial: pIntegxmlemitxml.filial, pSeq_GerarDocumentoAutomatico: pIntegxmlemitxml.id, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
             finally
             {
@@ -425,13 +393,13 @@ namespace Repositorio.Services.BrabeVio
                                 if (integracaoterceiro.dtdataespecifica < DateTime.Today)
                                 {
                                     cTextoLog = string.Format("Data específica incrementada: {0}.", integracaoterceiro.dtdataespecifica.Value.AddDays(1).ToString("dd/MM/yyyy"));
-                                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, ToString() + ".ProcessarImportacaoHBSIS", cTextoLog, grupo: pIntegxmlemitxml.grupo, empresa: pIntegxmlemitxml.empresa, filial: pIntegxmlemitxml.filial, idintegracaoxml: pIntegxmlemitxml.id);
+                                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, ToString() + ".ProcessarImportacaoHBSIS", cTextoLog, pGrupo: pIntegxmlemitxml.grupo, pEmpresa: pIntegxmlemitxml.empresa, pFilial: pIntegxmlemitxml.filial, pSeq_GerarDocumentoAutomatico: pIntegxmlemitxml.id);
                                     integracaoterceiro.dtdataespecifica = integracaoterceiro.dtdataespecifica.Value.AddDays(1);
                                 }
                                 else
                                 {
                                     cTextoLog = string.Format("Data específica desmarcada.");
-                                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, ToString() + ".ProcessarImportacaoHBSIS", cTextoLog, grupo: pIntegxmlemitxml.grupo, empresa: pIntegxmlemitxml.empresa, filial: pIntegxmlemitxml.filial, idintegracaoxml: pIntegxmlemitxml.id);
+                                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, ToString() + ".ProcessarImportacaoHBSIS", cTextoLog, pGrupo: pIntegxmlemitxml.grupo, pEmpresa: pIntegxmlemitxml.empresa, pFilial: pIntegxmlemitxml.filial, pSeq_GerarDocumentoAutomatico: pIntegxmlemitxml.id);
                                     integracaoterceiro.consultardataespecifica = 2; //Não consultar
                                     integracaoterceiro.dtdataespecifica = null;
                                 }

@@ -5,18 +5,9 @@ using Repositorio.Services.Maintenance;
 using Repositorio.DAL.Funcoes;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Entidades.Funcoes;
-using Repositorio.Entidades.Comunicacao;
-using Repositorio.Entidades.DALEntidades;
-using Repositorio.Entidades.Enumeradores;
 using static Repositorio.Services.Maintenance.Enums;
-using DrateVio.Tools;
-using DrateVio.Virtual.OpenAccess;
-using Repositorio.Entidades;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
-using Repositorio.Entidades.Repositorios.Base;
-using Repositorio.DAL.Repositorios.Base;
-using System.Web.WebSockets;
 
 namespace Repositorio.Services.BrabeVio
 {
@@ -95,10 +86,10 @@ namespace Repositorio.Services.BrabeVio
                                     catch (Exception exception)
                                     {
                                         plog.GravarLog(enuTipoLog.Erro, ToString() + ".GerarDocumentoXmlDocumentoEletronicoNovo",
-                                        chave_acesso: xml.chaveacesso,
-                                        erro: exception,
-                                        eventoWindowsLog: EventoWindowsLog,
-                                        eventoWindowsFonte: EventoWindowsFonte);
+                                        pChaveAcesso: xml.chaveacesso,
+                                        ex: exception,
+                                        pEventoWindowsLog: EventoWindowsLog,
+                                        pEventoWindowsFonte: EventoWindowsFonte);
 
                                         switch (xml.tipodocumento)
                                         {
@@ -124,9 +115,9 @@ namespace Repositorio.Services.BrabeVio
             catch (Exception exception)
             {
                 plog.GravarLog(enuTipoLog.Erro, ToString() + ".GerarDocumentoXmlDocumentoEletronicoNovo",
-                erro: exception,
-                eventoWindowsLog: EventoWindowsLog,
-                eventoWindowsFonte: EventoWindowsFonte);
+                ex: exception, pGravarEvento: true,
+                pEventoWindowsLog: EventoWindowsLog,
+                pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -210,7 +201,7 @@ namespace Repositorio.Services.BrabeVio
                         if (retorno.gravarlog)
                         {
                             plog.GravarLog(retorno.tipolog, retorno.rotina, retorno.mensagem, pTipoDocumento: pTipoDocumento,
-                            pGrupo: pGrupo, pEmpresa: pEmpresa, pFilial: pFilial, pUnidade: pUnidade, pDiferenciadornumero: pDiferenciadornumero, pSerie: pSerie, pNumero: pNumero);
+                            pGrupo: pGrupo, pEmpresa: pEmpresa, pFilial: pFilial, pUnidade: pUnidade, pDiferenciadorNumero: pDiferenciadornumero, pSerie: pSerie, pNumeroSequencia: pNumero);
                         }
                     }
                 }
@@ -220,9 +211,9 @@ namespace Repositorio.Services.BrabeVio
                         pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadornumero, pSerie, pNumero);
 
                     plog.GravarLog(enuTipoLog.Warning, ToString() + ".GerarDocumentoXmlDocumentoEletronicoNovo",
-                    mensagem: msg,
+                    pMensagem: msg,
                     pGrupo: pGrupo, pEmpresa: pEmpresa, pFilial: pFilial, pUnidade: pUnidade,
-                    chave_acesso: pChaveAcesso);
+                    pChaveAcesso: pChaveAcesso);
                 }
             }
         }

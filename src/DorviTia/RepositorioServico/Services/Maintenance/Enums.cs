@@ -90,5 +90,23 @@ namespace Repositorio.Services.Maintenance
         }
         #endregion enuTipoLog
         #endregion Enum Tipo Log Arquivo
+
+        #region Importação de documentos eletrônicos (IDEEService)
+        public enum enuSimNao { Sim = 1, Nao = 2 }
+        public enum enuTipoDocumento { CTe = 6, NFSAutonomo = 12 }
+        public enum enuTipoDocumentoEletronico { CTe = 6 }
+        public enum enuDocumentoEletronicoTipo { Cte = 6 }
+        public enum enuIDEETipoDocumento { CTE = 6, NFE = 12, MDFE = 142 }
+        public enum enuGeradoDocumentoIDEE { Sim = 1, Nao = 2 }
+        public enum enuCancelarDocumentoIDEE { Sim = 1, Nao = 2 }
+        /// <summary>xmldocumentoeletronico.emissaoterceiro: documento emitido fora do sistema (importado de terceiro).</summary>
+        public enum enuIntegracaoTerceiro { Terceiro = 1, Proprio = 2 }
+        public enum enuOperacao { Insercao = 1 }
+        /// <summary>averbacaoseguro.evento</summary>
+        public enum enuTipoEvento { Averbação = 1 }
+        /// <summary>Código do serviço dono do parâmetro (5 = IDEEService) e nome do parâmetro em gerenciamentoservico_parametro.</summary>
+        public enum enuParametro { AIE_Empresa = 5 }
+        public enum enuParametroSub { UltimaNSUImportadaZENRIVIK, UltimaNSUImportadaZENRIVIK_CTeCancelado }
+        #endregion
     }
 }
