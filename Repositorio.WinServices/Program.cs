@@ -46,6 +46,16 @@ namespace Repositorio.WinServices
                 var importacao = new Repositorio.Services.AvaImportEdi.AvaImportEdi();
                 return new Servico { Executar = () => { importacao.executaAgendamentos(); importacao.executaProcessamento(); }, IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["IDEEService"] = () =>
+            {
+                var importacao = new Repositorio.Services.BrabeVio.ConsultarImportarDocumento();
+                return new Servico
+                {
+                    Executar = importacao.ExecutarProcedimento,
+                    IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { importacao.bNonStop = false; importacao.RemoveThreadLista(null); }
+                };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

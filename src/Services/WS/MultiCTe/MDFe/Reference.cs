@@ -19,7 +19,7 @@ namespace Services.WS.MultiCTe.MDFe.Versao1 {
         public MDFe() {
         }
         
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/IMDFe/ObterProtocolos", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/ObterProtocolos", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public RetornoOfArrayOfintuHEDJ7Dj ObterProtocolos(string cnpj, string senha, string dataInicial, string dataFinal, string chaveAcesso) {
             object[] results = this.Invoke("ObterProtocolos", new object[] {
                         cnpj,
@@ -30,7 +30,7 @@ namespace Services.WS.MultiCTe.MDFe.Versao1 {
             return ((RetornoOfArrayOfintuHEDJ7Dj)(results[0]));
         }
         
-        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/IMDFe/ObterXML", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/ObterXML", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public RetornoOfArrayOfRetornoConsultaXMLlQrtB7Zh ObterXML(string cnpj, string senha, int[] protocolos) {
             object[] results = this.Invoke("ObterXML", new object[] {
                         cnpj,
