@@ -56,6 +56,11 @@ namespace Repositorio.WinServices
                     Parar = () => { importacao.bNonStop = false; importacao.RemoveThreadLista(null); }
                 };
             },
+            ["CalteLio"] = () =>
+            {
+                var download = new Repositorio.Services.PelmeLia.DownloadDFe();
+                return new Servico { Executar = download.ExecutarProcedimento, IntervaloMinutos = () => download.ParametroSistema?.TempoPadraoProcessamento };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

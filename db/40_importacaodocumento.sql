@@ -1,21 +1,13 @@
 -- Importação de documentos eletrônicos (IDEEService, BrabeVio.ConsultarImportarDocumento): XMLs baixados de terceiros
 -- (Unidocs, MultiCTe, ZENRIVIK), geração do CT-e / nota fiscal de saída do XML emitido fora do sistema, integração
--- Senior (exames de motoristas) e pedidos CYVELOR (coletas).
+-- Senior (exames de motoristas) e pedidos CYVELOR (coletas). filial e xmldocumentoeletronico estão em 60_distribuicaodfe.sql
+-- (xmldocumentoeletronico: tipoinclusao 10 Unidocs, 11 MultiCTe MDF-e, 13 ZENRIVIK; emissaoterceiro 1 = emitido fora do
+-- sistema); as funções abaixo as usam, por isso o corpo não é conferido na criação.
+SET check_function_bodies = off;
 
-CREATE TABLE IF NOT EXISTS filial (grupo integer, empresa integer, codigo integer, cnpj text, PRIMARY KEY (grupo, empresa, codigo));
 CREATE TABLE IF NOT EXISTS tipodocumento (codigo integer PRIMARY KEY, descricao text NOT NULL);
 INSERT INTO tipodocumento VALUES (6, 'CONHECIMENTO DE TRANSPORTE ELETRÔNICO'), (12, 'NOTA FISCAL DE SAÍDA'), (142, 'MANIFESTO ELETRÔNICO DE DOCUMENTOS FISCAIS')
     ON CONFLICT DO NOTHING;
-
--- XML de documento eletrônico recebido (tipodocumento 6 CT-e, 12 NF-e, 142 MDF-e); tipoinclusao: 10 Unidocs, 11 MultiCTe
--- MDF-e, 13 ZENRIVIK; geradodocumentoidee / cancelardocumentoidee / emissaoterceiro: 1 sim, 2 não
-CREATE TABLE IF NOT EXISTS xmldocumentoeletronico (
-    grupo integer, empresa integer, filial integer, sequencia bigint, dtinc timestamp NOT NULL DEFAULT now(), dtalt timestamp,
-    tipodocumento integer, cnpjcpfcodigoemissor text, versaolayout text, chaveacesso text, conteudoxml text, tipoinclusao integer,
-    operacao integer, geradodocumentoidee integer NOT NULL DEFAULT 2, cancelardocumentoidee integer NOT NULL DEFAULT 2,
-    emissaoterceiro integer NOT NULL DEFAULT 2, dtcancelamento timestamp, numeroprotocolocancelamento bigint, motivocancelamento text,
-    cnpjcpfcodigoseguradora text, nomeseguradora text, numeroapoliceseguradora text, protocoloaverbacaoseguradora text,
-    PRIMARY KEY (grupo, empresa, filial, sequencia));
 
 CREATE TABLE IF NOT EXISTS integracaoxmlemitidoterceiro_xml (
     id serial PRIMARY KEY, grupo integer NOT NULL, empresa integer NOT NULL, filial integer NOT NULL, tipointegracao integer NOT NULL,

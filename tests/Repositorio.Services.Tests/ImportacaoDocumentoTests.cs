@@ -100,7 +100,7 @@ namespace Repositorio.Services.Tests
             Arquivo($"unidocs/{cnpj}/{ontem}/c.xml", NFe(nfe, cnpj, 2));
             Arquivo($"unidocs/{cnpj}/{ontem}/d.xml", MDFe(mdfe, cnpj));
             Parametros("UrlProducaoWSUnidocsAutenticacao", Stubs + "Unidocs/WsAutenticacao.asmx", "UrlProducaoWSUnidocsConsultaDownloadCTe", Stubs + "Unidocs/WsConsultaDownloadCTe.asmx");
-            Banco.Valor($"INSERT INTO filial VALUES (130, 1, 1, '{cnpj}'); INSERT INTO integracaoxmlemitidoterceiro_xml (grupo, empresa, filial, tipointegracao, senha, " +
+            Banco.Valor($"INSERT INTO filial (grupo, empresa, codigo, cnpj) VALUES (130, 1, 1, '{cnpj}'); INSERT INTO integracaoxmlemitidoterceiro_xml (grupo, empresa, filial, tipointegracao, senha, " +
                         $"consultardataespecifica, dtdataespecifica) VALUES (130, 1, 1, 2, 'segredo', 1, '{ontem}')");
 
             Assert.True(Banco.ExecutarPartida("IDEEService", () => Contar("SELECT count(*) FROM integracaoxmlemitidoterceiro_xml WHERE grupo = 130 AND dtdataespecifica = current_date") == 1),
@@ -123,7 +123,7 @@ namespace Repositorio.Services.Tests
             Arquivo($"multicte/cte/{cnpj}/{Hoje}/1002.xml", CancelamentoCTe(cte, "141260000000999"));
             Arquivo($"multicte/mdfe/{cnpj}/senha", "s131");
             Arquivo($"multicte/mdfe/{cnpj}/{Hoje}/2001.xml", MDFe(mdfe, cnpj));
-            Banco.Valor($"INSERT INTO filial VALUES (131, 1, 1, '{cnpj}'); INSERT INTO integracaoxmlemitidoterceiro_xml (grupo, empresa, filial, tipointegracao, senha, urlwebserviceproducao) " +
+            Banco.Valor($"INSERT INTO filial (grupo, empresa, codigo, cnpj) VALUES (131, 1, 1, '{cnpj}'); INSERT INTO integracaoxmlemitidoterceiro_xml (grupo, empresa, filial, tipointegracao, senha, urlwebserviceproducao) " +
                         $"VALUES (131, 1, 1, 1, 's131', '{Stubs}MultiCTe/CTe.asmx/definitions?singlewsdl'), (131, 1, 1, 3, 's131', '{Stubs}MultiCTe/MDFe.asmx')");
 
             Assert.True(Banco.ExecutarPartida("IDEEService", () => Contar($"SELECT count(*) FROM xmldocumentoeletronico WHERE chaveacesso = '{mdfe}' AND tipoinclusao = 11 AND tipodocumento = 142") == 1 &&
@@ -140,16 +140,16 @@ namespace Repositorio.Services.Tests
             const string cnpj = "13200000000101";
             string cteNovo = Chave(cnpj, 57, 21), cteRepetido = Chave(cnpj, 57, 22), nfe = Chave(cnpj, 55, 23), cteCancelado = Chave(cnpj, 57, 24);
             Parametros("EDIWS_RaizUrl", Stubs, "logDebug", "true");
-            Banco.Valor($"INSERT INTO filial VALUES (132, 1, 1, '{cnpj}'); INSERT INTO empresa_configuracao (grupo, empresa, chaveacessowebservicedocumentoeletronico) VALUES (132, 1, 'CHAVE132'); " +
+            Banco.Valor($"INSERT INTO filial (grupo, empresa, codigo, cnpj) VALUES (132, 1, 1, '{cnpj}'); INSERT INTO empresa_configuracao (grupo, empresa, chaveacessowebservicedocumentoeletronico) VALUES (132, 1, 'CHAVE132'); " +
                 "INSERT INTO integracaoxmlemitidoterceiro_documento (tipodocumento, grupo, empresa, filial, unidade, usuarioemissor) VALUES (6, 132, 1, 1, 1, 7), (12, 132, 1, 1, 1, 7); " +
                 "INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, chaveacessocte) VALUES (132, 1, 1, 1, 1, 1, 22, 'OUTRA'), " +
                 $"(132, 1, 1, 1, 1, 1, 24, '{cteCancelado}')");
-            string xml = "INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, tipodocumento, cnpjcpfcodigoemissor, chaveacesso, conteudoxml, tipoinclusao, " +
+            string xml = "INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, dtinc, tipodocumento, cnpjcpfcodigoemissor, chaveacesso, conteudoxml, tipoinclusao, " +
                          "geradodocumentoidee, cancelardocumentoidee, emissaoterceiro, dtalt, dtcancelamento, numeroprotocolocancelamento, motivocancelamento) VALUES ";
-            Banco.Valor(xml + $"(132, 1, 1, 1, 6, '{cnpj}', '{cteNovo}', '{CTe(cteNovo, cnpj, 21)}', 10, 2, 2, 1, NULL, NULL, NULL, NULL), " +
-                $"(132, 1, 1, 2, 6, '{cnpj}', '{cteRepetido}', '{CTe(cteRepetido, cnpj, 22)}', 10, 2, 2, 1, NULL, NULL, NULL, NULL), " +
-                $"(132, 1, 1, 3, 12, '{cnpj}', '{nfe}', '{NFe(nfe, cnpj, 23)}', 10, 2, 2, 1, NULL, NULL, NULL, NULL), " +
-                $"(132, 1, 1, 4, 6, '{cnpj}', '{cteCancelado}', '{CTe(cteCancelado, cnpj, 24)}', 10, 1, 1, 1, now(), now(), 141260000000777, 'DESACORDO')");
+            Banco.Valor(xml + $"(132, 1, 1, 1, now(), 6, '{cnpj}', '{cteNovo}', '{CTe(cteNovo, cnpj, 21)}', 10, 2, 2, 1, NULL, NULL, NULL, NULL), " +
+                $"(132, 1, 1, 2, now(), 6, '{cnpj}', '{cteRepetido}', '{CTe(cteRepetido, cnpj, 22)}', 10, 2, 2, 1, NULL, NULL, NULL, NULL), " +
+                $"(132, 1, 1, 3, now(), 12, '{cnpj}', '{nfe}', '{NFe(nfe, cnpj, 23)}', 10, 2, 2, 1, NULL, NULL, NULL, NULL), " +
+                $"(132, 1, 1, 4, now(), 6, '{cnpj}', '{cteCancelado}', '{CTe(cteCancelado, cnpj, 24)}', 10, 1, 1, 1, now(), now(), 141260000000777, 'DESACORDO')");
 
             Assert.True(Banco.ExecutarPartida("IDEEService", () => Contar($"SELECT count(*) FROM conhecimento WHERE chaveacessocte = '{cteNovo}'") == 1 &&
                 Contar($"SELECT count(*) FROM notafiscalsaida WHERE chaveacesso = '{nfe}'") == 1 && Contar("SELECT count(*) FROM integracaoxmlemitidoterceiro_log WHERE grupo = 132") == 1 &&
@@ -185,8 +185,8 @@ namespace Repositorio.Services.Tests
                 "UrlProducaoWSCTeUploadZENRIVIK", url + "Upload/CTe", "GrupoImportacaoXmlZENRIVIK", "133", "EmpresaImportacaoXmlZENRIVIK", "1", "FilialImportacaoXmlZENRIVIK", "1",
                 "UltimaNSUImportadaZENRIVIK", "0", "UltimaNSUImportadaZENRIVIK_CTeCancelado", "0");
             Banco.Valor($"INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, chaveacessocte, chaveacessoctesubcontratacao) VALUES (133, 1, 1, 1, 1, 1, 35, '{nossoCTe}', '{x1}'); " +
-                "INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, tipodocumento, cnpjcpfcodigoemissor, chaveacesso, conteudoxml) " +
-                $"VALUES (133, 1, 1, 900, 6, '{cnpj}', '{nossoCTe}', '{CTe(nossoCTe, cnpj, 35)}')");
+                "INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, dtinc, tipodocumento, cnpjcpfcodigoemissor, chaveacesso, conteudoxml) " +
+                $"VALUES (133, 1, 1, 900, now(), 6, '{cnpj}', '{nossoCTe}', '{CTe(nossoCTe, cnpj, 35)}')");
 
             Assert.True(Banco.ExecutarPartida("IDEEService", () => Contar($"SELECT count(*) FROM xmlintegracaovblog WHERE chaveacessocte = '{x1}' AND downloadxmlnfe = 2 AND enviarctesubcontratacao = 2") == 1),
                 "a integração ZENRIVIK não concluiu o CT-e");
@@ -233,7 +233,7 @@ namespace Repositorio.Services.Tests
             Arquivo("cyvelor/pedidos/PED135B.json", "{\"id\":\"PED135B\",\"carrierDocument\":\"13599999999999\",\"weight\":1,\"value\":1}");
             Parametros("HabilitarIntegracaoCYVELOR", "true", "TokenIntegracaoCYVELOR", "tk135", "UrlCYVELORGetPedidos", Stubs + "CYVELOR/order.ashx/all",
                 "UrlCYVELORPostProcessarFila", Stubs + "CYVELOR/order.ashx");
-            Banco.Valor($"INSERT INTO filial VALUES (135, 1, 1, '{cnpj}')");
+            Banco.Valor($"INSERT INTO filial (grupo, empresa, codigo, cnpj) VALUES (135, 1, 1, '{cnpj}')");
 
             Assert.True(Banco.ExecutarPartida("IDEEService", () => Contar("SELECT count(*) FROM integracaocyvelor_pedido WHERE id LIKE 'PED135%' AND situacao > 1") == 2),
                 "os pedidos não foram processados");

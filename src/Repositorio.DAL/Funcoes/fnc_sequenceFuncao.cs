@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using Repositorio.DAL.Contexto;
-using Repositorio.Entidades.Funcoes;
 
 namespace Repositorio.DAL.Funcoes
 {

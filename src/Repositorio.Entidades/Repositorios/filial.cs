@@ -12,6 +12,9 @@ namespace Repositorio.Entidades.Repositorios
         public int empresa { get; set; }
         [Key, Column(Order = 2)]
         public int codigo { get; set; }
+        public int ativoinativo { get; set; }
         public string cnpj { get; set; }
+        public string uf { get; set; }
+        public string pais { get; set; }
     }
 }

@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Repositorio.Entidades.Repositorios
 {
+    /// <summary>XML de documento eletrônico recebido (fila de importação).</summary>
     [Table("xmldocumentoeletronico", Schema = "public")]
     public class xmldocumentoeletronico
     {
