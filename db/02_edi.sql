@@ -60,7 +60,8 @@ CREATE TABLE IF NOT EXISTS notafiscalcliente (
 );
 
 -- cadastros usados pela nota fiscal simples
-CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial text, cidade text, uf text);
+CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial text, cidade text, uf text, codigointegracao text,
+    codigosistemaexterno text);
 CREATE TABLE IF NOT EXISTS unidade_parametro (
     grupo integer, empresa integer, filial integer, unidade integer, tipodocumento integer,
     condicaopagamento integer, diferenciadornumeropadrao integer,
@@ -72,7 +73,8 @@ CREATE TABLE IF NOT EXISTS empresa_parametro (
     PRIMARY KEY (grupo, empresa, tipodocumento));
 CREATE TABLE IF NOT EXISTS empresa_configuracao (
     grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1,
-    importacaoxmlsefaz integer NOT NULL DEFAULT 1, numeroserialcertificadodigital text, PRIMARY KEY (grupo, empresa));
+    importacaoxmlsefaz integer NOT NULL DEFAULT 1, numeroserialcertificadodigital text, chaveacessowebservicedocumentoeletronico text,
+    PRIMARY KEY (grupo, empresa));
 CREATE TABLE IF NOT EXISTS cadastro_vinculo_parametro (
     grupo integer, empresa integer, cnpjcpfcodigo text, tipovinculo integer, diasvencimento integer NOT NULL DEFAULT 0,
     PRIMARY KEY (grupo, empresa, cnpjcpfcodigo, tipovinculo));

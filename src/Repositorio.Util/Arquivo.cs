@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 
 namespace Repositorio.Util
 {
@@ -23,6 +24,15 @@ namespace Repositorio.Util
         {
             if (File.Exists(pArquivo))
                 File.Delete(pArquivo);
+        }
+
+        /// <summary>Extrai o zip na pasta de destino, substituindo os arquivos de mesmo nome.</summary>
+        public static void DescompactarZip(string pArquivoZip, string pPastaDestino)
+        {
+            using (ZipArchive zip = ZipFile.OpenRead(pArquivoZip))
+                foreach (ZipArchiveEntry entrada in zip.Entries)
+                    if (!string.IsNullOrEmpty(entrada.Name))
+                        entrada.ExtractToFile(Path.Combine(pPastaDestino, entrada.Name), true);
         }
     }
 }

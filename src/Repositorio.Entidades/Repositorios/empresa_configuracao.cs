@@ -14,5 +14,6 @@ namespace Repositorio.Entidades.Repositorios
         /// <summary>2 = não importa os XML da sefaz (distribuição DF-e).</summary>
         public int importacaoxmlsefaz { get; set; }
         public string numeroserialcertificadodigital { get; set; }
+        public string chaveacessowebservicedocumentoeletronico { get; set; }
     }
 }
