@@ -56,6 +56,16 @@ namespace Repositorio.WinServices
                     Parar = () => { processamento.bNonStop = false; processamento.RemoveThreadLista(null); }
                 };
             },
+            ["IDEEService"] = () =>
+            {
+                var importacao = new Repositorio.Services.BrabeVio.ConsultarImportarDocumento();
+                return new Servico
+                {
+                    Executar = importacao.ExecutarProcedimento,
+                    IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { importacao.bNonStop = false; importacao.RemoveThreadLista(null); }
+                };
+            },
             ["CalteLio"] = () =>
             {
                 var download = new Repositorio.Services.PelmeLia.DownloadDFe();

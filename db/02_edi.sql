@@ -60,7 +60,8 @@ CREATE TABLE IF NOT EXISTS notafiscalcliente (
 );
 
 -- cadastros usados pela nota fiscal simples
-CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial text, cidade text, uf text);
+CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial text, cidade text, uf text, codigointegracao text,
+    codigosistemaexterno text);
 CREATE TABLE IF NOT EXISTS unidade_parametro (
     grupo integer, empresa integer, filial integer, unidade integer, tipodocumento integer,
     condicaopagamento integer, diferenciadornumeropadrao integer,

@@ -5,16 +5,7 @@ SET client_min_messages = warning;
 
 CREATE TABLE IF NOT EXISTS grupo (codigo integer PRIMARY KEY, ativoinativo integer NOT NULL DEFAULT 1);
 
--- Documentos: situação eletrônica 1 pendente (fora de lote), 2 em lote, 3 autorizado.
-CREATE TABLE IF NOT EXISTS conhecimento (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    tipoinclusao integer, situacaocte integer NOT NULL DEFAULT 1, numerolote bigint, usuario integer, dtinc timestamp NOT NULL DEFAULT now(),
-    chaveacessocte text, chaveacessoctesubcontratacao text, dtcancelamento timestamp,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
-CREATE TABLE IF NOT EXISTS notafiscalsaida (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    tipoinclusao integer, situacaonfe integer NOT NULL DEFAULT 1, dtinc timestamp NOT NULL DEFAULT now(), chaveacessonfe text,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
+-- Documentos (CT-e e NF-e em 40_importacaodocumento.sql): situação eletrônica 1 pendente (fora de lote), 2 em lote, 3 autorizado.
 -- MDF-e: encerrarautomaticamente 1 aguardando encerramento, 2 encerrado, 3 erro no encerramento, 4 não solicitado.
 CREATE TABLE IF NOT EXISTS manifestoeletronico (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
@@ -49,13 +40,6 @@ CREATE TABLE IF NOT EXISTS documentoeletronicoeventoregistrado (
     filialdocumento integer, unidadedocumento integer, numerosequenciadocumento bigint, tipodocumento integer, evento integer, tipoevento integer,
     tipoinclusao integer, situacaoevento integer NOT NULL DEFAULT 1, descricaostatusresposta text, dtinc timestamp NOT NULL DEFAULT now());
 
--- Averbação do seguro de carga (situacao 1 pendente, 2 averbado, 3 erro).
-CREATE TABLE IF NOT EXISTS averbacaoseguro (
-    grupo integer, empresa integer, sequencia bigint, situacao integer NOT NULL DEFAULT 1, evento integer NOT NULL DEFAULT 1, tipodocumento integer,
-    filialaverbacao integer, unidadeaverbacao integer, filialdocumento integer, unidadedocumento integer, diferenciadornumerodocumento integer,
-    seriedocumento integer, numerodocumento bigint, cnpjcpfcodigoemissordocumento text, dtemissaodocumento timestamp, usuarioemissor integer,
-    xmlretorno text, qtdtentativatransmissao integer NOT NULL DEFAULT 0,
-    PRIMARY KEY (grupo, empresa, sequencia));
 CREATE TABLE IF NOT EXISTS manifesto_composicao (
     grupo integer, empresa integer, sequencia bigint, numero integer, tipodocumento integer, filialdocumento integer, unidadedocumento integer,
     diferenciadornumerodocumento integer, seriedocumento integer, numerodocumento bigint,
@@ -120,7 +104,7 @@ DECLARE
     vlote bigint;
     vunidade integer;
     vqtd integer := 0;
-    c conhecimento;
+    c record;
 BEGIN
     IF ptipodocumento <> 6 THEN
         RETURN QUERY SELECT true, format('Tipo de documento %s não é agrupado em lotes por esta função.', ptipodocumento), pgrupo, pempresa, NULL::text, ptipodocumento, NULL::bigint;
@@ -149,7 +133,7 @@ BEGIN
             vunidade := c.unidade;
             vqtd := 0;
             INSERT INTO documentoeletronicolote (grupo, empresa, uf, tipodocumento, numerolote, filial, unidade, situacao, dtinc, usuario)
-            VALUES (pgrupo, pempresa, vuf, ptipodocumento, vlote, pfilial, c.unidade, 1, now(), coalesce(c.usuario, 1));
+            VALUES (pgrupo, pempresa, vuf, ptipodocumento, vlote, pfilial, c.unidade, 1, now(), coalesce(c.codigousuario, 1));
             RETURN QUERY SELECT false, format('Lote %s gerado.', vlote), pgrupo, pempresa, vuf, ptipodocumento, vlote;
         END IF;
         vqtd := vqtd + 1;

@@ -19,7 +19,8 @@ CREATE TABLE IF NOT EXISTS xmldocumentoeletronico (
     dtinc timestamp NOT NULL, dtalt timestamp, tipodocumento integer NOT NULL, cnpjcpfcodigoemissor text, versaolayout text,
     chaveacesso text NOT NULL, conteudoxml text, tipoinclusao integer, operacao integer, geradodocumentoidee integer NOT NULL DEFAULT 2,
     cancelardocumentoidee integer NOT NULL DEFAULT 2, dtcancelamento timestamp, numeroprotocolocancelamento bigint, motivocancelamento text,
-    PRIMARY KEY (grupo, empresa, filial, sequencia));
+    emissaoterceiro integer NOT NULL DEFAULT 2, cnpjcpfcodigoseguradora text, nomeseguradora text, numeroapoliceseguradora text,
+    protocoloaverbacaoseguradora text, PRIMARY KEY (grupo, empresa, filial, sequencia));
 CREATE INDEX IF NOT EXISTS xmldocumentoeletronico_chaveacesso ON xmldocumentoeletronico (chaveacesso);
 
 CREATE TABLE IF NOT EXISTS manutencao.xmldistribuicaodfe (

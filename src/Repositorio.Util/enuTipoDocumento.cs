@@ -4,6 +4,8 @@ namespace Repositorio.Util
     public enum enuTipoDocumento
     {
         Cte = 6,
+        CTe = Cte,
+        NFSAutonomo = 12,
         NFE = 12,
         MDFe = 142
     }

@@ -72,7 +72,7 @@ namespace Repositorio.Services.Tests
 
         private static void CTe(int grupo, int empresa, int filial, int numero, int tipoinclusao, int situacao = 1)
         {
-            Banco.Valor("INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipoinclusao, situacaocte, usuario) " +
+            Banco.Valor("INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipoinclusao, situacaocte, codigousuario) " +
                         $"VALUES ({grupo}, {empresa}, {filial}, 1, 0, 1, {numero}, {tipoinclusao}, {situacao}, 1)");
         }
 
@@ -189,7 +189,7 @@ namespace Repositorio.Services.Tests
             Empresa(83, 1, true, "SP");
             Parametros("processarNFe=true", "processarMDFe=true", "processarEncerramentoAutomaticoMDFE=true", "TempoPadraoProcessamento=2", "TipoIntervaloProcessamento=2");
             MDFes(1);
-            Banco.Valor("INSERT INTO notafiscalsaida (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipoinclusao, situacaonfe) VALUES (83, 1, 1, 1, 0, 1, 7, 8, 2)");
+            Banco.Valor("INSERT INTO notafiscalsaida (grupo, empresa, filial, unidade, cnpjcpfcodigoemissor, diferenciadornumero, serie, numero, tipoinclusao, situacaonfe) VALUES (83, 1, 1, 1, '83110000000001', 0, 1, 7, 8, 2)");
             Lote(83, "SP", 12, 9311, 1);
             DocumentoLote(83, "SP", 12, 9311, 7, 8);
 

@@ -19,5 +19,11 @@ namespace Repositorio.DAL.Repositorios
             return Contexto.Consultar<conhecimento>("SELECT * FROM public.conhecimento WHERE situacaocte IN (1, 2) AND dtinc >= @p0 " +
                 "AND (@p1::integer[] IS NULL OR tipoinclusao = ANY(@p1)) ORDER BY grupo, empresa, filial", new object[] { pDtInclusao, pTipoInclusao?.ToArray() });
         }
+
+        /// <summary>CT-e (não cancelado) que subcontrata o CT-e do contratante de chave informada.</summary>
+        public conhecimento BuscarCTeSubContratacao(string pChaveAcessoCTeContratante)
+        {
+            return Get(x => x.chaveacessoctesubcontratacao == pChaveAcessoCTeContratante && x.dtcancelamento == null && !string.IsNullOrEmpty(x.chaveacessocte)).FirstOrDefault();
+        }
     }
 }

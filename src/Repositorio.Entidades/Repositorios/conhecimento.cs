@@ -25,5 +25,9 @@ namespace Repositorio.Entidades.Repositorios
         public int? tipoinclusao { get; set; }
         public int situacaocte { get; set; }
         public DateTime dtinc { get; set; }
+        public string chaveacessocte { get; set; }
+        /// <summary>Chave do CT-e do contratante que este CT-e subcontrata (documento anterior).</summary>
+        public string chaveacessoctesubcontratacao { get; set; }
+        public DateTime? dtcancelamento { get; set; }
     }
 }

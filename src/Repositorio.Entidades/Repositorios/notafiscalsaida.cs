@@ -17,10 +17,12 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 3)]
         public int unidade { get; set; }
         [Key, Column(Order = 4)]
-        public int diferenciadornumero { get; set; }
+        public string cnpjcpfcodigoemissor { get; set; }
         [Key, Column(Order = 5)]
-        public int serie { get; set; }
+        public int diferenciadornumero { get; set; }
         [Key, Column(Order = 6)]
+        public int serie { get; set; }
+        [Key, Column(Order = 7)]
         public int numero { get; set; }
         public int? tipoinclusao { get; set; }
         public int situacaonfe { get; set; }

@@ -27,8 +27,13 @@ namespace Repositorio.Entidades.Repositorios
         public int operacao { get; set; }
         public int geradodocumentoidee { get; set; }
         public int cancelardocumentoidee { get; set; }
+        public int emissaoterceiro { get; set; }
         public DateTime? dtcancelamento { get; set; }
         public long? numeroprotocolocancelamento { get; set; }
         public string motivocancelamento { get; set; }
+        public string cnpjcpfcodigoseguradora { get; set; }
+        public string nomeseguradora { get; set; }
+        public string numeroapoliceseguradora { get; set; }
+        public string protocoloaverbacaoseguradora { get; set; }
     }
 }
