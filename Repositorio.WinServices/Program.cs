@@ -46,6 +46,16 @@ namespace Repositorio.WinServices
                 var importacao = new Repositorio.Services.AvaImportEdi.AvaImportEdi();
                 return new Servico { Executar = () => { importacao.executaAgendamentos(); importacao.executaProcessamento(); }, IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["MelbeLixSvc3"] = () =>
+            {
+                var exportacao = new Repositorio.Services.MelbeLixSvc3.MelbeLixSvc3();
+                return new Servico
+                {
+                    Executar = exportacao.ExecutarProcedimento,
+                    IntervaloMinutos = () => exportacao.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { exportacao.bNonStop = false; exportacao.RemoveThreadLista(null); }
+                };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

@@ -156,7 +156,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                     {
                         if (plog != null)
                         {
-                            plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Debug, "RemoveThreadListaProcessarImportacao", cntl.processo, cntl.controle, nrversao: "REMOVIDO");
+                            plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Debug, "RemoveThreadListaProcessarImportacao", cntl.processo, cntl.controle, pCnpjCpfCodigoEmissor: "REMOVIDO");
 
                         }
                         
@@ -177,7 +177,7 @@ namespace Repositorio.Services.MelbeLixSvc3
 
                 if (plog != null)
                 {
-                    plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, "RemoveThreadListaProcessarImportacao", logexception: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                    plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, "RemoveThreadListaProcessarImportacao", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                 }
 
 
@@ -302,7 +302,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                     using (var svcWebRPT = new WS.AvaWebRPT.WebRPT())
                     {
                         svcWebRPT.Url = ParametroSistema.AvaWebRPT_Url;
-                        svcWebRPT.Timeout = ParametroSistema.TimeOutAvaWebRPTConsultaRenleren * 1000000;
+                        svcWebRPT.Timeout = ParametroSistema.TimeOutAvaWebRPTConsultaLatromi * 1000000;
                         List<WS.AvaWebRPT.ImpItem> fImpList = new List<WS.AvaWebRPT.ImpItem>();
                         fImpList.Add(new WS.AvaWebRPT.ImpItem { nomePDF = cArquivoGerar, paramList = fParametro.ToArray() });
                         List<WS.AvaWebRPT.Rpt> fRelatorioList = new List<WS.AvaWebRPT.Rpt>();
@@ -340,7 +340,7 @@ namespace Repositorio.Services.MelbeLixSvc3
 			}
             catch (Exception ex)
             {
-                plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".GerarArquivoRPT", logexception: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".GerarArquivoRPT", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                 string cmsg = ex.Message == null ? "" : ex.Message.ToString();
                 string cinnerex = ex.InnerException == null ? "" : ex.InnerException.ToString();
                 string cstack = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
@@ -394,7 +394,7 @@ namespace Repositorio.Services.MelbeLixSvc3
 							}
 							catch (Exception ex)
 							{
-								plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ExecutarProcedimentoProcessarPreExportacaoArquivo", logexception: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+								plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ExecutarProcedimentoProcessarPreExportacaoArquivo", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
 							}
 							if (nAtual >= nQtd_Background)
 							{
@@ -416,7 +416,7 @@ namespace Repositorio.Services.MelbeLixSvc3
 									cntlEvento.thrd = new System.Threading.Thread(delegate () { ThreadProcessarPreExportacaoArquivo(item); });
 									cntlEvento.thrd.Start();
 									ControleExecucaoThreadProcessarPreExportacaoArquivo.Add(cntlEvento);
-									plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadProcessarPreExportacaoArquivo", cntlEvento.processo, cntlEvento.controle, nrversao: "ADICIONADO");
+									plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadProcessarPreExportacaoArquivo", cntlEvento.processo, cntlEvento.controle, pCnpjCpfCodigoEmissor: "ADICIONADO");
 								}
 							}
 						}
@@ -479,7 +479,7 @@ namespace Repositorio.Services.MelbeLixSvc3
 			}
 			catch (Exception ex)
 			{
-				plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ProcessarPreExportacaoArquivo", logexception: ex, EventoWindowsLog: EventoWindowsLog, EventoWindowsFonte: EventoWindowsFonte);
+				plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ProcessarPreExportacaoArquivo", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
 			}
 		}
 	}

@@ -11,5 +11,46 @@ namespace Repositorio.Util
             Directory.CreateDirectory(pCaminho);
             File.AppendAllText(Path.Combine(pCaminho, pNomeArquivo), pConteudo + Environment.NewLine);
         }
+
+        public static void CreateFolder(string pCaminho)
+        {
+            Directory.CreateDirectory(pCaminho);
+        }
+
+        /// <summary>Grava o conteúdo no arquivo (substitui um de mesmo nome); false quando não consegue.</summary>
+        public static bool gravarArquivo(string pCaminhoArquivo, Stream pConteudo)
+        {
+            try
+            {
+                using (var arquivo = new FileStream(pCaminhoArquivo, FileMode.Create, FileAccess.Write))
+                    pConteudo.CopyTo(arquivo);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>Tamanho do arquivo em bytes; -1 quando não se pode obter.</summary>
+        public static long tamanhoArquivo(string pCaminhoArquivo)
+        {
+            var info = new FileInfo(pCaminhoArquivo);
+            return info.Exists ? info.Length : -1;
+        }
+
+        public static void excluirArquivo(string pCaminhoArquivo)
+        {
+            File.Delete(pCaminhoArquivo);
+        }
+
+        public static Stream generateStreamFromByte(byte[] pConteudo)
+        {
+            return new MemoryStream(pConteudo);
+        }
     }
 }

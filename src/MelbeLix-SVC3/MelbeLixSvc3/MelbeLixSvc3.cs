@@ -6,19 +6,16 @@ using System.Net.Mail;
 using System.Runtime.Remoting;
 using System.Threading;
 using static Repositorio.Services.Maintenance.Enums;
-using Repositorio.Entidades.Interface;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Util;
-using Repositorio.Services.Maintenance.Arquivo;
 using Repositorio.Entidades;
 using Repositorio.DAL.Repositorios.Base;
 using Repositorio.Services;
 using Repositorio.Services.Maintenance;
 using Repositorio.Entidades.Funcoes;
 using Repositorio.DAL.Funcoes;
-using Repositorio.Util.EmailSmpt;
 using System.Net.Http;
 
 namespace Repositorio.Services.MelbeLixSvc3

@@ -6,13 +6,9 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.Transactions;
 using System.Data;
-using System.Data.Objects;
-using DrateVio.Tools.Helpers.AvaConverter;
-using DrateVio.Tools.Helpers.AvaFile;
 using Newtonsoft.Json.Linq;
 
 using DrateVio.Helpers;
-using DrateVio.Virtual.OpenAccess;
 using Repositorio.Util;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Entidades.Funcoes;
@@ -21,7 +17,6 @@ using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
-using Repositorio.Entidades.Custom.Consulta;
 
 namespace Repositorio.Services.MelbeLixSvc3
 {

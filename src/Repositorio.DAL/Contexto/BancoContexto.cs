@@ -106,6 +106,23 @@ namespace Repositorio.DAL.Contexto
             return lista;
         }
 
+        /// <summary>Consulta com parâmetros nomeados (@nome); cada linha como dicionário coluna → valor.</summary>
+        public List<IDictionary<string, object>> ConsultarDinamico(string sql, IDictionary<string, object> parametros)
+        {
+            Abrir();
+            Log?.Invoke(sql);
+            var lista = new List<IDictionary<string, object>>();
+            using (var cmd = new NpgsqlCommand(sql, conexao, transacao))
+            {
+                foreach (var parametro in parametros ?? new Dictionary<string, object>())
+                    cmd.Parameters.AddWithValue(parametro.Key.TrimStart('@'), parametro.Value ?? DBNull.Value);
+                using (var leitor = cmd.ExecuteReader())
+                    while (leitor.Read())
+                        lista.Add(Enumerable.Range(0, leitor.FieldCount).ToDictionary(i => leitor.GetName(i), i => leitor.IsDBNull(i) ? null : leitor.GetValue(i)));
+            }
+            return lista;
+        }
+
         public static object Converter(object valor, Type tipo)
         {
             var destino = Nullable.GetUnderlyingType(tipo) ?? tipo;

@@ -19,6 +19,7 @@ namespace Repositorio.DAL.Repositorios.Base
         private static readonly string Tabela;
         private static readonly PropertyInfo[] Colunas;
         private static readonly PropertyInfo[] Chaves;
+        private static readonly PropertyInfo Identidade;
 
         private readonly BancoContexto contexto;
         private readonly bool contextoProprio;
@@ -31,6 +32,7 @@ namespace Repositorio.DAL.Repositorios.Base
             Colunas = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite).ToArray();
             Chaves = Colunas.Where(p => p.GetCustomAttribute<KeyAttribute>() != null)
                 .OrderBy(p => p.GetCustomAttribute<ColumnAttribute>()?.Order ?? 0).ToArray();
+            Identidade = Chaves.FirstOrDefault(p => p.GetCustomAttribute<DatabaseGeneratedAttribute>()?.DatabaseGeneratedOption == DatabaseGeneratedOption.Identity);
         }
 
         private static string Nome(string nome)
@@ -88,11 +90,17 @@ namespace Repositorio.DAL.Repositorios.Base
             return Ler(" WHERE " + CondicaoChave(0), keyValues).FirstOrDefault();
         }
 
+        /// <summary>Inclusão pendente; a chave gerada pelo banco ([DatabaseGenerated(Identity)]) volta para a entidade no SaveAll.</summary>
         public void Adicionar(T entidade)
         {
-            string sql = "INSERT INTO " + Tabela + "(" + string.Join(",", Colunas.Select(c => Nome(c.Name))) + ") VALUES (" +
-                string.Join(",", Colunas.Select((c, i) => "@p" + i)) + ")";
-            pendentes.Add(() => contexto.Executar(sql, Colunas.Select(c => c.GetValue(entidade)).ToArray()));
+            var colunas = Colunas.Where(c => c != Identidade).ToArray();
+            string sql = "INSERT INTO " + Tabela + "(" + string.Join(",", colunas.Select(c => Nome(c.Name))) + ") VALUES (" +
+                string.Join(",", colunas.Select((c, i) => "@p" + i)) + ")";
+            if (Identidade == null)
+                pendentes.Add(() => contexto.Executar(sql, colunas.Select(c => c.GetValue(entidade)).ToArray()));
+            else
+                pendentes.Add(() => Identidade.SetValue(entidade, BancoContexto.Converter(
+                    contexto.ExecutarEscalar(sql + " RETURNING " + Nome(Identidade.Name), colunas.Select(c => c.GetValue(entidade)).ToArray()), Identidade.PropertyType)));
         }
 
         public void Atualizar(T entidade, params string[] campos)

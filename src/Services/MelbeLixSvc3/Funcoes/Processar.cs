@@ -1,9 +1,7 @@
-using Repositorio.DAL.Base;
 using Repositorio.DAL.Contexto;
 using Repositorio.Entidades;
 using Repositorio.Entidades.Funcoes;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Services.ENUM;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Util;

@@ -26,7 +26,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                 if (lstpreExportArqComp.Where(x => new List<int>() { 1, 5 }.Contains(x.situacao)).FirstOrDefault() != null)
                 {
                     var msg = $"Processo Abortado! ID {pPreExportArq.id} existem registro pendentes.";
-                    plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".AtualizarSituacaoPreExportacaoArquivoGerarExportacaoArquivo", msg, obs: "ADICIONADO");                    
+                    plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".AtualizarSituacaoPreExportacaoArquivoGerarExportacaoArquivo", msg, pCnpjCpfCodigoEmissor: "ADICIONADO");                    
                     return;
                 }
 
@@ -340,14 +340,14 @@ namespace Repositorio.Services.MelbeLixSvc3
                 catch (Exception ex)
                 {
                     pTransacao.Rollback();
-                    plog.GravarLog(enuTipoLog.Error, this.ToString() + ".AtualizarSituacaoPreExportacaoArquivoGerarExportacaoArquivo", ex: ex,
-                                      eventoWindowsLog: EventoWindowsLog, eventoWindowsFonte: EventoWindowsFonte);
+                    plog.GravarLog(enuTipoLog.Error, this.ToString() + ".AtualizarSituacaoPreExportacaoArquivoGerarExportacaoArquivo", ex: ex, pGravarEvento: true,
+                                      pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                 }
             }
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".AtualizarSituacaoPreExportacaoArquivoGerarExportacaoArquivo", ex: ex,
-                                  eventoWindowsLog: EventoWindowsLog, eventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(enuTipoLog.Error, this.ToString() + ".AtualizarSituacaoPreExportacaoArquivoGerarExportacaoArquivo", ex: ex, pGravarEvento: true,
+                                  pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -362,7 +362,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                     {
                         if (plog != null)
                             plog.GravarLog(enuTipoLog.Debug, "RemoveThreadListaProcessarPreExportacaoArquivo", rec.processo, rec.controle,
-                                            obs: "REMOVIDO");
+                                            pCnpjCpfCodigoEmissor: "REMOVIDO");
                         ControleExecucaoThreadProcessarPreExportacaoArquivo.Remove(rec);
                     }
                     else if (bNonStop == false)
@@ -375,8 +375,8 @@ namespace Repositorio.Services.MelbeLixSvc3
             catch (Exception ex)
             {
                 if (plog != null)
-                    plog.GravarLog(enuTipoLog.Error, "RemoveThreadListaProcessarPreExportacaoArquivo", ex: ex,
-                                    eventoWindowsLog: EventoWindowsLog, eventoWindowsFonte: EventoWindowsFonte);
+                    plog.GravarLog(enuTipoLog.Error, "RemoveThreadListaProcessarPreExportacaoArquivo", ex: ex, pGravarEvento: true,
+                                    pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
 
         }

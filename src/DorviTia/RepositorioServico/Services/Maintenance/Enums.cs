@@ -90,5 +90,37 @@ namespace Repositorio.Services.Maintenance
         }
         #endregion enuTipoLog
         #endregion Enum Tipo Log Arquivo
+
+        #region Exportação de arquivos (MelbeLixSvc3)
+        public enum enuTipoEnvio { EMAIL = 1, DIRETORIO = 2, FTP = 3, SFTP = 4, WEBSERVICE = 5, Envio = EMAIL, Exportacao = DIRETORIO, EnvioFTP = FTP, EnvioFTPS = SFTP, EnvioWebService = WEBSERVICE }
+        public enum enuTipoDestino { Email = 1, Diretorio = 2, FTPServidor = 3, FTPSServidor = 4, WebService = 5 }
+        public enum enuStatus { Ativo = 1, Inativo = 2 }
+        public enum enuSituacaoSimNao { Sim = 1, Nao = 2 }
+        public enum enuEmailTipo { Html = 2 }
+        public enum enuEmailModoEnvioAnexo { Link = 2, LINK_DOWNLOAD = Link }
+        public enum enuExportacaoDocumentoTipoSaida { Relatorio = 2 }
+        public enum enuTipoExportacao { WEB_SERVICE_GET = 2, ExportacaoRetorno = 4 }
+        public enum enuWSTipoClient { HttpClient = 1, NaoAplicavel = 2 }
+        public enum enuWSMetodoEnvio { POST = 2 }
+        public enum enuWSTipoConteudo { JSon = 2 }
+        public enum enuWSTipoAutenticacao { None = 1 }
+        public enum enuSituacaoExportacaoDocumentoDestinoHorarioStatus { ExecucaoOK = 2 }
+        public enum enuTipoArmazenamentoArquivo { BancoDados = 2 }
+        public enum enuTipoArquivo { Dados = 1 }
+        public enum enuExportacaoArquivo_parametro_Tipo { TABELA = 1, QUERY = 2, BOLEANO = 3, DATA = 4, STRING = 5, TIPOINTEIRO = 6, DATAHORA = 7 }
+        public enum enuExportacaoArquivo_parametro_TipoData { RELATIVA = 1, MASCARA = 2, INICIOMESATUAL = 3, FINALMESATUAL = 4 }
+        public enum enuExportacaoAutomatica { Minuto = 1, Segundo = 2 }
+        public enum ExportacaoArquivoSituacao { Concluido = 2, ErroEnvio = 3 }
+        public enum ExportacaoArquivoRegistroPai { Sim = 1 }
+        public enum ExportacaoArquivoArquivoBinarioSituacao { Pendente = 1, ErroEnvio = 3, Reprocessar = 4 }
+        public enum ExportacaoArquivoArquivoBinarioTipo { Envio = 1, Retorno = 2 }
+        public enum ExportacaoArquivoTipoArmazenamento { Anexo = 1 }
+        public enum ExportacaoArquivoWSTipoConteudo { XML = 1, JSON = 2, PDF = 3 }
+        public enum ExportacaoArquivoWSTipoClient { HttpClientAsync = 1, WebRequest = 2, HttpClientSync = 3 }
+        public enum enuOcorrenciaEmailSituacao { Aberta = 1 }
+        public static class ExportacaoArquivoSituacao_Enum { public const int pProcessado_Bancodados = 1, pArmazenado = 2, pErroArmazenamento = 3, pProcessado_Arquivo = 4; }
+        public static class TipoArquivo_Enum { public const int pPrincipal = 1; }
+        public static class TipoArmazenamentoExportacao_Enum { public const int pBancoDados = 1; }
+        #endregion Exportação de arquivos (MelbeLixSvc3)
     }
 }

@@ -1,11 +1,8 @@
 using Repositorio.DAL.Contexto;
-using Repositorio.DAL.Entidades.EntityReferenceFix;
 using Repositorio.DAL.Repositorios;
 
-using Repositorio.Entidades.Email;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
-using Repositorio.Entidades.Repositorios.Maintenance;
 using Repositorio.Util;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Entidades.Funcoes;
@@ -18,7 +15,6 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using System.Data.Entity;
 //============================================================================================
 // IMPLEMENTAÇÃO SERVIÇO DE NEGÓCIOS
 //============================================================================================
@@ -310,6 +306,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                         plog.GravarLog(enuTipoLog.Info, ToString() + ".ProcessarExportacaoEmail.LimiteHoraEmail", erro);
                         return;
                     }
+                    pLstRegistro = pLstRegistro.Take(ParametroSistema.QuantidadeEmailHora - this.qtdEmailsEnviadosHora).ToList();
                 }
 
                 //percorre todos os registros de acordo com grupo , empresa , filial e unidade

@@ -3,10 +3,8 @@ namespace Repositorio.Services.MelbeLixSvc3
     using Repositorio.DAL.Contexto;
     using Repositorio.DAL.Funcoes;
     using Repositorio.DAL.Repositorios;
-    using Repositorio.Entidades.Enumeracao;
     using Repositorio.Entidades.Funcoes;
     using Repositorio.Entidades.Repositorios;
-    using Repositorio.Entidades.Virtual;
     using Repositorio.Services.Maintenance;
     using static Repositorio.Services.Maintenance.Enums;
     using System;
@@ -78,8 +76,8 @@ namespace Repositorio.Services.MelbeLixSvc3
                             PControleExecucao.thrd.Start();
                             ControleExecucaoThread.Add(PControleExecucao);
                             gravaLog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThread", 
-                                _endereco_metodo: PControleExecucao.processo, _endereco_procedure: PControleExecucao.controle,
-                                _acao: "ADICIONADO");
+                                pMensagem: PControleExecucao.processo, pContexto: PControleExecucao.controle,
+                                pCnpjCpfCodigoEmissor: "ADICIONADO");
                         }
                     }
                     if (ParametroSistema.ProcessarExportacaoDocumento)
@@ -94,8 +92,8 @@ namespace Repositorio.Services.MelbeLixSvc3
                             pEmissaoGeral.thrd.Start();
                             ControleExecucaoThread.Add(pEmissaoGeral);
                             gravaLog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThread",
-                                _endereco_metodo: pEmissaoGeral.processo, _endereco_procedure: pEmissaoGeral.controle,
-                                _acao: "ADICIONADO");
+                                pMensagem: pEmissaoGeral.processo, pContexto: pEmissaoGeral.controle,
+                                pCnpjCpfCodigoEmissor: "ADICIONADO");
                         }
                     }
                     if (ParametroSistema.ProcessarPreExportacaoArquivo)
@@ -110,8 +108,8 @@ namespace Repositorio.Services.MelbeLixSvc3
                             pEmissaoGeral.thrd.Start();
                             ControleExecucaoThread.Add(pEmissaoGeral);
                             gravaLog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThread",
-                                _endereco_metodo: pEmissaoGeral.processo, _endereco_procedure: pEmissaoGeral.controle,
-                                _acao: "ADICIONADO");
+                                pMensagem: pEmissaoGeral.processo, pContexto: pEmissaoGeral.controle,
+                                pCnpjCpfCodigoEmissor: "ADICIONADO");
                         }
                     }
                     if (ParametroSistema.ProcessarGeracaoEmailOcorrencia)
@@ -126,8 +124,8 @@ namespace Repositorio.Services.MelbeLixSvc3
                             pEmissaoGeral.thrd.Start();
                             ControleExecucaoThread.Add(pEmissaoGeral);
                             gravaLog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThread",
-                                _endereco_metodo: pEmissaoGeral.processo, _endereco_procedure: pEmissaoGeral.controle,
-                                _acao: "ADICIONADO");
+                                pMensagem: pEmissaoGeral.processo, pContexto: pEmissaoGeral.controle,
+                                pCnpjCpfCodigoEmissor: "ADICIONADO");
                         }
                     }
                     if (ParametroSistema.ProcessarRemoverArquivosAntigos)
@@ -142,8 +140,8 @@ namespace Repositorio.Services.MelbeLixSvc3
                             pEmissaoGeral.thrd.Start();
                             ControleExecucaoThread.Add(pEmissaoGeral);
                             gravaLog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThread",
-                                _endereco_metodo: pEmissaoGeral.processo, _endereco_procedure: pEmissaoGeral.controle,
-                                _acao: "ADICIONADO");
+                                pMensagem: pEmissaoGeral.processo, pContexto: pEmissaoGeral.controle,
+                                pCnpjCpfCodigoEmissor: "ADICIONADO");
                         }
                     }
                 }
@@ -167,8 +165,8 @@ namespace Repositorio.Services.MelbeLixSvc3
                         if (plog != null)
                         {
                             plog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThread",
-                                _endereco_metodo: itemExecucao.processo, _endereco_procedure: itemExecucao.controle,
-                                _acao: "REMOVIDO");
+                                pMensagem: itemExecucao.processo, pContexto: itemExecucao.controle,
+                                pCnpjCpfCodigoEmissor: "REMOVIDO");
                         }
                         ControleExecucaoThread.Remove(itemExecucao);
                     }
@@ -193,8 +191,8 @@ namespace Repositorio.Services.MelbeLixSvc3
             {
                 if (plog != null)
                 {
-                    plog.GravarLog(enuTipoLog.Error, "ControleExecucaoThread", _exception: exc,
-                        _eventoWindowsLog: EventoWindowsLog, _eventoWindowsFonte: EventoWindowsFonte);
+                    plog.GravarLog(enuTipoLog.Error, "ControleExecucaoThread", ex: exc, pGravarEvento: true,
+                        pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                 }
             }
         }
@@ -238,7 +236,7 @@ namespace Repositorio.Services.MelbeLixSvc3
             catch (Exception exc)
             {
                 plog.GravarLog(enuTipoLog.Error,$"{ToString()}.GerarArquivoCaquedi", 
-                    _exception: exc, _eventoWindowsLog: EventoWindowsLog, _eventoWindowsFonte: EventoWindowsFonte);
+                    ex: exc, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
 
                 string innerMessage = (exc.Message == null ? "" : exc.Message.ToString());
                 string innerException = (exc.InnerException == null ? "" : exc.InnerException.ToString());
@@ -356,7 +354,7 @@ namespace Repositorio.Services.MelbeLixSvc3
             catch (System.Net.WebException exc)
             {
                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.GerarArquivoLatromi", 
-                    _exception: exc, _eventoWindowsLog: EventoWindowsLog, _eventoWindowsFonte: EventoWindowsFonte);
+                    ex: exc, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
 
                 if (exc.Status == System.Net.WebExceptionStatus.ConnectFailure)
                 {
@@ -380,7 +378,7 @@ namespace Repositorio.Services.MelbeLixSvc3
             catch (Exception exc)
             {
                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.GerarArquivoLatromi", 
-                    _exception: exc, _eventoWindowsLog: EventoWindowsLog, _eventoWindowsFonte: EventoWindowsFonte);
+                    ex: exc, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
 
                 string innerMessage = (exc.Message == null ? "" : exc.Message.ToString());
                 string innerException = (exc.InnerException == null ? "" : exc.InnerException.ToString());

@@ -1,4 +1,3 @@
-using DrateVio.Tools.Helpers;
 using Repositorio.DAL;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
@@ -9,7 +8,6 @@ using Repositorio.Util.Mail;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Entity.Core;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
@@ -179,7 +177,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                     emailEnvio.corpoEmailEncoding = Encoding.UTF8;
                     emailEnvio.prioridade = 1;
                     emailEnvio.copia = pRegistro.emailcopia;
-                    emailEnvio.copiaOculta = pRegistro.emailcopia;
+                    emailEnvio.copiaOculta = pRegistro.emailcopiaoculta;
                     emailEnvio.retornarPara = pRegistro.emailretorno;
                     emailEnvio.anexos = anexos;
                     emailEnvio.logoEmpresa = pLogoTipo;
@@ -208,7 +206,7 @@ namespace Repositorio.Services.MelbeLixSvc3
             }
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.ERRO, this.ToString() + ".ProcessarEnviarEmail", Environment: EventoWindowsLog, Fonte: EventoWindowsFonte, Exception: ex);
+                plog.GravarLog(enuTipoLog.ERRO, this.ToString() + ".ProcessarEnviarEmail", pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte, ex: ex, pGravarEvento: true);
 
                 string strMensagem = ex.Message == null ? string.Empty : ex.Message.ToString();
                 string strInnerException = ex.InnerException == null ? string.Empty : ex.InnerException.ToString();
@@ -352,20 +350,20 @@ namespace Repositorio.Services.MelbeLixSvc3
                             }
                             catch (Exception ex)
                             {
-                                plog.GravarLog(enuTipoLog.ERRO, this.ToString() + ".ProcessarExportacaoFTP.Registro", Environment: EventoWindowsLog, Fonte: EventoWindowsFonte, Exception: ex);
+                                plog.GravarLog(enuTipoLog.ERRO, this.ToString() + ".ProcessarExportacaoFTP.Registro", pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte, ex: ex, pGravarEvento: true);
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        plog.GravarLog(enuTipoLog.ERRO, this.ToString() + ".ProcessarExportacaoFTP.ftpConta", Environment: EventoWindowsLog, Fonte: EventoWindowsFonte, Exception: ex);
+                        plog.GravarLog(enuTipoLog.ERRO, this.ToString() + ".ProcessarExportacaoFTP.ftpConta", pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte, ex: ex, pGravarEvento: true);
                     }
                 }//foreach (var ftpConta in lstFtpNetGroup.ToList())
 
             }
             catch (Exception ex)
             {
-                plog.GravarLog(enuTipoLog.ERRO, this.ToString() + ".ProcessarExportacaoFTP", Environment: EventoWindowsLog, Fonte: EventoWindowsFonte, Exception: ex);
+                plog.GravarLog(enuTipoLog.ERRO, this.ToString() + ".ProcessarExportacaoFTP", pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte, ex: ex, pGravarEvento: true);
             }
         }
 

@@ -1,0 +1,65 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Repositorio.Entidades.Repositorios
+{
+    /// <summary>Fila de exportação de arquivos: cada registro é entregue pelo seu tipoenvio (e-mail, diretório, FTP, SFTP, web service).</summary>
+    [Table("exportacaoarquivo", Schema = "arquivo")]
+    public class exportacaoarquivo
+    {
+        [Key, Column(Order = 0)]
+        public long id { get; set; }
+        public int? grupo { get; set; }
+        public int? empresa { get; set; }
+        public int? filial { get; set; }
+        public int? unidade { get; set; }
+        public int? tipodocumento { get; set; }
+        public int? diferenciadornumero { get; set; }
+        public int? serie { get; set; }
+        public long? numerosequencia { get; set; }
+        public string cnpjcpfcodigo { get; set; }
+        public DateTime? dtemissao { get; set; }
+        public string descricao { get; set; }
+        public int? usuarioinclusao { get; set; }
+        public int tipoenvio { get; set; }
+        public int situacao { get; set; }
+        public int bloqueado { get; set; }
+        public int envioarquivook { get; set; }
+        public int? registropai { get; set; }
+        public long? idexportacaoarquivopai { get; set; }
+        public int? numerotentativaenvio { get; set; }
+        public DateTime dtinc { get; set; }
+        public DateTime? dtalt { get; set; }
+        public DateTime? dtenvio { get; set; }
+        public string emaildestinatario { get; set; }
+        public string emailcopia { get; set; }
+        public string emailcopiaoculta { get; set; }
+        public string emailretorno { get; set; }
+        public string emailassunto { get; set; }
+        public string emailconteudo { get; set; }
+        public int emailtipo { get; set; }
+        public int? emailenviaurlanexo { get; set; }
+        public int? obrigatorioanexoemail { get; set; }
+        public string emailidmensagem { get; set; }
+        public string diretorioexportacao { get; set; }
+        public string ftpservidor { get; set; }
+        public int? ftpporta { get; set; }
+        public string ftpusuario { get; set; }
+        public string ftpsenha { get; set; }
+        public string ftpcaminhopasta { get; set; }
+        public int? ftptipoconexao { get; set; }
+        public string wsurlenvio { get; set; }
+        public string wsresourseenvio { get; set; }
+        public int? wsmetodoenvio { get; set; }
+        public int? wstipoautenticacao { get; set; }
+        public string wsusuario { get; set; }
+        public string wssenha { get; set; }
+        public long? wsidarquivobinariocertificado { get; set; }
+        public string wssenhacertificado { get; set; }
+        public string wscodigoidentificadorcertificado { get; set; }
+        public int? wstipoconteudo { get; set; }
+        public int? wstipoconteudoretorno { get; set; }
+        public int? wstipoclient { get; set; }
+    }
+}

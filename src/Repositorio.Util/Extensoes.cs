@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace Repositorio.Util
+{
+    public static class Extensoes
+    {
+        /// <summary>Os textos entre cada início e o fim seguinte (ex.: os nomes de "{? PARAM nome}").</summary>
+        public static IEnumerable<string> GetSubStrings(this string pTexto, string pInicio, string pFim)
+        {
+            foreach (Match m in Regex.Matches(pTexto ?? "", Regex.Escape(pInicio) + "(.*?)" + Regex.Escape(pFim)))
+                yield return m.Groups[1].Value;
+        }
+
+        /// <summary>Comparação no estilo LIKE do SQL (% qualquer texto, _ um caractere), sem diferenciar maiúsculas.</summary>
+        public static bool like(this string pTexto, string pPadrao)
+        {
+            string regex = "^" + Regex.Escape(pPadrao).Replace("%", ".*").Replace("_", ".") + "$";
+            return Regex.IsMatch(pTexto ?? "", regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        }
+    }
+}
