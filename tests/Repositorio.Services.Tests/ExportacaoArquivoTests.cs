@@ -200,6 +200,28 @@ namespace Repositorio.Services.Tests
         }
 
         [Fact]
+        public void WebService_PelaPartida_EnviaComParametrosEAutenticacaoEGuardaORetorno()
+        {
+            Registro(11050, 5, "wsurlenvio, wsresourseenvio, wsmetodoenvio, wstipoconteudo, wstipoautenticacao, wsusuario, wssenha, wstipoclient",
+                "'http://127.0.0.1:8090/Exportacao/', 'Recebimento.ashx', 2, 2, 2, 'cliente110', 'senha', 2");
+            Registro(11051, 5, "wsurlenvio, wsresourseenvio, wsmetodoenvio, wstipoconteudo, wstipoautenticacao, wstipoclient",
+                "'http://127.0.0.1:8090/Exportacao/', 'Recebimento.ashx', 2, 2, 1, 2");
+            Banco.Valor("INSERT INTO arquivo.exportacaoarquivo_parametro (idexportacaoarquivo, nome, valor, tipo) VALUES (11050, 'lote', '7', 1)");
+            ArquivoDoRegistro(11050, "pedido", "json", "{\"numero\":1}");
+            ArquivoDoRegistro(11051, "pedido", "json", "{\"numero\":2}");
+
+            bool enviou = Banco.ExecutarPartida("MelbeLixSvc3", () => Situacao(11050) == 2 && Situacao(11051) == 3);
+
+            Assert.True(enviou, "o envio ao web service não terminou: " + Log(11050) + " / " + Log(11051));
+            string retorno = (string)Banco.Valor("SELECT convert_from(conteudoarquivo, 'UTF8') FROM arquivo.exportacaoarquivo_arquivobinario " +
+                                                 "WHERE idexportacaoarquivo = 11050 AND tipoarquivo = 2 AND situacao = 2");
+            Assert.Equal("{\"recurso\":\"/Exportacao/Recebimento.ashx\",\"usuario\":\"cliente110\",\"tipo\":\"application/json\",\"parametros\":\"lote=7\",\"tamanho\":12," +
+                         "\"sha1\":\"" + string.Concat(System.Security.Cryptography.SHA1.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes("{\"numero\":1}")).Select(b => b.ToString("x2"))) + "\"}", retorno);
+            Assert.Contains("Retorno do web service: " + retorno, Log(11050));
+            Assert.True(Log(11051).Contains("Autenticação Basic necessária"), Log(11051));
+        }
+
+        [Fact]
         public void RemocaoArquivosAntigos_PelaPartida_RemoveSoOsArquivosDosRegistrosAntigos()
         {
             Parametro("ProcessarExportacaoArquivo", 3, "false");
