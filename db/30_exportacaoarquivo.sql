@@ -166,6 +166,28 @@ CREATE TABLE IF NOT EXISTS public.ocorrencia_filaemail_arquivobinario (
     PRIMARY KEY (idocorrencia_filaemail, idarquivobinario)
 );
 
+-- Exportação de documento: o que gerar (relatório, Latromi ou Caquedi), em que horários e para que destinos.
+CREATE TABLE IF NOT EXISTS public.exportacaodocumento (
+    id bigint PRIMARY KEY, grupo integer NOT NULL, empresa integer NOT NULL, filial integer NOT NULL, unidade integer NOT NULL,
+    descricao text, usuarioinclusao integer, cnpjcpfcodigo text, ativoinativo integer NOT NULL DEFAULT 1, tipoexportacao integer NOT NULL,
+    tipoarquivo integer, geraedi integer, nomearquivo text, idrelatorio bigint, idrelatorioupload bigint, url text, urltipoarquivogerado text,
+    odbcalternativonome text, odbcalternativoporta integer, odbcalternativonomedatabase text, odbcalternativousuario text,
+    odbcalternativosenha text, sequenciacliente integer, sequenciainicialcliente integer
+);
+
+CREATE TABLE IF NOT EXISTS public.exportacaodocumento_horario (
+    id bigint PRIMARY KEY, idexportacaodocumento bigint NOT NULL, horario time NOT NULL
+);
+
+-- Destino de uma exportação de documento (tipodestino 1 e-mail, 2 diretório, 3 FTP, 4 SFTP, 5 web service).
+CREATE TABLE IF NOT EXISTS public.exportacaodocumento_destino (
+    id bigint PRIMARY KEY, idexportacaodocumento bigint NOT NULL, tipodestino integer NOT NULL, emaildestinatario text, emailretorno text,
+    emailassunto text, emailtexto text, emailmodoenvioanexo integer, diretoriodestino text, ftpservidor text, ftpporta integer,
+    ftpusuario text, ftpsenha text, ftpcaminhopasta text, ftptipoconexao integer, wsurlenvio text, wsresourseenvio text, wsusuario text,
+    wssenha text, wsidarquivobinariocertificado bigint, wssenhacertificado text, wscodigoidentificadorcertificado text, wsmetodoenvio integer,
+    wstipoconteudo integer, wstipoconteudoretorno integer, wstipoclient integer, wstipoautenticacao integer
+);
+
 -- Registros pendentes da fila (nem enviados, 2, nem com erro, 3; não bloqueados), com o destino: os de primeiro nível, ou
 -- os filhos do registro pai informado; filtros opcionais de grupo, empresa, tipo de envio e inclusão; quantidade 0 = todos.
 CREATE OR REPLACE FUNCTION fnc_exportacaoarquivo_buscaregistro_tipoenvio(pgrupo integer, pempresa integer, pidregistropai bigint,
@@ -200,3 +222,46 @@ EXCEPTION WHEN others THEN
     RETURN QUERY SELECT true, SQLERRM, format('fnc_exportacaoarquivo_processar_retornows(%s, %s)', pidexportacaoarquivo, pidarquivoretorno);
 END;
 $$ LANGUAGE plpgsql;
+
+-- Execuções devidas das exportações de documento ativas (de uma, quando informada): para cada horário já chegado hoje e
+-- cada destino, a que ainda não tem situação para esse horário de hoje, ou cuja situação pede regerar (regerar 1);
+-- sequenciaarquivo é o número do arquivo do destino. erro quando um relatório não tem o arquivo RPT.
+CREATE OR REPLACE FUNCTION fnc_exportacaodocumento_retornar_horarioexecucao(pidexportacaodocumento bigint)
+RETURNS TABLE (erro boolean, mensagem text, exceptioncontext text, idexportacaodocumento bigint, idexportacaodocumentohorario bigint,
+    idexportacaodocumentodestino bigint, idexportacaodocumentodestinohorariostatus bigint, datahoraexecucao timestamp, regerar integer,
+    descricao text, grupo integer, empresa integer, filial integer, unidade integer, usuarioinclusao integer, cnpjcpfcodigo text,
+    sequenciacliente integer, sequenciaarquivo bigint, sequenciainicialcliente integer, tipoexportacao integer, tipoarquivo integer,
+    geraedi integer, nomearquivo text, idrelatorio bigint, idrelatorioupload bigint, nomerelatorio text, url text, urltipoarquivogerado text,
+    odbcalternativonome text, odbcalternativoporta integer, odbcalternativonomedatabase text, odbcalternativousuario text,
+    odbcalternativosenha text, tipodestino integer, emaildestinatario text, emailretorno text, emailassunto text, emailtexto text,
+    emailmodoenvioanexo integer, diretoriodestino text, ftpservidor text, ftpporta integer, ftpusuario text, ftpsenha text,
+    ftpcaminhopasta text, ftptipoconexao integer, wsurlenvio text, wsresourseenvio text, wsusuario text, wssenha text,
+    wsidarquivobinariocertificado bigint, wssenhacertificado text, wscodigoidentificadorcertificado text, wsmetodoenvio integer,
+    wstipoconteudo integer, wstipoconteudoretorno integer, wstipoclient integer, wstipoautenticacao integer) AS $$
+    SELECT d.tipoexportacao = 1 AND d.idrelatorioupload IS NULL,
+           CASE WHEN d.tipoexportacao = 1 AND d.idrelatorioupload IS NULL THEN format('Exportação de documento %s sem o arquivo do relatório.', d.id) END,
+           NULL::text, d.id, h.id, t.id, s.id, current_date + h.horario, coalesce(s.regerar, 2), d.descricao, d.grupo, d.empresa, d.filial,
+           d.unidade, d.usuarioinclusao, d.cnpjcpfcodigo, d.sequenciacliente,
+           (SELECT count(*) + 1 FROM exportacaodocumento_destino_horario_status x WHERE x.idexportacaodocumentodestino = t.id AND x.id IS DISTINCT FROM s.id),
+           d.sequenciainicialcliente, d.tipoexportacao, d.tipoarquivo, d.geraedi, d.nomearquivo, d.idrelatorio, d.idrelatorioupload,
+           r.nomerelatorio, d.url, d.urltipoarquivogerado, d.odbcalternativonome, d.odbcalternativoporta, d.odbcalternativonomedatabase,
+           d.odbcalternativousuario, d.odbcalternativosenha, t.tipodestino, t.emaildestinatario, t.emailretorno, t.emailassunto, t.emailtexto,
+           t.emailmodoenvioanexo, t.diretoriodestino, t.ftpservidor, t.ftpporta, t.ftpusuario, t.ftpsenha, t.ftpcaminhopasta, t.ftptipoconexao,
+           t.wsurlenvio, t.wsresourseenvio, t.wsusuario, t.wssenha, t.wsidarquivobinariocertificado, t.wssenhacertificado,
+           t.wscodigoidentificadorcertificado, t.wsmetodoenvio, t.wstipoconteudo, t.wstipoconteudoretorno, t.wstipoclient, t.wstipoautenticacao
+      FROM exportacaodocumento d
+      JOIN exportacaodocumento_horario h ON h.idexportacaodocumento = d.id
+      JOIN exportacaodocumento_destino t ON t.idexportacaodocumento = d.id
+      LEFT JOIN relatorio r ON r.id = d.idrelatorio
+      LEFT JOIN exportacaodocumento_destino_horario_status s ON s.idexportacaodocumentodestino = t.id
+                AND s.idexportacaodocumentohorario = h.id AND s.dthoraexecucao = current_date + h.horario
+     WHERE d.ativoinativo = 1 AND (pidexportacaodocumento IS NULL OR d.id = pidexportacaodocumento)
+       AND h.horario <= localtime AND (s.id IS NULL OR s.regerar = 1)
+     ORDER BY d.id, h.id, t.id;
+$$ LANGUAGE sql;
+
+-- Conteúdo do e-mail de um item da fila de ocorrência: o texto do item, em que a configuração troca depois os
+-- {? PARAM nome} e {? QUERY coluna}.
+CREATE OR REPLACE FUNCTION fnc_ocorrencia_processar_motafilaemail_posicaoveiculo(pidocorrenciafilaemail bigint) RETURNS text AS $$
+    SELECT coalesce(emailconteudo, '') FROM ocorrencia_filaemail WHERE id = pidocorrenciafilaemail;
+$$ LANGUAGE sql;
