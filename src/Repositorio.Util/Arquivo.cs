@@ -12,6 +12,7 @@ namespace Repositorio.Util
             File.AppendAllText(Path.Combine(pCaminho, pNomeArquivo), pConteudo + Environment.NewLine);
         }
 
+        /// <summary>Cria a pasta (e as pastas acima) quando não existe.</summary>
         public static void CreateFolder(string pCaminho)
         {
             Directory.CreateDirectory(pCaminho);
@@ -51,6 +52,13 @@ namespace Repositorio.Util
         public static Stream generateStreamFromByte(byte[] pConteudo)
         {
             return new MemoryStream(pConteudo);
+        }
+
+        /// <summary>Exclui o arquivo quando existe.</summary>
+        public static void ExcluirArquivo(string pArquivo)
+        {
+            if (File.Exists(pArquivo))
+                File.Delete(pArquivo);
         }
     }
 }

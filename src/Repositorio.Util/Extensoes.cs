@@ -3,8 +3,15 @@ using System.Text.RegularExpressions;
 
 namespace Repositorio.Util
 {
+    /// <summary>Métodos de extensão de uso geral.</summary>
     public static class Extensoes
     {
+        /// <summary>Completa o texto à esquerda com o caractere até o tamanho informado.</summary>
+        public static string LPad(this string pTexto, int pTamanho, char pCaractere)
+        {
+            return (pTexto ?? "").PadLeft(pTamanho, pCaractere);
+        }
+
         /// <summary>Os textos entre cada início e o fim seguinte (ex.: os nomes de "{? PARAM nome}").</summary>
         public static IEnumerable<string> GetSubStrings(this string pTexto, string pInicio, string pFim)
         {
