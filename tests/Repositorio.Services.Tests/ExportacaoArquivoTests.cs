@@ -114,16 +114,18 @@ namespace Repositorio.Services.Tests
         }
 
         [Fact]
-        public void Email_SemDestinatarioOuSemContaDeEnvio_FicaComErroENaoEnvia()
+        public void Email_SemDestinatarioOuSemContaOuUnidadeDeEnvio_FicaComErroENaoEnvia()
         {
             Registro(11002, 1, "emailassunto, emailconteudo, emailtipo, emailenviaurlanexo", "'Teste 110 sem destinatário', 'x', 1, 2");
             Registro(11003, 1, "emaildestinatario, emailassunto, emailconteudo, emailtipo, emailenviaurlanexo", "'cliente@destino.example', 'Teste 110 sem conta', 'x', 1, 2", grupo: 111);
+            Registro(11006, 1, "emaildestinatario, emailassunto, emailconteudo, emailtipo, emailenviaurlanexo", "'cliente@destino.example', 'Teste 110 sem unidade', 'x', 1, 2", grupo: 112);
 
-            bool marcou = Banco.ExecutarPartida("MelbeLixSvc3", () => Situacao(11002) == 3 && Situacao(11003) == 3);
+            bool marcou = Banco.ExecutarPartida("MelbeLixSvc3", () => Situacao(11002) == 3 && Situacao(11003) == 3 && Situacao(11006) == 3);
 
             Assert.True(marcou, "os registros não foram marcados com erro");
             Assert.Contains("E-mail de destino não definido", Log(11002));
             Assert.Contains("E-mail conta de envio não informado", Log(11003));
+            Assert.Contains("Não foi possivel encontrar o cadastro da unidade, GEFU: 112.1.1.1", Log(11006));
             Assert.Empty(Emails("Teste 110 sem"));
             Assert.Equal(1L, Banco.Contar("SELECT numerotentativaenvio FROM arquivo.exportacaoarquivo WHERE id = 11003 AND dtenvio IS NULL"));
         }

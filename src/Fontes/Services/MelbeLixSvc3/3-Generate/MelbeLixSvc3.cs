@@ -344,7 +344,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                             }
                         }
                         // Pega os dados do ssl Protocol 
-                        var protocol = GetSslProtocols(pTransacao, plog, unidade.grupo, unidade.empresa, unidade.filial, unidade.codigo);
+                        var protocol = GetSslProtocols(pTransacao, plog, GroupEmpresaFilialUnidade.grupo, GroupEmpresaFilialUnidade.empresa, GroupEmpresaFilialUnidade.filial, GroupEmpresaFilialUnidade.unidade);
 
                         //envia todos os documentos
                         foreach (var itemDBImportacao in GroupEmpresaFilialUnidade.listDoc)
