@@ -66,6 +66,16 @@ namespace Repositorio.WinServices
                     Parar = () => { importacao.bNonStop = false; importacao.RemoveThreadLista(null); }
                 };
             },
+            ["MelbeLixSvc3"] = () =>
+            {
+                var exportacao = new Repositorio.Services.MelbeLixSvc3.MelbeLixSvc3();
+                return new Servico
+                {
+                    Executar = exportacao.ExecutarProcedimento,
+                    IntervaloMinutos = () => exportacao.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { exportacao.bNonStop = false; exportacao.RemoveThreadLista(null); }
+                };
+            },
             ["CalteLio"] = () =>
             {
                 var download = new Repositorio.Services.PelmeLia.DownloadDFe();
