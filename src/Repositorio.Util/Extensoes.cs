@@ -9,10 +9,7 @@ namespace Repositorio.Util
         /// <summary>Compara o texto com o padrão como o LIKE do SQL ('%' qualquer sequência, '_' um caractere), sem diferenciar maiúsculas.</summary>
         public static bool ConsisteLike(this string pTexto, string pPadrao)
         {
-            if (pTexto == null || pPadrao == null)
-                return false;
-            string regex = "^" + Regex.Escape(pPadrao).Replace("%", ".*").Replace("_", ".") + "$";
-            return Regex.IsMatch(pTexto, regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            return pTexto != null && pPadrao != null && pTexto.like(pPadrao);
         }
 
         /// <summary>Completa o texto à esquerda com o caractere até o tamanho informado.</summary>
