@@ -27,15 +27,19 @@ CREATE TABLE IF NOT EXISTS conhecimento (
     dtemissao timestamp, chaveacessocte text, chaveacessoctesubcontratacao text, cnpjcpfcodigoremetente text,
     cnpjcpfcodigodestinatario text, valortotal numeric(15,2), codigousuario integer, dtcancelamento timestamp,
     numeroprotocolocancelamento bigint, motivocancelamento text,
+    tipoinclusao integer, situacaocte integer NOT NULL DEFAULT 1, numerolote bigint, dtinc timestamp NOT NULL DEFAULT now(),
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 CREATE TABLE IF NOT EXISTS notafiscalsaida (
     grupo integer, empresa integer, filial integer, unidade integer, cnpjcpfcodigoemissor text, diferenciadornumero integer,
     serie integer, numero integer, dtemissao timestamp, chaveacesso text, cnpjcpfcodigodestinatario text, valortotal numeric(15,2),
     codigousuario integer, dtcancelamento timestamp, numeroprotocolocancelamento bigint, motivocancelamento text,
+    tipoinclusao integer, situacaonfe integer NOT NULL DEFAULT 1, dtinc timestamp NOT NULL DEFAULT now(), chaveacessonfe text,
     PRIMARY KEY (grupo, empresa, filial, unidade, cnpjcpfcodigoemissor, diferenciadornumero, serie, numero));
 CREATE TABLE IF NOT EXISTS averbacaoseguro (
     grupo integer, empresa integer, sequencia bigint, tipodocumento integer, filialdocumento integer, unidadedocumento integer,
     diferenciadornumerodocumento integer, seriedocumento integer, numerodocumento integer, evento integer,
+    situacao integer NOT NULL DEFAULT 1, filialaverbacao integer, unidadeaverbacao integer, cnpjcpfcodigoemissordocumento text,
+    dtemissaodocumento timestamp, usuarioemissor integer, xmlretorno text, qtdtentativatransmissao integer NOT NULL DEFAULT 0,
     PRIMARY KEY (grupo, empresa, sequencia));
 
 -- ZENRIVIK: CT-e recebidos (downloadxmlnfe / enviarctesubcontratacao: 1 pendente, 2 concluído) e envios/retornos gravados

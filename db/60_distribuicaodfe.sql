@@ -31,7 +31,8 @@ CREATE TABLE IF NOT EXISTS manutencao.xmldistribuicaodfe (
 CREATE TABLE IF NOT EXISTS manifestacaodestinatario (
     sequencia bigint PRIMARY KEY, grupo integer NOT NULL, empresa integer NOT NULL, filial integer NOT NULL, chaveacesso text NOT NULL,
     cnpjcpfemitente text, nomeemitente text, dtemissao timestamp, valortotal numeric(15,2), situacaonfe integer, tpamb integer,
-    dtinc timestamp NOT NULL, UNIQUE (grupo, empresa, filial, chaveacesso));
+    dtinc timestamp NOT NULL, unidade integer, efetuadordownloadxml integer NOT NULL DEFAULT 2, qtdtentativadownloadxml integer NOT NULL DEFAULT 0,
+    UNIQUE (grupo, empresa, filial, chaveacesso));
 
 -- Inclui a manifestação do destinatário a partir do resumo da NF-e (resNFe) recebido pela filial; uma por chave de acesso.
 CREATE OR REPLACE FUNCTION fnc_manifestacaodestinatario_incluir(pgrupo integer, pempresa integer, pfilial integer, pxml text, ptpamb integer)
