@@ -13,8 +13,9 @@ CREATE TABLE IF NOT EXISTS manifestoeletronico (
     paiscarregamento integer, ufcarregamento text, paisdescarregamento integer, ufdescarregamento text, situacaomdfe integer DEFAULT 1,
     dtcancelamento timestamp, dtencerramento timestamp, dtinc timestamp DEFAULT now(), tipoinclusao integer,
     encerrarautomaticamente integer NOT NULL DEFAULT 4, chaveacessomdfe text, ufemissor text, usuario integer,
+    numeroprotocolocancelamento bigint, motivocancelamento text,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
--- NFS-e: situacaonfse 5 a enviar, 1 enviada aguardando retorno, 3 autorizada.
+-- NFS-e: situacaonfse 5 a enviar, 1 enviada aguardando retorno, 3 autorizada, 4 cancelada.
 CREATE TABLE IF NOT EXISTS notafiscalservico (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
     codigousuario integer, situacaonfse integer NOT NULL DEFAULT 5, qtdtentativatransmissao integer NOT NULL DEFAULT 0, tipoinclusao integer,
@@ -45,7 +46,7 @@ CREATE TABLE IF NOT EXISTS manifesto_composicao (
     diferenciadornumerodocumento integer, seriedocumento integer, numerodocumento bigint,
     PRIMARY KEY (grupo, empresa, sequencia));
 
--- PEF (situacao 5 aguardando transmissão) e a sua fila de geração automática.
+-- PEF (situacao 5 aguardando transmissão, 1 transmitido com CIOT, 3 cancelado) e a sua fila de geração automática.
 CREATE TABLE IF NOT EXISTS pagamentoeletronicofrete (
     grupo integer, empresa integer, sequencia bigint, filial integer, unidade integer, codigousuario integer, situacao integer NOT NULL DEFAULT 5,
     tipoinclusao integer, dratevioi integer NOT NULL DEFAULT 1, administradorapef integer, numerociot text, dtencerramento timestamp,
@@ -57,10 +58,11 @@ CREATE TABLE IF NOT EXISTS gerardocumentoautomatico_pef (
 CREATE TABLE IF NOT EXISTS administradorapef_mensagem (
     administradorapef integer, codigomensagem text, mensagemauxiliar text, PRIMARY KEY (administradorapef, codigomensagem));
 
--- Vale-pedágio e a sua fila de transmissão (situacao 1 pendente, 2 concluído, 4 tentativas excedidas).
+-- Vale-pedágio (situacaointerno 1 aguardando emissão, 2 emitido) e a sua fila de transmissão (situacao 1 pendente, 2 concluído,
+-- 4 tentativas excedidas).
 CREATE TABLE IF NOT EXISTS valepedagio (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadorsequencia integer, sequencia integer,
-    situacaointerno integer NOT NULL DEFAULT 1,
+    situacaointerno integer NOT NULL DEFAULT 1, valor numeric(15,2) NOT NULL DEFAULT 0,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadorsequencia, sequencia));
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico_valepedagio (
     sequencia bigint, grupo integer, empresa integer, filial integer, unidade integer, diferenciadorsequencia integer, sequenciadocumento integer,
@@ -76,7 +78,7 @@ CREATE TABLE IF NOT EXISTS reinf_declaracao (
 CREATE TABLE IF NOT EXISTS gerenciamentorisco (
     sequencia bigint PRIMARY KEY, grupo integer, empresa integer, situacao integer DEFAULT 1, tipoinclusao integer, dtcancelamento timestamp,
     grupodocumentoorigem integer, empresadocumentoorigem integer, filialdocumentoorigem integer, unidadedocumentoorigem integer,
-    qtdtentativatransmissao integer NOT NULL DEFAULT 0, dtinc timestamp DEFAULT now());
+    qtdtentativatransmissao integer NOT NULL DEFAULT 0, dtinc timestamp DEFAULT now(), gerenciadorarisco integer);
 CREATE TABLE IF NOT EXISTS gerenciadorarisco (
     grupo integer, empresa integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, empresa, codigo));
 

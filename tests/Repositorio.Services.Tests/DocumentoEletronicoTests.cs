@@ -34,7 +34,7 @@ namespace Repositorio.Services.Tests
         }
 
         /// <summary>Parâmetros do Ava_E ("nome=valor"), com o EDIWS no substituto e o log de depuração ligado; os demais ficam no padrão.</summary>
-        private static void Parametros(params string[] parametros)
+        internal static void Parametros(params string[] parametros)
         {
             foreach (var parametro in new[] { "EDIWS_RaizUrl=http://127.0.0.1:8090", "logDebug=true" }.Concat(parametros))
             {
@@ -46,7 +46,7 @@ namespace Repositorio.Services.Tests
         }
 
         /// <summary>Empresa ativa com as filiais (código e UF) e, quando informada, a sua configuração com a chave de acesso ao EDIWS.</summary>
-        private static void Empresa(int grupo, int empresa, bool configuracao, params string[] ufFiliais)
+        internal static void Empresa(int grupo, int empresa, bool configuracao, params string[] ufFiliais)
         {
             Banco.Valor($"INSERT INTO empresa (grupo, codigo) VALUES ({grupo}, {empresa})");
             for (int i = 0; i < ufFiliais.Length; i++)
@@ -70,18 +70,18 @@ namespace Repositorio.Services.Tests
                         $"{(chaveacesso == null ? "NULL" : "'" + chaveacesso + "'")}, {sincronizar}, {tipoinclusao})");
         }
 
-        private static void CTe(int grupo, int empresa, int filial, int numero, int tipoinclusao, int situacao = 1)
+        internal static void CTe(int grupo, int empresa, int filial, int numero, int tipoinclusao, int situacao = 1)
         {
             Banco.Valor("INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipoinclusao, situacaocte, codigousuario) " +
                         $"VALUES ({grupo}, {empresa}, {filial}, 1, 0, 1, {numero}, {tipoinclusao}, {situacao}, 1)");
         }
 
-        private static long Contar(string condicao)
+        internal static long Contar(string condicao)
         {
             return Banco.Contar("SELECT count(*) FROM " + condicao);
         }
 
-        private static bool Log(int grupo, string rotina, string mensagem)
+        internal static bool Log(int grupo, string rotina, string mensagem)
         {
             return Contar($"manutencao.logservico WHERE codigoservico = 14 AND (grupo = {grupo} OR {grupo} = 0) AND rotina LIKE '%{rotina}' AND mensagem LIKE '%{mensagem}%'") > 0;
         }

@@ -296,7 +296,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 {
                     using (var averbsegRep = new averbacaoseguroRepositorio(pTransacao.getContext()))
                     {
-                        averbseg = averbsegRep.Find(pAverbseg.empresa, pAverbseg.grupo, pAverbseg.sequencia);
+                        averbseg = averbsegRep.Find(pAverbseg.grupo, pAverbseg.empresa, pAverbseg.sequencia);
 
                         if (averbseg != null)
                         {

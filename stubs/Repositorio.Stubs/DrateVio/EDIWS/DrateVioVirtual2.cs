@@ -2,12 +2,16 @@
 // o middleware que transmite à sefaz os lotes de CT-e, NF-e e MDF-e e os eventos. Não fala com a sefaz: grava no banco o que o
 // EDIWS gravaria. O envio marca o lote transmitido com um número de recibo (lote de eventos, tipodocumento 143: os eventos
 // processados); o retorno autoriza os documentos do lote, cada um com uma chave de acesso, e o documento de origem (CT-e, NF-e,
-// MDF-e); a consulta responde a situação do documento pela chave de acesso.
+// MDF-e); a consulta responde a situação do documento pela chave de acesso; o cancelamento cancela o documento autorizado; o download
+// de NF-e pela chave procura a NF-e entre os documentos que a distribuição DF-e da sefaz (o seu substituto, SefazDistribuicaoDFe.cs)
+// tem para o CNPJ da filial e a guarda em xmldocumentoeletronico.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Web.Services;
 using System.Xml;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 using Npgsql;
 
@@ -18,6 +22,7 @@ namespace Repositorio.Stubs
     {
         public enum SituacaoProcessamento { [XmlEnum("0")] Item0, [XmlEnum("1")] Item1, [XmlEnum("2")] Item2, [XmlEnum("3")] Item3 }
         public class RetornoDrateVioVirtual2 { public string Mensagem; public SituacaoProcessamento SituacaoProcessamento; }
+        public class RetornoDrateVioVirtual2Simples { public bool CodigoRetorno; public string DescricaoRetorno; }
 
         [WebMethod]
         public RetornoDrateVioVirtual2 EnviarLoteDocumentoEletronicoLote(string pChaveAcesso, int pGrupo, int pEmpresa, string pUF, int pTipoDocumento, long pNumeroLote)
@@ -96,6 +101,67 @@ namespace Repositorio.Stubs
             retorno.AppendChild(xml.CreateElement("situacao")).InnerText = situacao;
             retorno.AppendChild(xml.CreateElement("mensagem")).InnerText = mensagem ?? "";
             return retorno;
+        }
+
+        [WebMethod]
+        public RetornoDrateVioVirtual2Simples CancelamentoDocumentoEletronico(string pChaveAcesso, int pTipoDocumento, int pGrupo, int pEmpresa, int pFilial, int pUnidade,
+            string pCnpjCpfCodigoEmissor, int pDiferenciadorNumero, int pSerie, int pNumero, int pCodigoUsuario, string pJustificativa)
+        {
+            string origem, situacao, chave, emissor = "";
+            switch (pTipoDocumento)
+            {
+                case 6: origem = "conhecimento"; situacao = "situacaocte"; chave = "chaveacessocte"; break;
+                case 12: origem = "notafiscalsaida"; situacao = "situacaonfe"; chave = "chaveacessonfe"; emissor = " AND cnpjcpfcodigoemissor = @p7"; break;
+                case 142: origem = "manifestoeletronico"; situacao = "situacaomdfe"; chave = "chaveacessomdfe"; break;
+                default: return Simples(false, "Tipo de documento " + pTipoDocumento + " não é cancelado por este serviço.");
+            }
+            if (!ChaveValida(pChaveAcesso, pGrupo, pEmpresa))
+                return Simples(false, "Chave de acesso do webservice inválida para o grupo " + pGrupo + ", empresa " + pEmpresa + ".");
+            if ((pJustificativa ?? "").Trim().Length < 15)
+                return Simples(false, "Rejeição: a justificativa do cancelamento deve ter no mínimo 15 caracteres.");
+            string filtro = " WHERE grupo = @p0 AND empresa = @p1 AND filial = @p2 AND unidade = @p3 AND diferenciadornumero = @p4 AND serie = @p5 AND numero = @p6" + emissor;
+            var valores = new object[] { pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero, pCnpjCpfCodigoEmissor };
+            var encontrado = Consultar("SELECT " + situacao + ", " + chave + ", dtcancelamento FROM " + origem + filtro, valores);
+            if (encontrado.Count == 0 || Convert.ToInt32(encontrado[0][0]) != 3)
+                return Simples(false, "Rejeição: documento " + pNumero + " série " + pSerie + " não está autorizado.");
+            if (encontrado[0][2] != null)
+                return Simples(false, "Rejeição: documento " + pNumero + " série " + pSerie + " já cancelado.");
+            long protocolo = 135000000000000 + Convert.ToInt64(Consultar("SELECT fnc_sequence('public.cancelamento_protocolo')")[0][0]);
+            Banco.Executar("UPDATE " + origem + " SET dtcancelamento = now(), numeroprotocolocancelamento = @p8, motivocancelamento = @p9" + filtro,
+                valores.Concat(new object[] { protocolo, pJustificativa }).ToArray());
+            return Simples(true, "Cancelamento homologado, chave de acesso " + encontrado[0][1] + ", protocolo " + protocolo + ".");
+        }
+
+        [WebMethod]
+        public RetornoDrateVioVirtual2Simples DownloadNFeDistribuicaoDFe(int pGrupo, int pEmpresa, int pFilial, string pChaveAcessoDocumento)
+        {
+            var filial = Consultar("SELECT cnpj FROM filial WHERE grupo = @p0 AND empresa = @p1 AND codigo = @p2 AND cnpj IS NOT NULL", pGrupo, pEmpresa, pFilial);
+            if (filial.Count == 0)
+                return Simples(false, "Filial " + pFilial + " da empresa " + pEmpresa + " do grupo " + pGrupo + " sem CNPJ cadastrado.");
+            string pasta = Path.Combine(DistribuicaoDFe.Pasta, "nfe", (string)filial[0][0]);
+            string xml = Directory.Exists(pasta) ? Directory.GetFiles(pasta, "*.xml").Select(File.ReadAllText)
+                .FirstOrDefault(c => c.Contains("<nfeProc") && c.Contains("\"NFe" + pChaveAcessoDocumento + "\"")) : null;
+            if (xml == null)
+                return Simples(false, "217 - Rejeição: NF-e " + pChaveAcessoDocumento + " não consta na base de dados da SEFAZ para o CNPJ " + filial[0][0] + ".");
+            GuardarNFe(pGrupo, pEmpresa, pFilial, pChaveAcessoDocumento, xml);
+            return Simples(true, "138 - Documento localizado, XML da NF-e " + pChaveAcessoDocumento + " armazenado.");
+        }
+
+        /// <summary>Guarda o XML da NF-e baixada na fila de XML recebidos (xmldocumentoeletronico), uma vez por chave de acesso.</summary>
+        internal static void GuardarNFe(int pGrupo, int pEmpresa, int pFilial, string pChaveAcesso, string pXml)
+        {
+            var nfe = XElement.Parse(pXml);
+            string emitente = nfe.Descendants().Where(e => e.Name.LocalName == "emit").Elements().Where(e => e.Name.LocalName == "CNPJ" || e.Name.LocalName == "CPF")
+                .Select(e => e.Value).FirstOrDefault();
+            Banco.Executar("INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, dtinc, tipodocumento, cnpjcpfcodigoemissor, versaolayout, chaveacesso, conteudoxml, operacao) " +
+                "SELECT @p0, @p1, @p2, fnc_sequence('xmldocumentoeletronico', @p0, @p1, @p2), now(), 12, @p3, @p4, @p5, @p6, 1 " +
+                "WHERE NOT EXISTS (SELECT 1 FROM xmldocumentoeletronico WHERE chaveacesso = @p5)",
+                pGrupo, pEmpresa, pFilial, emitente, (string)nfe.Attribute("versao"), pChaveAcesso, pXml);
+        }
+
+        private static RetornoDrateVioVirtual2Simples Simples(bool codigo, string descricao)
+        {
+            return new RetornoDrateVioVirtual2Simples { CodigoRetorno = codigo, DescricaoRetorno = descricao };
         }
 
         private static RetornoDrateVioVirtual2 Retorno(SituacaoProcessamento situacao, string mensagem)

@@ -1,6 +1,7 @@
 // Substituto do EDIWS NFSe (DrateVio/EDIWS/NFSe.asmx, SOAP, namespace "http://www.ediws.example/ediws"), que transmite a NFS-e
 // (RPS) à prefeitura. Não fala com prefeitura alguma: o envio recusa a nota sem valor de serviços e marca a aceita como enviada
-// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3).
+// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3); o cancelamento cancela a nota
+// autorizada (situacaonfse 3 → 4) com justificativa de ao menos 15 caracteres.
 using System;
 using System.Web.Services;
 using System.Xml.Serialization;
@@ -36,6 +37,16 @@ namespace Repositorio.Stubs
             if (Banco.Executar("UPDATE notafiscalservico SET situacaonfse = 3 WHERE situacaonfse IN (1, 3) AND " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero) == 0)
                 return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não foi enviada à prefeitura.");
             return Retorno(SituacaoProcessamento.Item1, SituacaoArquivo.Item1, "NFS-e " + pNumero + " autorizada.");
+        }
+
+        [WebMethod]
+        public RetornoNFSe Cancelar(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pDiferenciadorNumero, int pSerie, int pNumero, string pJustificativa, int pCodigoUsuario)
+        {
+            if ((pJustificativa ?? "").Trim().Length < 15)
+                return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "Cancelamento recusado: a justificativa deve ter no mínimo 15 caracteres.");
+            if (Banco.Executar("UPDATE notafiscalservico SET situacaonfse = 4 WHERE situacaonfse = 3 AND " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero) == 0)
+                return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não está autorizada.");
+            return Retorno(SituacaoProcessamento.Item1, SituacaoArquivo.Item1, "NFS-e " + pNumero + " cancelada.");
         }
 
         private static RetornoNFSe Retorno(SituacaoProcessamento processamento, SituacaoArquivo situacao, string mensagem)

@@ -154,7 +154,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                     if (ControleExecucaoThreadPEFEncerramento.Where(x => x.processo == "PEFEncerramento" && x.controle == cGefu).FirstOrDefault() == null)
                                     {
                                         ControleEmissao nCtrlEmi = new ControleEmissao() { processo = "PEFEncerramento", controle = cGefu, dtexecucao = DateTime.Now };
-                                        nCtrlEmi.thrd = new Thread(() => ThreadPEFEncerramento(Convert.ToInt32(vRegPEF.Grupo), Convert.ToInt32(vRegPEF.Empresa), Convert.ToInt32(vRegPEF.Filial), vListaPEF));
+                                        nCtrlEmi.thrd = new Thread(() => ThreadPEFEncerramento(Convert.ToInt32(vRegPEF.Grupo), Convert.ToInt32(vRegPEF.Empresa), Convert.ToInt32(vRegPEF.Filial), vRegPEF.listaPEF.ToList()));
                                         nCtrlEmi.thrd.Start();
                                         ControleExecucaoThreadPEFEncerramento.Add(nCtrlEmi);
 

@@ -41,7 +41,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                                     retorno = "Processo Abortado! Vale pedágio não encontrado.";
                                     plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".ProcessarValePedagio", retorno, null, 76, item.grupo, item.empresa,item.filial, item.unidade, item.diferenciadorsequencia, null, item.sequenciadocumento, null);
-
+                                    continue;
                                 }
 
                                 if (vpedagio.situacaointerno != (int)Repositorio.Services.WS.ValePedagio.SituacaoProcessamentoValePedagio.UmaTentativa)
