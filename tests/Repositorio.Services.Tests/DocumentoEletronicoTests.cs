@@ -174,13 +174,19 @@ namespace Repositorio.Services.Tests
         public void MDFe_AnteriorEmAbertoSeguraOLote_EEEncaminhadoParaEncerramento()
         {
             Empresa(83, 1, true, "SP");
+            Empresa(83, 2, false, "SP");   // sem configuração: o seu lote transmitido não é consultado
             Parametros("processarMDFe=true");
             MDFes(4);
+            Banco.Valor("INSERT INTO manifestoeletronico (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipoinclusao) VALUES (83, 2, 1, 1, 0, 1, 1, 2); " +
+                        "INSERT INTO documentoeletronicolote (grupo, empresa, uf, tipodocumento, numerolote, filial, unidade, situacao, numeroreciboentrega) VALUES (83, 2, 'SP', 142, 9302, 1, 1, 2, 9302); " +
+                        "INSERT INTO documentoeletronicolote_documento (grupo, empresa, uf, tipodocumento, numerolote, sequencia, tipoinclusao) VALUES (83, 2, 'SP', 142, 9302, 1, 2)");
 
             Assert.True(Banco.ExecutarPartida("Ava_E", () => Contar("manifestoeletronico WHERE grupo = 83 AND numero = 1 AND encerrarautomaticamente = 1") == 1
-                                                             && Log(83, ".EncerrarMDFeAnteriorEmAberto", "encaminhado para ser efetuado o encerramento")), "o MDF-e anterior não foi encaminhado");
+                                                             && Log(83, ".EncerrarMDFeAnteriorEmAberto", "encaminhado para ser efetuado o encerramento")
+                                                             && Log(83, ".ProcessarMDFe", "Empresa: 2 não possui configuração definida")), "o MDF-e anterior não foi encaminhado");
 
             Assert.Equal(1L, Contar("documentoeletronicolote WHERE grupo = 83 AND numerolote = 9301 AND situacao = 1 AND qtdtentativatransmissao = 0"));
+            Assert.Equal(1L, Contar("documentoeletronicolote WHERE grupo = 83 AND numerolote = 9302 AND situacao = 2 AND qtdtentativatransmissao = 0"));
         }
 
         [Fact]

@@ -158,6 +158,7 @@ namespace Repositorio.Services.Tests
 
             Assert.Equal(150.00m, (decimal)Banco.Valor($"SELECT valortotal FROM conhecimento WHERE chaveacessocte = '{cteNovo}'"));
             Assert.Equal(21L, Contar("SELECT numerodocumento FROM averbacaoseguro WHERE grupo = 132 AND tipodocumento = 6 AND evento = 1"));
+            Assert.Equal(2L, Contar("SELECT situacao FROM averbacaoseguro WHERE grupo = 132 AND tipodocumento = 6 AND evento = 1"));   // averbada pelo EDIWS
             Assert.Equal(23L, Contar($"SELECT numero FROM notafiscalsaida WHERE chaveacesso = '{nfe}'"));
             Assert.Equal(2L, Contar("SELECT count(*) FROM xmldocumentoeletronico WHERE grupo = 132 AND sequencia IN (1, 3) AND geradodocumentoidee = 1"));
             Assert.Equal(2L, Contar("SELECT geradodocumentoidee FROM xmldocumentoeletronico WHERE grupo = 132 AND sequencia = 2"));

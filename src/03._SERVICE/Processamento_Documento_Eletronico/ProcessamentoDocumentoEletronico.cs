@@ -63,6 +63,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     {
                         string mensagem = string.Format("Grupo: {0}, Empresa: {1} não possui configuração definida.", pGrupo, pEmpresa);
                         plog.GravarLog(enuTipoLog.Warning, ToString() + ".ProcessarMDFe", mensagem, null, (int)enuTipoDocumento.MDFe, pGrupo, pEmpresa);
+                        return;
                     }
 
                     if (ParametroSistema.processarSomenteTipoInclusaoEspecifica)
