@@ -60,10 +60,17 @@ CREATE TABLE IF NOT EXISTS notafiscalcliente (
 );
 
 -- cadastros usados pela nota fiscal simples
-CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial text, cidade text, uf text);
+CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial text, cidade text, uf text,
+    -- e-mail dos documentos (AvaProc); cópia do XML/PDF ao cliente (1 sim, 2 não); e-mails na AvaExportação bloqueados para envio automático (1)
+    email text, enviarxmlcliente integer, enviarpdfcliente integer, desabilitarenvioautomaticoavaexportacao integer);
 CREATE TABLE IF NOT EXISTS unidade_parametro (
     grupo integer, empresa integer, filial integer, unidade integer, tipodocumento integer,
     condicaopagamento integer, diferenciadornumeropadrao integer,
+    -- documento eletrônico (AvaProc): ambiente (1 homologação, 2 produção); envio do XML/PDF após a autorização (0 não, 1 homologação,
+    -- 2 produção, 3 ambos), também para a CC-e; PDF em e-mail à parte, PDF do MDF-e junto (1 sim, 2 não); tipo do e-mail (1 texto, 2 HTML)
+    emitirdocumentoeletronico integer NOT NULL DEFAULT 0, emitirdocumentoeletronicocce integer, enviarxmlaposautorizacao integer,
+    enviarxmlaposautorizacaocce integer, enviarpdfaposautorizacao integer, enviarpdfaposautorizacaocce integer,
+    enviarpdfseparadamente integer NOT NULL DEFAULT 2, enviarpdfmdfe integer NOT NULL DEFAULT 2, tipoemailenvio integer NOT NULL DEFAULT 2,
     PRIMARY KEY (grupo, empresa, filial, unidade, tipodocumento));
 CREATE TABLE IF NOT EXISTS empresa_parametro (
     grupo integer, empresa integer, tipodocumento integer,
@@ -71,7 +78,8 @@ CREATE TABLE IF NOT EXISTS empresa_parametro (
     valorutilizaredictf integer NOT NULL DEFAULT 1, reduzido1 integer,
     PRIMARY KEY (grupo, empresa, tipodocumento));
 CREATE TABLE IF NOT EXISTS empresa_configuracao (
-    grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, empresa));
+    grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1, emailretornodocumentoeletronico text,
+    PRIMARY KEY (grupo, empresa));
 CREATE TABLE IF NOT EXISTS cadastro_vinculo_parametro (
     grupo integer, empresa integer, cnpjcpfcodigo text, tipovinculo integer, diasvencimento integer NOT NULL DEFAULT 0,
     PRIMARY KEY (grupo, empresa, cnpjcpfcodigo, tipovinculo));

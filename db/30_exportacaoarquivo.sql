@@ -10,7 +10,7 @@ CREATE TABLE IF NOT EXISTS arquivo.exportacaoarquivo (
     descricao text, usuarioinclusao integer, tipoenvio integer NOT NULL DEFAULT 0, situacao integer NOT NULL DEFAULT 0,
     bloqueado integer NOT NULL DEFAULT 0, envioarquivook integer NOT NULL DEFAULT 0, registropai integer,
     idexportacaoarquivopai bigint, numerotentativaenvio integer, dtinc timestamp NOT NULL DEFAULT now(),
-    dtalt timestamp, dtenvio timestamp, emaildestinatario text, emailcopia text, emailcopiaoculta text,
+    dtalt timestamp, dtenvio timestamp, emaildestinatario text, emailfinalidadeenvio integer, emailcopia text, emailcopiaoculta text,
     emailretorno text, emailassunto text, emailconteudo text, emailtipo integer NOT NULL DEFAULT 0,
     emailenviaurlanexo integer, obrigatorioanexoemail integer, emailidmensagem text, diretorioexportacao text,
     ftpservidor text, ftpporta integer, ftpusuario text, ftpsenha text, ftpcaminhopasta text, ftptipoconexao integer,
@@ -37,10 +37,12 @@ CREATE TABLE IF NOT EXISTS arquivo.exportacaoarquivo_log (
     dtinc timestamp NOT NULL DEFAULT now()
 );
 
--- Arquivo armazenado no banco.
+-- Arquivo armazenado no banco; a cópia do PDF de um documento (AvaProc) leva a chave do documento e o tipoarquivo (1 XML, 2 PDF da NFS-e física).
 CREATE TABLE IF NOT EXISTS public.arquivobinario (
     id bigint NOT NULL, nomearquivo text, extensao text, tamanho integer, conteudoarquivo bytea,
-    dtinc timestamp NOT NULL DEFAULT now(), PRIMARY KEY (id)
+    dtinc timestamp NOT NULL DEFAULT now(), tipodocumento integer, grupo integer, empresa integer, filial integer, unidade integer,
+    diferenciadornumero integer, serie integer, numerosequencia bigint, cnpjcpfcodigoemissor text, dtemissao timestamp, tipoarquivo integer,
+    PRIMARY KEY (id)
 );
 
 -- Unidade, com a conta de e-mail (SMTP) de onde saem os e-mails.

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using Npgsql;
 using NpgsqlTypes;
+using Repositorio.Entidades.Repositorios;
 
 namespace Repositorio.DAL.Contexto
 {
@@ -24,6 +25,10 @@ namespace Repositorio.DAL.Contexto
         {
             conexao = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
         }
+
+        /// <summary>Parâmetros do e-mail de redespacho contratado das unidades (lidos ao consultar).</summary>
+        public IQueryable<redespachocontratado_parametro> redespachocontratado_parametro =>
+            Consultar<redespachocontratado_parametro>("SELECT * FROM public.redespachocontratado_parametro").AsQueryable();
 
         public void Begin()
         {

@@ -11,5 +11,6 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 1)]
         public int empresa { get; set; }
         public int checarduplicidadenotafiscalentrada { get; set; }
+        public string emailretornodocumentoeletronico { get; set; }
     }
 }

@@ -33,6 +33,7 @@ namespace Repositorio.Entidades.Repositorios
         public DateTime? dtalt { get; set; }
         public DateTime? dtenvio { get; set; }
         public string emaildestinatario { get; set; }
+        public int? emailfinalidadeenvio { get; set; }
         public string emailcopia { get; set; }
         public string emailcopiaoculta { get; set; }
         public string emailretorno { get; set; }

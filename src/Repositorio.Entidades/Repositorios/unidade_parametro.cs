@@ -18,5 +18,11 @@ namespace Repositorio.Entidades.Repositorios
         public int tipodocumento { get; set; }
         public int? condicaopagamento { get; set; }
         public int? diferenciadornumeropadrao { get; set; }
+        public int emitirdocumentoeletronico { get; set; }
+        public int? emitirdocumentoeletronicocce { get; set; }
+        public int? enviarxmlaposautorizacao { get; set; }
+        public int? enviarxmlaposautorizacaocce { get; set; }
+        public int? enviarpdfaposautorizacao { get; set; }
+        public int? enviarpdfaposautorizacaocce { get; set; }
     }
 }

@@ -77,7 +77,7 @@ namespace Repositorio.DAL.Repositorios.Base
 
         public IQueryable<T> Get(Expression<Func<T, bool>> predicate)
         {
-            return Ler("", null).Where(predicate.Compile()).AsQueryable();
+            return Ler("", null).Where(((Expression<Func<T, bool>>)new DataSemHora().Visit(predicate)).Compile()).AsQueryable();
         }
 
         public IQueryable<T> GetAll()
@@ -163,6 +163,19 @@ namespace Repositorio.DAL.Repositorios.Base
         {
             if (contextoProprio)
                 contexto.Dispose();
+        }
+    }
+
+    /// <summary>DbFunctions.TruncateTime(x) do EF6 (que só se traduz para SQL) vira a data de x, para o filtro em memória.</summary>
+    internal class DataSemHora : ExpressionVisitor
+    {
+        protected override Expression VisitMethodCall(MethodCallExpression node)
+        {
+            if (node.Method.DeclaringType != typeof(System.Data.Entity.DbFunctions) || node.Method.Name != "TruncateTime" || node.Type != typeof(DateTime?))
+                return base.VisitMethodCall(node);
+            var valor = Visit(node.Arguments[0]);
+            return Expression.Condition(Expression.Property(valor, "HasValue"),
+                Expression.Convert(Expression.Property(Expression.Property(valor, "Value"), "Date"), typeof(DateTime?)), Expression.Constant(null, typeof(DateTime?)));
         }
     }
 }

@@ -89,7 +89,7 @@ namespace Repositorio.Services.AvaProc
 					{
 						caminhoTemplate =
 							CarregarTemplateHTML("DrateVio.ArquivoModeloCTe"
-							, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\ct-e.html") : ParametroSistema.DrateVioArquivoModeloCTe);
+							, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/ct-e.html") : ParametroSistema.DrateVioArquivoModeloCTe);
 					}
 					else
 					{
@@ -98,7 +98,7 @@ namespace Repositorio.Services.AvaProc
 						{
 							caminhoTemplate =
 								CarregarTemplateHTML("DrateVio.ArquivoModeloCancelamentoCTe"
-								, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\canc_ct-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoCTe);
+								, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/canc_ct-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoCTe);
 						}
 					}
 				}
@@ -112,7 +112,7 @@ namespace Repositorio.Services.AvaProc
 						{
 							caminhoTemplate =
 								CarregarTemplateHTML("DrateVio.ArquivoModeloNFSe"
-								, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\nfs-e.html") : ParametroSistema.DrateVioArquivoModeloCTe);
+								, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/nfs-e.html") : ParametroSistema.DrateVioArquivoModeloCTe);
 						}
 						else
 						{
@@ -120,7 +120,7 @@ namespace Repositorio.Services.AvaProc
 							{
 								caminhoTemplate =
 									CarregarTemplateHTML("DrateVio.ArquivoModeloCancelamentoNFSe"
-									, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\canc_nfs-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoCTe);
+									, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/canc_nfs-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoCTe);
 							}
 						}
 					}
@@ -134,7 +134,7 @@ namespace Repositorio.Services.AvaProc
 							{
 								caminhoTemplate =
 									CarregarTemplateHTML("DrateVio.ArquivoModeloNFe"
-									, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\nf-e.html") : ParametroSistema.DrateVioArquivoModeloNFe);
+									, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/nf-e.html") : ParametroSistema.DrateVioArquivoModeloNFe);
 							}
 							else
 							{
@@ -143,7 +143,7 @@ namespace Repositorio.Services.AvaProc
 								{
 									caminhoTemplate =
 										CarregarTemplateHTML("DrateVio.ArquivoModeloCancelamentoNFe"
-										, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\canc_nf-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoNFe);
+										, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/canc_nf-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoNFe);
 								}
 							}
 
@@ -161,7 +161,7 @@ namespace Repositorio.Services.AvaProc
 									{
 										caminhoTemplate =
 											CarregarTemplateHTML("DrateVio.ArquivoModeloEventoNFe"
-											, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\evento_nf-e.html") : ParametroSistema.DrateVioArquivoModeloEventoNFe);
+											, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/evento_nf-e.html") : ParametroSistema.DrateVioArquivoModeloEventoNFe);
 									}
 									else
 									{
@@ -170,7 +170,7 @@ namespace Repositorio.Services.AvaProc
 										{
 											caminhoTemplate =
 												CarregarTemplateHTML("DrateVio.ArquivoModeloEventoCTe"
-												, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\evento_ct-e.html") : ParametroSistema.DrateVioArquivoModeloEventoCTe);
+												, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/evento_ct-e.html") : ParametroSistema.DrateVioArquivoModeloEventoCTe);
 										}
 									}
 								}
@@ -184,7 +184,7 @@ namespace Repositorio.Services.AvaProc
 									{
 										caminhoTemplate =
 												CarregarTemplateHTML("DrateVio.ArquivoModeloMDFe"
-												, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\mdf-e.html") : ParametroSistema.DrateVioArquivoModeloMDFe);
+												, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/mdf-e.html") : ParametroSistema.DrateVioArquivoModeloMDFe);
 									}
 									else
 									{
@@ -192,7 +192,7 @@ namespace Repositorio.Services.AvaProc
 										{
 											caminhoTemplate =
 												CarregarTemplateHTML("DrateVio.ArquivoModeloCancelamentoMDFe"
-												, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail\\canc_mdf-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoMDFe);
+												, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/canc_mdf-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoMDFe);
 										}
 									}
 								}
@@ -286,7 +286,7 @@ namespace Repositorio.Services.AvaProc
 
 			_macros["{TextoEmail}"] = Convert.ToString(r.Text.Replace("\n", "<br />"));
 			String diretorio = AppDomain.CurrentDomain.BaseDirectory.ToString();
-			string caminhoTemplate = Path.Combine(diretorio, "mail\\MelbeLixSvc.html");
+			string caminhoTemplate = Path.Combine(diretorio, "mail/MelbeLixSvc.html");
 
 			if (string.IsNullOrEmpty(conteudoTemplate))
 			{

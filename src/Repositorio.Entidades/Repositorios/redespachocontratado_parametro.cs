@@ -1,0 +1,22 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Repositorio.Entidades.Repositorios
+{
+    /// <summary>E-mail dos redespachos contratados da unidade.</summary>
+    [Table("redespachocontratado_parametro", Schema = "public")]
+    public class redespachocontratado_parametro
+    {
+        [Key, Column(Order = 0)]
+        public int grupo { get; set; }
+        [Key, Column(Order = 1)]
+        public int empresa { get; set; }
+        [Key, Column(Order = 2)]
+        public int filial { get; set; }
+        [Key, Column(Order = 3)]
+        public int unidade { get; set; }
+        public int enviaremail { get; set; }
+        public string tituloemailredespachocontratado { get; set; }
+        public string conteudoemailredespachocontratadohtml { get; set; }
+    }
+}
