@@ -56,6 +56,11 @@ namespace Repositorio.WinServices
                     Parar = () => { exportacao.bNonStop = false; exportacao.RemoveThreadLista(null); }
                 };
             },
+            ["AvaProc"] = () =>
+            {
+                var avaProc = new Repositorio.Services.AvaProc.AvaProc();
+                return new Servico { Executar = avaProc.ExecutarProcedimento, IntervaloMinutos = () => avaProc.ParametroSistema?.TempoPadraoProcessamento };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

@@ -97,9 +97,9 @@ CREATE TABLE IF NOT EXISTS redespachocontratado (
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico (
     sequencia bigint PRIMARY KEY, dratevioi integer NOT NULL DEFAULT 2, gerarconhecimento integer NOT NULL DEFAULT 0);
 
--- Documentos do tipo com o e-mail da finalidade pendente (1 emissão, 2 cancelamento, 4 PDF à parte, 6/7 cópia ao cliente da emissão e
--- do cancelamento, 5 cópia do PDF), incluídos desde a data, com o destinatário (o tomador; o remetente nas cópias ao cliente, quando as
--- quer), as preferências da unidade e os nomes do modelo; quantidade 0 = todos.
+-- Documentos do tipo com o e-mail da finalidade pendente (1 emissão, 2 cancelamento, 4 PDF à parte quando a unidade o separa, 6/7 cópia
+-- do XML/PDF da emissão e do cancelamento ao remetente do CT-e que a quer, 5 cópia do PDF), incluídos desde a data, com o destinatário
+-- (o tomador; o remetente nas cópias), as preferências da unidade e os nomes do modelo; quantidade 0 = todos.
 CREATE OR REPLACE FUNCTION fnc_avaproc_filaemail(ptipodocumento integer, pdatainicial timestamp, pfinalidade integer, pquantidade integer)
 RETURNS TABLE (tipodocumento integer, grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer,
     numerosequencia integer, chaveacesso text, cnpjcpfcodigoemissor text, dtemissao timestamp, codigousuario integer, emissaoeletronica integer,
@@ -123,13 +123,15 @@ WITH d AS (
            NULL::text AS chaveorig, md.filial AS mfilial, md.unidade AS munidade, md.diferenciadornumero AS mdif, md.serie AS mserie,
            md.numero AS mnumero, md.usuario AS musuario, coalesce(ev.dtinc, l.dtinc) AS dtinc,
            l.situacao = 3 AND CASE pfinalidade WHEN 1 THEN l.situacaoenvioemail = 1 WHEN 4 THEN l.situacaoenvioemail = 2 AND l.situacaoenvioemailpdf = 1
-               WHEN 5 THEN l.situacaocopiapdf = 1 WHEN 6 THEN l.situacaoenviocopiaxml = 1 OR l.situacaoenviocopiapdf = 1
-               WHEN 2 THEN ev.situacaoenvioemail = 1 WHEN 7 THEN ev.situacaoenviocopiaxml = 1 OR ev.situacaoenviocopiapdf = 1 END AS pendente
+               WHEN 5 THEN l.situacaocopiapdf = 1 WHEN 2 THEN ev.situacaoenvioemail = 1
+               WHEN 6 THEN (cr.enviarxmlcliente = 1 AND l.situacaoenviocopiaxml = 1) OR (cr.enviarpdfcliente = 1 AND l.situacaoenviocopiapdf = 1)
+               WHEN 7 THEN (cr.enviarxmlcliente = 1 AND ev.situacaoenviocopiaxml = 1) OR (cr.enviarpdfcliente = 1 AND ev.situacaoenviocopiapdf = 1) END AS pendente
       FROM documentoeletronicolote_documento l
       LEFT JOIN conhecimento c ON l.tipodocumento = 6 AND (c.grupo, c.empresa, c.filial, c.unidade, c.diferenciadornumero, c.serie, c.numero)
            = (l.grupo, l.empresa, l.filialdocumento, l.unidadedocumento, l.diferenciadornumerodocumento, l.seriedocumento, l.numerosequenciadocumento)
       LEFT JOIN notafiscalsaida n ON l.tipodocumento = 12 AND (n.grupo, n.empresa, n.filial, n.unidade, n.diferenciadornumero, n.serie, n.numero)
            = (l.grupo, l.empresa, l.filialdocumento, l.unidadedocumento, l.diferenciadornumerodocumento, l.seriedocumento, l.numerosequenciadocumento)
+      LEFT JOIN cadastro cr ON cr.cnpjcpfcodigo = c.cnpjcpfcodigoremetente
       LEFT JOIN documentoeletronicoeventoregistrado ev ON pfinalidade IN (2, 7) AND ev.tipoevento = 110111 AND ev.situacaoevento IN (2, 3)
            AND (ev.grupodocumento, ev.empresadocumento, ev.tipodocumento, ev.filialdocumento, ev.unidadedocumento, ev.diferenciadornumerodocumento,
                 ev.seriedocumento, ev.numerosequenciadocumento)
@@ -140,7 +142,7 @@ WITH d AS (
                                 mc.diferenciadornumerodocumento, mc.seriedocumento, mc.numerodocumento) = (l.grupo, l.empresa, 6, l.filialdocumento,
                                 l.unidadedocumento, l.diferenciadornumerodocumento, l.seriedocumento, l.numerosequenciadocumento)
                           ORDER BY m.dtinc DESC LIMIT 1) md ON true
-     WHERE ptipodocumento IN (6, 12)
+     WHERE l.tipodocumento = ptipodocumento AND ptipodocumento IN (6, 12)
     UNION ALL
     -- NFS-e autorizadas (e canceladas)
     SELECT 10, s.grupo, s.empresa, s.filial, s.unidade, s.diferenciadornumero, s.serie, s.numero, s.chaveacesso, NULL, coalesce(s.dtemissao, s.dtinc),
@@ -203,7 +205,7 @@ SELECT d.tipodocumento, d.grupo, d.empresa, d.filial, d.unidade, d.dif, d.serie,
   LEFT JOIN cadastro t ON t.cnpjcpfcodigo = d.tomador
   LEFT JOIN unidade_parametro up ON (up.grupo, up.empresa, up.filial, up.unidade) = (d.grupo, d.empresa, d.filial, d.unidade)
        AND up.tipodocumento = CASE WHEN d.tipodocumento = 59 THEN d.tipocce ELSE d.tipodocumento END
- WHERE d.pendente AND d.dtinc >= pdatainicial AND (pfinalidade NOT IN (6, 7) OR r.enviarxmlcliente = 1 OR r.enviarpdfcliente = 1)
+ WHERE d.pendente AND d.dtinc >= pdatainicial AND (pfinalidade <> 4 OR up.enviarpdfseparadamente = 1)
  ORDER BY d.grupo, d.empresa, d.filial, d.unidade, d.numero
  LIMIT nullif(pquantidade, 0);
 $$ LANGUAGE sql;
