@@ -1,36 +1,10 @@
--- Fila de e-mail dos documentos eletrônicos (serviço AvaProc, código 20): os documentos autorizados e cancelados (CT-e, NF-e,
--- NFS-e, MDF-e, CC-e, CRT) com a situação dos seus e-mails (1 pendente, 2 gerado), os XML, os e-mails gerados (logemailenviado e
--- anexos), os modelos de e-mail do banco, os redespachos contratados e as funções que os leem e escrevem.
+-- Fila de e-mail dos documentos eletrônicos (serviço AvaProc, código 20): a composição do MDF-e, a CC-e e o CRT com a situação dos
+-- seus e-mails e cópias (1 pendente, 2 gerado; as dos CT-e, NF-e, NFS-e e eventos ficam nas suas tabelas, em 10_ e 40_), os e-mails
+-- gerados (logemailenviado e anexos), os modelos de e-mail do banco, os redespachos contratados e as funções que os leem e escrevem.
 SET client_min_messages = warning;
+-- as funções leem filial e xmldocumentoeletronico, de 60_distribuicaodfe.sql (carregado depois deste)
+SET check_function_bodies = false;
 
-CREATE TABLE IF NOT EXISTS filial (
-    grupo integer, empresa integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, cnpj text, uf text, pais text, razaosocial text,
-    PRIMARY KEY (grupo, empresa, codigo));
-
--- Documentos (situação 3 = autorizado); cnpjcpfcodigopagadorfrete = tomador do CT-e.
-CREATE TABLE IF NOT EXISTS conhecimento (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    dtinc timestamp NOT NULL DEFAULT now(), dtemissao timestamp, chaveacessocte text, cnpjcpfcodigoremetente text, cnpjcpfcodigodestinatario text,
-    cnpjcpfcodigopagadorfrete text, codigousuario integer, dtcancelamento timestamp,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
-CREATE TABLE IF NOT EXISTS notafiscalsaida (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    dtinc timestamp NOT NULL DEFAULT now(), dtemissao timestamp, chaveacessonfe text, cnpjcpfcodigoemissor text, cnpjcpfcodigodestinatario text,
-    codigousuario integer, dtcancelamento timestamp,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
--- NFS-e: situacaonfse 3 autorizada; emissaoeletronica 1 eletrônica, 2 física.
-CREATE TABLE IF NOT EXISTS notafiscalservico (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    codigousuario integer, situacaonfse integer NOT NULL DEFAULT 5, dtinc timestamp NOT NULL DEFAULT now(), dtemissao timestamp,
-    dtcancelamento timestamp, chaveacesso text, emissaoeletronica integer NOT NULL DEFAULT 1, cnpjcpfcodigotomador text,
-    situacaoenvioemail integer NOT NULL DEFAULT 1, situacaoenvioemailcancelamento integer NOT NULL DEFAULT 1,
-    situacaoenvioemailpdf integer NOT NULL DEFAULT 1, situacaocopiapdf integer NOT NULL DEFAULT 1,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
-CREATE TABLE IF NOT EXISTS manifestoeletronico (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    tipodocumento integer NOT NULL DEFAULT 142, situacaomdfe integer DEFAULT 1, dtcancelamento timestamp, dtinc timestamp DEFAULT now(),
-    chaveacessomdfe text, ufemissor text, usuario integer,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 -- Documentos de um MDF-e: o e-mail do MDF-e vai ao destinatário de cada um.
 CREATE TABLE IF NOT EXISTS manifestoeletronico_composicao (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
@@ -39,21 +13,6 @@ CREATE TABLE IF NOT EXISTS manifestoeletronico_composicao (
     situacaoenvioemailcancelamento integer NOT NULL DEFAULT 1,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipodocumento, filialdocumento, unidadedocumento,
         diferenciadornumerodocumento, seriedocumento, numerodocumento));
--- CT-e e NF-e nos lotes do EDIWS (situacao 3 autorizado, com o protocolo).
-CREATE TABLE IF NOT EXISTS documentoeletronicolote_documento (
-    grupo integer, empresa integer, uf text, tipodocumento integer, numerolote bigint, sequencia integer,
-    filialdocumento integer, unidadedocumento integer, diferenciadornumerodocumento integer, seriedocumento integer, numerosequenciadocumento bigint,
-    chaveacesso text, situacao integer NOT NULL DEFAULT 1, dtinc timestamp NOT NULL DEFAULT now(), numeroprotocolo bigint,
-    situacaoenvioemail integer NOT NULL DEFAULT 1, situacaoenvioemailpdf integer NOT NULL DEFAULT 1, situacaoenviocopiaxml integer NOT NULL DEFAULT 1,
-    situacaoenviocopiapdf integer NOT NULL DEFAULT 1, situacaocopiapdf integer NOT NULL DEFAULT 1,
-    PRIMARY KEY (grupo, empresa, uf, tipodocumento, numerolote, sequencia));
--- Eventos dos documentos (tipoevento 110111 cancelamento, 110110 carta de correção; situacaoevento 2 e 3 processado).
-CREATE TABLE IF NOT EXISTS documentoeletronicoeventoregistrado (
-    sequencia bigint PRIMARY KEY, numerolote bigint, grupodocumento integer, empresadocumento integer, ufemissordocumento text,
-    filialdocumento integer, unidadedocumento integer, diferenciadornumerodocumento integer, seriedocumento integer,
-    numerosequenciadocumento bigint, tipodocumento integer, evento integer, tipoevento integer, situacaoevento integer NOT NULL DEFAULT 1,
-    dtinc timestamp NOT NULL DEFAULT now(), situacaoenvioemail integer NOT NULL DEFAULT 1, situacaoenvioemailpdf integer NOT NULL DEFAULT 1,
-    situacaoenviocopiaxml integer NOT NULL DEFAULT 1, situacaoenviocopiapdf integer NOT NULL DEFAULT 1);
 -- CC-e de um CT-e ou NF-e (da mesma filial e unidade); ideventocce = 'ID110110' + chave do documento + sequência.
 CREATE TABLE IF NOT EXISTS cartacorrecao (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, numero integer, ideventocce text,
@@ -64,11 +23,6 @@ CREATE TABLE IF NOT EXISTS crt (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, numero integer, dtemissao timestamp,
     codigousuario integer, dtinc timestamp NOT NULL DEFAULT now(), situacaocopiapdf integer NOT NULL DEFAULT 1,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, numero));
-
--- XML dos documentos eletrônicos (tipoevento 0) e dos seus eventos (tipoevento do evento).
-CREATE TABLE IF NOT EXISTS xmldocumentoeletronico (
-    grupo integer, empresa integer, filial integer, sequencia bigint, dtinc timestamp NOT NULL DEFAULT now(), tipodocumento integer NOT NULL,
-    chaveacesso text NOT NULL, conteudoxml text, tipoevento integer NOT NULL DEFAULT 0, PRIMARY KEY (grupo, empresa, filial, sequencia));
 
 -- E-mails a enviar (situacao 1 pendente) e os seus anexos.
 CREATE TABLE IF NOT EXISTS logemailenviado (
@@ -97,7 +51,7 @@ CREATE TABLE IF NOT EXISTS redespachocontratado (
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico (
     sequencia bigint PRIMARY KEY, dratevioi integer NOT NULL DEFAULT 2, gerarconhecimento integer NOT NULL DEFAULT 0);
 
--- Documentos do tipo com o e-mail da finalidade pendente (1 emissão, 2 cancelamento, 4 PDF à parte quando a unidade o separa, 6/7 cópia
+-- Documentos do tipo com o e-mail da finalidade pendente (situação diferente de 2; 1 emissão, 2 cancelamento, 4 PDF à parte quando a unidade o separa, 6/7 cópia
 -- do XML/PDF da emissão e do cancelamento ao remetente do CT-e que a quer, 5 cópia do PDF), incluídos desde a data, com o destinatário
 -- (o tomador; o remetente nas cópias), as preferências da unidade e os nomes do modelo; quantidade 0 = todos.
 CREATE OR REPLACE FUNCTION fnc_avaproc_filaemail(ptipodocumento integer, pdatainicial timestamp, pfinalidade integer, pquantidade integer)
@@ -122,10 +76,10 @@ WITH d AS (
            NULL::int AS tipoorig, NULL::int AS filorig, NULL::int AS uniorig, NULL::int AS diforig, NULL::int AS serorig, NULL::int AS numorig,
            NULL::text AS chaveorig, md.filial AS mfilial, md.unidade AS munidade, md.diferenciadornumero AS mdif, md.serie AS mserie,
            md.numero AS mnumero, md.usuario AS musuario, coalesce(ev.dtinc, l.dtinc) AS dtinc,
-           l.situacao = 3 AND CASE pfinalidade WHEN 1 THEN l.situacaoenvioemail = 1 WHEN 4 THEN l.situacaoenvioemail = 2 AND l.situacaoenvioemailpdf = 1
-               WHEN 5 THEN l.situacaocopiapdf = 1 WHEN 2 THEN ev.situacaoenvioemail = 1
-               WHEN 6 THEN (cr.enviarxmlcliente = 1 AND l.situacaoenviocopiaxml = 1) OR (cr.enviarpdfcliente = 1 AND l.situacaoenviocopiapdf = 1)
-               WHEN 7 THEN (cr.enviarxmlcliente = 1 AND ev.situacaoenviocopiaxml = 1) OR (cr.enviarpdfcliente = 1 AND ev.situacaoenviocopiapdf = 1) END AS pendente
+           l.situacao = 3 AND CASE pfinalidade WHEN 1 THEN l.situacaoenvioemail <> 2 WHEN 4 THEN l.situacaoenvioemail = 2 AND l.situacaoenvioemailpdf <> 2
+               WHEN 5 THEN l.situacaocopiapdf <> 2 WHEN 2 THEN ev.situacaoenvioemail <> 2
+               WHEN 6 THEN (cr.enviarxmlcliente = 1 AND l.situacaoenviocopiaxml <> 2) OR (cr.enviarpdfcliente = 1 AND l.situacaoenviocopiapdf <> 2)
+               WHEN 7 THEN (cr.enviarxmlcliente = 1 AND ev.situacaoenviocopiaxml <> 2) OR (cr.enviarpdfcliente = 1 AND ev.situacaoenviocopiapdf <> 2) END AS pendente
       FROM documentoeletronicolote_documento l
       LEFT JOIN conhecimento c ON l.tipodocumento = 6 AND (c.grupo, c.empresa, c.filial, c.unidade, c.diferenciadornumero, c.serie, c.numero)
            = (l.grupo, l.empresa, l.filialdocumento, l.unidadedocumento, l.diferenciadornumerodocumento, l.seriedocumento, l.numerosequenciadocumento)
@@ -148,8 +102,8 @@ WITH d AS (
     SELECT 10, s.grupo, s.empresa, s.filial, s.unidade, s.diferenciadornumero, s.serie, s.numero, s.chaveacesso, NULL, coalesce(s.dtemissao, s.dtinc),
            s.codigousuario, s.emissaoeletronica, NULL, NULL, NULL, 0, NULL, 0, 0, NULL, s.cnpjcpfcodigotomador, s.cnpjcpfcodigotomador,
            NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, s.dtinc,
-           s.situacaonfse = 3 AND CASE pfinalidade WHEN 1 THEN s.situacaoenvioemail = 1 WHEN 4 THEN s.situacaoenvioemail = 2 AND s.situacaoenvioemailpdf = 1
-               WHEN 5 THEN s.situacaocopiapdf = 1 WHEN 2 THEN s.dtcancelamento IS NOT NULL AND s.situacaoenvioemailcancelamento = 1 END
+           s.situacaonfse = 3 AND CASE pfinalidade WHEN 1 THEN s.situacaoenvioemail <> 2 WHEN 4 THEN s.situacaoenvioemail = 2 AND s.situacaoenvioemailpdf <> 2
+               WHEN 5 THEN s.situacaocopiapdf <> 2 WHEN 2 THEN s.dtcancelamento IS NOT NULL AND s.situacaoenvioemailcancelamento <> 2 END
       FROM notafiscalservico s WHERE ptipodocumento = 10
     UNION ALL
     -- MDF-e autorizados: um por documento do manifesto
@@ -158,8 +112,8 @@ WITH d AS (
            coalesce(oc.cnpjcpfcodigopagadorfrete, onf.cnpjcpfcodigodestinatario), mc.tipodocumento, mc.filialdocumento, mc.unidadedocumento,
            mc.diferenciadornumerodocumento, mc.seriedocumento, mc.numerodocumento, coalesce(oc.chaveacessocte, onf.chaveacessonfe),
            NULL, NULL, NULL, NULL, NULL, NULL, m.dtinc,
-           m.situacaomdfe = 3 AND CASE pfinalidade WHEN 1 THEN mc.situacaoenvioemailxml = 1 WHEN 4 THEN mc.situacaoenvioemailxml = 2 AND mc.situacaoenvioemailpdf = 1
-               WHEN 2 THEN m.dtcancelamento IS NOT NULL AND mc.situacaoenvioemailcancelamento = 1 END
+           m.situacaomdfe = 3 AND CASE pfinalidade WHEN 1 THEN mc.situacaoenvioemailxml <> 2 WHEN 4 THEN mc.situacaoenvioemailxml = 2 AND mc.situacaoenvioemailpdf <> 2
+               WHEN 2 THEN m.dtcancelamento IS NOT NULL AND mc.situacaoenvioemailcancelamento <> 2 END
       FROM manifestoeletronico m JOIN manifestoeletronico_composicao mc USING (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero)
       LEFT JOIN conhecimento oc ON mc.tipodocumento = 6 AND (oc.grupo, oc.empresa, oc.filial, oc.unidade, oc.diferenciadornumero, oc.serie, oc.numero)
            = (mc.grupo, mc.empresa, mc.filialdocumento, mc.unidadedocumento, mc.diferenciadornumerodocumento, mc.seriedocumento, mc.numerodocumento)
@@ -174,7 +128,7 @@ WITH d AS (
            coalesce(oc.cnpjcpfcodigopagadorfrete, onf.cnpjcpfcodigodestinatario), cc.tipodocumentoorigem, cc.filial, cc.unidade,
            cc.diferenciadornumerodocumentoorigem, cc.seriedocumentoorigem, cc.numerosequenciadocumentoorigem, substr(cc.ideventocce, 9, 44),
            NULL, NULL, NULL, NULL, NULL, NULL, ev.dtinc,
-           ev.situacaoevento IN (2, 3) AND CASE pfinalidade WHEN 1 THEN ev.situacaoenvioemail = 1 WHEN 4 THEN ev.situacaoenvioemail = 2 AND ev.situacaoenvioemailpdf = 1 END
+           ev.situacaoevento IN (2, 3) AND CASE pfinalidade WHEN 1 THEN ev.situacaoenvioemail <> 2 WHEN 4 THEN ev.situacaoenvioemail = 2 AND ev.situacaoenvioemailpdf <> 2 END
       FROM cartacorrecao cc JOIN documentoeletronicoeventoregistrado ev ON ev.sequencia = cc.sequenciaevento
       LEFT JOIN conhecimento oc ON cc.tipodocumentoorigem = 6 AND (oc.grupo, oc.empresa, oc.filial, oc.unidade, oc.diferenciadornumero, oc.serie, oc.numero)
            = (cc.grupo, cc.empresa, cc.filial, cc.unidade, cc.diferenciadornumerodocumentoorigem, cc.seriedocumentoorigem, cc.numerosequenciadocumentoorigem)
@@ -185,7 +139,7 @@ WITH d AS (
     -- CRT: só a cópia do PDF
     SELECT 13, r.grupo, r.empresa, r.filial, r.unidade, r.diferenciadornumero, NULL, r.numero, NULL, NULL, coalesce(r.dtemissao, r.dtinc), r.codigousuario, 1,
            NULL, NULL, NULL, 0, NULL, 0, 0, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, r.dtinc,
-           pfinalidade = 5 AND r.situacaocopiapdf = 1
+           pfinalidade = 5 AND r.situacaocopiapdf <> 2
       FROM crt r WHERE ptipodocumento = 13
 )
 SELECT d.tipodocumento, d.grupo, d.empresa, d.filial, d.unidade, d.dif, d.serie, d.numero, d.chave, coalesce(d.emissor, f.cnpj), d.dtemissao,
@@ -250,14 +204,14 @@ CREATE OR REPLACE FUNCTION fnc_redespachocontratado_email_pendente(pgrupo intege
     pdatainicial timestamp) RETURNS TABLE (sequencia bigint, dratevioi integer, jsondocumentos text) AS $$
     SELECT r.sequenciagerardocumentoautomatico, coalesce(max(g.dratevioi), 2), NULL::text
       FROM redespachocontratado r LEFT JOIN gerardocumentoautomatico g ON g.sequencia = r.sequenciagerardocumentoautomatico
-     WHERE (r.grupo, r.empresa, r.filial, r.unidade) = (pgrupo, pempresa, pfilial, punidade) AND r.situacaoenvioemail = 1
+     WHERE (r.grupo, r.empresa, r.filial, r.unidade) = (pgrupo, pempresa, pfilial, punidade) AND r.situacaoenvioemail <> 2
        AND r.dtinc >= pdatainicial AND r.sequenciagerardocumentoautomatico IS NOT NULL
      GROUP BY r.sequenciagerardocumentoautomatico
     UNION ALL
     SELECT 0, 2, json_agg(json_build_object('grupo', r.grupo, 'empresa', r.empresa, 'filial', r.filial, 'unidade', r.unidade,
                'diferenciadornumero', r.diferenciadornumero, 'numero', r.numero, 'dtemissao', r.dtemissao) ORDER BY r.numero)::text
       FROM redespachocontratado r
-     WHERE (r.grupo, r.empresa, r.filial, r.unidade) = (pgrupo, pempresa, pfilial, punidade) AND r.situacaoenvioemail = 1
+     WHERE (r.grupo, r.empresa, r.filial, r.unidade) = (pgrupo, pempresa, pfilial, punidade) AND r.situacaoenvioemail <> 2
        AND r.dtinc >= pdatainicial AND r.sequenciagerardocumentoautomatico IS NULL
     HAVING count(*) > 0;
 $$ LANGUAGE sql;
@@ -315,5 +269,5 @@ $$ LANGUAGE plpgsql;
 -- E-mails dos redespachos pendentes gerados pelo registro automático; devolve os motivos dos que não foram gravados, ou vazio.
 CREATE OR REPLACE FUNCTION fnc_redespachocontratadoautomatico_enviaremail(psequencia bigint) RETURNS text AS $$
     SELECT coalesce(string_agg(nullif(fnc_redespachocontratado_enviaremail(r.grupo, r.empresa, r.filial, r.unidade, r.diferenciadornumero, r.numero), ''), ' '), '')
-      FROM redespachocontratado r WHERE r.sequenciagerardocumentoautomatico = psequencia AND r.situacaoenvioemail = 1;
+      FROM redespachocontratado r WHERE r.sequenciagerardocumentoautomatico = psequencia AND r.situacaoenvioemail <> 2;
 $$ LANGUAGE sql;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 
 namespace Repositorio.Util
 {
@@ -12,6 +13,7 @@ namespace Repositorio.Util
             File.AppendAllText(Path.Combine(pCaminho, pNomeArquivo), pConteudo + Environment.NewLine);
         }
 
+        /// <summary>Cria a pasta (e as pastas acima) quando não existe.</summary>
         public static void CreateFolder(string pCaminho)
         {
             Directory.CreateDirectory(pCaminho);
@@ -51,6 +53,22 @@ namespace Repositorio.Util
         public static Stream generateStreamFromByte(byte[] pConteudo)
         {
             return new MemoryStream(pConteudo);
+        }
+
+        /// <summary>Exclui o arquivo quando existe.</summary>
+        public static void ExcluirArquivo(string pArquivo)
+        {
+            if (File.Exists(pArquivo))
+                File.Delete(pArquivo);
+        }
+
+        /// <summary>Extrai o zip na pasta de destino, substituindo os arquivos de mesmo nome.</summary>
+        public static void DescompactarZip(string pArquivoZip, string pPastaDestino)
+        {
+            using (ZipArchive zip = ZipFile.OpenRead(pArquivoZip))
+                foreach (ZipArchiveEntry entrada in zip.Entries)
+                    if (!string.IsNullOrEmpty(entrada.Name))
+                        entrada.ExtractToFile(Path.Combine(pPastaDestino, entrada.Name), true);
         }
     }
 }

@@ -71,8 +71,8 @@ namespace Repositorio.Services.Tests
 
         private static string Xml(int g, int tipo, int numero, int evento = 0)
         {
-            return "INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, tipodocumento, chaveacesso, conteudoxml, tipoevento) " +
-                   $"SELECT {g}, 1, 1, coalesce(max(sequencia), 0) + 1, {tipo}, '{Chave(numero)}', '<xml evento=\"{evento}\">{Chave(numero)}</xml>', {evento} FROM xmldocumentoeletronico; ";
+            return "INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, dtinc, tipodocumento, chaveacesso, conteudoxml, tipoevento) " +
+                   $"SELECT {g}, 1, 1, coalesce(max(sequencia), 0) + 1, now(), {tipo}, '{Chave(numero)}', '<xml evento=\"{evento}\">{Chave(numero)}</xml>', {evento} FROM xmldocumentoeletronico; ";
         }
 
         /// <summary>Documento autorizado em lote (CT-e 6 ou NF-e 12), com o seu XML.</summary>
@@ -92,8 +92,8 @@ namespace Repositorio.Services.Tests
 
         private static string Nfe(int g, int unidade, int numero)
         {
-            return "INSERT INTO notafiscalsaida (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, dtemissao, chaveacessonfe, cnpjcpfcodigodestinatario) " +
-                   $"VALUES ({g}, 1, 1, {unidade}, 1, 1, {numero}, now(), '{Chave(numero)}', '{Cnpj(g, 1)}'); " + Lote(g, unidade, 12, numero);
+            return "INSERT INTO notafiscalsaida (grupo, empresa, filial, unidade, cnpjcpfcodigoemissor, diferenciadornumero, serie, numero, dtemissao, chaveacessonfe, " +
+                   $"cnpjcpfcodigodestinatario) VALUES ({g}, 1, 1, {unidade}, '{Cnpj(g, 99)}', 1, 1, {numero}, now(), '{Chave(numero)}', '{Cnpj(g, 1)}'); " + Lote(g, unidade, 12, numero);
         }
 
         private static string Nfse(int g, int numero, int emissaoEletronica = 1)

@@ -1,6 +1,5 @@
 namespace Repositorio.Entidades.Funcoes
 {
-    /// <summary>XML de um documento eletrônico (ou do seu evento).</summary>
     public class fnc_documentoeletronico_exportarxml
     {
         public string chaveacesso { get; set; }

@@ -12,5 +12,10 @@ namespace Repositorio.Entidades.Repositorios
         public int empresa { get; set; }
         public int checarduplicidadenotafiscalentrada { get; set; }
         public string emailretornodocumentoeletronico { get; set; }
+        public string chaveacessowebservicedocumentoeletronico { get; set; }
+        public int prazocteaguardandoprocessarchaveacesso { get; set; }
+        /// <summary>2 = não importa os XML da sefaz (distribuição DF-e).</summary>
+        public int importacaoxmlsefaz { get; set; }
+        public string numeroserialcertificadodigital { get; set; }
     }
 }

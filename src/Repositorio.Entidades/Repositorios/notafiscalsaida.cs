@@ -1,8 +1,10 @@
+using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Repositorio.Entidades.Repositorios
 {
+    /// <summary>NF-e de saída (situacaonfe 1 pendente, 2 em lote, 3 autorizada).</summary>
     [Table("notafiscalsaida", Schema = "public")]
     public class notafiscalsaida
     {
@@ -15,12 +17,16 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 3)]
         public int unidade { get; set; }
         [Key, Column(Order = 4)]
-        public int diferenciadornumero { get; set; }
-        [Key, Column(Order = 5)]
-        public int serie { get; set; }
-        [Key, Column(Order = 6)]
-        public int numero { get; set; }
         public string cnpjcpfcodigoemissor { get; set; }
+        [Key, Column(Order = 5)]
+        public int diferenciadornumero { get; set; }
+        [Key, Column(Order = 6)]
+        public int serie { get; set; }
+        [Key, Column(Order = 7)]
+        public int numero { get; set; }
+        public int? tipoinclusao { get; set; }
+        public int situacaonfe { get; set; }
+        public DateTime dtinc { get; set; }
         public string chaveacessonfe { get; set; }
     }
 }

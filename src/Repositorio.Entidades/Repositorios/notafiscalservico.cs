@@ -1,8 +1,10 @@
+using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Repositorio.Entidades.Repositorios
 {
+    /// <summary>NFS-e (situacaonfse 5 a enviar, 1 enviada aguardando retorno, 3 autorizada).</summary>
     [Table("notafiscalservico", Schema = "public")]
     public class notafiscalservico
     {
@@ -20,6 +22,11 @@ namespace Repositorio.Entidades.Repositorios
         public int serie { get; set; }
         [Key, Column(Order = 6)]
         public int numero { get; set; }
+        public int? codigousuario { get; set; }
+        public int situacaonfse { get; set; }
+        public int qtdtentativatransmissao { get; set; }
+        public int? tipoinclusao { get; set; }
+        public DateTime dtinc { get; set; }
         public int situacaoenvioemail { get; set; }
         public int situacaoenvioemailcancelamento { get; set; }
         public int situacaoenvioemailpdf { get; set; }

@@ -24,5 +24,6 @@ namespace Repositorio.Entidades.Repositorios
         public int? enviarxmlaposautorizacaocce { get; set; }
         public int? enviarpdfaposautorizacao { get; set; }
         public int? enviarpdfaposautorizacaocce { get; set; }
+        public int encerrarsetiveranterioremaberto { get; set; }
     }
 }

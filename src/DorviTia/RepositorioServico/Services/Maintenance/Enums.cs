@@ -72,7 +72,9 @@ namespace Repositorio.Services.Maintenance
             GerarManifestoEletronico = 10,
             GerarGerenciamentoRisco = 11,
             TrocarNumeroDefinitivo = 12,
-            Transmitir = 13
+            Transmitir = 13,
+            ProcessarRetornoLote = Transmitir, ProcessarDocumentoEletroncio = Transmitir, ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO = Transmitir,
+            EncerraMDFeAnteriorEmAberto = GerarManifestoEletronico, PEF = GerarPagamentoEletronico, AverbarDocumentoPosEmissao = 14, ProcessarValePedagio = 15
         }
         #endregion Rotinas de Emissão Automática
 
@@ -91,6 +93,42 @@ namespace Repositorio.Services.Maintenance
         #endregion enuTipoLog
         #endregion Enum Tipo Log Arquivo
 
+        #region Processamento de documentos eletrônicos (Ava_E)
+        /// <summary>Tipo de documento dos logs de emissão automática (158 lote, 76 vale-pedágio).</summary>
+        public enum enuTipoDocumentoAutomatico { ValePedagio = 76, Lote = 158 }
+
+        /// <summary>Situação do lote de documentos eletrônicos (documentoeletronicolote.situacao).</summary>
+        public enum enuStatusLote { Gerado = 1, Transmitido = 2 }
+        public enum enuDocumentoSituacao { Erro = 4 }
+
+        /// <summary>Sincronizar com a sefaz (documentoeletronicolote_documento.sincronizarsefaz).</summary>
+        public enum enuSimNao { Sim = 1, Nao = 2, Concluido = 2 }
+
+        public enum enuDocumentoEletronicoTipo { Cte = 6, CTe = Cte }
+
+        /// <summary>Situação da NFS-e (notafiscalservico.situacaonfse) e do download do XML da manifestação.</summary>
+        public enum enuStatusAutorizacao { RetornoNaoComprovadoEnvio = 1, Todos = 2, Incluir = 5 }
+
+        /// <summary>Tipo do evento registrado (documentoeletronicoeventoregistrado.tipoevento).</summary>
+        public enum enutipoevento { EventoDocumentoEletronico = 1, ManifestacaoDestinatario = 2 }
+
+        public enum enuTipoRetornoJson { Grupo_Empresa = 1 }
+        #endregion Processamento de documentos eletrônicos (Ava_E)
+
+        #region Importação de documentos eletrônicos (IDEEService)
+        public enum enuTipoDocumentoEletronico { CTe = 6 }
+        public enum enuIDEETipoDocumento { CTE = 6, NFE = 12, MDFE = 142 }
+        public enum enuGeradoDocumentoIDEE { Sim = 1, Nao = 2 }
+        public enum enuCancelarDocumentoIDEE { Sim = 1, Nao = 2 }
+        /// <summary>xmldocumentoeletronico.emissaoterceiro: documento emitido fora do sistema (importado de terceiro).</summary>
+        public enum enuIntegracaoTerceiro { Terceiro = 1, Proprio = 2 }
+        public enum enuOperacao { Insercao = 1 }
+        /// <summary>averbacaoseguro.evento</summary>
+        public enum enuTipoEvento { Averbação = 1 }
+        /// <summary>Código do serviço dono do parâmetro (5 = IDEEService) e nome do parâmetro em gerenciamentoservico_parametro.</summary>
+        public enum enuParametro { AIE_Empresa = 5 }
+        public enum enuParametroSub { UltimaNSUImportadaZENRIVIK, UltimaNSUImportadaZENRIVIK_CTeCancelado }
+        #endregion
         #region Exportação de arquivos (MelbeLixSvc3)
         public enum enuTipoEnvio { EMAIL = 1, DIRETORIO = 2, FTP = 3, SFTP = 4, WEBSERVICE = 5, Envio = EMAIL, Exportacao = DIRETORIO, EnvioFTP = FTP, EnvioFTPS = SFTP, EnvioWebService = WEBSERVICE }
         public enum enuTipoDestino { Email = 1, Diretorio = 2, FTPServidor = 3, FTPSServidor = 4, WebService = 5 }
