@@ -86,6 +86,16 @@ namespace Repositorio.WinServices
                 var avaProc = new Repositorio.Services.AvaProc.AvaProc();
                 return new Servico { Executar = avaProc.ExecutarProcedimento, IntervaloMinutos = () => avaProc.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["Ava_XMLDISTRIBUICAOService"] = () =>
+            {
+                var distribuicao = new Repositorio.Services.AvaXmlDistribuicao.CopiaXmlDistribuicao();
+                return new Servico
+                {
+                    Executar = distribuicao.ExecutarProcedimento,
+                    IntervaloMinutos = () => distribuicao.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { distribuicao.bNonStop = false; }
+                };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

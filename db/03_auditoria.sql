@@ -6,7 +6,8 @@
 CREATE TABLE IF NOT EXISTS public.aboutjetclass (
     versaosistema text,
     releasesistema text,
-    subreleasesistema text
+    subreleasesistema text,
+    urlwsimpressao text -- servidor de impressão (DratevioIWS), que sincroniza o armazenamento (Ava_XMLDISTRIBUICAOService)
 );
 
 CREATE OR REPLACE FUNCTION fnc_schema_auditoria() RETURNS void AS $$

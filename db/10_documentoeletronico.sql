@@ -13,6 +13,7 @@ CREATE TABLE IF NOT EXISTS manifestoeletronico (
     paiscarregamento integer, ufcarregamento text, paisdescarregamento integer, ufdescarregamento text, situacaomdfe integer DEFAULT 1,
     dtcancelamento timestamp, dtencerramento timestamp, dtinc timestamp DEFAULT now(), tipoinclusao integer,
     encerrarautomaticamente integer NOT NULL DEFAULT 4, chaveacessomdfe text, ufemissor text, usuario integer,
+    codigousuario integer GENERATED ALWAYS AS (usuario) STORED, -- o nome que o Ava_XMLDISTRIBUICAOService lê
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 -- NFS-e: situacaonfse 5 a enviar, 1 enviada aguardando retorno, 3 autorizada.
 CREATE TABLE IF NOT EXISTS notafiscalservico (
@@ -23,6 +24,7 @@ CREATE TABLE IF NOT EXISTS notafiscalservico (
     dtemissao timestamp, dtcancelamento timestamp, chaveacesso text, emissaoeletronica integer NOT NULL DEFAULT 1, cnpjcpfcodigotomador text,
     situacaoenvioemail integer NOT NULL DEFAULT 1, situacaoenvioemailcancelamento integer NOT NULL DEFAULT 1,
     situacaoenvioemailpdf integer NOT NULL DEFAULT 1, situacaocopiapdf integer NOT NULL DEFAULT 1,
+    cnpjcpfcodigo text GENERATED ALWAYS AS (cnpjcpfcodigotomador) STORED, -- o cliente (Ava_XMLDISTRIBUICAOService)
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 
 -- Lotes enviados ao EDIWS (situacao 1 gerado, 2 transmitido, 3 processado, 4 erro) e os seus documentos
@@ -70,7 +72,7 @@ CREATE TABLE IF NOT EXISTS administradorapef_mensagem (
 -- Vale-pedágio e a sua fila de transmissão (situacao 1 pendente, 2 concluído, 4 tentativas excedidas).
 CREATE TABLE IF NOT EXISTS valepedagio (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadorsequencia integer, sequencia integer,
-    situacaointerno integer NOT NULL DEFAULT 1,
+    situacaointerno integer NOT NULL DEFAULT 1, usuarioemissor integer,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadorsequencia, sequencia));
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico_valepedagio (
     sequencia bigint, grupo integer, empresa integer, filial integer, unidade integer, diferenciadorsequencia integer, sequenciadocumento integer,

@@ -29,12 +29,16 @@ CREATE TABLE IF NOT EXISTS conhecimento (
     numeroprotocolocancelamento bigint, motivocancelamento text,
     tipoinclusao integer, situacaocte integer NOT NULL DEFAULT 1, numerolote bigint, dtinc timestamp NOT NULL DEFAULT now(),
     cnpjcpfcodigopagadorfrete text, -- tomador (AvaProc: destinatário dos e-mails)
+    -- Ava_XMLDISTRIBUICAOService: emissão eletrônica (1) ou física (2); remetente e destinatário pelos nomes que ele lê
+    emissaoeletronica integer NOT NULL DEFAULT 1, remetente text GENERATED ALWAYS AS (cnpjcpfcodigoremetente) STORED,
+    destinatario text GENERATED ALWAYS AS (cnpjcpfcodigodestinatario) STORED,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 CREATE TABLE IF NOT EXISTS notafiscalsaida (
     grupo integer, empresa integer, filial integer, unidade integer, cnpjcpfcodigoemissor text, diferenciadornumero integer,
     serie integer, numero integer, dtemissao timestamp, chaveacesso text, cnpjcpfcodigodestinatario text, valortotal numeric(15,2),
     codigousuario integer, dtcancelamento timestamp, numeroprotocolocancelamento bigint, motivocancelamento text,
     tipoinclusao integer, situacaonfe integer NOT NULL DEFAULT 1, dtinc timestamp NOT NULL DEFAULT now(), chaveacessonfe text,
+    cnpjcpfcodigo text GENERATED ALWAYS AS (cnpjcpfcodigodestinatario) STORED, -- o cliente (Ava_XMLDISTRIBUICAOService)
     PRIMARY KEY (grupo, empresa, filial, unidade, cnpjcpfcodigoemissor, diferenciadornumero, serie, numero));
 CREATE TABLE IF NOT EXISTS averbacaoseguro (
     grupo integer, empresa integer, sequencia bigint, tipodocumento integer, filialdocumento integer, unidadedocumento integer,

@@ -62,6 +62,13 @@ namespace Repositorio.Util
                 File.Delete(pArquivo);
         }
 
+        /// <summary>Compacta os arquivos da pasta no zip (substitui um de mesmo nome).</summary>
+        public static void CompactarZip(string pArquivoZip, string pPasta)
+        {
+            ExcluirArquivo(pArquivoZip);
+            ZipFile.CreateFromDirectory(pPasta, pArquivoZip);
+        }
+
         /// <summary>Extrai o zip na pasta de destino, substituindo os arquivos de mesmo nome.</summary>
         public static void DescompactarZip(string pArquivoZip, string pPastaDestino)
         {

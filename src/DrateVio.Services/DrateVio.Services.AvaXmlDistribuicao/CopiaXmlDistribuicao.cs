@@ -108,14 +108,14 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                             {
                                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ExecutarProcedimentoArmazenamentoSincronizacao.TransmitirWS"
                                               , retornoWSDratevioIWS.mensagem
-                                              , pID: itemFila.id);
+                                              , pContexto: "armazenamentosincronizacao " + itemFila.id);
                             }
                         }
                         catch (Exception ex)
                         {
                             plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoArmazenamentoSincronizacao.TransmitirWS"
-                                          , pID: itemFila.id
-                                          , pException: ex
+                                          , pContexto: "armazenamentosincronizacao " + itemFila.id
+                                          , ex: ex
                                           , pEventoWindowsLog: EventoWindowsLog
                                           , pEventoWindowsFonte: EventoWindowsFonte);
                         }                        
@@ -125,7 +125,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             catch (Exception ex)
             {
                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoArmazenamentoSincronizacao"
-                    , pException: ex
+                    , ex: ex, pGravarEvento: true
                     , pEventoWindowsLog: EventoWindowsLog
                     , pEventoWindowsFonte: EventoWindowsFonte);
             }
@@ -190,7 +190,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             catch (Exception ex)
             {
                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoPDF"
-                    , pException: ex
+                    , ex: ex, pGravarEvento: true
                     , pEventoWindowsLog: EventoWindowsLog
                     , pEventoWindowsFonte: EventoWindowsFonte);
             }
@@ -220,9 +220,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     string sMensagemErro = string.Format("Processo Abortado! Tipo de Documento: {0} não homologado para geração de PDF."
                                                          , objSolicitacaoPDF.tipodocumento);
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagemErro
-                                   , pTipodocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
-                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pSequencial: objSolicitacaoPDF.NumeroSequencia
-                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia);
+                                   , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
+                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
+                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia);
                     return;                    
                 }
                 if (pFilaXmlDistribuicao.tipo != (Int32)enumtipoFilaXmlDistribuicao.Emissao)
@@ -230,9 +230,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     string sMensagem = string.Format("Processo Abortado! Tipo: {0} não homologado para geração de PDF."
                                                      , pFilaXmlDistribuicao.tipo);
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
-                                   , pTipodocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
-                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pSequencial: objSolicitacaoPDF.NumeroSequencia
-                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia);
+                                   , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
+                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
+                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia);
                     return;
                 }
 
@@ -246,27 +246,27 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     string sMensagemErro = string.Format("Processo Abortado! Tipo de Documento: {0}, Grupo: {1}, Empresa: {2}, Filial: {3}, Unidade {4} não possui parametros da unidade definidos."
                                                          , objSolicitacaoPDF.tipodocumento, objSolicitacaoPDF.Grupo, objSolicitacaoPDF.Empresa, objSolicitacaoPDF.Filial, objSolicitacaoPDF.Unidade);
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagemErro
-                                   , pTipodocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
-                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pSequencial: objSolicitacaoPDF.NumeroSequencia
-                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia);
+                                   , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
+                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
+                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia);
                     return;
                 }
                 if (string.IsNullOrEmpty(ParametroSistema.PDF_Caminho))
                 {
                     string sMensagemErro = string.Format("Processo Abortado! Local para salvar o PDF não definido.");
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagemErro
-                                   , pTipodocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
-                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pSequencial: objSolicitacaoPDF.NumeroSequencia
-                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia);
+                                   , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
+                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
+                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia);
                     return;
                 }
                 if (string.IsNullOrEmpty(ParametroSistema.DrateVioCaminhoSistema))
                 {
                     string sMensagem = string.Format("Processo Abortado! Caminho do sistema não definido.");
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
-                                   , pTipodocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
-                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pSequencial: objSolicitacaoPDF.NumeroSequencia
-                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia);
+                                   , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
+                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
+                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia);
                     return;
                 }
 
@@ -287,9 +287,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     {
                         string sMensagem = string.Format("Processo Abortado! Documento não localizado.");
                         plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
-                                       , pTipodocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
-                                       , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pSequencial: objSolicitacaoPDF.NumeroSequencia
-                                       , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia);
+                                       , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
+                                       , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
+                                       , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia);
                         return;
                     }
 
@@ -310,9 +310,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     {
                         string sMensagem = string.Format("Processo Abortado! Documento não localizado.");
                         plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
-                                       , pTipodocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
-                                       , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pSequencial: objSolicitacaoPDF.NumeroSequencia
-                                       , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia);
+                                       , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
+                                       , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
+                                       , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia);
                         return;
                     }
                     sCNPJClientePDF = objNFSAnt.cnpjcpfcodigo;
@@ -332,9 +332,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 {
                     string sMensagem = string.Format("Processo Abortado! Ocorreu um erro ao gerar o PDF.");
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
-                                   , pTipodocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
-                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pSequencial: objSolicitacaoPDF.NumeroSequencia
-                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia);
+                                   , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
+                                   , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
+                                   , pChaveAcesso: objSolicitacaoPDF.ChaveAcesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia);
 
                     using (var repositorioFilaXmlDistribuicao = new filaxmldistribuicaoRepositorio(pTransacao.getContext()))
                     {
@@ -366,10 +366,10 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             catch (Exception ex)
             {
                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ProcessarCopiaPDF"
-                    , pTipodocumento: pFilaXmlDistribuicao.tipodocumento, pGrupo: pFilaXmlDistribuicao.grupo, pEmpresa: pFilaXmlDistribuicao.empresa, pFilial: pFilaXmlDistribuicao.filial
-                    , pUnidade: pFilaXmlDistribuicao.unidade, pDiferenciadorNumero: pFilaXmlDistribuicao.diferenciadornumero, pSerie: pFilaXmlDistribuicao.serie, pSequencial: pFilaXmlDistribuicao.numero
-                    , pChaveAcesso: pFilaXmlDistribuicao.chaveacesso, pIdAuxiliar1: pFilaXmlDistribuicao.sequencia
-                    , pException: ex
+                    , pTipoDocumento: pFilaXmlDistribuicao.tipodocumento, pGrupo: pFilaXmlDistribuicao.grupo, pEmpresa: pFilaXmlDistribuicao.empresa, pFilial: pFilaXmlDistribuicao.filial
+                    , pUnidade: pFilaXmlDistribuicao.unidade, pDiferenciadorNumero: pFilaXmlDistribuicao.diferenciadornumero, pSerie: pFilaXmlDistribuicao.serie, pNumeroSequencia: pFilaXmlDistribuicao.numero
+                    , pChaveAcesso: pFilaXmlDistribuicao.chaveacesso, pContexto: "filaxmldistribuicao " + pFilaXmlDistribuicao.sequencia
+                    , ex: ex
                     , pEventoWindowsLog: EventoWindowsLog
                     , pEventoWindowsFonte: EventoWindowsFonte);
 
@@ -421,7 +421,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                     objThread.thrd.Start();
                                     ControleExecucaoThreadSAC.Add(objThread);
 
-                                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadSAC", objThread.processo, objThread.controle, pMensagem: "ADICIONADO");
+                                    plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadSAC", "ADICIONADO", objThread.processo + " " + objThread.controle);
                                 }
                             }
 
@@ -444,7 +444,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                         objThread.thrd.Start();
                                         ControleExecucaoThreadSAC.Add(objThread);
 
-                                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadSAC", objThread.processo, objThread.controle, pMensagem: "ADICIONADO");
+                                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThreadSAC", "ADICIONADO", objThread.processo + " " + objThread.controle);
                                     }
                                 }                                
                             }
@@ -570,7 +570,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     }
                     catch (Exception ex)
                     {
-                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ProcessarSAC.XML", pException: ex, pBaseDados: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ProcessarSAC.XML", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                     }
                 }
             }
@@ -783,7 +783,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     }                    
                     catch (Exception ex)
                     {
-                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ProcessarSAC.PDF", pException: ex, pBaseDados: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ProcessarSAC.PDF", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                     }
                 }                
             }
@@ -799,7 +799,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     if (!item.thrd.IsAlive)
                     {
                         if(plog != null)
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "RemoveThreadListaSAC", item.processo, item.controle, pMensagem: "REMOVIDO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "RemoveThreadListaSAC", "REMOVIDO", item.processo + " " + item.controle);
 
                         ControleExecucaoThreadSAC.Remove(item);
                     }
@@ -814,7 +814,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             {
                 if (plog != null)
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, "RemoveThreadListaSAC", 
-                                    pException: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                                    ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -839,7 +839,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             }
             catch (Exception ex)
             {
-                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".GravarLogSacDownload", pException: ex, pBaseDados: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".GravarLogSacDownload", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -860,16 +860,16 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                         }
                         catch (Exception ex)
                         {
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExcluirSolicitacaoDownloadExpirada.Item", pException: ex
-                                           , pBaseDados: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExcluirSolicitacaoDownloadExpirada.Item", ex: ex
+                                           , pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                         }
                     }
                 }                
             }
             catch (Exception ex)
             {
-                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExcluirSolicitacaoDownloadExpirada", pException: ex
-                               , pBaseDados: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExcluirSolicitacaoDownloadExpirada", ex: ex
+                               , pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
         #endregion
@@ -1083,7 +1083,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             catch (Exception ex)
             {
                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExecutarProcedimentoXMLDistribuicao"
-                    , pException: ex
+                    , ex: ex, pGravarEvento: true
                     , pEventoWindowsLog: EventoWindowsLog
                     , pEventoWindowsFonte: EventoWindowsFonte);
             }
@@ -1164,7 +1164,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 pRetornoXML.sucesso = false;
                 pRetornoXML.mensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", sMensagemException, sInnerException, sStackTrace);
                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".Consultar"
-                               , pException: ex
+                               , ex: ex, pGravarEvento: true
                                , pEventoWindowsLog: EventoWindowsLog
                                , pEventoWindowsFonte: EventoWindowsFonte);
             }
@@ -1209,7 +1209,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 pRetornoXML.sucesso = false;
                 pRetornoXML.mensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", sMensagemException, sInnerException, sStackTrace);
                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".Consultar"
-                                , pException: ex
+                                , ex: ex, pGravarEvento: true
                                 , pEventoWindowsLog: EventoWindowsLog
                                 , pEventoWindowsFonte: EventoWindowsFonte);
             }
@@ -1423,7 +1423,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     }
                     catch (Exception ex)
                     {
-                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExecutarProcedimento_ErroCarregarParametros", pException: ex, pBaseDados: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".ExecutarProcedimento_ErroCarregarParametros", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                     }
 
                     this.RemoveThreadLista(plog);
@@ -1440,7 +1440,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                             objThread.thrd.Start();
                             ControleExecucaoThread.Add(objThread);
 
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", objThread.processo, objThread.controle, pMensagem: "ADICIONADO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", "ADICIONADO", objThread.processo + " " + objThread.controle);
                         }
                     }
 
@@ -1456,7 +1456,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                             objThread.thrd.Start();
                             ControleExecucaoThread.Add(objThread);
 
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", objThread.processo, objThread.controle, pMensagem: "ADICIONADO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", "ADICIONADO", objThread.processo + " " + objThread.controle);
                         }
                     }
 
@@ -1472,7 +1472,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                             objThread.thrd.Start();
                             ControleExecucaoThread.Add(objThread);
 
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", objThread.processo, objThread.controle, pMensagem: "ADICIONADO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", "ADICIONADO", objThread.processo + " " + objThread.controle);
                         }
                     }
 
@@ -1488,7 +1488,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                             objThread.thrd.Start();
                             ControleExecucaoThread.Add(objThread);
 
-                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", objThread.processo, objThread.controle, pMensagem: "ADICIONADO");
+                            plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", "ADICIONADO", objThread.processo + " " + objThread.controle);
                         }
                     }
                 }
@@ -1532,8 +1532,8 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             var CreateFTP = new CultureInfo("pt-BR");
             string zip = DateTime.Now.ToString("yyyyMMddHHmmss", CreateFTP) + "_XmlCompactado.zip";
 
-            var path = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "\\TEMP\\";
-            var folder = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "TEMP\\" + DateTime.Now.ToString("yyyyMMddHHmmss", CreateFTP);
+            var path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory.ToString(), "TEMP");
+            var folder = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory.ToString(), "TEMP", DateTime.Now.ToString("yyyyMMddHHmmss", CreateFTP));
 
             try
             {
@@ -1600,7 +1600,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             catch (Exception ex)
             {
                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".EnviarFTP"
-                    , pException: ex
+                    , ex: ex, pGravarEvento: true
                     , pEventoWindowsLog: EventoWindowsLog
                     , pEventoWindowsFonte: EventoWindowsFonte);
 
@@ -1639,7 +1639,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 catch (Exception exFinally)
                 {
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".EnviarFTP"
-                                   , pException: exFinally
+                                   , ex: exFinally, pGravarEvento: true
                                    , pEventoWindowsLog: EventoWindowsLog
                                    , pEventoWindowsFonte: EventoWindowsFonte);
                 }
@@ -1654,7 +1654,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             using (var repositorioFilaXmlDistribuicao = new filaxmldistribuicaoRepositorio(pTransacao.getContext()))
             {
                 var obj = repositorioFilaXmlDistribuicao.Find(pRegistro.sequencia);
-                if (pAcao == enumAcaoEnvio.Envio_Diretorio && obj.situacaoenviodiretorio == (Int32)enumSituacaoEnvioFilaXmlDistribuicao.EnviadoSucesso)
+                if (pAcao == enumAcaoEnvio.Envio_Diretorio && pAtualizarSituacaoXMLGerado && obj.situacaoenviodiretorio == (Int32)enumSituacaoEnvioFilaXmlDistribuicao.EnviadoSucesso)
                 {
                     return;
                 }
@@ -1724,7 +1724,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                         obj.mensagemretorno = null;
                     }
                     obj.situacaoenvioftp = (Int32)enumSituacaoEnvioFilaXmlDistribuicao.Desabilitado;
-                    repositorioFilaXmlDistribuicao.Atualizar(obj, new string[] { "situacaopdf", "mensagemretorno", "situacaoenviodiretorio", "situacaoenvioftp" });
+                    repositorioFilaXmlDistribuicao.Atualizar(obj, new string[] { "situacaopdf", "mensagemretorno" });
                     repositorioFilaXmlDistribuicao.SaveAll();
                 }
 
@@ -1772,7 +1772,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 {
                     if (!item.thrd.IsAlive)
                     {
-                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", item.processo, item.controle, pMensagem: "REMOVIDO");
+                        plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, "ControleExecucaoThread", "REMOVIDO", item.processo + " " + item.controle);
                         ControleExecucaoThread.Remove(item);
                     }                      
                 }
@@ -1780,7 +1780,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             catch (Exception ex)
             {
                 plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Error, "ControleExecucaoThread",
-                                pException: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
+                                ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 

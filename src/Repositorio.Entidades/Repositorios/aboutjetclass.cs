@@ -8,5 +8,7 @@ namespace Repositorio.Entidades.Repositorios
         public string versaosistema { get; set; }
         public string releasesistema { get; set; }
         public string subreleasesistema { get; set; }
+        /// <summary>URL do servidor de impressão (DratevioIWS), que sincroniza o armazenamento.</summary>
+        public string urlwsimpressao { get; set; }
     }
 }

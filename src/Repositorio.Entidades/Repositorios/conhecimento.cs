@@ -29,5 +29,10 @@ namespace Repositorio.Entidades.Repositorios
         /// <summary>Chave do CT-e do contratante que este CT-e subcontrata (documento anterior).</summary>
         public string chaveacessoctesubcontratacao { get; set; }
         public DateTime? dtcancelamento { get; set; }
+        public string remetente { get; set; }
+        public string destinatario { get; set; }
+        public string cnpjcpfcodigopagadorfrete { get; set; }
+        public int codigousuario { get; set; }
+        public int emissaoeletronica { get; set; }
     }
 }

@@ -17,5 +17,6 @@ namespace Repositorio.Entidades.Repositorios
         public string carreta { get; set; }
         public string motorista { get; set; }
         public DateTime dtemissao { get; set; }
+        public int codigousuario { get; set; }
     }
 }

@@ -40,5 +40,6 @@ namespace Repositorio.Entidades.Repositorios
         public string chaveacessomdfe { get; set; }
         public string ufemissor { get; set; }
         public int? usuario { get; set; }
+        public int codigousuario { get; set; }
     }
 }

@@ -28,5 +28,6 @@ namespace Repositorio.Entidades.Repositorios
         public int situacaonfe { get; set; }
         public DateTime dtinc { get; set; }
         public string chaveacessonfe { get; set; }
+        public string cnpjcpfcodigo { get; set; }
     }
 }

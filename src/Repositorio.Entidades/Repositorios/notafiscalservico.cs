@@ -22,7 +22,7 @@ namespace Repositorio.Entidades.Repositorios
         public int serie { get; set; }
         [Key, Column(Order = 6)]
         public int numero { get; set; }
-        public int? codigousuario { get; set; }
+        public int codigousuario { get; set; }
         public int situacaonfse { get; set; }
         public int qtdtentativatransmissao { get; set; }
         public int? tipoinclusao { get; set; }
@@ -31,5 +31,7 @@ namespace Repositorio.Entidades.Repositorios
         public int situacaoenvioemailcancelamento { get; set; }
         public int situacaoenvioemailpdf { get; set; }
         public int situacaocopiapdf { get; set; }
+        public string cnpjcpfcodigo { get; set; }
+        public int emissaoeletronica { get; set; }
     }
 }

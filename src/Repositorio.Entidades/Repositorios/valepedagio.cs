@@ -19,5 +19,6 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 5)]
         public int sequencia { get; set; }
         public int situacaointerno { get; set; }
+        public int usuarioemissor { get; set; }
     }
 }

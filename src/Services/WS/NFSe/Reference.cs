@@ -74,6 +74,19 @@ namespace Repositorio.Services.WS.NFSe {
                         pNumero});
             return ((byte[])(results[0]));
         }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.ediws.example/ediws/PegarXmlEnvioPrefeitura", RequestNamespace="http://www.ediws.example/ediws", ResponseNamespace="http://www.ediws.example/ediws", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public string PegarXmlEnvioPrefeitura(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pDiferenciadorNumero, int pSerie, int pNumero) {
+            object[] results = this.Invoke("PegarXmlEnvioPrefeitura", new object[] {
+                        pGrupo,
+                        pEmpresa,
+                        pFilial,
+                        pUnidade,
+                        pDiferenciadorNumero,
+                        pSerie,
+                        pNumero});
+            return ((string)(results[0]));
+        }
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.3752.0")]

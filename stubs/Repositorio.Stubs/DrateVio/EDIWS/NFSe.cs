@@ -1,7 +1,9 @@
 // Substituto do EDIWS NFSe (DrateVio/EDIWS/NFSe.asmx, SOAP, namespace "http://www.ediws.example/ediws"), que transmite a NFS-e
 // (RPS) à prefeitura. Não fala com prefeitura alguma: o envio recusa a nota sem valor de serviços e marca a aceita como enviada
-// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3).
+// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3); o XML de envio à prefeitura
+// é o RPS (leiaute ABRASF) montado da linha da nota.
 using System;
+using System.Xml.Linq;
 using System.Web.Services;
 using System.Xml.Serialization;
 
@@ -36,6 +38,25 @@ namespace Repositorio.Stubs
             if (Banco.Executar("UPDATE notafiscalservico SET situacaonfse = 3 WHERE situacaonfse IN (1, 3) AND " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero) == 0)
                 return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não foi enviada à prefeitura.");
             return Retorno(SituacaoProcessamento.Item1, SituacaoArquivo.Item1, "NFS-e " + pNumero + " autorizada.");
+        }
+
+        [WebMethod]
+        public string PegarXmlEnvioPrefeitura(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pDiferenciadorNumero, int pSerie, int pNumero)
+        {
+            var nota = DrateVioVirtual2.Consultar("SELECT numero, serie, coalesce(dtemissao, dtinc), valorservico, cnpjcpfcodigotomador, (SELECT f.cnpj FROM filial f " +
+                "WHERE f.grupo = n.grupo AND f.empresa = n.empresa AND f.codigo = n.filial) FROM notafiscalservico n WHERE " + Chave,
+                pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero);
+            if (nota.Count == 0)
+                return null;
+            XNamespace ns = "http://www.abrasf.org.br/nfse.xsd";
+            var rps = new XElement(ns + "EnviarLoteRpsEnvio", new XElement(ns + "LoteRps", new XElement(ns + "Cnpj", nota[0][5]), new XElement(ns + "ListaRps",
+                new XElement(ns + "Rps", new XElement(ns + "InfRps",
+                    new XElement(ns + "IdentificacaoRps", new XElement(ns + "Numero", nota[0][0]), new XElement(ns + "Serie", nota[0][1]), new XElement(ns + "Tipo", 1)),
+                    new XElement(ns + "DataEmissao", ((DateTime)nota[0][2]).ToString("yyyy-MM-ddTHH:mm:ss")),
+                    new XElement(ns + "Servico", new XElement(ns + "Valores", new XElement(ns + "ValorServicos", Convert.ToDecimal(nota[0][3]).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)))),
+                    new XElement(ns + "Prestador", new XElement(ns + "Cnpj", nota[0][5])),
+                    new XElement(ns + "Tomador", new XElement(ns + "IdentificacaoTomador", new XElement(ns + "CpfCnpj", new XElement(ns + "Cnpj", nota[0][4])))))))));
+            return rps.ToString(SaveOptions.DisableFormatting);
         }
 
         private static RetornoNFSe Retorno(SituacaoProcessamento processamento, SituacaoArquivo situacao, string mensagem)

@@ -160,5 +160,11 @@ namespace Repositorio.Services.Maintenance
         public static class TipoArquivo_Enum { public const int pPrincipal = 1; }
         public static class TipoArmazenamentoExportacao_Enum { public const int pBancoDados = 1; }
         #endregion Exportação de arquivos (MelbeLixSvc3)
+        #region Distribuição de XML (Ava_XMLDISTRIBUICAOService)
+        /// <summary>Situação de cada arquivo do documento da solicitação de download do SAC (sac_solicitacaodownloaddocumento).</summary>
+        public enum enuSACXMLSituacao { Pendente = 1, Processado = 2, Erro = 3, Forcado = 4 }
+        /// <summary>armazenamentosincronizacao.situacao (2 sincronizado, gravado pelo servidor de impressão).</summary>
+        public enum enuArmazenamentoSincronizacaoSituacao { Pendente = 1 }
+        #endregion Distribuição de XML (Ava_XMLDISTRIBUICAOService)
     }
 }
