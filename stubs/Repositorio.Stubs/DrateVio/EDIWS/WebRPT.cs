@@ -1,12 +1,15 @@
 // Substituto do servidor de relatórios WebRPT (dratevio/ediws/WebRPT.asmx, SOAP, namespace
 // "http://www.ediws.example/ediws"), que gera PDF/texto de relatórios Crystal Reports (RPT) sobre o banco informado.
 // Não é um renderizador: GerarPDF devolve, para cada ImpItem de cada Rpt, um PDF de uma página (ou texto, quando
-// nomePDF termina em .txt) com o nome do relatório e cada parâmetro recebido (nome=valor).
+// nomePDF termina em .txt) com o nome do relatório e cada parâmetro recebido (nome=valor). Um "RPT" que é o texto de um
+// SELECT é executado no banco da conexaoBD recebida (parâmetros como @nome): cada linha vai no arquivo (valores separados
+// por ;) e quantidadeRegistro é o número de linhas (0 = relatório vazio).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Web.Services;
+using Npgsql;
 
 namespace Repositorio.Stubs
 {
@@ -34,7 +37,14 @@ namespace Repositorio.Stubs
                 {
                     var linhas = new[] { rpt.nome }.Concat((imp.paramList ?? new Param[0]).Select(p => p.nome + "=" + p.value)).ToList();
                     bool texto = (imp.nomePDF ?? "").EndsWith(".txt", StringComparison.OrdinalIgnoreCase);
-                    itens.Add(new RetImpItem { arquivoGerado = texto ? Encoding.UTF8.GetBytes(string.Join("\r\n", linhas)) : Pdf(linhas), quantidadeRegistro = 1 });
+                    string sql = rpt.arquivoRPT == null ? "" : Encoding.UTF8.GetString(rpt.arquivoRPT).Trim();
+                    int registros = 1;
+                    if (sql.StartsWith("SELECT", StringComparison.OrdinalIgnoreCase))
+                    {
+                        try { registros = Consultar(rpt.conexaoBD, sql, imp.paramList, linhas); }
+                        catch (Exception ex) { return Erro("Relatório " + rpt.nome + ": " + ex.Message); }
+                    }
+                    itens.Add(new RetImpItem { arquivoGerado = texto ? Encoding.UTF8.GetBytes(string.Join("\r\n", linhas)) : Pdf(linhas), quantidadeRegistro = registros });
                 }
             }
             if (itens.Count == 0) return Erro("Nenhum relatório a gerar na solicitação.");
@@ -46,8 +56,26 @@ namespace Repositorio.Stubs
             return new RetSolicImp { situacaoProcessamento = Situacaoprocessamento.Erro, mensagemRespota = mensagem };
         }
 
+        /// <summary>Executa o SELECT no banco informado, junta as linhas à lista e devolve quantas são.</summary>
+        private static int Consultar(ConexaoBD conexao, string sql, Param[] parametros, List<string> linhas)
+        {
+            var dados = new NpgsqlConnectionStringBuilder { Host = conexao.servidor, Port = int.Parse(conexao.porta), Database = conexao.banco, Username = conexao.usuario, Password = conexao.senha };
+            using (var con = new NpgsqlConnection(dados.ConnectionString))
+            using (var cmd = new NpgsqlCommand(sql, con))
+            {
+                foreach (var p in (parametros ?? new Param[0]).Where(p => sql.Contains("@" + p.nome)))
+                    cmd.Parameters.AddWithValue(p.nome, p.value ?? "");
+                con.Open();
+                int antes = linhas.Count;
+                using (var leitor = cmd.ExecuteReader())
+                    while (leitor.Read())
+                        linhas.Add(string.Join(";", Enumerable.Range(0, leitor.FieldCount).Select(i => Convert.ToString(leitor.GetValue(i)))));
+                return linhas.Count - antes;
+            }
+        }
+
         /// <summary>PDF de uma página A4, uma linha de texto (Helvetica) por item.</summary>
-        private static byte[] Pdf(IEnumerable<string> linhas)
+        internal static byte[] Pdf(IEnumerable<string> linhas)
         {
             var conteudo = "BT /F1 11 Tf 50 800 Td 14 TL" + string.Concat(linhas.Select(l => " (" + l.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ") '")) + " ET";
             var objetos = new[]

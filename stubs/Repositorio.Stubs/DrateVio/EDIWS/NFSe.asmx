@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Repositorio.Stubs.NFSe, Repositorio.Stubs" %>

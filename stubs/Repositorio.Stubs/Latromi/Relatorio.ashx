@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="Repositorio.Stubs.Latromi, Repositorio.Stubs" %>
