@@ -260,8 +260,23 @@ RETURNS TABLE (erro boolean, mensagem text, exceptioncontext text, idexportacaod
      ORDER BY d.id, h.id, t.id;
 $$ LANGUAGE sql;
 
--- Conteúdo do e-mail de um item da fila de ocorrência: o texto do item, em que a configuração troca depois os
--- {? PARAM nome} e {? QUERY coluna}.
+-- Conteúdo do e-mail de um item da fila de ocorrência: o texto do item, com {? POSICAOVEICULO} trocado pela última posição
+-- (veiculo_posicao, de 31_exportacaodocumento.sql) do veículo do manifesto do item; os {? PARAM nome} e {? QUERY coluna}
+-- a configuração troca depois.
 CREATE OR REPLACE FUNCTION fnc_ocorrencia_processar_motafilaemail_posicaoveiculo(pidocorrenciafilaemail bigint) RETURNS text AS $$
-    SELECT coalesce(emailconteudo, '') FROM ocorrencia_filaemail WHERE id = pidocorrenciafilaemail;
-$$ LANGUAGE sql;
+DECLARE
+    vconteudo text;
+    vposicao text;
+BEGIN
+    SELECT coalesce(f.emailconteudo, ''),
+           (SELECT format('%s em %s (%s, %s) às %s', p.placa, p.localizacao, p.latitude, p.longitude, to_char(p.dtposicao, 'DD/MM/YYYY HH24:MI'))
+              FROM manifesto m JOIN veiculo_posicao p ON p.placa = m.veiculo
+             WHERE m.grupo = f.grupomanifesto AND m.empresa = f.empresamanifesto AND m.filial = f.filialmanifesto
+               AND m.unidade = f.unidademanifesto AND m.diferenciadornumero = f.diferenciadornumeromanifesto
+               AND m.serie = f.seriemanifesto AND m.numerosequencia = f.numerosequenciamanifesto
+             ORDER BY p.dtposicao DESC, p.sequencia DESC LIMIT 1)
+      INTO vconteudo, vposicao
+      FROM ocorrencia_filaemail f WHERE f.id = pidocorrenciafilaemail;
+    RETURN replace(vconteudo, '{? POSICAOVEICULO}', coalesce(vposicao, 'posição do veículo não disponível'));
+END;
+$$ LANGUAGE plpgsql;
