@@ -69,10 +69,10 @@ namespace Repositorio.Services.MelbeLixSvc3
 						pTextoAlteracao = pTextoAlteracao.Replace("{? PARAM diferenciadornumeromanifesto}", pOcorFilaEmail.diferenciadornumeromanifesto.ToString());
 						break;
 					case "seriemanifesto":
-						pTextoAlteracao = pTextoAlteracao.Replace("{? PARAM seriemanifesto}", pOcorFilaEmail.numerosequenciamanifesto.ToString());
+						pTextoAlteracao = pTextoAlteracao.Replace("{? PARAM seriemanifesto}", pOcorFilaEmail.seriemanifesto.ToString());
 						break;
 					case "numerosequenciamanifesto":
-						pTextoAlteracao = pTextoAlteracao.Replace("{? PARAM numerosequenciamanifesto}", pOcorFilaEmail.sequenciadocumentoorigem.ToString());
+						pTextoAlteracao = pTextoAlteracao.Replace("{? PARAM numerosequenciamanifesto}", pOcorFilaEmail.numerosequenciamanifesto.ToString());
 						break;
 					case "ocorrencia":
 						pTextoAlteracao = pTextoAlteracao.Replace("{? PARAM ocorrencia}", pOcorFilaEmail.ocorrencia.ToString());
@@ -103,7 +103,7 @@ namespace Repositorio.Services.MelbeLixSvc3
 
 			foreach ( System.Text.RegularExpressions.Match item in m )
 			{
-                    tags.Add(txt.Replace(item.Value, "<a href='" + item.Value + "'>" + item.Value + "</a>"));
+                    tags.Add(item.Value);
 			}
 
 			return tags;

@@ -23,6 +23,9 @@ namespace Repositorio.Services.MelbeLixSvc3
 
             try
             {
+                pTransacao.Begin();
+                try
+                {
                 // Buscar Configuração
                 using (var ocorrenciaEmailConfigRepository = new ocorrencia_emailconfiguracaoRepositorio(pTransacao.getContext()))
                 {
@@ -56,9 +59,6 @@ namespace Repositorio.Services.MelbeLixSvc3
                 pOcorFilaEmail.emailassunto = trocarParametrosEmail(pOcorFilaEmail.emailassunto, pOcorFilaEmail, oResultadoQuery.FirstOrDefault());
                 pOcorFilaEmail.emailconteudo = trocarParametrosEmail(pOcorFilaEmail.emailconteudo, pOcorFilaEmail, oResultadoQuery.FirstOrDefault());
 
-                pTransacao.Begin();
-                try
-                {
                     long iCodigoExportacaoArquivo = 0;
 
                     using (var exportacaoArquivoRepository = new exportacaoarquivoRepositorio(pTransacao.getContext()))

@@ -168,7 +168,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                         }
 
 
-                        foreach (var oParam in oRetGeracao.lstParametros)
+                        foreach (var oParam in oRetGeracao.lstParametros ?? new List<exportacaodocumento_destino_horario_status_parametro>())
                         {
                             Param p = new Param();
                             p.nome = oParam.nome;

@@ -297,6 +297,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                                             1);
                     eParametroRetorno.nome = arqPar.nome;
                     eParametroRetorno.valor = arqPar.valor;
+                    registroParametro.valorparametro = arqPar.valor;
                     ret.lstParametros.Add(eParametroRetorno);
                 }
 
