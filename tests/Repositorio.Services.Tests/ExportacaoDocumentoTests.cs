@@ -145,17 +145,17 @@ namespace Repositorio.Services.Tests
         public void ExportacaoDocumento_Latromi_BaixaOArquivoDaUrlOuEnviaOLinkCifrado()
         {
             Rotina("ProcessarExportacaoDocumento");
-            Agendamento(12011, 2, "vendas_{DD}{MM}", "url, urltipoarquivogerado", "'http://127.0.0.1:8090/Latromi/Relatorio.ashx?relatorio=vendas&_sessao=x', 'csv'");
+            Agendamento(12011, 2, "vendas_{DD}{MM}", "url, urltipoarquivogerado", "'http://127.0.0.1:8090/Latromi/Latromi.ashx?relatorio=vendas&_sessao=x', 'csv'");
             Banco.Valor("INSERT INTO exportacaodocumento_horario_parametro (idexportacaodocumentohorario, nomeparametro, valorparametro, tipoparametro) VALUES (12011, 'empresa', '{EMPRESA}', 6)");
             Destino(12011, 12011, 2, "diretoriodestino", $"'{Pasta}'");
-            Agendamento(12012, 2, "vendaslink", "url, urltipoarquivogerado", "'http://127.0.0.1:8090/Latromi/Relatorio.ashx?relatorio=vendas', 'pdf'");
+            Agendamento(12012, 2, "vendaslink", "url, urltipoarquivogerado", "'http://127.0.0.1:8090/Latromi/Latromi.ashx?relatorio=vendas', 'pdf'");
             Destino(12012, 12012, 1, "emaildestinatario, emailassunto, emailtexto, emailmodoenvioanexo", "'cliente@destino.example', 'Teste 115 link', 'Baixe em {URL}', 2");
 
             bool gerou = Banco.ExecutarPartida("MelbeLixSvc3", () => SituacaoStatus(12011) == 2 && SituacaoStatus(12012) == 2);
 
             Assert.True(gerou, "as execuções não foram gravadas: " + Texto("SELECT string_agg(mensagemerro, ' | ') FROM exportacaodocumento_destino_horario_status WHERE idexportacaodocumentodestino BETWEEN 12000 AND 12999"));
             Assert.Equal("vendas_" + DateTime.Today.ToString("ddMM") + ".csv:relatorio;vendas\r\nempresa;1", ArquivoNaFila(12011));
-            string link = "http://127.0.0.1:8090/Latromi/Relatorio.ashx?relatorio=vendas&exportNow=PDF";
+            string link = "http://127.0.0.1:8090/Latromi/Latromi.ashx?relatorio=vendas&exportNow=PDF";
             Assert.Equal(link, Texto("SELECT urllatromi FROM exportacaodocumento_destino_horario_status WHERE idexportacaodocumentodestino = 12012"));
             Assert.Null(ArquivoNaFila(12012));
             string texto = Texto("SELECT e.emailconteudo FROM arquivo.exportacaoarquivo e JOIN exportacaodocumento_destino_horario_status s ON s.idexportacaoarquivo = e.id WHERE s.idexportacaodocumentodestino = 12012");
