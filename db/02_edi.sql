@@ -65,6 +65,7 @@ CREATE TABLE IF NOT EXISTS cadastro (cnpjcpfcodigo text PRIMARY KEY, razaosocial
 CREATE TABLE IF NOT EXISTS unidade_parametro (
     grupo integer, empresa integer, filial integer, unidade integer, tipodocumento integer,
     condicaopagamento integer, diferenciadornumeropadrao integer,
+    encerrarsetiveranterioremaberto integer NOT NULL DEFAULT 2,
     PRIMARY KEY (grupo, empresa, filial, unidade, tipodocumento));
 CREATE TABLE IF NOT EXISTS empresa_parametro (
     grupo integer, empresa integer, tipodocumento integer,
@@ -73,8 +74,8 @@ CREATE TABLE IF NOT EXISTS empresa_parametro (
     PRIMARY KEY (grupo, empresa, tipodocumento));
 CREATE TABLE IF NOT EXISTS empresa_configuracao (
     grupo integer, empresa integer, checarduplicidadenotafiscalentrada integer NOT NULL DEFAULT 1,
-    importacaoxmlsefaz integer NOT NULL DEFAULT 1, numeroserialcertificadodigital text, chaveacessowebservicedocumentoeletronico text,
-    PRIMARY KEY (grupo, empresa));
+    chaveacessowebservicedocumentoeletronico text, prazocteaguardandoprocessarchaveacesso integer NOT NULL DEFAULT 0,
+    importacaoxmlsefaz integer NOT NULL DEFAULT 1, numeroserialcertificadodigital text, PRIMARY KEY (grupo, empresa));
 CREATE TABLE IF NOT EXISTS cadastro_vinculo_parametro (
     grupo integer, empresa integer, cnpjcpfcodigo text, tipovinculo integer, diasvencimento integer NOT NULL DEFAULT 0,
     PRIMARY KEY (grupo, empresa, cnpjcpfcodigo, tipovinculo));

@@ -32,7 +32,7 @@ namespace Repositorio.Services.Tests
             "DELETE FROM preexportacaoarquivo_composicao WHERE id BETWEEN 12000 AND 12999; DELETE FROM preexportacaoarquivo WHERE id BETWEEN 12000 AND 12999; " +
             "DELETE FROM ocorrencia_filaemail_arquivobinario WHERE idocorrencia_filaemail BETWEEN 12000 AND 12999; " +
             "DELETE FROM ocorrencia_filaemail WHERE id BETWEEN 12000 AND 12999; DELETE FROM ocorrencia_emailconfiguracao WHERE grupo BETWEEN 115 AND 119; " +
-            "DELETE FROM manifesto WHERE grupo BETWEEN 115 AND 119; DELETE FROM veiculo_posicao WHERE placa = 'TST1A17'; " +
+            "DELETE FROM manifesto WHERE grupo BETWEEN 115 AND 119; DELETE FROM notafiscalservico WHERE grupo BETWEEN 115 AND 119; DELETE FROM veiculo_posicao WHERE placa = 'TST1A17'; " +
             "DELETE FROM public.unidade WHERE grupo BETWEEN 115 AND 119; DELETE FROM manutencao.logservico WHERE mensagem LIKE 'Processo Abortado! ID 12%'";
 
         public ExportacaoDocumentoTests()
@@ -189,13 +189,15 @@ namespace Repositorio.Services.Tests
                         $"VALUES ({id}, 116, 1, 1, 1, 6, {id - 12000}, 'Pacote {id}', {tipoenvio}, 1, {agruparpdf}, {compactar}, 'pacote{id}', {valores})");
         }
 
-        /// <summary>Documento de um pacote: NFS-e eletrônica (DANFSe pelo EDIWS) quando relatorio é nulo, senão o relatório com os parâmetros JSON.</summary>
+        /// <summary>Documento de um pacote: NFS-e eletrônica autorizada (DANFSe pelo EDIWS) quando relatorio é nulo, senão o relatório com os parâmetros JSON.</summary>
         private static void Composicao(long id, long pacote, int tipoarmazenamento, long? relatorio, int tipodocumentogerar = 1)
         {
             Banco.Valor("INSERT INTO preexportacaoarquivo_composicao (id, idpreexportacaoarquivo, situacao, tipoarmazenamento, grupo, empresa, filial, unidade, tipodocumento, " +
                         "diferenciadornumero, serie, numerosequencia, chaveacesso, emissaoeletronica, tipodocumentogerar, idrelatorio, parametro) " +
                         $"VALUES ({id}, {pacote}, 1, {tipoarmazenamento}, 116, 1, 1, 1, {(relatorio == null ? 10 : 6)}, 0, 1, {id - 12000}, 'CH{id}', {(relatorio == null ? 1 : 2)}, " +
                         $"{tipodocumentogerar}, {(relatorio == null ? "NULL" : relatorio.ToString())}, '[{{\"nome\":\"numero\",\"valor\":\"{id - 12000}\"}}]')");
+            if (relatorio == null)
+                Banco.Valor($"INSERT INTO notafiscalservico (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, situacaonfse, valorservico) VALUES (116, 1, 1, 1, 0, 1, {id - 12000}, 3, 150)");
         }
 
         private static long SituacaoPacote(long id) { return Banco.Contar($"SELECT situacao FROM preexportacaoarquivo WHERE id = {id}"); }
@@ -226,7 +228,7 @@ namespace Repositorio.Services.Tests
             Assert.Equal("2|" + Pasta + "|Documentos.pdf", Texto("SELECT e.tipoenvio || '|' || e.diretorioexportacao FROM arquivo.exportacaoarquivo e JOIN preexportacaoarquivo p ON p.idexportacaoarquivo = e.id WHERE p.id = 12101") + "|" + ArquivosDoPacote(12101));
             string pdf = Texto("SELECT convert_from(a.conteudoarquivo, 'LATIN1') FROM preexportacaoarquivo p JOIN arquivo.exportacaoarquivo_arquivobinario a ON a.idexportacaoarquivo = p.idexportacaoarquivo WHERE p.id = 12101");
             Assert.Contains("/Count 2", pdf);
-            Assert.Contains("mero 101)", pdf);
+            Assert.Contains("mero 101) ' (Valor dos servi", pdf);
             Assert.Contains("(numero=102)", pdf);
             Assert.Equal("1|Teste 115 pacote|DOC6_102.zip", Texto("SELECT e.tipoenvio || '|' || e.emailassunto FROM arquivo.exportacaoarquivo e JOIN preexportacaoarquivo p ON p.idexportacaoarquivo = e.id WHERE p.id = 12102") + "|" + ArquivosDoPacote(12102));
             Assert.Equal(2L, Banco.Contar("SELECT (position(convert_to('NFS-e_CH12104.pdf', 'UTF8') IN a.conteudoarquivo) > 0)::int + (position(convert_to('EDI_103_', 'UTF8') IN a.conteudoarquivo) > 0)::int " +

@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Repositorio.Entidades.Repositorios
 {
+    /// <summary>CT-e (situacaocte 1 pendente de lote, 2 em lote, 3 autorizado).</summary>
     [Table("conhecimento", Schema = "public")]
     public class conhecimento
     {
@@ -21,6 +22,9 @@ namespace Repositorio.Entidades.Repositorios
         public int serie { get; set; }
         [Key, Column(Order = 6)]
         public int numero { get; set; }
+        public int? tipoinclusao { get; set; }
+        public int situacaocte { get; set; }
+        public DateTime dtinc { get; set; }
         public string chaveacessocte { get; set; }
         /// <summary>Chave do CT-e do contratante que este CT-e subcontrata (documento anterior).</summary>
         public string chaveacessoctesubcontratacao { get; set; }

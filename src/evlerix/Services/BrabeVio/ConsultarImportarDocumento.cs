@@ -8,6 +8,7 @@ using Repositorio.Entidades.Funcoes;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
+using Repositorio.Util;
 
 namespace Repositorio.Services.BrabeVio
 {
