@@ -49,7 +49,8 @@ CREATE TABLE IF NOT EXISTS redespachocontratado (
     situacaoenvioemail integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, numero));
 -- Monitor da geração automática de documentos (dratevioi 1 = fila do DratevioI; gerarconhecimento 9 = registro concluído).
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico (
-    sequencia bigint PRIMARY KEY, dratevioi integer NOT NULL DEFAULT 2, gerarconhecimento integer NOT NULL DEFAULT 0);
+    sequencia bigint PRIMARY KEY, usuariocodigoemissor integer NOT NULL, tipodocumento integer NOT NULL, dratevioi integer NOT NULL DEFAULT 2,
+    gerarconhecimento integer NOT NULL DEFAULT 0);
 
 -- Documentos do tipo com o e-mail da finalidade pendente (situação diferente de 2; 1 emissão, 2 cancelamento, 4 PDF à parte quando a unidade o separa, 6/7 cópia
 -- do XML/PDF da emissão e do cancelamento ao remetente do CT-e que a quer, 5 cópia do PDF), incluídos desde a data, com o destinatário

@@ -192,7 +192,7 @@ namespace Repositorio.Services.Tests
                 $"({g}, 1, 1, 1, 1, 'Redespacho {{numero}}', '<p>Redespacho {{numero}} contratado de {{cnpjcpfcodigoredespachante}}</p>'); " +
                 "INSERT INTO redespachocontratado (grupo, empresa, filial, unidade, diferenciadornumero, numero, cnpjcpfcodigoredespachante, sequenciagerardocumentoautomatico, dtemissao) VALUES " +
                 $"({g}, 1, 1, 1, 1, 14201, '{Cnpj(g, 1)}', NULL, now()), ({g}, 1, 1, 1, 1, 14202, '{Cnpj(g, 9)}', NULL, now()), ({g}, 1, 1, 1, 1, 14203, '{Cnpj(g, 1)}', 1420001, now()); " +
-                "INSERT INTO gerardocumentoautomatico (sequencia, dratevioi, gerarconhecimento) VALUES (1420001, 2, 9)");
+                "INSERT INTO gerardocumentoautomatico (sequencia, usuariocodigoemissor, tipodocumento, dratevioi, gerarconhecimento) VALUES (1420001, 7, 6, 2, 9)");
 
             bool processou = Banco.ExecutarPartida("AvaProc", () =>
                 Banco.Contar($"SELECT count(*) FROM manutencao.logservico WHERE grupo = {g} AND mensagem LIKE '%Redespachante {Cnpj(g, 9)} sem e-mail%'") == 1);
