@@ -27,5 +27,6 @@ namespace Repositorio.Entidades.Repositorios
         public int? tipoinclusao { get; set; }
         public int situacaonfe { get; set; }
         public DateTime dtinc { get; set; }
+        public string chaveacessonfe { get; set; }
     }
 }
