@@ -7,7 +7,7 @@ CREATE TABLE IF NOT EXISTS empresa (
     grupo integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, codigo));
 
 CREATE TABLE IF NOT EXISTS filial (
-    grupo integer, empresa integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, cnpj text, uf text, pais text,
+    grupo integer, empresa integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, cnpj text, uf text, pais text, razaosocial text,
     PRIMARY KEY (grupo, empresa, codigo));
 
 CREATE TABLE IF NOT EXISTS filial_configuracao (
@@ -20,7 +20,8 @@ CREATE TABLE IF NOT EXISTS xmldocumentoeletronico (
     chaveacesso text NOT NULL, conteudoxml text, tipoinclusao integer, operacao integer, geradodocumentoidee integer NOT NULL DEFAULT 2,
     cancelardocumentoidee integer NOT NULL DEFAULT 2, dtcancelamento timestamp, numeroprotocolocancelamento bigint, motivocancelamento text,
     emissaoterceiro integer NOT NULL DEFAULT 2, cnpjcpfcodigoseguradora text, nomeseguradora text, numeroapoliceseguradora text,
-    protocoloaverbacaoseguradora text, PRIMARY KEY (grupo, empresa, filial, sequencia));
+    protocoloaverbacaoseguradora text, tipoevento integer NOT NULL DEFAULT 0, -- 0 o documento; o tipo do evento no XML de um evento (AvaProc)
+    PRIMARY KEY (grupo, empresa, filial, sequencia));
 CREATE INDEX IF NOT EXISTS xmldocumentoeletronico_chaveacesso ON xmldocumentoeletronico (chaveacesso);
 
 CREATE TABLE IF NOT EXISTS manutencao.xmldistribuicaodfe (
