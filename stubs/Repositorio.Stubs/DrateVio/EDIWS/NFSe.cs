@@ -1,7 +1,8 @@
 // Substituto do EDIWS NFSe (DrateVio/EDIWS/NFSe.asmx, SOAP, namespace "http://www.ediws.example/ediws"), que transmite a NFS-e
 // (RPS) à prefeitura. Não fala com prefeitura alguma: o envio recusa a nota sem valor de serviços e marca a aceita como enviada
-// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3); o XML de envio à prefeitura
-// é o RPS (leiaute ABRASF) montado da linha da nota.
+// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3). GerarDANFSe devolve o
+// DANFSe (PDF de uma página, não um renderizador) da nota autorizada: a sua chave e o valor dos serviços. O XML de envio à
+// prefeitura (PegarXmlEnvioPrefeitura) é o RPS (leiaute ABRASF) montado da linha da nota.
 using System;
 using System.Xml.Linq;
 using System.Web.Services;
@@ -38,6 +39,18 @@ namespace Repositorio.Stubs
             if (Banco.Executar("UPDATE notafiscalservico SET situacaonfse = 3 WHERE situacaonfse IN (1, 3) AND " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero) == 0)
                 return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não foi enviada à prefeitura.");
             return Retorno(SituacaoProcessamento.Item1, SituacaoArquivo.Item1, "NFS-e " + pNumero + " autorizada.");
+        }
+
+        [WebMethod]
+        public byte[] GerarDANFSe(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pDiferenciadorNumero, int pSerie, long pNumero)
+        {
+            var nota = DrateVioVirtual2.Consultar("SELECT situacaonfse, valorservico FROM notafiscalservico WHERE " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero);
+            if (nota.Count == 0 || Convert.ToInt32(nota[0][0]) != 3)
+                throw new Exception("NFS-e " + pNumero + (nota.Count == 0 ? " não encontrada." : " não autorizada."));
+            return WebRPT.Pdf(new[] { "DANFSe - Nota Fiscal de Serviço Eletrônica",
+                string.Format("Grupo {0} Empresa {1} Filial {2} Unidade {3}", pGrupo, pEmpresa, pFilial, pUnidade),
+                string.Format("Diferenciador {0} Série {1} Número {2}", pDiferenciadorNumero, pSerie, pNumero),
+                string.Format(System.Globalization.CultureInfo.InvariantCulture, "Valor dos serviços {0:0.00}", nota[0][1]) });
         }
 
         [WebMethod]
