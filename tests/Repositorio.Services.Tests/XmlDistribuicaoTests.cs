@@ -79,7 +79,7 @@ namespace Repositorio.Services.Tests
                    $"{(emissor == null ? "NULL" : "'" + emissor + "'")}, {(tipo == 2 ? "1" : "NULL")}, {situacaoPdf}); ";
         }
 
-        private static string Fila(int g, string condicao, string campo) =>
+        private static string Itens(int g, string condicao, string campo) =>
             Convert.ToString(Banco.Valor($"SELECT string_agg({campo}::text, '|' ORDER BY sequencia) FROM manutencao.filaxmldistribuicao WHERE grupo = {g} AND {condicao}"));
 
         [Fact]
@@ -111,7 +111,7 @@ namespace Repositorio.Services.Tests
             bool processou = Banco.ExecutarPartida("Ava_XMLDISTRIBUICAOService", () => Banco.Contar($"SELECT count(*) FROM manutencao.filaxmldistribuicao WHERE grupo = {g}") == 0
                 && Directory.Exists(PastaFtp) && Directory.GetFiles(PastaFtp, "*.zip").Length == 2);
 
-            Assert.True(processou, "fila: " + Fila(g, "true", "situacao || '/' || situacaoenviodiretorio || '/' || situacaoenvioftp || '/' || situacaopdf || ' ' || coalesce(mensagemretorno, '')"));
+            Assert.True(processou, "fila: " + Itens(g, "true", "situacao || '/' || situacaoenviodiretorio || '/' || situacaoenvioftp || '/' || situacaopdf || ' ' || coalesce(mensagemretorno, '')"));
             string cte = Path.Combine(Pasta, "CTe", Cnpj(g, 2));
             Assert.Equal($"<xml evento=\"0\">{Chave(1601)}</xml>", File.ReadAllText(Path.Combine(cte, Chave(1601) + "-cte.xml")).Trim());
             Assert.Equal($"<xml evento=\"110111\">{Chave(1601)}</xml>", File.ReadAllText(Path.Combine(cte, Chave(1601) + "-canc.xml")).Trim());
@@ -138,10 +138,10 @@ namespace Repositorio.Services.Tests
             bool processou = Banco.ExecutarPartida("Ava_XMLDISTRIBUICAOService",
                 () => Banco.Contar($"SELECT count(*) FROM manutencao.filaxmldistribuicao WHERE grupo = {g} AND situacao = 1") == 0);
 
-            Assert.True(processou, "itens pendentes: " + Fila(g, "situacao = 1", "numero"));
-            Assert.Equal("2/3/5|3/4/5|3/4/5", Fila(g, "true", "situacao || '/' || situacaoenviodiretorio || '/' || situacaoenvioftp"));
+            Assert.True(processou, "itens pendentes: " + Itens(g, "situacao = 1", "numero"));
+            Assert.Equal("2/3/5|3/4/5|3/4/5", Itens(g, "true", "situacao || '/' || situacaoenviodiretorio || '/' || situacaoenvioftp"));
             Assert.Equal("anterior", File.ReadAllText(Path.Combine(cte, Chave(1611) + "-cte.xml")));
-            Assert.Equal("Processo Abortado! Não foi possível obter o XML do documento.|ERROS: Tipo documento 99 não homologado.", Fila(g, "situacao = 3", "mensagemretorno"));
+            Assert.Equal("Processo Abortado! Não foi possível obter o XML do documento.|ERROS: Tipo documento 99 não homologado.", Itens(g, "situacao = 3", "mensagemretorno"));
         }
 
         [Fact]
