@@ -81,6 +81,21 @@ namespace Repositorio.WinServices
                 var download = new Repositorio.Services.PelmeLia.DownloadDFe();
                 return new Servico { Executar = download.ExecutarProcedimento, IntervaloMinutos = () => download.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["AvaProc"] = () =>
+            {
+                var avaProc = new Repositorio.Services.AvaProc.AvaProc();
+                return new Servico { Executar = avaProc.ExecutarProcedimento, IntervaloMinutos = () => avaProc.ParametroSistema?.TempoPadraoProcessamento };
+            },
+            ["Ava_XMLDISTRIBUICAOService"] = () =>
+            {
+                var distribuicao = new Repositorio.Services.AvaXmlDistribuicao.CopiaXmlDistribuicao();
+                return new Servico
+                {
+                    Executar = distribuicao.ExecutarProcedimento,
+                    IntervaloMinutos = () => distribuicao.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { distribuicao.bNonStop = false; }
+                };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

@@ -14,12 +14,18 @@ CREATE TABLE IF NOT EXISTS manifestoeletronico (
     dtcancelamento timestamp, dtencerramento timestamp, dtinc timestamp DEFAULT now(), tipoinclusao integer,
     encerrarautomaticamente integer NOT NULL DEFAULT 4, chaveacessomdfe text, ufemissor text, usuario integer,
     numeroprotocolocancelamento bigint, motivocancelamento text,
+    codigousuario integer GENERATED ALWAYS AS (usuario) STORED, -- o nome que o Ava_XMLDISTRIBUICAOService lê
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 -- NFS-e: situacaonfse 5 a enviar, 1 enviada aguardando retorno, 3 autorizada, 4 cancelada.
 CREATE TABLE IF NOT EXISTS notafiscalservico (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
     codigousuario integer, situacaonfse integer NOT NULL DEFAULT 5, qtdtentativatransmissao integer NOT NULL DEFAULT 0, tipoinclusao integer,
     dtinc timestamp NOT NULL DEFAULT now(), valorservico numeric(15,2) NOT NULL DEFAULT 0,
+    -- AvaProc: emissaoeletronica 1 eletrônica, 2 física; situação dos e-mails e da cópia do PDF (1 pendente, 2 gerado)
+    dtemissao timestamp, dtcancelamento timestamp, chaveacesso text, emissaoeletronica integer NOT NULL DEFAULT 1, cnpjcpfcodigotomador text,
+    situacaoenvioemail integer NOT NULL DEFAULT 1, situacaoenvioemailcancelamento integer NOT NULL DEFAULT 1,
+    situacaoenvioemailpdf integer NOT NULL DEFAULT 1, situacaocopiapdf integer NOT NULL DEFAULT 1,
+    cnpjcpfcodigo text GENERATED ALWAYS AS (cnpjcpfcodigotomador) STORED, -- o cliente (Ava_XMLDISTRIBUICAOService)
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 
 -- Lotes enviados ao EDIWS (situacao 1 gerado, 2 transmitido, 3 processado, 4 erro) e os seus documentos
@@ -34,12 +40,18 @@ CREATE TABLE IF NOT EXISTS documentoeletronicolote_documento (
     filialdocumento integer, unidadedocumento integer, diferenciadornumerodocumento integer, seriedocumento integer, numerosequenciadocumento bigint,
     cnpjcpfcodigoemissordocumento text, chaveacesso text, descricaostatusresposta text, situacao integer NOT NULL DEFAULT 1,
     sincronizarsefaz integer NOT NULL DEFAULT 2, tipoinclusao integer, dtinc timestamp NOT NULL DEFAULT now(),
+    -- AvaProc: protocolo de autorização; situação dos e-mails, das cópias ao cliente e da cópia do PDF (1 pendente, 2 gerado)
+    numeroprotocolo bigint, situacaoenvioemail integer NOT NULL DEFAULT 1, situacaoenvioemailpdf integer NOT NULL DEFAULT 1,
+    situacaoenviocopiaxml integer NOT NULL DEFAULT 1, situacaoenviocopiapdf integer NOT NULL DEFAULT 1, situacaocopiapdf integer NOT NULL DEFAULT 1,
     PRIMARY KEY (grupo, empresa, uf, tipodocumento, numerolote, sequencia));
 -- Eventos (situacaoevento 1 pendente, 2 processado com avisos, 3 processado), enviados em lotes de tipodocumento 143.
 CREATE TABLE IF NOT EXISTS documentoeletronicoeventoregistrado (
     sequencia bigint PRIMARY KEY, numerolote bigint, grupodocumento integer, empresadocumento integer, ufemissordocumento text,
     filialdocumento integer, unidadedocumento integer, numerosequenciadocumento bigint, tipodocumento integer, evento integer, tipoevento integer,
-    tipoinclusao integer, situacaoevento integer NOT NULL DEFAULT 1, descricaostatusresposta text, dtinc timestamp NOT NULL DEFAULT now());
+    tipoinclusao integer, situacaoevento integer NOT NULL DEFAULT 1, descricaostatusresposta text, dtinc timestamp NOT NULL DEFAULT now(),
+    -- AvaProc (tipoevento 110111 cancelamento, 110110 carta de correção): situação dos e-mails do evento (1 pendente, 2 gerado)
+    diferenciadornumerodocumento integer, seriedocumento integer, situacaoenvioemail integer NOT NULL DEFAULT 1,
+    situacaoenvioemailpdf integer NOT NULL DEFAULT 1, situacaoenviocopiaxml integer NOT NULL DEFAULT 1, situacaoenviocopiapdf integer NOT NULL DEFAULT 1);
 
 CREATE TABLE IF NOT EXISTS manifesto_composicao (
     grupo integer, empresa integer, sequencia bigint, numero integer, tipodocumento integer, filialdocumento integer, unidadedocumento integer,
@@ -62,7 +74,7 @@ CREATE TABLE IF NOT EXISTS administradorapef_mensagem (
 -- 4 tentativas excedidas).
 CREATE TABLE IF NOT EXISTS valepedagio (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadorsequencia integer, sequencia integer,
-    situacaointerno integer NOT NULL DEFAULT 1, valor numeric(15,2) NOT NULL DEFAULT 0,
+    situacaointerno integer NOT NULL DEFAULT 1, valor numeric(15,2) NOT NULL DEFAULT 0, usuarioemissor integer,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadorsequencia, sequencia));
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico_valepedagio (
     sequencia bigint, grupo integer, empresa integer, filial integer, unidade integer, diferenciadorsequencia integer, sequenciadocumento integer,

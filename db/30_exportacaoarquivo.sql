@@ -10,7 +10,7 @@ CREATE TABLE IF NOT EXISTS arquivo.exportacaoarquivo (
     descricao text, usuarioinclusao integer, tipoenvio integer NOT NULL DEFAULT 0, situacao integer NOT NULL DEFAULT 0,
     bloqueado integer NOT NULL DEFAULT 0, envioarquivook integer NOT NULL DEFAULT 0, registropai integer,
     idexportacaoarquivopai bigint, numerotentativaenvio integer, dtinc timestamp NOT NULL DEFAULT now(),
-    dtalt timestamp, dtenvio timestamp, emaildestinatario text, emailcopia text, emailcopiaoculta text,
+    dtalt timestamp, dtenvio timestamp, emaildestinatario text, emailfinalidadeenvio integer, emailcopia text, emailcopiaoculta text,
     emailretorno text, emailassunto text, emailconteudo text, emailtipo integer NOT NULL DEFAULT 0,
     emailenviaurlanexo integer, obrigatorioanexoemail integer, emailidmensagem text, diretorioexportacao text,
     ftpservidor text, ftpporta integer, ftpusuario text, ftpsenha text, ftpcaminhopasta text, ftptipoconexao integer,
@@ -37,10 +37,12 @@ CREATE TABLE IF NOT EXISTS arquivo.exportacaoarquivo_log (
     dtinc timestamp NOT NULL DEFAULT now()
 );
 
--- Arquivo armazenado no banco.
+-- Arquivo armazenado no banco; a cópia do PDF de um documento (AvaProc) leva a chave do documento e o tipoarquivo (1 XML, 2 PDF da NFS-e física).
 CREATE TABLE IF NOT EXISTS public.arquivobinario (
     id bigint NOT NULL, nomearquivo text, extensao text, tamanho integer, conteudoarquivo bytea,
-    dtinc timestamp NOT NULL DEFAULT now(), PRIMARY KEY (id)
+    dtinc timestamp NOT NULL DEFAULT now(), tipodocumento integer, grupo integer, empresa integer, filial integer, unidade integer,
+    diferenciadornumero integer, serie integer, numerosequencia bigint, cnpjcpfcodigoemissor text, dtemissao timestamp, tipoarquivo integer,
+    PRIMARY KEY (id)
 );
 
 -- Unidade, com a conta de e-mail (SMTP) de onde saem os e-mails.
@@ -260,8 +262,23 @@ RETURNS TABLE (erro boolean, mensagem text, exceptioncontext text, idexportacaod
      ORDER BY d.id, h.id, t.id;
 $$ LANGUAGE sql;
 
--- Conteúdo do e-mail de um item da fila de ocorrência: o texto do item, em que a configuração troca depois os
--- {? PARAM nome} e {? QUERY coluna}.
+-- Conteúdo do e-mail de um item da fila de ocorrência: o texto do item, com {? POSICAOVEICULO} trocado pela última posição
+-- (veiculo_posicao, de 31_exportacaodocumento.sql) do veículo do manifesto do item; os {? PARAM nome} e {? QUERY coluna}
+-- a configuração troca depois.
 CREATE OR REPLACE FUNCTION fnc_ocorrencia_processar_motafilaemail_posicaoveiculo(pidocorrenciafilaemail bigint) RETURNS text AS $$
-    SELECT coalesce(emailconteudo, '') FROM ocorrencia_filaemail WHERE id = pidocorrenciafilaemail;
-$$ LANGUAGE sql;
+DECLARE
+    vconteudo text;
+    vposicao text;
+BEGIN
+    SELECT coalesce(f.emailconteudo, ''),
+           (SELECT format('%s em %s (%s, %s) às %s', p.placa, p.localizacao, p.latitude, p.longitude, to_char(p.dtposicao, 'DD/MM/YYYY HH24:MI'))
+              FROM manifesto m JOIN veiculo_posicao p ON p.placa = m.veiculo
+             WHERE m.grupo = f.grupomanifesto AND m.empresa = f.empresamanifesto AND m.filial = f.filialmanifesto
+               AND m.unidade = f.unidademanifesto AND m.diferenciadornumero = f.diferenciadornumeromanifesto
+               AND m.serie = f.seriemanifesto AND m.numerosequencia = f.numerosequenciamanifesto
+             ORDER BY p.dtposicao DESC, p.sequencia DESC LIMIT 1)
+      INTO vconteudo, vposicao
+      FROM ocorrencia_filaemail f WHERE f.id = pidocorrenciafilaemail;
+    RETURN replace(vconteudo, '{? POSICAOVEICULO}', coalesce(vposicao, 'posição do veículo não disponível'));
+END;
+$$ LANGUAGE plpgsql;

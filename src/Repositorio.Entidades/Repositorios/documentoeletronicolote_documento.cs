@@ -32,5 +32,10 @@ namespace Repositorio.Entidades.Repositorios
         public int sincronizarsefaz { get; set; }
         public int? tipoinclusao { get; set; }
         public DateTime dtinc { get; set; }
+        public int situacaoenvioemail { get; set; }
+        public int situacaoenvioemailpdf { get; set; }
+        public int situacaoenviocopiaxml { get; set; }
+        public int situacaoenviocopiapdf { get; set; }
+        public int situacaocopiapdf { get; set; }
     }
 }

@@ -27,5 +27,7 @@ namespace Repositorio.Entidades.Repositorios
         public int? tipoinclusao { get; set; }
         public int situacaonfe { get; set; }
         public DateTime dtinc { get; set; }
+        public string chaveacessonfe { get; set; }
+        public string cnpjcpfcodigo { get; set; }
     }
 }
