@@ -29,7 +29,9 @@ namespace Repositorio.Entidades.Repositorios
         /// <summary>Chave do CT-e do contratante que este CT-e subcontrata (documento anterior).</summary>
         public string chaveacessoctesubcontratacao { get; set; }
         public DateTime? dtcancelamento { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
         public string remetente { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
         public string destinatario { get; set; }
         public string cnpjcpfcodigopagadorfrete { get; set; }
         public int codigousuario { get; set; }

@@ -40,6 +40,7 @@ namespace Repositorio.Entidades.Repositorios
         public string chaveacessomdfe { get; set; }
         public string ufemissor { get; set; }
         public int? usuario { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
         public int codigousuario { get; set; }
     }
 }

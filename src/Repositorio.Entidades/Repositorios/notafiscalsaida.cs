@@ -28,6 +28,7 @@ namespace Repositorio.Entidades.Repositorios
         public int situacaonfe { get; set; }
         public DateTime dtinc { get; set; }
         public string chaveacessonfe { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
         public string cnpjcpfcodigo { get; set; }
     }
 }

@@ -31,6 +31,7 @@ namespace Repositorio.Entidades.Repositorios
         public int situacaoenvioemailcancelamento { get; set; }
         public int situacaoenvioemailpdf { get; set; }
         public int situacaocopiapdf { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
         public string cnpjcpfcodigo { get; set; }
         public int emissaoeletronica { get; set; }
     }

@@ -20,6 +20,7 @@ namespace Repositorio.DAL.Repositorios.Base
         private static readonly PropertyInfo[] Colunas;
         private static readonly PropertyInfo[] Chaves;
         private static readonly PropertyInfo Identidade;
+        private static readonly PropertyInfo[] Gravaveis;   // sem as colunas que o banco calcula ([DatabaseGenerated(Computed)])
 
         private readonly BancoContexto contexto;
         private readonly bool contextoProprio;
@@ -33,6 +34,7 @@ namespace Repositorio.DAL.Repositorios.Base
             Chaves = Colunas.Where(p => p.GetCustomAttribute<KeyAttribute>() != null)
                 .OrderBy(p => p.GetCustomAttribute<ColumnAttribute>()?.Order ?? 0).ToArray();
             Identidade = Chaves.FirstOrDefault(p => p.GetCustomAttribute<DatabaseGeneratedAttribute>()?.DatabaseGeneratedOption == DatabaseGeneratedOption.Identity);
+            Gravaveis = Colunas.Where(p => p.GetCustomAttribute<DatabaseGeneratedAttribute>()?.DatabaseGeneratedOption != DatabaseGeneratedOption.Computed).ToArray();
         }
 
         private static string Nome(string nome)
@@ -93,7 +95,7 @@ namespace Repositorio.DAL.Repositorios.Base
         /// <summary>Inclusão pendente; a chave gerada pelo banco ([DatabaseGenerated(Identity)]) volta para a entidade no SaveAll.</summary>
         public void Adicionar(T entidade)
         {
-            var colunas = Colunas.Where(c => c != Identidade).ToArray();
+            var colunas = Gravaveis.Where(c => c != Identidade).ToArray();
             string sql = "INSERT INTO " + Tabela + "(" + string.Join(",", colunas.Select(c => Nome(c.Name))) + ") VALUES (" +
                 string.Join(",", colunas.Select((c, i) => "@p" + i)) + ")";
             if (Identidade == null)
@@ -106,7 +108,7 @@ namespace Repositorio.DAL.Repositorios.Base
         public void Atualizar(T entidade, params string[] campos)
         {
             var alterar = campos == null || campos.Length == 0
-                ? Colunas.Except(Chaves).ToArray()
+                ? Gravaveis.Except(Chaves).ToArray()
                 : campos.Select(c => Colunas.First(p => p.Name == c)).ToArray();
             string sql = "UPDATE " + Tabela + " SET " + string.Join(",", alterar.Select((c, i) => Nome(c.Name) + " = @p" + i)) +
                 " WHERE " + CondicaoChave(alterar.Length);
