@@ -1,6 +1,7 @@
 // Substituto do EDIWS NFSe (DrateVio/EDIWS/NFSe.asmx, SOAP, namespace "http://www.ediws.example/ediws"), que transmite a NFS-e
 // (RPS) à prefeitura. Não fala com prefeitura alguma: o envio recusa a nota sem valor de serviços e marca a aceita como enviada
-// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3). GerarDANFSe devolve o
+// (situacaonfse 5 → 1); o processamento do retorno autoriza a nota enviada (situacaonfse 1 → 3); o cancelamento cancela a nota
+// autorizada (situacaonfse 3 → 4) com justificativa de ao menos 15 caracteres. GerarDANFSe devolve o
 // DANFSe (PDF de uma página, não um renderizador) da nota autorizada: a sua chave e o valor dos serviços. O XML de envio à
 // prefeitura (PegarXmlEnvioPrefeitura) é o RPS (leiaute ABRASF) montado da linha da nota.
 using System;
@@ -39,6 +40,16 @@ namespace Repositorio.Stubs
             if (Banco.Executar("UPDATE notafiscalservico SET situacaonfse = 3 WHERE situacaonfse IN (1, 3) AND " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero) == 0)
                 return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não foi enviada à prefeitura.");
             return Retorno(SituacaoProcessamento.Item1, SituacaoArquivo.Item1, "NFS-e " + pNumero + " autorizada.");
+        }
+
+        [WebMethod]
+        public RetornoNFSe Cancelar(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pDiferenciadorNumero, int pSerie, int pNumero, string pJustificativa, int pCodigoUsuario)
+        {
+            if ((pJustificativa ?? "").Trim().Length < 15)
+                return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "Cancelamento recusado: a justificativa deve ter no mínimo 15 caracteres.");
+            if (Banco.Executar("UPDATE notafiscalservico SET situacaonfse = 4 WHERE situacaonfse = 3 AND " + Chave, pGrupo, pEmpresa, pFilial, pUnidade, pDiferenciadorNumero, pSerie, pNumero) == 0)
+                return Retorno(SituacaoProcessamento.Item2, SituacaoArquivo.Item2, "NFS-e " + pNumero + " não está autorizada.");
+            return Retorno(SituacaoProcessamento.Item1, SituacaoArquivo.Item1, "NFS-e " + pNumero + " cancelada.");
         }
 
         [WebMethod]
