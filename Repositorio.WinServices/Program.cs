@@ -46,6 +46,16 @@ namespace Repositorio.WinServices
                 var importacao = new Repositorio.Services.AvaImportEdi.AvaImportEdi();
                 return new Servico { Executar = () => { importacao.executaAgendamentos(); importacao.executaProcessamento(); }, IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["FensaBex"] = () =>
+            {
+                var gerar = new Repositorio.Services.GerarDocumentoAutomatico.GerarDocumentoAutomatico();
+                return new Servico
+                {
+                    Executar = gerar.ExecutarProcedimento,
+                    IntervaloMinutos = () => gerar.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { gerar.bNonStop = false; gerar.RemoveThreadLista(null); }
+                };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

@@ -91,6 +91,9 @@ CREATE TABLE IF NOT EXISTS tipoveiculo_centrocusto (
 CREATE TABLE IF NOT EXISTS veiculo_motorista (grupo integer, empresa integer, veiculo text, motorista text, PRIMARY KEY (grupo, empresa, veiculo));
 CREATE TABLE IF NOT EXISTS manifesto (
     grupo integer, empresa integer, sequencia integer, veiculo text, carreta text, motorista text, dtemissao timestamp,
+    filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer, dtcancelamento timestamp,
+    filialafretamento integer, unidadeafretamento integer, diferenciadornumeroafretamento integer, numeroafretamento integer,
+    trajeto integer, codigoadministradorapef integer,
     PRIMARY KEY (grupo, empresa, sequencia));
 CREATE TABLE IF NOT EXISTS veiculo_pneu (veiculo text, posicao text, kmrodado integer NOT NULL DEFAULT 0, PRIMARY KEY (veiculo, posicao));
 CREATE TABLE IF NOT EXISTS bombacombustivel (bombacombustivel integer PRIMARY KEY, encerrante numeric(15,3) NOT NULL DEFAULT 0);

@@ -1,8 +1,6 @@
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.Services.Handler;
-using Repositorio.Services.Handler.Handler;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Util;

@@ -1,14 +1,8 @@
 namespace Repositorio.Services.GerarDocumentoAutomatico
 {
-    using DrateVio.Tools.Helpers.Configuracao;
     using Repositorio.DAL.Contexto;
     using Repositorio.DAL.Funcoes;
     using Repositorio.DAL.Repositorios;
-    using Repositorio.DAL.Repositorios.Base;
-    using Repositorio.DAL.SubSonic;
-    using Repositorio.DAL.Views;
-    using Repositorio.DAL.StoredProcedure;
-    using Repositorio.Entidades.Enumeradores;
     using Repositorio.Entidades.Funcoes;
     using Repositorio.Entidades.Repositorios;
     using Repositorio.Services.Maintenance;
@@ -16,8 +10,6 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
     using Repositorio.Util;
     using System;
     using System.Collections.Generic;
-    using System.Data;
-    using System.Data.Entity.Infrastructure;
     using System.Linq;
     using System.Threading;
 
@@ -91,7 +83,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                     {
                                         string vMensagem = $"Tipo de documento: {pDocArquivo.tipodocumento}, não implementado.";
                                         plog.GravarLog(enuTipoLog.Warning, $"{ToString()}.ProcessarConhecimento",
-                                            pDocInterno: vMensagem,
+                                            pContexto: vMensagem,
                                             pGrupo: pDocArquivo.grupo,
                                             pEmpresa: pDocArquivo.empresa,
                                             pFilial: pDocArquivo.filial,
@@ -110,15 +102,15 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             catch (Exception ex)
             {
                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.ProcessarConhecimento",
-                                    pDocExterno: null,
-                                    pDocInterno: null,
+                                    pMensagem: null,
+                                    pContexto: null,
                                     pGrupo: pGrupo,
                                     pEmpresa: pEmpresa,
                                     pFilial: pFilial,
                                     pUnidade: pUnidade,
-                                    pExceptionCompleta: ex,
-                                    pErrorMessageCodigo: EventoWindowsLog,
-                                    pErrorMessageOrigem: EventoWindowsFonte);
+                                    ex: ex,
+                                    pEventoWindowsLog: EventoWindowsLog,
+                                    pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -142,8 +134,8 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                         {
                             string vMensagem = $"Retorno método \"fnc_gerar_cte_apartir_notafiscalclientexml\" paramêtros({gerardocaut.grupo},{gerardocaut.empresa},{gerardocaut.filial},{gerardocaut.unidade},{gerardocaut.diferenciadornumero},{gerardocaut.serie},{gerardocaut.numero},{gerardocaut.filial},{gerardocaut.unidade},{gerardocaut.usuariocodigoemissor},{gerardocaut.sequencia}): " + vItem.mensagem;
                             plog.GravarLog(enuTipoLog.Error, $"{ToString()}.GerarCTeApartirNotaFiscalClienteXML",
-                                                pDocExterno: vMensagem,
-                                                pDocInterno: vItem.exceptioncontext,
+                                                pMensagem: vMensagem,
+                                                pContexto: vItem.exceptioncontext,
                                                 pTipoDocumento: 138,
                                                 pGrupo: gerardocaut.grupo,
                                                 pEmpresa: gerardocaut.empresa,
@@ -151,18 +143,17 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                 pUnidade: gerardocaut.unidade,
                                                 pDiferenciadorNumero: null,
                                                 pSerie: null,
-                                                pNumeroDocumento: gerardocaut.numero,
-                                                pRemetenteLayout: null,
-                                                pHorarioInicioProcessamento: null,
-                                                pWorkerKey: null,
-                                                pIDFilaEmissao: gerardocaut.sequencia);
+                                                pNumeroSequencia: gerardocaut.numero,
+                                                pCnpjCpfCodigoEmissor: null,
+                                                pDtEmissao: null,
+                                                pSeq_GerarDocumentoAutomatico: gerardocaut.sequencia);
                         }
                         else if (vItem.erro && vItem.geradoconhecimento)
                         {
                             string vMensagem = $"Retorno método \"fnc_gerar_cte_apartir_notafiscalclientexml\" paramêtros({gerardocaut.grupo},{gerardocaut.empresa},{gerardocaut.filial},{gerardocaut.unidade},{gerardocaut.diferenciadornumero},{gerardocaut.serie},{gerardocaut.numero},{gerardocaut.filial},{gerardocaut.unidade},{gerardocaut.usuariocodigoemissor},{gerardocaut.sequencia}): " + vItem.mensagem;
                             plog.GravarLog(enuTipoLog.Error, $"{ToString()}.GerarCTeApartirNotaFiscalClienteXML",
-                                                pDocExterno: vMensagem,
-                                                pDocInterno: vItem.exceptioncontext,
+                                                pMensagem: vMensagem,
+                                                pContexto: vItem.exceptioncontext,
                                                 pTipoDocumento: gerardocaut.gerarnotafiscalservico == 1 ? 10 : 6,
                                                 pGrupo: vItem.grupo,
                                                 pEmpresa: vItem.empresa,
@@ -170,11 +161,10 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                 pUnidade: vItem.unidade,
                                                 pDiferenciadorNumero: vItem.diferenciadornumero,
                                                 pSerie: vItem.serie,
-                                                pNumeroDocumento: vItem.numero,
-                                                pRemetenteLayout: null,
-                                                pHorarioInicioProcessamento: null,
-                                                pWorkerKey: null,
-                                                pIDFilaEmissao: gerardocaut.sequencia);
+                                                pNumeroSequencia: vItem.numero,
+                                                pCnpjCpfCodigoEmissor: null,
+                                                pDtEmissao: null,
+                                                pSeq_GerarDocumentoAutomatico: gerardocaut.sequencia);
                         }
                     }
                 }
@@ -182,22 +172,21 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             catch (Exception ex)
             {
                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.GerarCTeApartirNotaFiscalClienteXML",
-                                    pDocExterno: null,
-                                    pDocInterno: null,
+                                    pMensagem: null,
+                                    pContexto: null,
                                     pGrupo: gerardocaut.grupo,
                                     pEmpresa: gerardocaut.empresa,
                                     pFilial: gerardocaut.filial,
                                     pUnidade: gerardocaut.unidade,
                                     pDiferenciadorNumero: null,
                                     pSerie: null,
-                                    pNumeroDocumento: null,
-                                    pRemetenteLayout: null,
-                                    pHorarioInicioProcessamento: null,
-                                    pWorkerKey: null,
-                                    pIDFilaEmissao: gerardocaut.sequencia,
-                                    pExceptionCompleta: ex,
-                                    pErrorMessageCodigo: EventoWindowsLog,
-                                    pErrorMessageOrigem: EventoWindowsFonte);
+                                    pNumeroSequencia: null,
+                                    pCnpjCpfCodigoEmissor: null,
+                                    pDtEmissao: null,
+                                    pSeq_GerarDocumentoAutomatico: gerardocaut.sequencia,
+                                    ex: ex,
+                                    pEventoWindowsLog: EventoWindowsLog,
+                                    pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -221,8 +210,8 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                     {
                         string vMensagem = $"Retorno método \"fnc_gerar_cte_apartir_xml\" paramêtros({gerardocaut.grupo},{gerardocaut.empresa},{gerardocaut.filial},{gerardocaut.unidade},{gerardocaut.chaveacesso},{gerardocaut.usuariocodigoemissor},{gerardocaut.sequencia}): " + vItem.mensagem;
                         plog.GravarLog(enuTipoLog.Error, $"{ToString()}.GerarCTeApartirXML",
-                                            pDocExterno: vMensagem,
-                                            pDocInterno: vItem.exceptioncontext,
+                                            pMensagem: vMensagem,
+                                            pContexto: vItem.exceptioncontext,
                                             pTipoDocumento: null,
                                             pGrupo: null,
                                             pEmpresa: null,
@@ -230,19 +219,18 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                             pUnidade: null,
                                             pDiferenciadorNumero: null,
                                             pSerie: null,
-                                            pNumeroDocumento: null,
-                                            pRemetenteLayout: null,
-                                            pHorarioInicioProcessamento: null,
+                                            pNumeroSequencia: null,
+                                            pCnpjCpfCodigoEmissor: null,
+                                            pDtEmissao: null,
                                             pChaveAcesso: gerardocaut.chaveacesso,
-                                            pWorkerKey: null,
-                                            pIDFilaEmissao: gerardocaut.sequencia);
+                                            pSeq_GerarDocumentoAutomatico: gerardocaut.sequencia);
                     }
                     else
                     {
                         string vMensagem = $"Retorno: {vItem.mensagem}";
                         plog.GravarLog(enuTipoLog.Success, $"{ToString()}.GerarCTeApartirXML",
-                                            pDocExterno: vMensagem,
-                                            pDocInterno: null,
+                                            pMensagem: vMensagem,
+                                            pContexto: null,
                                             pTipoDocumento: 6,
                                             pGrupo: vItem.grupo.Value,
                                             pEmpresa: vItem.empresa.Value,
@@ -250,34 +238,32 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                             pUnidade: vItem.unidade.Value,
                                             pDiferenciadorNumero: vItem.diferenciadornumero.Value,
                                             pSerie: vItem.serie.Value,
-                                            pNumeroDocumento: vItem.numero.Value,
-                                            pRemetenteLayout: null,
-                                            pHorarioInicioProcessamento: null,
+                                            pNumeroSequencia: vItem.numero.Value,
+                                            pCnpjCpfCodigoEmissor: null,
+                                            pDtEmissao: null,
                                             pChaveAcesso: gerardocaut.chaveacesso,
-                                            pWorkerKey: null,
-                                            pIDFilaEmissao: gerardocaut.sequencia);
+                                            pSeq_GerarDocumentoAutomatico: gerardocaut.sequencia);
                     }
                 }
             }
             catch (Exception ex)
             {
                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.GerarCTeApartirXML",
-                                    pDocExterno: null,
-                                    pDocInterno: null,
+                                    pMensagem: null,
+                                    pContexto: null,
                                     pGrupo: gerardocaut.grupo,
                                     pEmpresa: gerardocaut.empresa,
                                     pFilial: gerardocaut.filial,
                                     pUnidade: gerardocaut.unidade,
                                     pDiferenciadorNumero: null,
                                     pSerie: null,
-                                    pNumeroDocumento: null,
-                                    pRemetenteLayout: null,
-                                    pHorarioInicioProcessamento: null,
-                                    pWorkerKey: null,
-                                    pIDFilaEmissao: gerardocaut.sequencia,
-                                    pExceptionCompleta: ex,
-                                    pErrorMessageCodigo: EventoWindowsLog,
-                                    pErrorMessageOrigem: EventoWindowsFonte);
+                                    pNumeroSequencia: null,
+                                    pCnpjCpfCodigoEmissor: null,
+                                    pDtEmissao: null,
+                                    pSeq_GerarDocumentoAutomatico: gerardocaut.sequencia,
+                                    ex: ex,
+                                    pEventoWindowsLog: EventoWindowsLog,
+                                    pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
 
@@ -315,8 +301,8 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                         vControl.thrd = new Thread(() => ThreadFaturaDespesaOperacional(item.Grupo, item.Empresa, item.x.ToList()));
                                         vControl.thrd.Start();
                                         ControleExecucaoThreadDespesaOperacional.Add(vControl);
-                                        vProcLog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadDespesaOperacional", pDocExterno: vControl.processo,
-                                                                    pDocInterno: vControl.controle, pRemetenteLayout: "ADICIONADO");
+                                        vProcLog.GravarLog(enuTipoLog.Debug, "ControleExecucaoThreadDespesaOperacional", pMensagem: vControl.processo,
+                                                                    pContexto: vControl.controle, pCnpjCpfCodigoEmissor: "ADICIONADO");
                                     }
                                 }
                             }
@@ -375,9 +361,9 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             {
                                 string vMensagem = $"Não foi possível encontrar o registro na fila de emissão.";
                                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.ProcessarDespesaOperacional",
-                                                pDocExterno: vMensagem, pTipoDocumento: 172, pGrupo: despesaOperacional.grupo,
+                                                pMensagem: vMensagem, pTipoDocumento: 172, pGrupo: despesaOperacional.grupo,
                                                 pEmpresa: despesaOperacional.empresa, pFilial: despesaOperacional.filialdocumento, pUnidade: despesaOperacional.unidadedocumento
-                                                , pIDDespesaOperacional: despesaOperacional.id);
+                                                , pNumeroSequencia: despesaOperacional.id);
                                 continue;
                             }
 
@@ -386,20 +372,20 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             {
                                 string vMsg = item.mensagem;
                                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.ProcessarDespesaOperacional",
-                                                pDocExterno: vMsg, pTipoDocumento: 172, pGrupo: despesaOperacional.grupo,
+                                                pMensagem: vMsg, pTipoDocumento: 172, pGrupo: despesaOperacional.grupo,
                                                 pEmpresa: despesaOperacional.empresa, pFilial: despesaOperacional.filialdocumento, pUnidade: despesaOperacional.unidadedocumento
-                                                , pIDDespesaOperacional: despesaOperacional.id);
+                                                , pNumeroSequencia: despesaOperacional.id);
                             }
                             else
                             {
                                 string vMsg = item.mensagem;
                                 plog.GravarLog(enuTipoLog.Debug, $"{ToString()}.ProcessarDespesaOperacional",
-                                                pDocExterno: vMsg, pTipoDocumento: 172
+                                                pMensagem: vMsg, pTipoDocumento: 172
                                                 , pGrupo: despesaOperacional.grupo,
                                                 pEmpresa: despesaOperacional.empresa,
                                                 pFilial: despesaOperacional.filialdocumento,
                                                 pUnidade: despesaOperacional.unidadedocumento,
-                                                pIDDespesaOperacional: despesaOperacional.id);
+                                                pNumeroSequencia: despesaOperacional.id);
                             }
                         }
                         catch (Exception ex)
@@ -407,9 +393,9 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             plog.GravarLog(enuTipoLog.Error, $"{ToString()}.ProcessarDespesaOperacional",
                                             pTipoDocumento: 172, pGrupo: despesaOperacional.grupo,
                                                 pEmpresa: despesaOperacional.empresa, pFilial: despesaOperacional.filialdocumento, pUnidade: despesaOperacional.unidadedocumento , 
-                                                pNumeroDocumento: despesaOperacional.id
-                                                , pExceptionCompleta: ex,
-                                                pErrorMessageCodigo: EventoWindowsLog, pErrorMessageOrigem: EventoWindowsFonte);
+                                                pNumeroSequencia: despesaOperacional.id
+                                                , ex: ex,
+                                                pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
                         }
                     }
                 }
@@ -419,8 +405,8 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.ProcessarDespesaOperacional",
                                                 pGrupo: pGrupo,
                                                 pEmpresa: pEmpresa
-                                                , pExceptionCompleta: ex,
-                                                pErrorMessageCodigo: EventoWindowsLog, pErrorMessageOrigem: EventoWindowsFonte);
+                                                , ex: ex,
+                                                pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
             }
         }
     }

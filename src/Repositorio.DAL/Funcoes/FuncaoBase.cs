@@ -55,9 +55,10 @@ namespace Repositorio.DAL.Funcoes
             return contexto.Consultar<TR>(Chamada(funcao, args.Length), args);
         }
 
+        /// <summary>Como Consultar, com argumentos em texto; o texto "NULL" vai como nulo.</summary>
         protected List<TR> ConsultarTexto<TR>(string funcao, params string[] args) where TR : new()
         {
-            return contexto.Consultar<TR>(Chamada(funcao, args.Length), args, true);
+            return contexto.Consultar<TR>(Chamada(funcao, args.Length), args.Select(a => a == "NULL" ? null : a).ToArray(), true);
         }
 
         public void Dispose()

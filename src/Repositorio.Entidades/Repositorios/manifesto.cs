@@ -12,10 +12,26 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 1)]
         public int empresa { get; set; }
         [Key, Column(Order = 2)]
+        public int filial { get; set; }
+        [Key, Column(Order = 3)]
+        public int unidade { get; set; }
+        [Key, Column(Order = 4)]
+        public int diferenciadornumero { get; set; }
+        [Key, Column(Order = 5)]
+        public int serie { get; set; }
+        [Key, Column(Order = 6)]
+        public int numero { get; set; }
         public int sequencia { get; set; }
         public string veiculo { get; set; }
         public string carreta { get; set; }
         public string motorista { get; set; }
         public DateTime dtemissao { get; set; }
+        public DateTime? dtcancelamento { get; set; }
+        public int? filialafretamento { get; set; }
+        public int? unidadeafretamento { get; set; }
+        public int? diferenciadornumeroafretamento { get; set; }
+        public int? numeroafretamento { get; set; }
+        public int? trajeto { get; set; }
+        public int? codigoadministradorapef { get; set; }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using Ava_Helper.Enumerados;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Funcoes;
 using Repositorio.DAL.Repositorios;
@@ -11,7 +10,6 @@ using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 using Repositorio.Util;
-using DrateVio.Tools.Helpers;
  
 
 namespace Repositorio.Services.GerarDocumentoAutomatico

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Windows.Forms;
 
 namespace Repositorio.Services.GerarDocumentoAutomatico
 {
@@ -49,7 +48,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 									, ToString() + ".ProcessarProgramacaoEmbarque"
 									, msg
 									, null
-									, (int)enuCodigoServico.ColetaDiretaCarga      // Codigo Servico
+									, (int)enuDocumentoAutomatico.Coleta      // Codigo Servico
 									, gerardocaut.grupo                                // Grupo
 									, gerardocaut.empresa                              // Empresa
 									, gerardocaut.filial                               // Filial
@@ -78,7 +77,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 								, ToString() + ".ProcessarProgramacaoEmbarque"
 								, msg
 								, null
-								, (int)enuCodigoServico.ColetaDiretaCarga      // Codigo Servico
+								, (int)enuDocumentoAutomatico.Coleta      // Codigo Servico
 								, gerardocaut.grupo                                // Grupo
 								, gerardocaut.empresa                              // Empresa
 								, gerardocaut.filial                               // Filial
@@ -146,7 +145,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 							, ToString() + ".GerarProgramacaoEmbarqueApartirColeta"
 							, msg
 							, null
-							, (int)enuCodigoServico.ProgramacaoEmbarque // Codigo Servico
+							, (int)enuDocumentoAutomatico.ProgramacaoEmbarque // Codigo Servico
 							, retorno.grupo                             // Grupo
 							, retorno.empresa                           // Empresa
 							, null                                      // Filial
@@ -163,7 +162,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 							, null
 						);
 
-						plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".GerarProgramacaoEmbarqueApartirColeta", msg, gerardocaut.usuariocodigoemissor, (int)enuCodigoServico.ProgramacaoEmbarque, retorno.grupo, retorno.empresa, null, null, retorno.diferenciadorprogramacaoembarque, 0, retorno.numeroprogramacaoembarque, null, null);
+						plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".GerarProgramacaoEmbarqueApartirColeta", msg, gerardocaut.usuariocodigoemissor, (int)enuDocumentoAutomatico.ProgramacaoEmbarque, retorno.grupo, retorno.empresa, null, null, retorno.diferenciadorprogramacaoembarque, 0, retorno.numeroprogramacaoembarque, null, null);
 					}
 					else
 					{
@@ -300,7 +299,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 									, ToString() + ".ProcessarRedespacho"
 									, msg
 									, null
-									, (int)enuCodigoServico.ColetaDiretaCarga           // Codigo Servico
+									, (int)enuDocumentoAutomatico.Coleta           // Codigo Servico
 									, gerardocaut.grupo                                 // Grupo
 									, gerardocaut.empresa                               // Empresa
 									, gerardocaut.filial                                // Filial

@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Diagnostics;
 using System.Linq;
-using System.Net.Http;
-using Repositorio.DAL;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Funcoes;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Funcoes;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Util;
-using Repositorio.Services.Utilidades;
-using Newtonsoft.Json;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
 

@@ -1,27 +1,15 @@
-using DrateVio.Integration;
-using Newtonsoft.Json.Linq;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Funcoes;
-using Repositorio.DAL.Maintenance.Parametros;
-using Repositorio.DAL.RepositoriosIojPL;
 using Repositorio.Entidades.Funcoes;
-using Repositorio.Entidades.Maintenance.Parametros;
-using Repositorio.Integration.Xml_Coletas;
-using Repositorio.Services.ManuaIntegradorXmlNotaFiscal;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
-using Repositorio.Services.Models;
 using Repositorio.Util;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Net.NetworkInformation;
-using Minolor.IntegracaoMaster.NT.WS_GLT;
-using Minolor.IntegracaoMaster.RepositorioRest;
 using Repositorio.DAL.Repositorios;
 using Repositorio.Entidades.Repositorios;
-using Repositorio.DAL.Repositorios.Base;
 
 namespace Repositorio.Services.GerarDocumentoAutomatico
 {
@@ -105,7 +93,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                 {
                                     string mensagemNCON = string.Format("Coleta número: {0}, Mensagem: Não é possível gerar o pef automaticamente pois existe manifesto gerado a partir desta coleta que não esta impresso.", gerardocaut.numero);
                                     plog.GravarLog(enuTipoLog.Information, this.ToString() + ".ProcessarPEF", mensagemNCON, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null);
-                                    plog.GravarLogDocumentoAutomatico(enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".ProcessarPEF", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".ProcessarPEF", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                                 }
                             }
                         }
@@ -149,14 +137,14 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                 {
                                     string mensagemNCON = string.Format("Retorno método \"fnc_gerar_pef\" paramêtros({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}): ", "23", m.grupo, m.empresa, m.filial, m.unidade, m.diferenciadornumero, m.serie, m.numero, "NULL", gerardocaut.usuariocodigoemissor, gerardocaut.sequencia) + Environment.NewLine + returnReadParameter.mensagem;
                                     plog.GravarLog(enuTipoLog.Information, ToString() + ".GerarPefApartirColeta", mensagemNCON, returnReadParameter.exceptioncontext, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, null, null, null);
-                                    plog.GravarLogDocumentoAutomatico(enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                                 }
                             }
                             else
                             {
                                 string mensagemNCON = string.Format("Manifesto cancelado pef não será gerado, pk({0},{1},{2},{3},{4},{5},{6}): ", m.grupo, m.empresa, m.filial, m.unidade, m.diferenciadornumero, m.serie, m.numero);
                                 plog.GravarLog(enuTipoLog.Information, ToString() + ".GerarPefApartirColeta", mensagemNCON, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, null, null, null);
-                                plog.GravarLogDocumentoAutomatico(enuLogProcesso.Atencao, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Atencao, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                             }
 
                             manif_DAL.Dispose();
@@ -167,7 +155,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             catch (Exception ex)
             {
                 plog.GravarLog(enuTipoLog.Error, ToString() + ".GerarPefApartirColeta", null, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, ex, EventoWindowsLog, EventoWindowsFonte);
-                plog.GravarLogDocumentoAutomatico(enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
             }
 
             try
@@ -186,7 +174,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                         {
                             string mensagemNCON = string.Format("Retorno método \"fnc_gerardocumentoautomatico_processar_pef\" paramêtros({0},{1}): ", gerardocaut.usuariocodigoemissor, gerardocaut.sequencia) + Environment.NewLine + returnProcess.mensagem;
                             plog.GravarLog(enuTipoLog.Information, ToString() + ".GerarPefApartirColeta", mensagemNCON, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, null, null, null);
-                            plog.GravarLogDocumentoAutomatico(enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                         }
                     }
                 }
@@ -194,7 +182,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             catch (Exception ex)
             {
                 plog.GravarLog(enuTipoLog.Error, ToString() + ".GerarPefApartirColeta", null, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, ex, EventoWindowsLog, EventoWindowsFonte);
-                plog.GravarLogDocumentoAutomatico(enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
             }
         }
 

@@ -1,10 +1,3 @@
-using DrateVio.Helpers.EntityFramework;
-using DrateVio.Helpers.Support;
-using DrateVio.Services;
-using DrateVio.Tools.Helpers;
-using DrateVio.Virtual.OpenAccess.Funcoes;
-using DrateVio.Virtual.OpenAccess.Repositorios;
-using Newtonsoft.Json;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Funcoes;
 using Repositorio.DAL.Repositorios;
@@ -12,13 +5,11 @@ using Repositorio.Entidades.Funcoes;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.Services.Maintenance;
 using static Repositorio.Services.Maintenance.Enums;
-using Repositorio.Services.Repositorios;
 using Repositorio.Util;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Timers;
 namespace Repositorio.Services.GerarDocumentoAutomatico
 {
     public partial class GerarDocumentoAutomatico

@@ -8,26 +8,11 @@ using System.Threading;
 using Repositorio.Util;
 using Repositorio.DAL.Contexto;
 using Repositorio.DAL.Funcoes;
-using Newtonsoft.Json;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using Repositorio.Entidades.FensaBex.CTe;
 using Repositorio.Entidades.Funcoes;
 using Repositorio.Entidades.FensaBex.FilaScripts;
 // usings adicionais
-using System.Xml.Serialization;
-using System.Data.Entity.Core.Objects;
 using Repositorio.DAL.Repositorios;
 using System.Linq;
-using Repositorio.DAL.Repositorios.Base;
-using Repositorio.Entidades.Funcoes.GerarDocumentoTransporte;
-using Repositorio.Entidades.Procedures;
-using static Repositorio.Services.Maintenance.Metodos;
-using System.ComponentModel.Design;
-using System.Data.SqlTypes;
-using Repositorio.Services.DANFE;
-using Repositorio.Entidades.Funcoes.EnvioReenvioCTeXMLEmail;
-using Repositorio.Services.CartaCorrecaoEletronica;
 
 
 

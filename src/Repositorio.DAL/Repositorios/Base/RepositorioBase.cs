@@ -145,10 +145,10 @@ namespace Repositorio.DAL.Repositorios.Base
             return Convert.ToInt64(contexto.ExecutarEscalar("SELECT nextval('" + sequence + "')"));
         }
 
+        /// <summary>select * from funcao(...) com os argumentos como literais SQL, montados pelo chamador (texto entre aspas, NULL).</summary>
         public IEnumerable<TR> ExecuteProc<TR>(string funcao, params string[] parametros) where TR : new()
         {
-            return contexto.Consultar<TR>("SELECT * FROM " + funcao + "(" + string.Join(",", (parametros ?? new string[0]).Select((p, i) => "@p" + i)) + ")",
-                parametros, true);
+            return contexto.Consultar<TR>("SELECT * FROM " + funcao + "(" + string.Join(",", parametros ?? new string[0]) + ")");
         }
 
         public void Dispose()

@@ -72,7 +72,10 @@ namespace Repositorio.Services.Maintenance
             GerarManifestoEletronico = 10,
             GerarGerenciamentoRisco = 11,
             TrocarNumeroDefinitivo = 12,
-            Transmitir = 13
+            Transmitir = 13,
+            Coleta = GerarManifesto, Afretamento = GerarAfretamento, PreparaCTeNFSeMDFesPendentes = GerarManifestoEletronico, ImportaThreadMDFe = GerarManifestoEletronico,
+            GeraProgramacaoEmbarqueColeta = GerarProgramaCaoEmbarque, GeraRedespachoColeta = GerarRedespachoContratado, gerarpef_ton = GerarPagamentoEletronico,
+            GeracaoTransporte = GerarTransporte, ProcessarTransporterFuturo = GerarTransporte, ImportaComplemento = GerarConhecimento
         }
         #endregion Rotinas de Emissão Automática
 
@@ -90,5 +93,16 @@ namespace Repositorio.Services.Maintenance
         }
         #endregion enuTipoLog
         #endregion Enum Tipo Log Arquivo
+
+        #region Geração automática de documentos (FensaBex)
+        /// <summary>Tipo de log de GravarLogDocumentoAutomatico (2 erro, 3 atenção).</summary>
+        public enum enuLogProcesso { Error = 2, Atencao = 3 }
+
+        /// <summary>Tipo de documento de origem do monitor de faturamento (gerardocumentoautomatico.tipodocumento).</summary>
+        public enum enuDocumentoAutomatico { Coleta = 27, ProgramacaoEmbarque = 202 }
+
+        /// <summary>Tipo de transação enviada às administradoras de PEF.</summary>
+        public enum enuTipoTransacaoPEF { ValePedagio = 2 }
+        #endregion Geração automática de documentos (FensaBex)
     }
 }

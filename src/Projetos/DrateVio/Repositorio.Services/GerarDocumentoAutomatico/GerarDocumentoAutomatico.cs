@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
-using System.Net.Mail;
 using Repositorio.Services.Maintenance;
-using Repositorio.Utilitarios.ETC;
-using Repositorio.Utilitarios;
+using Repositorio.Util;
 using Repositorio.DAL.Contexto;
 using Repositorio.Entidades.Repositorios;
 using Repositorio.DAL.Repositorios;
 using static Repositorio.Services.Maintenance.Enums;
-using Repositorio.Entidades.Decorator;
 using Repositorio.DAL.Funcoes;
 using Repositorio.Entidades.Funcoes;
 namespace Repositorio.Services.GerarDocumentoAutomatico

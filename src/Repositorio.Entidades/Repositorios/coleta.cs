@@ -1,0 +1,27 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Repositorio.Entidades.Repositorios
+{
+    [Table("coleta", Schema = "public")]
+    public class coleta
+    {
+        [Key, Column(Order = 0)]
+        public int grupo { get; set; }
+        [Key, Column(Order = 1)]
+        public int empresa { get; set; }
+        [Key, Column(Order = 2)]
+        public int filial { get; set; }
+        [Key, Column(Order = 3)]
+        public int unidade { get; set; }
+        [Key, Column(Order = 4)]
+        public int diferenciadornumero { get; set; }
+        [Key, Column(Order = 5)]
+        public int serie { get; set; }
+        [Key, Column(Order = 6)]
+        public int numero { get; set; }
+        public DateTime? dtbloqueadoservico { get; set; }
+        public DateTime dtinc { get; set; }
+    }
+}
