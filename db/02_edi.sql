@@ -106,7 +106,8 @@ CREATE TABLE IF NOT EXISTS produto_agrupamento (grupo integer, empresa integer, 
 CREATE TABLE IF NOT EXISTS planoconta_habilitado_centrocusto (grupo integer, empresa integer, reduzido integer, centrocusto integer,
     PRIMARY KEY (grupo, empresa, reduzido, centrocusto));
 CREATE TABLE IF NOT EXISTS moeda_cambio (moeda integer, data date, valor numeric(15,6) NOT NULL, PRIMARY KEY (moeda, data));
-CREATE TABLE IF NOT EXISTS notafiscalentrada (id bigserial PRIMARY KEY, grupo integer, empresa integer, fornecedor text, numero integer, dtemissao date);
+CREATE TABLE IF NOT EXISTS notafiscalentrada (id bigserial PRIMARY KEY, grupo integer, empresa integer, fornecedor text, numero integer, dtemissao date,
+    filial integer, unidade integer, serie integer, chaveacesso text, codigousuario integer);
 CREATE TABLE IF NOT EXISTS bloqueiocontabilidade (grupo integer, empresa integer, dtbloqueio date, PRIMARY KEY (grupo, empresa));
 CREATE TABLE IF NOT EXISTS bloqueiocontabilidade_usuario (grupo integer, empresa integer, usuario integer, PRIMARY KEY (grupo, empresa, usuario));
 CREATE TABLE IF NOT EXISTS contapagar (
