@@ -66,7 +66,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                         etapa("CARREGAMENTO", ThreadCarregamento, x => x.gerarmanifesto == 1 && x.gerarconhecimento != 1 && x.gerarnotafiscalservico != 1);
                         etapa("MDFE", ThreadMDFe, x => x.gerarmdfe == 1);
                         etapa("PEF", ThreadPEF, x => x.gerarpef == 1 && x.gerarmanifesto != 1);
-                        etapa("AFRETAMENTO", ThreadAfretamento, x => x.gerarafretamento == 1);
+                        etapa("AFRETAMENTO", ThreadAfretamento, x => x.gerarafretamento == 1 && x.gerarmanifesto != 1);
                         etapa("TRANSPORTE", ThreadTransporte, x => x.gerartransporte == 1);
                         etapa("REDESPACHO", ThreadRedespacho, x => x.gerarredespacho == 1 && x.gerarconhecimento != 1);
                         etapa("PROGRAMACAOEMBARQUE", ThreadProgramacaoEmbarque, x => x.gerarprogramacaoembarque == 1 && x.gerarconhecimento != 1 && x.gerarnotafiscalservico != 1);
