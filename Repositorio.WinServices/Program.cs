@@ -46,6 +46,41 @@ namespace Repositorio.WinServices
                 var importacao = new Repositorio.Services.AvaImportEdi.AvaImportEdi();
                 return new Servico { Executar = () => { importacao.executaAgendamentos(); importacao.executaProcessamento(); }, IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["Ava_E"] = () =>
+            {
+                var processamento = new Repositorio.Services.ProcessamentoDocumentoEletronico.ProcessamentoDocumentoEletronico();
+                return new Servico
+                {
+                    Executar = processamento.ExecutarProcedimento,
+                    IntervaloMinutos = () => processamento.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { processamento.bNonStop = false; processamento.RemoveThreadLista(null); }
+                };
+            },
+            ["IDEEService"] = () =>
+            {
+                var importacao = new Repositorio.Services.BrabeVio.ConsultarImportarDocumento();
+                return new Servico
+                {
+                    Executar = importacao.ExecutarProcedimento,
+                    IntervaloMinutos = () => importacao.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { importacao.bNonStop = false; importacao.RemoveThreadLista(null); }
+                };
+            },
+            ["MelbeLixSvc3"] = () =>
+            {
+                var exportacao = new Repositorio.Services.MelbeLixSvc3.MelbeLixSvc3();
+                return new Servico
+                {
+                    Executar = exportacao.ExecutarProcedimento,
+                    IntervaloMinutos = () => exportacao.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { exportacao.bNonStop = false; exportacao.RemoveThreadLista(null); }
+                };
+            },
+            ["CalteLio"] = () =>
+            {
+                var download = new Repositorio.Services.PelmeLia.DownloadDFe();
+                return new Servico { Executar = download.ExecutarProcedimento, IntervaloMinutos = () => download.ParametroSistema?.TempoPadraoProcessamento };
+            },
             ["FensaBex"] = () =>
             {
                 var gerar = new Repositorio.Services.GerarDocumentoAutomatico.GerarDocumentoAutomatico();

@@ -3,13 +3,7 @@
 -- embarque, gerenciamento de risco) e as filas independentes (scripts, coleta por XML, despesa operacional, baixa de fatura,
 -- nota fiscal de entrada, nota fiscal WMS). Flags gerarX: 1 = gerar, 2 = gerado.
 
--- Cadastros e XML armazenados
-CREATE TABLE IF NOT EXISTS empresa (grupo integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, codigo));
-CREATE TABLE IF NOT EXISTS filial (grupo integer, empresa integer, codigo integer, cnpj text, ativoinativo integer NOT NULL DEFAULT 1,
-    PRIMARY KEY (grupo, empresa, codigo));
-CREATE TABLE IF NOT EXISTS xmldocumentoeletronico (
-    grupo integer, empresa integer, filial integer, sequencia bigint, tipodocumento integer, chaveacesso text, cnpjcpfcodigoemissor text,
-    conteudoxml text, dtinc timestamp NOT NULL DEFAULT now(), PRIMARY KEY (grupo, empresa, filial, sequencia));
+-- Cadastros, XML armazenados (xmldocumentoeletronico), coleta, conhecimento e os documentos do Ava_E estão em 10_, 40_ e 60_.
 
 -- Monitor de faturamento
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico (
@@ -29,35 +23,10 @@ CREATE TABLE IF NOT EXISTS gerardocumentoautomatico_notafiscalservico (LIKE gera
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico_manifesto (LIKE gerardocumentoautomatico_coleta INCLUDING ALL);
 
 -- Documentos
-CREATE TABLE IF NOT EXISTS coleta (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    dtinc timestamp NOT NULL DEFAULT now(), dtbloqueadoservico timestamp, chaveacesso text, cnpjcpfcodigoremetente text,
-    cnpjcpfcodigodestinatario text, cnpjcpfcodigoredespachante text, valormercadoria numeric(15,2), veiculo text, motorista text,
-    trajeto integer, codigoadministradorapef integer, codigousuario integer,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
-CREATE TABLE IF NOT EXISTS conhecimento (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    dtemissao timestamp, situacaocte integer NOT NULL DEFAULT 1, dtcancelamento timestamp, chaveacessonfe text, cnpjcpfcodigoremetente text,
-    cnpjcpfcodigodestinatario text, valormercadoria numeric(15,2), codigousuario integer,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
-CREATE TABLE IF NOT EXISTS notafiscalservico (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    dtemissao timestamp, situacaonfse integer NOT NULL DEFAULT 0, dtcancelamento timestamp, cnpjcpfcodigotomador text, valorservico numeric(15,2),
-    codigousuario integer, PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 CREATE TABLE IF NOT EXISTS afretamento (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, numero integer, veiculo text, motorista text,
     dtemissao timestamp, valorvalepedagio numeric(15,2), sequenciagerardocumentoautomatico bigint, codigousuario integer,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, numero));
-CREATE TABLE IF NOT EXISTS manifestoeletronico (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
-    tipodocumento integer NOT NULL DEFAULT 142, tipodocumentoorigem integer, diferenciadornumeroorigem integer, serieorigem integer,
-    numeroorigem bigint, chaveacessodocumento text, veiculo text, situacaomdfe integer NOT NULL DEFAULT 1, dtcancelamento timestamp,
-    sequenciagerardocumentoautomatico bigint, codigousuario integer, dtinc timestamp NOT NULL DEFAULT now(),
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
-CREATE TABLE IF NOT EXISTS pagamentoeletronicofrete (
-    grupo integer, empresa integer, sequencia bigint, filial integer, unidade integer, tipodocumentoorigem integer, diferenciadornumeroorigem integer,
-    serieorigem integer, numeroorigem bigint, situacao integer NOT NULL DEFAULT 1, sequenciagerardocumentoautomatico bigint, codigousuario integer,
-    dtinc timestamp NOT NULL DEFAULT now(), PRIMARY KEY (grupo, empresa, sequencia));
 CREATE TABLE IF NOT EXISTS transporte (
     grupo integer, empresa integer, diferenciadortransporte integer, numerotransporte bigint, filial integer, unidade integer, veiculo text,
     motorista text, sequenciagerardocumentoautomatico bigint, codigousuario integer, dtinc timestamp NOT NULL DEFAULT now(),
@@ -70,10 +39,6 @@ CREATE TABLE IF NOT EXISTS programacaoembarque (
     grupo integer, empresa integer, diferenciadorprogramacaoembarque integer, numeroprogramacaoembarque bigint, filial integer, unidade integer,
     veiculo text, sequenciagerardocumentoautomatico bigint, codigousuario integer, dtinc timestamp NOT NULL DEFAULT now(),
     PRIMARY KEY (grupo, empresa, diferenciadorprogramacaoembarque, numeroprogramacaoembarque));
-CREATE TABLE IF NOT EXISTS gerenciamentorisco (
-    grupo integer, empresa integer, sequencia bigint, filial integer, unidade integer, tipodocumentoorigem integer, diferenciadornumeroorigem integer,
-    serieorigem integer, numeroorigem bigint, veiculo text, motorista text, situacao integer NOT NULL DEFAULT 1,
-    sequenciagerardocumentoautomatico bigint, codigousuario integer, dtinc timestamp NOT NULL DEFAULT now(), PRIMARY KEY (grupo, empresa, sequencia));
 
 -- Filas independentes
 CREATE TABLE IF NOT EXISTS manutencao.filaexecucaoscript (
@@ -99,9 +64,6 @@ CREATE TABLE IF NOT EXISTS fatura (
 CREATE TABLE IF NOT EXISTS fatura_baixalote (
     id bigserial PRIMARY KEY, grupo integer, empresa integer, filialdocumento integer, unidadedocumento integer, filial integer, unidade integer,
     numerofatura integer, valorbaixa numeric(15,2), dtbaixa date, codigousuario integer, situacao integer NOT NULL DEFAULT 1, mensagem text);
-CREATE TABLE IF NOT EXISTS manifestacaodestinatario (
-    sequencia bigserial PRIMARY KEY, grupo integer, empresa integer, filial integer, unidade integer, chaveacesso text,
-    dtmanifestacao timestamp NOT NULL DEFAULT now(), situacaonotafiscalentrada integer NOT NULL DEFAULT 1);
 CREATE TABLE IF NOT EXISTS manifestacaodestinatario_parametro (
     grupo integer, empresa integer, filial integer, unidadeimportacaonotafiscalentrada integer, notafiscalentradaautomaticousuarioemissor integer,
     PRIMARY KEY (grupo, empresa, filial));
@@ -122,15 +84,22 @@ CREATE OR REPLACE FUNCTION fnc_xml_valor(pxml text, pcaminho text) RETURNS text 
 $$ LANGUAGE sql;
 
 -- Coletas do registro automático: a sua própria ou, quando agrupador = 1, as coletas aglutinadas.
-CREATE OR REPLACE FUNCTION fnc_gerardocumentoautomatico_coletas(psequencia bigint) RETURNS SETOF coleta AS $$
-    SELECT c.* FROM gerardocumentoautomatico g JOIN coleta c
+CREATE OR REPLACE FUNCTION fnc_gerardocumentoautomatico_coletas(psequencia bigint)
+RETURNS TABLE (grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
+    chaveacesso text, cnpjcpfcodigoremetente text, cnpjcpfcodigodestinatario text, cnpjcpfcodigoredespachante text, valormercadoria numeric,
+    veiculo text, motorista text, trajeto integer, codigoadministradorapef integer) AS $$
+BEGIN
+    RETURN QUERY SELECT c.grupo, c.empresa, c.filial, c.unidade, c.diferenciadornumero, c.serie, c.numero, c.chaveacesso, c.cnpjcpfcodigoremetente,
+           c.cnpjcpfcodigodestinatario, c.cnpjcpfcodigoredespachante, c.valormercadoria, c.veiculo, c.motorista, c.trajeto, c.codigoadministradorapef
+      FROM gerardocumentoautomatico g JOIN coleta c
         ON (g.agrupador <> 1 AND (c.grupo, c.empresa, c.filial, c.unidade, c.diferenciadornumero, c.serie, c.numero) =
                                  (g.grupo, g.empresa, g.filial, g.unidade, g.diferenciadornumero, g.serie, g.numero))
         OR (g.agrupador = 1 AND EXISTS (SELECT 1 FROM gerardocumentoautomatico_coleta a WHERE a.sequencia = g.sequencia
             AND (a.grupo, a.empresa, a.filial, a.unidade, a.diferenciadornumero, a.serie, a.numero) =
                 (c.grupo, c.empresa, c.filial, c.unidade, c.diferenciadornumero, c.serie, c.numero)))
      WHERE g.sequencia = psequencia ORDER BY c.numero;
-$$ LANGUAGE sql;
+END;
+$$ LANGUAGE plpgsql;
 
 -- Gera o conhecimento (CT-e) ou a nota fiscal de serviço na filial/unidade, com os dados do remetente e destinatário; liga-o ao registro.
 CREATE OR REPLACE FUNCTION fnc_gerardocumentoautomatico_gerardocumento(psequencia bigint, pnfse boolean, pgrupo integer, pempresa integer,
@@ -140,14 +109,14 @@ DECLARE
 BEGIN
     IF pnfse THEN
         vnumero := fnc_sequence('public.notafiscalservico', pgrupo, pempresa, pfilial, punidade);
-        INSERT INTO notafiscalservico (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, dtemissao, cnpjcpfcodigotomador, valorservico, codigousuario)
-        VALUES (pgrupo, pempresa, pfilial, punidade, 0, 1, vnumero, now(), premetente, pvalor, pusuario);
+        INSERT INTO notafiscalservico (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, valorservico, codigousuario)
+        VALUES (pgrupo, pempresa, pfilial, punidade, 0, 1, vnumero, coalesce(pvalor, 0), pusuario);
         INSERT INTO gerardocumentoautomatico_notafiscalservico VALUES (psequencia, pgrupo, pempresa, pfilial, punidade, 0, 1, vnumero);
         UPDATE gerardocumentoautomatico SET gerarnotafiscalservico = 2 WHERE sequencia = psequencia;
     ELSE
         vnumero := fnc_sequence('public.conhecimento', pgrupo, pempresa, pfilial, punidade);
         INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, dtemissao, chaveacessonfe,
-            cnpjcpfcodigoremetente, cnpjcpfcodigodestinatario, valormercadoria, codigousuario)
+            cnpjcpfcodigoremetente, cnpjcpfcodigodestinatario, valortotal, codigousuario)
         VALUES (pgrupo, pempresa, pfilial, punidade, 0, 1, vnumero, now(), pchavenfe, premetente, pdestinatario, pvalor, pusuario);
         INSERT INTO gerardocumentoautomatico_conhecimento VALUES (psequencia, pgrupo, pempresa, pfilial, punidade, 0, 1, vnumero);
         UPDATE gerardocumentoautomatico SET gerarconhecimento = CASE WHEN gerarconhecimento = 1 THEN 2 ELSE gerarconhecimento END,
@@ -165,7 +134,7 @@ RETURNS TABLE (erro boolean, mensagem text, geradoconhecimento boolean, exceptio
 #variable_conflict use_column
 DECLARE
     g gerardocumentoautomatico;
-    c coleta;
+    c record;
     vvalor numeric;
     vnfse boolean;
     vnumero integer;
@@ -197,8 +166,8 @@ RETURNS TABLE (erro boolean, mensagem text, geradoconhecimento boolean, exceptio
     unidade integer, diferenciadornumero integer, serie integer, numero bigint) AS $$
 #variable_conflict use_column
 DECLARE
-    x xmldocumentoeletronico;
-    k conhecimento;
+    x record;
+    k record;
     vnfse boolean;
     vnumero integer;
 BEGIN
@@ -228,7 +197,7 @@ RETURNS TABLE (erro boolean, mensagem text, exceptioncontext text, grupo integer
     diferenciadornumero integer, serie integer, numero bigint) AS $$
 #variable_conflict use_column
 DECLARE
-    x xmldocumentoeletronico;
+    x record;
     vnumero integer;
 BEGIN
     SELECT * INTO x FROM xmldocumentoeletronico WHERE grupo = pgrupo AND empresa = pempresa AND chaveacesso = pchaveacesso ORDER BY dtinc DESC LIMIT 1;
@@ -248,7 +217,7 @@ $$ LANGUAGE plpgsql;
 CREATE OR REPLACE FUNCTION fnc_gerardocumentoautomatico_criar_afretamento(psequencia bigint, pusuario integer) RETURNS afretamento AS $$
 DECLARE
     g gerardocumentoautomatico;
-    c coleta;
+    c record;
     a afretamento;
 BEGIN
     SELECT * INTO g FROM gerardocumentoautomatico WHERE sequencia = psequencia;
@@ -288,7 +257,7 @@ RETURNS TABLE (erro boolean, mensagem text, exceptioncontext text, mensagemadver
 #variable_conflict use_column
 DECLARE
     g gerardocumentoautomatico;
-    c coleta;
+    c record;
     a afretamento;
     vnumero integer;
 BEGIN
@@ -333,7 +302,7 @@ BEGIN
         RETURN QUERY SELECT true, format('Já existe MDF-e para o manifesto %s.', pnumero), NULL::text;
     ELSE
         INSERT INTO manifestoeletronico (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipodocumentoorigem, diferenciadornumeroorigem,
-            serieorigem, numeroorigem, chaveacessodocumento, veiculo, sequenciagerardocumentoautomatico, codigousuario)
+            serieorigem, numeroorigem, chaveacessodocumento, veiculo, sequenciagerardocumentoautomatico, usuario)
         VALUES (pgrupo, pempresa, pfilial, punidade, 0, 1, fnc_sequence('public.manifestoeletronico', pgrupo, pempresa, pfilial, punidade), 23,
             pdiferenciadornumero, pserie, pnumero, pchaveacesso, m.veiculo, psequencia, pusuario);
         UPDATE gerardocumentoautomatico SET gerarmdfe = 2 WHERE sequencia = psequencia;
@@ -349,7 +318,7 @@ RETURNS TABLE (erro boolean, mensagem text, chaveacesso text, encerradotrocatraj
 #variable_conflict use_column
 DECLARE
     vchave text := coalesce(pchaveacesso, (SELECT chaveacesso FROM gerardocumentoautomatico WHERE sequencia = psequencia));
-    x xmldocumentoeletronico;
+    x record;
 BEGIN
     SELECT * INTO x FROM xmldocumentoeletronico WHERE grupo = pgrupo AND empresa = pempresa AND chaveacesso = vchave ORDER BY dtinc DESC LIMIT 1;
     IF NOT FOUND THEN
@@ -357,7 +326,7 @@ BEGIN
         RETURN;
     END IF;
     INSERT INTO manifestoeletronico (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipodocumentoorigem, chaveacessodocumento,
-        sequenciagerardocumentoautomatico, codigousuario)
+        sequenciagerardocumentoautomatico, usuario)
     VALUES (pgrupo, pempresa, pfilial, punidade, 0, 1, fnc_sequence('public.manifestoeletronico', pgrupo, pempresa, pfilial, punidade), x.tipodocumento, vchave, psequencia, pusuario);
     UPDATE gerardocumentoautomatico SET gerarmdfe = 2 WHERE sequencia = psequencia;
     RETURN QUERY SELECT false, format('MDF-e gerado a partir do XML %s.', vchave), vchave, 0;
@@ -375,7 +344,7 @@ BEGIN
         RETURN;
     END IF;
     INSERT INTO manifestoeletronico (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, tipodocumentoorigem, diferenciadornumeroorigem,
-        numeroorigem, veiculo, sequenciagerardocumentoautomatico, codigousuario)
+        numeroorigem, veiculo, sequenciagerardocumentoautomatico, usuario)
     VALUES (t.grupo, t.empresa, t.filial, t.unidade, 0, 1, fnc_sequence('public.manifestoeletronico', t.grupo, t.empresa, t.filial, t.unidade), 201,
         t.diferenciadortransporte, t.numerotransporte, t.veiculo, psequencia, pusuario);
     UPDATE gerardocumentoautomatico SET gerarmdfe = 2 WHERE sequencia = psequencia;
@@ -427,7 +396,7 @@ RETURNS TABLE (erro boolean, mensagem text, grupo integer, empresa integer, dife
 #variable_conflict use_column
 DECLARE
     g gerardocumentoautomatico;
-    c coleta;
+    c record;
     t transporte;
 BEGIN
     SELECT * INTO t FROM transporte WHERE sequenciagerardocumentoautomatico = psequencia;
@@ -452,7 +421,7 @@ RETURNS TABLE (erro boolean, mensagem text, exceptioncontext text, grupo integer
     diferenciadornumero integer, numero bigint) AS $$
 #variable_conflict use_column
 DECLARE
-    c coleta;
+    c record;
     r redespachocontratado;
     verro boolean := false;
 BEGIN
@@ -485,7 +454,7 @@ RETURNS TABLE (erro boolean, mensagem text, grupo integer, empresa integer, dife
 #variable_conflict use_column
 DECLARE
     g gerardocumentoautomatico;
-    c coleta;
+    c record;
     p programacaoembarque;
 BEGIN
     SELECT * INTO p FROM programacaoembarque WHERE sequenciagerardocumentoautomatico = psequencia;
@@ -508,9 +477,9 @@ CREATE OR REPLACE FUNCTION fnc_gerardocumentoautomatico_processar_gerenciamentor
 DECLARE
     vqtd integer;
 BEGIN
-    INSERT INTO gerenciamentorisco (grupo, empresa, sequencia, filial, unidade, tipodocumentoorigem, diferenciadornumeroorigem, serieorigem, numeroorigem,
-        veiculo, motorista, sequenciagerardocumentoautomatico, codigousuario)
-    SELECT m.grupo, m.empresa, fnc_sequence('public.gerenciamentorisco', m.grupo, m.empresa), m.filial, m.unidade, 23, m.diferenciadornumero, m.serie, m.numero,
+    INSERT INTO gerenciamentorisco (sequencia, grupo, empresa, grupodocumentoorigem, empresadocumentoorigem, filialdocumentoorigem, unidadedocumentoorigem,
+        tipodocumentoorigem, diferenciadornumeroorigem, serieorigem, numeroorigem, veiculo, motorista, sequenciagerardocumentoautomatico, codigousuario)
+    SELECT fnc_sequence('public.gerenciamentorisco'), m.grupo, m.empresa, m.grupo, m.empresa, m.filial, m.unidade, 23, m.diferenciadornumero, m.serie, m.numero,
            m.veiculo, m.motorista, psequencia, pusuario
       FROM gerardocumentoautomatico_manifesto gm JOIN manifesto m USING (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero)
      WHERE gm.sequencia = psequencia AND m.dtcancelamento IS NULL
@@ -532,8 +501,8 @@ RETURNS TABLE (erro boolean, mensagem text, exceptioncontext text, numero bigint
     unidade integer, diferenciadornumero integer, serie integer) AS $$
 #variable_conflict use_column
 DECLARE
-    x xmldocumentoeletronico;
-    c coleta;
+    x record;
+    c record;
 BEGIN
     SELECT * INTO c FROM coleta WHERE grupo = pgrupo AND empresa = pempresa AND chaveacesso = pchaveacesso;
     IF FOUND THEN
@@ -611,7 +580,7 @@ CREATE OR REPLACE FUNCTION fnc_dratevioi_notafiscalentrada_buscarxml(pgrupo inte
 RETURNS TABLE (erro boolean, mensagem text, exceptioncontext text, cnpjcpfcodigo text, grupo integer, empresa integer, serie integer, numero bigint, dtemissao timestamp) AS $$
 #variable_conflict use_column
 DECLARE
-    x xmldocumentoeletronico;
+    x record;
     n notafiscalentrada;
 BEGIN
     SELECT * INTO n FROM notafiscalentrada WHERE grupo = pgrupo AND empresa = pempresa AND chaveacesso = pchaveacesso;
@@ -639,7 +608,7 @@ CREATE OR REPLACE FUNCTION fnc_chaveacesso_buscargefu(pchaveacesso text)
 RETURNS TABLE (erro boolean, mensagem text, grupo integer, empresa integer, filial integer, unidade integer) AS $$
 #variable_conflict use_column
 DECLARE
-    f filial;
+    f record;
 BEGIN
     SELECT fi.* INTO f FROM filial fi
      WHERE fi.cnpj = (SELECT fnc_xml_valor(conteudoxml, 'dest/CNPJ') FROM xmldocumentoeletronico WHERE chaveacesso = pchaveacesso ORDER BY dtinc DESC LIMIT 1);
@@ -678,7 +647,7 @@ $$ LANGUAGE sql;
 CREATE OR REPLACE FUNCTION fnc_xmlimportacaoautomaticawms_importar(pid bigint, pusuario integer) RETURNS TABLE (erro boolean, mensagem text, numero bigint) AS $$
 DECLARE
     w xmlimportacaoautomaticawms;
-    x xmldocumentoeletronico;
+    x record;
     vnumero integer;
 BEGIN
     SELECT * INTO w FROM xmlimportacaoautomaticawms WHERE id = pid;

@@ -52,7 +52,7 @@ namespace Repositorio.Services.Tests
 
         private static void XmlArmazenado(int grupo, long sequencia, string chave, string cnpjDestino = "22222222000122", int numero = 123)
         {
-            Banco.Valor($"INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, tipodocumento, chaveacesso, conteudoxml) VALUES ({grupo}, 1, 1, {sequencia}, 12, '{chave}', '" +
+            Banco.Valor($"INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, dtinc, tipodocumento, chaveacesso, conteudoxml) VALUES ({grupo}, 1, 1, {sequencia}, now(), 12, '{chave}', '" +
                 string.Format(Xml, cnpjDestino, numero) + "')");
         }
 
@@ -85,7 +85,7 @@ namespace Repositorio.Services.Tests
 
             Assert.Equal("33333333000133", Banco.Valor("SELECT c.cnpjcpfcodigoremetente FROM conhecimento c JOIN gerardocumentoautomatico_conhecimento g USING (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero) WHERE g.sequencia = 1000001"));
             Assert.Equal(1L, Banco.Contar("SELECT count(*) FROM notafiscalservico n JOIN gerardocumentoautomatico_notafiscalservico g USING (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero) WHERE g.sequencia = 1000002"));
-            Assert.Equal(1500.50m, Banco.Valor("SELECT valormercadoria FROM conhecimento WHERE grupo = 100 AND chaveacessonfe = 'CHAVECLIENTE100'"));
+            Assert.Equal(1500.50m, Banco.Valor("SELECT valortotal FROM conhecimento WHERE grupo = 100 AND chaveacessonfe = 'CHAVECLIENTE100'"));
             Assert.Equal("11111111000111", Banco.Valor("SELECT cnpjcpfcodigoremetente FROM conhecimento WHERE grupo = 100 AND chaveacessonfe = 'CHAVEXML100'"));
         }
 
@@ -192,7 +192,7 @@ namespace Repositorio.Services.Tests
             Parametro("HabilitarFilaNotaFiscalEntrada", 3, "true");
             Banco.Valor("INSERT INTO empresa (grupo, codigo) VALUES (109, 1); INSERT INTO filial (grupo, empresa, codigo, cnpj) VALUES (109, 1, 2, '99999999000199'); " +
                 "INSERT INTO manifestacaodestinatario_parametro VALUES (109, 1, 1, 3, 5), (109, 1, 2, 4, 5); " +
-                "INSERT INTO manifestacaodestinatario (grupo, empresa, filial, unidade, chaveacesso) VALUES (109, 1, 1, 1, 'TESTE10MDE'); " +
+                "INSERT INTO manifestacaodestinatario (sequencia, grupo, empresa, filial, unidade, chaveacesso, dtinc) VALUES (1090001, 109, 1, 1, 1, 'TESTE10MDE', now()); " +
                 "INSERT INTO notafiscalentrada (grupo, empresa, numero, chaveacesso) VALUES (109, 1, 77, 'TESTE10EXCLUIR'); " +
                 "INSERT INTO xmlemissaonotafiscalentrada (chaveacesso, codigousuario) VALUES ('TESTE10FILA', 5); " +
                 "INSERT INTO xmlemissaonotafiscalentrada (chaveacesso, codigousuario, situacaoemissao, situacaoexcluir) VALUES ('TESTE10EXCLUIR', 5, 2, 1)");

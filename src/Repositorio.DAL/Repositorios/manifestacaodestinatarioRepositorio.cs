@@ -15,7 +15,7 @@ namespace Repositorio.DAL.Repositorios
         /// <summary>Documentos manifestados desde a data cuja nota fiscal de entrada ainda não foi gerada.</summary>
         public IEnumerable<manifestacaodestinatario> BuscarDocumentoGerar(int pGrupo, int pEmpresa, DateTime pDataInicio)
         {
-            return Contexto.Consultar<manifestacaodestinatario>("SELECT * FROM public.manifestacaodestinatario WHERE grupo = @p0 AND empresa = @p1 AND dtmanifestacao >= @p2 " +
+            return Contexto.Consultar<manifestacaodestinatario>("SELECT * FROM public.manifestacaodestinatario WHERE grupo = @p0 AND empresa = @p1 AND dtinc >= @p2 " +
                 "AND situacaonotafiscalentrada = 1 ORDER BY sequencia", new object[] { pGrupo, pEmpresa, pDataInicio });
         }
     }

@@ -13,5 +13,7 @@ namespace Repositorio.Entidades.Repositorios
         public int filial { get; set; }
         public int unidade { get; set; }
         public string chaveacesso { get; set; }
+        public int efetuadordownloadxml { get; set; }
+        public int qtdtentativadownloadxml { get; set; }
     }
 }

@@ -328,7 +328,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             item.sequenciaitem = 1;
                             item.dtinc = Convert.ToDateTime((DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss"));
                             item.idnota = nf.id;
-                            item.centrocusto = centrocustoedi;
+                            item.centrocusto = item.centrocusto ?? centrocustoedi;
                             item.complementodescricaoproduto = nf.complementodescricaoproduto;
                             item.quantidade = nf.quantidadetotalcombustivel > 0 ? nf.quantidadetotalcombustivel : 1;
                             item.valorunitario = nf.valorunitario == 0 ? nf.valortotal : nf.valorunitario;
@@ -346,8 +346,11 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 
                 arquivoAberto.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                sb.Add(new EdiProgramacao_Log(agenda.sequencia, "Arquivo: " + file.Name + " " + ex.Message));
+                ediprocessadoRepositorio.Excluir(new ediprocessado { identificador = identificadorRemessa });   // não importado: o arquivo corrigido pode vir de novo
+                ediprocessadoRepositorio.SaveAll();
             }
 
             //Grava arquivo como Processado
