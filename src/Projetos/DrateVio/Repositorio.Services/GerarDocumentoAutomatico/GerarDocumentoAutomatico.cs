@@ -124,10 +124,10 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                         string mensagemBuscaValor = string.Format("Ocorreu um erro ao buscar o valor do vale pedágio, sequencia geração automatica: {0}, código administradora: {1}, mensagem: {2}.", gerardocaut.sequencia, retWSBuscarValePedagio.CodigoMensagemAdministradora, retWSBuscarValePedagio.MensagemCompleta);
 
                                                         plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".GerarManifestoApartirColeta", mensagemBuscaValor, null, (int)enuTipoDocumento.Manifesto,
-                                                                       manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.empresa, manifesto.diferenciadornumeroafretamento, manifesto.serie, manifesto.numero, null, null, null, gerardocaut.sequencia);
+                                                                       manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero, null, null, null, gerardocaut.sequencia);
 
                                                         plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagemBuscaValor, gerardocaut.usuariocodigoemissor,
-                                                                       (int)enuTipoDocumento.Manifesto, manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.empresa, manifesto.diferenciadornumeroafretamento, manifesto.serie, manifesto.numero);
+                                                                       (int)enuTipoDocumento.Manifesto, manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero);
                                                     }
                                                 }
                                             }
@@ -136,10 +136,10 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                 string aviso = string.Format("Não foi possível encontrar o afretamento do manifesto ao buscar o valor do vale pedágio.");
 
                                                 plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".GerarManifestoApartirColeta", aviso, null, (int)enuTipoDocumento.Manifesto,
-                                                               manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.empresa, manifesto.diferenciadornumeroafretamento, manifesto.serie, manifesto.numero, null, null, null, gerardocaut.sequencia);
+                                                               manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero, null, null, null, gerardocaut.sequencia);
 
                                                 plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", aviso, gerardocaut.usuariocodigoemissor,
-                                                               (int)enuTipoDocumento.Manifesto, manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.empresa, manifesto.diferenciadornumeroafretamento, manifesto.serie, manifesto.numero);
+                                                               (int)enuTipoDocumento.Manifesto, manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero);
                                             }
                                         }
                                     }
