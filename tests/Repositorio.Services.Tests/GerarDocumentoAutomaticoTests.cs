@@ -38,7 +38,8 @@ namespace Repositorio.Services.Tests
         {
             foreach (var t in Tabelas)
                 Banco.Valor(t == "veiculo" ? "DELETE FROM veiculo WHERE placa = 'TST1A00'" : $"DELETE FROM {t} WHERE grupo BETWEEN 100 AND 109");
-            Banco.Valor("DELETE FROM filadespesaoperacional WHERE iddespesaoperacional NOT IN (SELECT id FROM despesaoperacional); " +
+            Banco.Valor("DELETE FROM manutencao.logservico WHERE codigoservico = 10 AND (grupo BETWEEN 100 AND 109 OR contexto SIMILAR TO '10[0-9].%'); " +
+                "DELETE FROM filadespesaoperacional WHERE iddespesaoperacional NOT IN (SELECT id FROM despesaoperacional); " +
                 "DELETE FROM xmlemissaonotafiscalentrada WHERE chaveacesso LIKE 'TESTE10%'; " +
                 "DELETE FROM manutencao.filaexecucaoscript_log WHERE idfilaexecucaoscript IN (SELECT id FROM manutencao.filaexecucaoscript WHERE identificadorthread = 'teste10'); " +
                 "DELETE FROM manutencao.filaexecucaoscript WHERE identificadorthread = 'teste10'; DROP TABLE IF EXISTS public.teste_filascripts");
@@ -90,26 +91,36 @@ namespace Repositorio.Services.Tests
         }
 
         [Fact]
-        public void Carregamento_PelaPartida_GeraManifestoEAfretamentoComValePedagio_ENaoManifestaCTeProvisorio()
+        public void Carregamento_PelaPartida_GeraManifestoEAfretamentoComValePedagioDaAdministradora()
         {
             Banco.Valor("INSERT INTO veiculo (placa, tipoveiculo) VALUES ('TST1A00', 7)");
             RegistroColeta(101, 1010001, 10, "gerarmanifesto = 1, gerarafretamento = 1", "trajeto, codigoadministradorapef=12, 3");
             Banco.Valor("INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, situacaocte) VALUES (101, 1, 1, 1, 0, 1, 55, 3); " +
                         "INSERT INTO gerardocumentoautomatico_conhecimento VALUES (1010001, 101, 1, 1, 1, 0, 1, 55)");
-            RegistroColeta(101, 1010002, 11, "gerarmanifesto = 1");
-            Banco.Valor("INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, situacaocte) VALUES (101, 1, 1, 1, 0, 1, 1000056, 1); " +
-                        "INSERT INTO gerardocumentoautomatico_conhecimento VALUES (1010002, 101, 1, 1, 1, 0, 1, 1000056)");
 
-            Assert.True(Partida(() => Banco.Contar("SELECT count(*) FROM afretamento WHERE grupo = 101 AND valorvalepedagio IS NOT NULL") == 1 &&
-                                      Banco.Contar("SELECT count(*) FROM manutencao.logservico WHERE grupo = 101 AND mensagem LIKE '%não estão impressos%'") > 0),
-                "o manifesto com vale-pedágio não foi gerado ou o provisório não foi registrado");
+            Assert.True(Partida(() => Banco.Contar("SELECT count(*) FROM afretamento WHERE grupo = 101 AND valorvalepedagio IS NOT NULL") == 1),
+                "o manifesto com o vale-pedágio não foi gerado");
 
             Assert.Equal(1L, Banco.Contar("SELECT count(*) FROM manifesto m JOIN gerardocumentoautomatico_manifesto g USING (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero) " +
                                           "WHERE g.sequencia = 1010001 AND m.numeroafretamento IS NOT NULL AND m.veiculo = 'TST1A00'"));
             Assert.Equal(22L, Banco.Contar("SELECT gerarmanifesto * 10 + gerarafretamento FROM gerardocumentoautomatico WHERE sequencia = 1010001"));
             Assert.Equal(7 * 3.5m * 3, Banco.Valor("SELECT valorvalepedagio FROM afretamento WHERE grupo = 101"));
-            Assert.Equal(1L, Banco.Contar("SELECT gerarmanifesto FROM gerardocumentoautomatico WHERE sequencia = 1010002"));
-            Assert.Equal(0L, Banco.Contar("SELECT count(*) FROM gerardocumentoautomatico_manifesto WHERE sequencia = 1010002"));
+        }
+
+        [Fact]
+        public void Carregamento_CTeProvisorioOuNaoAutorizado_NaoEManifestado()
+        {
+            RegistroColeta(101, 1010002, 11, "gerarmanifesto = 1");
+            RegistroColeta(101, 1010003, 12, "gerarmanifesto = 1");
+            Banco.Valor("INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, situacaocte) VALUES (101, 1, 1, 1, 0, 1, 1000056, 3), (101, 1, 1, 1, 0, 1, 57, 1); " +
+                        "INSERT INTO gerardocumentoautomatico_conhecimento VALUES (1010002, 101, 1, 1, 1, 0, 1, 1000056), (1010003, 101, 1, 1, 1, 0, 1, 57)");
+
+            Assert.True(Partida(() => Banco.Contar("SELECT count(*) FROM manutencao.logservico WHERE grupo = 101 AND tipolog = 1 AND " +
+                                                   "(mensagem LIKE '%Coleta número: 11,%não estão impressos%' OR mensagem LIKE '%Coleta número: 12,%não estão autorizados%')") == 2),
+                "os documentos não impressos/não autorizados não foram registrados");
+
+            Assert.Equal(0L, Banco.Contar("SELECT count(*) FROM manifesto WHERE grupo = 101"));
+            Assert.Equal(2L, Banco.Contar("SELECT count(*) FROM gerardocumentoautomatico WHERE grupo = 101 AND gerarmanifesto = 1"));
         }
 
         [Theory]
