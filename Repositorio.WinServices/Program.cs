@@ -81,6 +81,11 @@ namespace Repositorio.WinServices
                 var download = new Repositorio.Services.PelmeLia.DownloadDFe();
                 return new Servico { Executar = download.ExecutarProcedimento, IntervaloMinutos = () => download.ParametroSistema?.TempoPadraoProcessamento };
             },
+            ["AvaProc"] = () =>
+            {
+                var avaProc = new Repositorio.Services.AvaProc.AvaProc();
+                return new Servico { Executar = avaProc.ExecutarProcedimento, IntervaloMinutos = () => avaProc.ParametroSistema?.TempoPadraoProcessamento };
+            },
             ["FensaBex"] = () =>
             {
                 var gerar = new Repositorio.Services.GerarDocumentoAutomatico.GerarDocumentoAutomatico();

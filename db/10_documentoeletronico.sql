@@ -20,6 +20,10 @@ CREATE TABLE IF NOT EXISTS notafiscalservico (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
     codigousuario integer, situacaonfse integer NOT NULL DEFAULT 5, qtdtentativatransmissao integer NOT NULL DEFAULT 0, tipoinclusao integer,
     dtinc timestamp NOT NULL DEFAULT now(), valorservico numeric(15,2) NOT NULL DEFAULT 0,
+    -- AvaProc: emissaoeletronica 1 eletrônica, 2 física; situação dos e-mails e da cópia do PDF (1 pendente, 2 gerado)
+    dtemissao timestamp, dtcancelamento timestamp, chaveacesso text, emissaoeletronica integer NOT NULL DEFAULT 1, cnpjcpfcodigotomador text,
+    situacaoenvioemail integer NOT NULL DEFAULT 1, situacaoenvioemailcancelamento integer NOT NULL DEFAULT 1,
+    situacaoenvioemailpdf integer NOT NULL DEFAULT 1, situacaocopiapdf integer NOT NULL DEFAULT 1,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 
 -- Lotes enviados ao EDIWS (situacao 1 gerado, 2 transmitido, 3 processado, 4 erro) e os seus documentos
@@ -34,12 +38,18 @@ CREATE TABLE IF NOT EXISTS documentoeletronicolote_documento (
     filialdocumento integer, unidadedocumento integer, diferenciadornumerodocumento integer, seriedocumento integer, numerosequenciadocumento bigint,
     cnpjcpfcodigoemissordocumento text, chaveacesso text, descricaostatusresposta text, situacao integer NOT NULL DEFAULT 1,
     sincronizarsefaz integer NOT NULL DEFAULT 2, tipoinclusao integer, dtinc timestamp NOT NULL DEFAULT now(),
+    -- AvaProc: protocolo de autorização; situação dos e-mails, das cópias ao cliente e da cópia do PDF (1 pendente, 2 gerado)
+    numeroprotocolo bigint, situacaoenvioemail integer NOT NULL DEFAULT 1, situacaoenvioemailpdf integer NOT NULL DEFAULT 1,
+    situacaoenviocopiaxml integer NOT NULL DEFAULT 1, situacaoenviocopiapdf integer NOT NULL DEFAULT 1, situacaocopiapdf integer NOT NULL DEFAULT 1,
     PRIMARY KEY (grupo, empresa, uf, tipodocumento, numerolote, sequencia));
 -- Eventos (situacaoevento 1 pendente, 2 processado com avisos, 3 processado), enviados em lotes de tipodocumento 143.
 CREATE TABLE IF NOT EXISTS documentoeletronicoeventoregistrado (
     sequencia bigint PRIMARY KEY, numerolote bigint, grupodocumento integer, empresadocumento integer, ufemissordocumento text,
     filialdocumento integer, unidadedocumento integer, numerosequenciadocumento bigint, tipodocumento integer, evento integer, tipoevento integer,
-    tipoinclusao integer, situacaoevento integer NOT NULL DEFAULT 1, descricaostatusresposta text, dtinc timestamp NOT NULL DEFAULT now());
+    tipoinclusao integer, situacaoevento integer NOT NULL DEFAULT 1, descricaostatusresposta text, dtinc timestamp NOT NULL DEFAULT now(),
+    -- AvaProc (tipoevento 110111 cancelamento, 110110 carta de correção): situação dos e-mails do evento (1 pendente, 2 gerado)
+    diferenciadornumerodocumento integer, seriedocumento integer, situacaoenvioemail integer NOT NULL DEFAULT 1,
+    situacaoenvioemailpdf integer NOT NULL DEFAULT 1, situacaoenviocopiaxml integer NOT NULL DEFAULT 1, situacaoenviocopiapdf integer NOT NULL DEFAULT 1);
 
 CREATE TABLE IF NOT EXISTS manifesto_composicao (
     grupo integer, empresa integer, sequencia bigint, numero integer, tipodocumento integer, filialdocumento integer, unidadedocumento integer,

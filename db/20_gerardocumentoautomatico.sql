@@ -1,7 +1,8 @@
 -- Geração automática de documentos (serviço FensaBex): monitor de faturamento (gerardocumentoautomatico), documentos gerados
 -- a partir dele (conhecimento, nota fiscal de serviço, manifesto, MDF-e, PEF, afretamento, transporte, redespacho, programação de
 -- embarque, gerenciamento de risco) e as filas independentes (scripts, coleta por XML, despesa operacional, baixa de fatura,
--- nota fiscal de entrada, nota fiscal WMS). Flags gerarX: 1 = gerar, 2 = gerado.
+-- nota fiscal de entrada, nota fiscal WMS). Flags gerarX: 1 = gerar, 2 = gerado (AvaProc: gerarconhecimento 9 = registro concluído).
+-- redespachocontratado: situacaoenvioemail 1 e-mail pendente, 2 gerado (AvaProc).
 
 -- Cadastros, XML armazenados (xmldocumentoeletronico), coleta, conhecimento e os documentos do Ava_E estão em 10_, 40_ e 60_.
 
@@ -34,7 +35,8 @@ CREATE TABLE IF NOT EXISTS transporte (
 CREATE TABLE IF NOT EXISTS redespachocontratado (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, numero bigint, cnpjcpfcodigoredespachante text,
     diferenciadornumerocoleta integer, seriecoleta integer, numerocoleta integer, sequenciagerardocumentoautomatico bigint, codigousuario integer,
-    dtinc timestamp NOT NULL DEFAULT now(), PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, numero));
+    dtemissao timestamp, dtinc timestamp NOT NULL DEFAULT now(), situacaoenvioemail integer NOT NULL DEFAULT 1,
+    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, numero));
 CREATE TABLE IF NOT EXISTS programacaoembarque (
     grupo integer, empresa integer, diferenciadorprogramacaoembarque integer, numeroprogramacaoembarque bigint, filial integer, unidade integer,
     veiculo text, sequenciagerardocumentoautomatico bigint, codigousuario integer, dtinc timestamp NOT NULL DEFAULT now(),
@@ -436,9 +438,9 @@ BEGIN
             RETURN QUERY SELECT true, format('Coleta %s sem redespachante.', c.numero), NULL::text, NULL::int, NULL::int, NULL::int, NULL::int, NULL::int, NULL::bigint;
         ELSE
             INSERT INTO redespachocontratado (grupo, empresa, filial, unidade, diferenciadornumero, numero, cnpjcpfcodigoredespachante, diferenciadornumerocoleta,
-                seriecoleta, numerocoleta, sequenciagerardocumentoautomatico, codigousuario)
+                seriecoleta, numerocoleta, sequenciagerardocumentoautomatico, codigousuario, dtemissao)
             VALUES (pgrupo, pempresa, pfilialdestino, punidadedestino, 0, fnc_sequence('public.redespachocontratado', pgrupo, pempresa, pfilialdestino, punidadedestino),
-                c.cnpjcpfcodigoredespachante, c.diferenciadornumero, c.serie, c.numero, psequencia, pusuario) RETURNING * INTO r;
+                c.cnpjcpfcodigoredespachante, c.diferenciadornumero, c.serie, c.numero, psequencia, pusuario, now()) RETURNING * INTO r;
             RETURN QUERY SELECT false, format('Redespacho %s gerado para a coleta %s.', r.numero, c.numero), NULL::text, r.grupo, r.empresa, r.filial, r.unidade, r.diferenciadornumero, r.numero;
         END IF;
     END LOOP;

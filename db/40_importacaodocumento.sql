@@ -28,6 +28,7 @@ CREATE TABLE IF NOT EXISTS conhecimento (
     cnpjcpfcodigodestinatario text, valortotal numeric(15,2), codigousuario integer, dtcancelamento timestamp,
     numeroprotocolocancelamento bigint, motivocancelamento text,
     tipoinclusao integer, situacaocte integer NOT NULL DEFAULT 1, numerolote bigint, dtinc timestamp NOT NULL DEFAULT now(), chaveacessonfe text,
+    cnpjcpfcodigopagadorfrete text, -- tomador (AvaProc: destinatário dos e-mails)
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 CREATE TABLE IF NOT EXISTS notafiscalsaida (
     grupo integer, empresa integer, filial integer, unidade integer, cnpjcpfcodigoemissor text, diferenciadornumero integer,

@@ -17,5 +17,11 @@ namespace Repositorio.DAL.Funcoes
         {
             return Consultar<fnc_documentoeletronico_exportarxml>("fnc_documentoeletronico_exportarxml", pTipoDocumento, pChaveAcesso, pComProtocolo, pCancelado, pTipoXml);
         }
+
+        /// <summary>XML autorizado do documento (evento Null) ou o do seu evento (Cancelamento, CartaCorrecao).</summary>
+        public List<fnc_documentoeletronico_exportarxml> Executar(int pTipoDocumento, string pChaveAcesso, int pTipoEvento)
+        {
+            return Consultar<fnc_documentoeletronico_exportarxml>("fnc_documentoeletronico_exportarxml", pTipoDocumento, pChaveAcesso, pTipoEvento);
+        }
     }
 }

@@ -24,6 +24,10 @@ namespace Repositorio.Entidades.Repositorios
         public int situacaoevento { get; set; }
         public string descricaostatusresposta { get; set; }
         public DateTime dtinc { get; set; }
+        public int situacaoenvioemail { get; set; }
+        public int situacaoenvioemailpdf { get; set; }
+        public int situacaoenviocopiaxml { get; set; }
+        public int situacaoenviocopiapdf { get; set; }
 
         public enum enuevento
         {

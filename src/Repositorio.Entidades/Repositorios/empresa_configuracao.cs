@@ -11,6 +11,7 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 1)]
         public int empresa { get; set; }
         public int checarduplicidadenotafiscalentrada { get; set; }
+        public string emailretornodocumentoeletronico { get; set; }
         public string chaveacessowebservicedocumentoeletronico { get; set; }
         public int prazocteaguardandoprocessarchaveacesso { get; set; }
         /// <summary>2 = não importa os XML da sefaz (distribuição DF-e).</summary>

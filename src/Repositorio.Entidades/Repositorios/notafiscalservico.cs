@@ -27,5 +27,9 @@ namespace Repositorio.Entidades.Repositorios
         public int qtdtentativatransmissao { get; set; }
         public int? tipoinclusao { get; set; }
         public DateTime dtinc { get; set; }
+        public int situacaoenvioemail { get; set; }
+        public int situacaoenvioemailcancelamento { get; set; }
+        public int situacaoenvioemailpdf { get; set; }
+        public int situacaocopiapdf { get; set; }
     }
 }
