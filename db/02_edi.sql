@@ -104,6 +104,7 @@ CREATE TABLE IF NOT EXISTS veiculo_motorista (grupo integer, empresa integer, ve
 CREATE TABLE IF NOT EXISTS manifesto (
     grupo integer, empresa integer, sequencia integer, veiculo text, carreta text, motorista text, dtemissao timestamp,
     filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer, dtcancelamento timestamp,
+    numerosequencia bigint,
     filialafretamento integer, unidadeafretamento integer, diferenciadornumeroafretamento integer, numeroafretamento integer,
     trajeto integer, codigoadministradorapef integer,
     PRIMARY KEY (grupo, empresa, sequencia));

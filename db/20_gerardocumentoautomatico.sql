@@ -271,9 +271,10 @@ BEGIN
         RETURN;
     END IF;
     vnumero := fnc_sequence('public.manifesto', pgrupo, pempresa, pfilialdestino, punidadedestino);
-    INSERT INTO manifesto (grupo, empresa, sequencia, filial, unidade, diferenciadornumero, serie, numero, veiculo, motorista, dtemissao, trajeto, codigoadministradorapef)
-    VALUES (pgrupo, pempresa, fnc_sequence('public.manifesto.sequencia', pgrupo, pempresa), pfilialdestino, punidadedestino, 0, 1, vnumero, c.veiculo, c.motorista,
-        now(), c.trajeto, c.codigoadministradorapef);
+    INSERT INTO manifesto (grupo, empresa, sequencia, filial, unidade, diferenciadornumero, serie, numero, numerosequencia, veiculo, motorista, dtemissao,
+        trajeto, codigoadministradorapef)
+    VALUES (pgrupo, pempresa, fnc_sequence('public.manifesto.sequencia', pgrupo, pempresa), pfilialdestino, punidadedestino, 0, 1, vnumero, vnumero, c.veiculo,
+        c.motorista, now(), c.trajeto, c.codigoadministradorapef);
     INSERT INTO gerardocumentoautomatico_manifesto VALUES (psequencia, pgrupo, pempresa, pfilialdestino, punidadedestino, 0, 1, vnumero);
     UPDATE gerardocumentoautomatico SET gerarmanifesto = 2 WHERE sequencia = psequencia;
     IF g.gerarafretamento = 1 THEN
