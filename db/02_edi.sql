@@ -106,7 +106,7 @@ CREATE TABLE IF NOT EXISTS manifesto (
     filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer, dtcancelamento timestamp,
     numerosequencia bigint,
     filialafretamento integer, unidadeafretamento integer, diferenciadornumeroafretamento integer, numeroafretamento integer,
-    trajeto integer, codigoadministradorapef integer,
+    trajeto integer, codigoadministradorapef integer, codigousuario integer,
     PRIMARY KEY (grupo, empresa, sequencia));
 CREATE TABLE IF NOT EXISTS veiculo_pneu (veiculo text, posicao text, kmrodado integer NOT NULL DEFAULT 0, PRIMARY KEY (veiculo, posicao));
 CREATE TABLE IF NOT EXISTS bombacombustivel (bombacombustivel integer PRIMARY KEY, encerrante numeric(15,3) NOT NULL DEFAULT 0);

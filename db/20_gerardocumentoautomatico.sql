@@ -26,7 +26,7 @@ CREATE TABLE IF NOT EXISTS gerardocumentoautomatico_manifesto (LIKE gerardocumen
 -- Documentos
 CREATE TABLE IF NOT EXISTS afretamento (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, numero integer, veiculo text, motorista text,
-    dtemissao timestamp, valorvalepedagio numeric(15,2), sequenciagerardocumentoautomatico bigint, codigousuario integer,
+    dtemissao timestamp, valorvalepedagio numeric(15,2), sequenciagerardocumentoautomatico bigint, usuarioemissor integer,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, numero));
 CREATE TABLE IF NOT EXISTS transporte (
     grupo integer, empresa integer, diferenciadortransporte integer, numerotransporte bigint, filial integer, unidade integer, veiculo text,
@@ -60,9 +60,11 @@ CREATE TABLE IF NOT EXISTS despesaoperacional (
     valor numeric(15,2), dtdespesa date, dtvencimento date, situacao integer NOT NULL DEFAULT 1);
 CREATE TABLE IF NOT EXISTS filadespesaoperacional (
     iddespesaoperacional bigint PRIMARY KEY, usuariocodigo integer, situacao integer NOT NULL DEFAULT 1, dtinc timestamp NOT NULL DEFAULT now(), mensagem text);
+-- fatura: composicao 1 rascunho (Ava_XMLDISTRIBUICAOService); situacao 2 liquidada (baixa do FensaBex).
 CREATE TABLE IF NOT EXISTS fatura (
-    grupo integer, empresa integer, filial integer, unidade integer, numero integer, valor numeric(15,2) NOT NULL, valorpago numeric(15,2) NOT NULL DEFAULT 0,
-    situacao integer NOT NULL DEFAULT 1, dtliquidacao date, PRIMARY KEY (grupo, empresa, filial, unidade, numero));
+    grupo integer, empresa integer, filial integer, unidade integer, sequencia integer, numero integer, composicao integer NOT NULL DEFAULT 2,
+    dtcancelamento timestamp, codigousuario integer, valor numeric(15,2) NOT NULL DEFAULT 0, valorpago numeric(15,2) NOT NULL DEFAULT 0,
+    situacao integer NOT NULL DEFAULT 1, dtliquidacao date, PRIMARY KEY (grupo, empresa, filial, unidade, sequencia));
 CREATE TABLE IF NOT EXISTS fatura_baixalote (
     id bigserial PRIMARY KEY, grupo integer, empresa integer, filialdocumento integer, unidadedocumento integer, filial integer, unidade integer,
     numerofatura integer, valorbaixa numeric(15,2), dtbaixa date, codigousuario integer, situacao integer NOT NULL DEFAULT 1, mensagem text);
@@ -224,7 +226,7 @@ DECLARE
 BEGIN
     SELECT * INTO g FROM gerardocumentoautomatico WHERE sequencia = psequencia;
     SELECT * INTO c FROM fnc_gerardocumentoautomatico_coletas(psequencia) LIMIT 1;
-    INSERT INTO afretamento (grupo, empresa, filial, unidade, diferenciadornumero, numero, veiculo, motorista, dtemissao, sequenciagerardocumentoautomatico, codigousuario)
+    INSERT INTO afretamento (grupo, empresa, filial, unidade, diferenciadornumero, numero, veiculo, motorista, dtemissao, sequenciagerardocumentoautomatico, usuarioemissor)
     VALUES (g.grupo, g.empresa, g.filial, g.unidade, 0, fnc_sequence('public.afretamento', g.grupo, g.empresa, g.filial, g.unidade), c.veiculo, c.motorista, now(), psequencia, pusuario)
     RETURNING * INTO a;
     UPDATE manifesto m SET filialafretamento = a.filial, unidadeafretamento = a.unidade, diferenciadornumeroafretamento = a.diferenciadornumero, numeroafretamento = a.numero
@@ -272,9 +274,9 @@ BEGIN
     END IF;
     vnumero := fnc_sequence('public.manifesto', pgrupo, pempresa, pfilialdestino, punidadedestino);
     INSERT INTO manifesto (grupo, empresa, sequencia, filial, unidade, diferenciadornumero, serie, numero, numerosequencia, veiculo, motorista, dtemissao,
-        trajeto, codigoadministradorapef)
+        trajeto, codigoadministradorapef, codigousuario)
     VALUES (pgrupo, pempresa, fnc_sequence('public.manifesto.sequencia', pgrupo, pempresa), pfilialdestino, punidadedestino, 0, 1, vnumero, vnumero, c.veiculo,
-        c.motorista, now(), c.trajeto, c.codigoadministradorapef);
+        c.motorista, now(), c.trajeto, c.codigoadministradorapef, pusuario);
     INSERT INTO gerardocumentoautomatico_manifesto VALUES (psequencia, pgrupo, pempresa, pfilialdestino, punidadedestino, 0, 1, vnumero);
     UPDATE gerardocumentoautomatico SET gerarmanifesto = 2 WHERE sequencia = psequencia;
     IF g.gerarafretamento = 1 THEN
@@ -546,7 +548,7 @@ BEGIN
     ELSE
         UPDATE fatura SET valorpago = valorpago + coalesce(l.valorbaixa, valor - valorpago), dtliquidacao = coalesce(l.dtbaixa, current_date),
             situacao = CASE WHEN valorpago + coalesce(l.valorbaixa, valor - valorpago) >= valor THEN 2 ELSE 1 END
-         WHERE (grupo, empresa, filial, unidade, numero) = (f.grupo, f.empresa, f.filial, f.unidade, f.numero);
+         WHERE (grupo, empresa, filial, unidade, sequencia) = (f.grupo, f.empresa, f.filial, f.unidade, f.sequencia);
         UPDATE fatura_baixalote SET situacao = 2, mensagem = format('Fatura %s baixada pelo usuário %s.', f.numero, pusuario) WHERE id = pid;
         RETURN QUERY SELECT false, format('Fatura %s baixada.', f.numero);
         RETURN;

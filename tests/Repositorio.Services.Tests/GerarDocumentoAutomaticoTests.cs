@@ -185,7 +185,7 @@ namespace Repositorio.Services.Tests
             Banco.Valor("INSERT INTO empresa (grupo, codigo) VALUES (109, 1); " +
                 "INSERT INTO despesaoperacional (grupo, empresa, filialdocumento, unidadedocumento, fornecedor, valor, dtdespesa) VALUES (109, 1, 1, 1, '55555555000155', 80, current_date); " +
                 "INSERT INTO filadespesaoperacional (iddespesaoperacional, usuariocodigo) SELECT id, 5 FROM despesaoperacional WHERE grupo = 109; " +
-                "INSERT INTO fatura (grupo, empresa, filial, unidade, numero, valor) VALUES (109, 1, 1, 1, 900, 250); " +
+                "INSERT INTO fatura (grupo, empresa, filial, unidade, sequencia, numero, valor) VALUES (109, 1, 1, 1, 1, 900, 250); " +
                 "INSERT INTO fatura_baixalote (grupo, empresa, filialdocumento, unidadedocumento, numerofatura, valorbaixa, codigousuario) VALUES (109, 1, 1, 1, 900, 250, 5), (109, 1, 1, 1, 901, 10, 5)");
 
             Assert.True(Partida(() => Banco.Contar("SELECT count(*) FROM contapagar WHERE grupo = 109") == 1 &&

@@ -18,6 +18,7 @@ namespace Repositorio.Entidades.Repositorios
         public int diferenciadornumero { get; set; }
         [Key, Column(Order = 5)]
         public int numero { get; set; }
+        public int usuarioemissor { get; set; }
         public decimal? valorvalepedagio { get; set; }
     }
 }

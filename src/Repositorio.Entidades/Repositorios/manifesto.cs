@@ -33,5 +33,6 @@ namespace Repositorio.Entidades.Repositorios
         public int? numeroafretamento { get; set; }
         public int? trajeto { get; set; }
         public int? codigoadministradorapef { get; set; }
+        public int codigousuario { get; set; }
     }
 }
