@@ -96,6 +96,16 @@ namespace Repositorio.WinServices
                     Parar = () => { distribuicao.bNonStop = false; }
                 };
             },
+            ["FensaBex"] = () =>
+            {
+                var gerar = new Repositorio.Services.GerarDocumentoAutomatico.GerarDocumentoAutomatico();
+                return new Servico
+                {
+                    Executar = gerar.ExecutarProcedimento,
+                    IntervaloMinutos = () => gerar.ParametroSistema?.TempoPadraoProcessamento,
+                    Parar = () => { gerar.bNonStop = false; gerar.RemoveThreadLista(null); }
+                };
+            },
         };
 
         private static readonly ManualResetEvent Parar = new ManualResetEvent(false);

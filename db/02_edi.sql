@@ -103,8 +103,10 @@ CREATE TABLE IF NOT EXISTS tipoveiculo_centrocusto (
 CREATE TABLE IF NOT EXISTS veiculo_motorista (grupo integer, empresa integer, veiculo text, motorista text, PRIMARY KEY (grupo, empresa, veiculo));
 CREATE TABLE IF NOT EXISTS manifesto (
     grupo integer, empresa integer, sequencia integer, veiculo text, carreta text, motorista text, dtemissao timestamp,
-    filial integer, unidade integer, diferenciadornumero integer, serie integer, numerosequencia bigint,
-    codigousuario integer,
+    filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer, dtcancelamento timestamp,
+    numerosequencia bigint,
+    filialafretamento integer, unidadeafretamento integer, diferenciadornumeroafretamento integer, numeroafretamento integer,
+    trajeto integer, codigoadministradorapef integer, codigousuario integer,
     PRIMARY KEY (grupo, empresa, sequencia));
 CREATE TABLE IF NOT EXISTS veiculo_pneu (veiculo text, posicao text, kmrodado integer NOT NULL DEFAULT 0, PRIMARY KEY (veiculo, posicao));
 CREATE TABLE IF NOT EXISTS bombacombustivel (bombacombustivel integer PRIMARY KEY, encerrante numeric(15,3) NOT NULL DEFAULT 0);
@@ -117,7 +119,8 @@ CREATE TABLE IF NOT EXISTS produto_agrupamento (grupo integer, empresa integer, 
 CREATE TABLE IF NOT EXISTS planoconta_habilitado_centrocusto (grupo integer, empresa integer, reduzido integer, centrocusto integer,
     PRIMARY KEY (grupo, empresa, reduzido, centrocusto));
 CREATE TABLE IF NOT EXISTS moeda_cambio (moeda integer, data date, valor numeric(15,6) NOT NULL, PRIMARY KEY (moeda, data));
-CREATE TABLE IF NOT EXISTS notafiscalentrada (id bigserial PRIMARY KEY, grupo integer, empresa integer, fornecedor text, numero integer, dtemissao date);
+CREATE TABLE IF NOT EXISTS notafiscalentrada (id bigserial PRIMARY KEY, grupo integer, empresa integer, fornecedor text, numero integer, dtemissao date,
+    filial integer, unidade integer, serie integer, chaveacesso text, codigousuario integer);
 CREATE TABLE IF NOT EXISTS bloqueiocontabilidade (grupo integer, empresa integer, dtbloqueio date, PRIMARY KEY (grupo, empresa));
 CREATE TABLE IF NOT EXISTS bloqueiocontabilidade_usuario (grupo integer, empresa integer, usuario integer, PRIMARY KEY (grupo, empresa, usuario));
 CREATE TABLE IF NOT EXISTS contapagar (

@@ -15,6 +15,7 @@ CREATE TABLE IF NOT EXISTS manifestoeletronico (
     encerrarautomaticamente integer NOT NULL DEFAULT 4, chaveacessomdfe text, ufemissor text, usuario integer,
     numeroprotocolocancelamento bigint, motivocancelamento text,
     codigousuario integer GENERATED ALWAYS AS (usuario) STORED, -- o nome que o Ava_XMLDISTRIBUICAOService lê
+    diferenciadornumeroorigem integer, serieorigem integer, numeroorigem bigint, chaveacessodocumento text, sequenciagerardocumentoautomatico bigint,
     PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 -- NFS-e: situacaonfse 5 a enviar, 1 enviada aguardando retorno, 3 autorizada, 4 cancelada.
 CREATE TABLE IF NOT EXISTS notafiscalservico (
@@ -64,6 +65,7 @@ CREATE TABLE IF NOT EXISTS pagamentoeletronicofrete (
     tipoinclusao integer, dratevioi integer NOT NULL DEFAULT 1, administradorapef integer, numerociot text, dtencerramento timestamp,
     encerrarautomaticamente integer NOT NULL DEFAULT 2, qtdtentativaencerramento integer NOT NULL DEFAULT 0, dtinc timestamp DEFAULT now(),
     cnpjcpfcontratado text, valorfrete numeric(15,2) NOT NULL DEFAULT 0,
+    tipodocumentoorigem integer, diferenciadornumeroorigem integer, serieorigem integer, numeroorigem bigint, sequenciagerardocumentoautomatico bigint,
     PRIMARY KEY (grupo, empresa, sequencia));
 CREATE TABLE IF NOT EXISTS gerardocumentoautomatico_pef (
     sequencia bigint PRIMARY KEY, grupo integer, empresa integer, sequenciapef bigint, tentativatransmitir integer NOT NULL DEFAULT 0);
@@ -90,7 +92,9 @@ CREATE TABLE IF NOT EXISTS reinf_declaracao (
 CREATE TABLE IF NOT EXISTS gerenciamentorisco (
     sequencia bigint PRIMARY KEY, grupo integer, empresa integer, situacao integer DEFAULT 1, tipoinclusao integer, dtcancelamento timestamp,
     grupodocumentoorigem integer, empresadocumentoorigem integer, filialdocumentoorigem integer, unidadedocumentoorigem integer,
-    qtdtentativatransmissao integer NOT NULL DEFAULT 0, dtinc timestamp DEFAULT now(), gerenciadorarisco integer);
+    qtdtentativatransmissao integer NOT NULL DEFAULT 0, dtinc timestamp DEFAULT now(),
+    tipodocumentoorigem integer, diferenciadornumeroorigem integer, serieorigem integer, numeroorigem bigint, veiculo text, motorista text,
+    sequenciagerardocumentoautomatico bigint, codigousuario integer, gerenciadorarisco integer);
 CREATE TABLE IF NOT EXISTS gerenciadorarisco (
     grupo integer, empresa integer, codigo integer, ativoinativo integer NOT NULL DEFAULT 1, PRIMARY KEY (grupo, empresa, codigo));
 

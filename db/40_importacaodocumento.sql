@@ -27,7 +27,7 @@ CREATE TABLE IF NOT EXISTS conhecimento (
     dtemissao timestamp, chaveacessocte text, chaveacessoctesubcontratacao text, cnpjcpfcodigoremetente text,
     cnpjcpfcodigodestinatario text, valortotal numeric(15,2), codigousuario integer, dtcancelamento timestamp,
     numeroprotocolocancelamento bigint, motivocancelamento text,
-    tipoinclusao integer, situacaocte integer NOT NULL DEFAULT 1, numerolote bigint, dtinc timestamp NOT NULL DEFAULT now(),
+    tipoinclusao integer, situacaocte integer NOT NULL DEFAULT 1, numerolote bigint, dtinc timestamp NOT NULL DEFAULT now(), chaveacessonfe text,
     cnpjcpfcodigopagadorfrete text, -- tomador (AvaProc: destinatário dos e-mails)
     -- Ava_XMLDISTRIBUICAOService: emissão eletrônica (1) ou física (2); remetente e destinatário pelos nomes que ele lê
     emissaoeletronica integer NOT NULL DEFAULT 1, remetente text GENERATED ALWAYS AS (cnpjcpfcodigoremetente) STORED,
@@ -67,7 +67,9 @@ CREATE TABLE IF NOT EXISTS integracaocyvelor_pedido (
 CREATE TABLE IF NOT EXISTS coleta (
     grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, serie integer, numero integer,
     dtinc timestamp NOT NULL DEFAULT now(), cnpjcpfcodigoremetente text, cnpjcpfcodigodestinatario text, valormercadoria numeric(15,2),
-    peso numeric(15,3), PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
+    peso numeric(15,3), dtbloqueadoservico timestamp, chaveacesso text, cnpjcpfcodigoredespachante text, veiculo text, motorista text,
+    trajeto integer, codigoadministradorapef integer, codigousuario integer,
+    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero));
 
 -- Texto do primeiro elemento de nome ptag (em qualquer namespace) dentro do primeiro elemento pgrupo do XML.
 CREATE OR REPLACE FUNCTION fnc_xml_texto(pxml xml, pgrupo text, ptag text) RETURNS text AS $$

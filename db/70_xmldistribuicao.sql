@@ -36,12 +36,7 @@ CREATE TABLE IF NOT EXISTS manutencao.sac_solicitacaodownloadlog (
 CREATE TABLE IF NOT EXISTS armazenamentosincronizacao (
     id bigserial PRIMARY KEY, situacao integer NOT NULL DEFAULT 1, dtinc timestamp NOT NULL DEFAULT now(), dtsincronizacao timestamp);
 
-CREATE TABLE IF NOT EXISTS afretamento (
-    grupo integer, empresa integer, filial integer, unidade integer, diferenciadornumero integer, numero integer, usuarioemissor integer,
-    PRIMARY KEY (grupo, empresa, filial, unidade, diferenciadornumero, numero));
+-- afretamento (usuarioemissor) está em 20_gerardocumentoautomatico.sql.
 
 -- Fatura (composicao 1 rascunho, sem PDF).
-CREATE TABLE IF NOT EXISTS fatura (
-    grupo integer, empresa integer, filial integer, unidade integer, sequencia integer, numero integer, composicao integer NOT NULL DEFAULT 2,
-    dtcancelamento timestamp, codigousuario integer,
-    PRIMARY KEY (grupo, empresa, filial, unidade, sequencia));
+-- fatura está em 20_gerardocumentoautomatico.sql.

@@ -7,6 +7,7 @@ namespace Repositorio.Util
         CTe = Cte,
         NFSAutonomo = 12,
         NFE = 12,
-        MDFe = 142
+        MDFe = 142,
+        Manifesto = 23
     }
 }

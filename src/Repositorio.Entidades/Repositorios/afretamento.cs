@@ -19,5 +19,6 @@ namespace Repositorio.Entidades.Repositorios
         [Key, Column(Order = 5)]
         public int numero { get; set; }
         public int usuarioemissor { get; set; }
+        public decimal? valorvalepedagio { get; set; }
     }
 }

@@ -47,6 +47,62 @@ namespace Repositorio.Services.WS.PEF {
                         pSequencia});
             return ((RetornoWSDrateVio)(results[0]));
         }
+        
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www.ediws.example/ediws/BuscarValorValePedagio", RequestNamespace="http://www.ediws.example/ediws", ResponseNamespace="http://www.ediws.example/ediws", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public RetornoWSRoterizacao BuscarValorValePedagio(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pCategoriaVeiculo, int pTrajeto, int pTipoTransacao, string pTipoConsulta, int pCodigoAdministradora) {
+            object[] results = this.Invoke("BuscarValorValePedagio", new object[] {
+                        pGrupo,
+                        pEmpresa,
+                        pFilial,
+                        pUnidade,
+                        pCategoriaVeiculo,
+                        pTrajeto,
+                        pTipoTransacao,
+                        pTipoConsulta,
+                        pCodigoAdministradora});
+            return ((RetornoWSRoterizacao)(results[0]));
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.3752.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.ediws.example/ediws")]
+    public partial class RetornoWSRoterizacao {
+        
+        private string codigoMensagemAdministradoraField;
+        
+        private string pedagioValorField;
+        
+        private string mensagemCompletaField;
+        
+        public string CodigoMensagemAdministradora {
+            get {
+                return this.codigoMensagemAdministradoraField;
+            }
+            set {
+                this.codigoMensagemAdministradoraField = value;
+            }
+        }
+        
+        public string PedagioValor {
+            get {
+                return this.pedagioValorField;
+            }
+            set {
+                this.pedagioValorField = value;
+            }
+        }
+        
+        public string MensagemCompleta {
+            get {
+                return this.mensagemCompletaField;
+            }
+            set {
+                this.mensagemCompletaField = value;
+            }
+        }
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.3752.0")]

@@ -3,6 +3,7 @@
 // gravaria. O envio dá ao contrato aguardando transmissão (situacao 5) com contratado e valor de frete o seu CIOT (situacao 1,
 // numerociot); o cancelamento cancela o contrato transmitido e não encerrado (situacao 3); o encerramento encerra o contrato
 // transmitido, não cancelado e ainda não encerrado (dtencerramento). Cada recusa traz o código da mensagem da administradora (administradorapef_mensagem).
+// A consulta do valor do vale-pedágio calcula o valor do trajeto e da categoria do veículo recebidos (3,50 por eixo em cada praça).
 using System;
 using System.Web.Services;
 using System.Xml.Serialization;
@@ -14,6 +15,7 @@ namespace Repositorio.Stubs
     {
         public enum SituacaoEnvio { [XmlEnum("0")] Item0, [XmlEnum("1")] Item1, [XmlEnum("2")] Item2 }
         public class RetornoWSDrateVio { public SituacaoEnvio SituacaoEnvio; public int CodigoMensagemAdministradora; public string MensagemCompleta; }
+        public class RetornoWSRoterizacao { public string CodigoMensagemAdministradora; public string PedagioValor; public string MensagemCompleta; }
 
         private const string Chave = " WHERE grupo = @p0 AND empresa = @p1 AND sequencia = @p2";
 
@@ -57,6 +59,18 @@ namespace Repositorio.Stubs
             if (Banco.Executar("UPDATE pagamentoeletronicofrete SET dtencerramento = now()" + Chave + " AND dtencerramento IS NULL", pGrupo, pEmpresa, pSequencia) == 0)
                 return Recusa(7, "Contrato de frete " + pSequencia + " já encerrado.");
             return new RetornoWSDrateVio { SituacaoEnvio = SituacaoEnvio.Item1, MensagemCompleta = "Contrato de frete " + pSequencia + " (CIOT " + pef[0][1] + ") encerrado." };
+        }
+
+        /// <summary>Valor do vale-pedágio: 3,50 por eixo (a categoria) em cada praça do trajeto (trajeto % 10 + 1 praças).</summary>
+        [WebMethod]
+        public RetornoWSRoterizacao BuscarValorValePedagio(int pGrupo, int pEmpresa, int pFilial, int pUnidade, int pCategoriaVeiculo, int pTrajeto,
+            int pTipoTransacao, string pTipoConsulta, int pCodigoAdministradora)
+        {
+            if (pTipoTransacao != 2 || pCategoriaVeiculo <= 0 || pCodigoAdministradora <= 0)
+                return new RetornoWSRoterizacao { CodigoMensagemAdministradora = "99", MensagemCompleta = "Transação, categoria ou administradora inválida." };
+            decimal valor = pCategoriaVeiculo * 3.50m * (pTrajeto % 10 + 1);
+            return new RetornoWSRoterizacao { CodigoMensagemAdministradora = "0", PedagioValor = valor.ToString(System.Globalization.CultureInfo.CurrentCulture),
+                MensagemCompleta = "Valor do vale-pedágio: " + valor };
         }
 
         private static RetornoWSDrateVio Recusa(int codigo, string mensagem)

@@ -74,7 +74,10 @@ namespace Repositorio.Services.Maintenance
             TrocarNumeroDefinitivo = 12,
             Transmitir = 13,
             ProcessarRetornoLote = Transmitir, ProcessarDocumentoEletroncio = Transmitir, ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO = Transmitir,
-            EncerraMDFeAnteriorEmAberto = GerarManifestoEletronico, PEF = GerarPagamentoEletronico, AverbarDocumentoPosEmissao = 14, ProcessarValePedagio = 15
+            EncerraMDFeAnteriorEmAberto = GerarManifestoEletronico, PEF = GerarPagamentoEletronico, AverbarDocumentoPosEmissao = 14, ProcessarValePedagio = 15,
+            Coleta = GerarManifesto, Afretamento = GerarAfretamento, PreparaCTeNFSeMDFesPendentes = GerarManifestoEletronico, ImportaThreadMDFe = GerarManifestoEletronico,
+            GeraProgramacaoEmbarqueColeta = GerarProgramaCaoEmbarque, GeraRedespachoColeta = GerarRedespachoContratado, gerarpef_ton = GerarPagamentoEletronico,
+            GeracaoTransporte = GerarTransporte, ProcessarTransporterFuturo = GerarTransporte, ImportaComplemento = GerarConhecimento
         }
         #endregion Rotinas de Emissão Automática
 
@@ -166,5 +169,16 @@ namespace Repositorio.Services.Maintenance
         /// <summary>armazenamentosincronizacao.situacao (2 sincronizado, gravado pelo servidor de impressão).</summary>
         public enum enuArmazenamentoSincronizacaoSituacao { Pendente = 1 }
         #endregion Distribuição de XML (Ava_XMLDISTRIBUICAOService)
+
+        #region Geração automática de documentos (FensaBex)
+        /// <summary>Tipo de log de GravarLogDocumentoAutomatico (2 erro, 3 atenção).</summary>
+        public enum enuLogProcesso { Error = 2, Atencao = 3 }
+
+        /// <summary>Tipo de documento de origem do monitor de faturamento (gerardocumentoautomatico.tipodocumento).</summary>
+        public enum enuDocumentoAutomatico { Coleta = 27, ProgramacaoEmbarque = 202 }
+
+        /// <summary>Tipo de transação enviada às administradoras de PEF.</summary>
+        public enum enuTipoTransacaoPEF { ValePedagio = 2 }
+        #endregion Geração automática de documentos (FensaBex)
     }
 }
