@@ -98,8 +98,9 @@ namespace Repositorio.Services.Tests
                 "'cliente@destino.example', 'copia@destino.example', 'oculta@destino.example', 'retorno@empresa110.example', 'Teste 110 e-mail', '<p>Segue o relatório</p>', 2, 2");
             ArquivoDoRegistro(11001, "relatorio.txt", "txt", "conteudo do relatorio");
             ArquivoDoRegistro(11001, "fatura", "csv", "numero;valor", 11001);
+            Registro(11007, 1, "emaildestinatario, emailassunto, emailconteudo, emailtipo, emailenviaurlanexo", "'cliente@destino.example', 'Teste 110 segundo e-mail', 'x', 1, 2");
 
-            bool enviou = Banco.ExecutarPartida("MelbeLixSvc3", () => Situacao(11001) == 2);
+            bool enviou = Banco.ExecutarPartida("MelbeLixSvc3", () => Situacao(11001) == 2 && Situacao(11007) == 2);
 
             Assert.True(enviou, "o e-mail não foi enviado: " + Log(11001));
             var email = Assert.Single(Emails("Teste 110 e-mail"));
@@ -109,6 +110,7 @@ namespace Repositorio.Services.Tests
             Assert.Contains("relatorio.txt", email);
             Assert.Contains("fatura.csv", email);
             Assert.Contains("logoEmpresa", email);
+            Assert.All(Emails("Teste 110"), x => Assert.Contains("iVBORw0KGgo=", x)); // o logotipo inteiro em cada e-mail da unidade
             Assert.Contains((string)Banco.Valor("SELECT emailidmensagem FROM arquivo.exportacaoarquivo WHERE id = 11001"), email);
             Assert.Equal(1L, Banco.Contar("SELECT numerotentativaenvio FROM arquivo.exportacaoarquivo WHERE id = 11001 AND dtenvio IS NOT NULL"));
         }

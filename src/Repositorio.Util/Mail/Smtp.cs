@@ -112,7 +112,11 @@ namespace Repositorio.Util.Mail
                         mensagem.Attachments.Add(new Attachment(new MemoryStream(anexo.Value), anexo.Key));
                     if (pEmail.logoEmpresa != null)
                     {
-                        var logo = new Attachment(pEmail.logoEmpresa, "logo.png", "image/png") { ContentId = "logoEmpresa" };
+                        var copiaLogo = new MemoryStream(); // cada mensagem lê (e descarta) a sua cópia, do início
+                        if (pEmail.logoEmpresa.CanSeek) pEmail.logoEmpresa.Position = 0;
+                        pEmail.logoEmpresa.CopyTo(copiaLogo);
+                        copiaLogo.Position = 0;
+                        var logo = new Attachment(copiaLogo, "logo.png", "image/png") { ContentId = "logoEmpresa" };
                         logo.ContentDisposition.Inline = true;
                         mensagem.Attachments.Add(logo);
                     }
