@@ -1324,6 +1324,14 @@ namespace Repositorio.Services.AvaProc
                     listaRetorno.Add(new Param() { nome = "Codigousuario", value = Convert.ToString(pDoc.CodigoUsuario) });
                     listaRetorno.Add(new Param() { nome = "Cnpjcpfcodigoemissor", value = Convert.ToString(pDoc.CnpjCpfCodigoEmissor) });
                     break;
+                case 7://Fatura
+                    listaRetorno.Add(new Param() { nome = "Grupo", value = Convert.ToString(pDoc.Grupo) });
+                    listaRetorno.Add(new Param() { nome = "Empresa", value = Convert.ToString(pDoc.Empresa) });
+                    listaRetorno.Add(new Param() { nome = "Filial", value = Convert.ToString(pDoc.Filial) });
+                    listaRetorno.Add(new Param() { nome = "Unidade", value = Convert.ToString(pDoc.Unidade) });
+                    listaRetorno.Add(new Param() { nome = "Sequencia", value = Convert.ToString(pDoc.NumeroSequencia) });
+                    listaRetorno.Add(new Param() { nome = "Usuario", value = Convert.ToString(pDoc.CodigoUsuario) });
+                    break;
                 case 13://CRT
                     listaRetorno.Add(new Param() { nome = "Grupo", value = Convert.ToString(pDoc.Grupo) });
                     listaRetorno.Add(new Param() { nome = "Empresa", value = Convert.ToString(pDoc.Empresa) });

@@ -170,6 +170,8 @@ namespace Repositorio.Services.Tests
                             "convert_from(substr(conteudoarquivopdfdocumento, 1, 4), 'LATIN1')) FROM manutencao.sac_solicitacaodownloaddocumento WHERE id = 1620"));
             Assert.Equal("DOC7_1.pdf %PDF", Banco.Valor("SELECT nomearquivopdffatura || ' ' || convert_from(substr(conteudoarquivopdffatura, 1, 4), 'LATIN1') " +
                                                       "FROM manutencao.sac_solicitacaodownloaddocumento WHERE id = 1621"));
+            Assert.Equal(1L, Banco.Contar("SELECT count(*) FROM manutencao.sac_solicitacaodownloaddocumento WHERE id = 1621 AND position(" + // o relatório da própria fatura
+                "'(Grupo=162) '' (Empresa=1) '' (Filial=1) '' (Unidade=1) '' (Sequencia=1) '' (Usuario=7)' in convert_from(conteudoarquivopdffatura, 'LATIN1')) > 0"));
             Assert.Equal("1622:Processo Abortado! Não foi possível obter o XML do documento.", Banco.Valor("SELECT string_agg(idsolicitacaodownloaddoc || ':' || mensagem, '|') " +
                                                                                                        "FROM manutencao.sac_solicitacaodownloadlog WHERE idsolicitacaodownload = 1620"));
         }
