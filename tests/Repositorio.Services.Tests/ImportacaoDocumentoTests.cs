@@ -141,7 +141,7 @@ namespace Repositorio.Services.Tests
             string cteNovo = Chave(cnpj, 57, 21), cteRepetido = Chave(cnpj, 57, 22), nfe = Chave(cnpj, 55, 23), cteCancelado = Chave(cnpj, 57, 24);
             Parametros("EDIWS_RaizUrl", Stubs, "logDebug", "true");
             Banco.Valor($"INSERT INTO filial (grupo, empresa, codigo, cnpj) VALUES (132, 1, 1, '{cnpj}'); INSERT INTO empresa_configuracao (grupo, empresa, chaveacessowebservicedocumentoeletronico) VALUES (132, 1, 'CHAVE132'); " +
-                "INSERT INTO integracaoxmlemitidoterceiro_documento (tipodocumento, grupo, empresa, filial, unidade, usuarioemissor) VALUES (6, 132, 1, 1, 1, 7), (12, 132, 1, 1, 1, 7); " +
+                "INSERT INTO integracaoxmlemitidoterceiro_documento (tipodocumento, grupo, empresa, filial, unidade, usuarioemissor) VALUES (6, 132, 1, 9, 1, 7), (6, 132, 1, 1, 1, 7), (12, 132, 1, 1, 1, 7); " +
                 "INSERT INTO conhecimento (grupo, empresa, filial, unidade, diferenciadornumero, serie, numero, chaveacessocte) VALUES (132, 1, 1, 1, 1, 1, 22, 'OUTRA'), " +
                 $"(132, 1, 1, 1, 1, 1, 24, '{cteCancelado}')");
             string xml = "INSERT INTO xmldocumentoeletronico (grupo, empresa, filial, sequencia, dtinc, tipodocumento, cnpjcpfcodigoemissor, chaveacesso, conteudoxml, tipoinclusao, " +
@@ -165,6 +165,7 @@ namespace Repositorio.Services.Tests
             Assert.Contains("Já existe o CT-e série 1 número 22", Texto("SELECT mensagem FROM integracaoxmlemitidoterceiro_log WHERE grupo = 132"));
             Assert.Equal(141260000000777L, Contar($"SELECT numeroprotocolocancelamento FROM conhecimento WHERE chaveacessocte = '{cteCancelado}'"));
             Assert.Equal(2L, Contar($"SELECT cancelardocumentoidee FROM xmldocumentoeletronico WHERE chaveacesso = '{cteCancelado}'"));
+            Assert.Equal(1L, Contar("SELECT count(*) FROM manutencao.logservico WHERE grupo = 132 AND filial = 9 AND mensagem = 'Processo Abortado! Filial não encontrada.'")); // a configuração lida primeiro
         }
 
         [Fact]

@@ -48,6 +48,7 @@ namespace Repositorio.Services.BrabeVio
                                     pGrupo: config.Grupo,
                                     pEmpresa: config.Empresa,
                                     pFilial: config.Filial);
+                                    continue;
                                 }//fim filial null
                             }//fim filrepositorio
                             //FIM VALIDAÇÃO
