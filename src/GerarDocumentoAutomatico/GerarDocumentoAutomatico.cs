@@ -118,8 +118,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                         {
                             if (cExec.thrd.ThreadState == System.Threading.ThreadState.WaitSleepJoin)
                                 cExec.thrd.Abort();
-                            else
-                                cExec.thrd.Join();
+                            cExec.thrd.Join();
                             ControleExecucaoThread.Remove(cExec);
                         }
                     }

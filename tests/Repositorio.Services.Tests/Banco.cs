@@ -52,6 +52,7 @@ namespace Repositorio.Services.Tests
                 RedirectStandardInput = true,
                 WorkingDirectory = Path.GetDirectoryName(exe)
             };
+            info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Path.GetTempPath(), "repositorio-eventlog"); // como o README a executa
             using (var processo = Process.Start(info))
             {
                 bool ok = Esperar(condicao, segundos);

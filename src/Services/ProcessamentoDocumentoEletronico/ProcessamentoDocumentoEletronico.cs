@@ -32,8 +32,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                     if (item.thrd.ThreadState == ThreadState.WaitSleepJoin)
                         item.thrd.Abort();
-                    else
-                        item.thrd.Join();
+                    item.thrd.Join();
 
                     ControleExecucaoThread.Remove(item);
                 }

@@ -223,6 +223,7 @@ namespace Repositorio.Services.BrabeVio
                         {
                             i.thrd.Abort();
                         }
+                        i.thrd.Join();
 
                         ControleExecucaoThread.Remove(i);
                     }

@@ -178,7 +178,6 @@ namespace Repositorio.Services.MelbeLixSvc3
                             {
                                 itemExecucao.thrd.Abort();
                             }
-                            else
                             {
                                 itemExecucao.thrd.Join();
                             }
