@@ -1079,7 +1079,7 @@ namespace Repositorio.Services.AvaProc
                     x.diferenciadornumerodocumento == pDoc.DiferenciadorNumeroOrigem &&
                     x.seriedocumento == pDoc.SerieOrigem &&
                     x.numerodocumento == pDoc.NumeroSequenciaOrigem
-                ).First();
+                ).FirstOrDefault();
 
                 if (objManifestoComp != null)
                 {
