@@ -166,6 +166,7 @@ namespace Repositorio.Services.PelmeLia
                             cteUsoIndevidoPorCNPJ[pFilial.cnpj] = DateTime.Now;
                         else
                             cteUsoIndevidoPorCNPJ.Add(pFilial.cnpj, DateTime.Now);
+                        break;
                     }
                     else if (retdistdfeint.cStat == "138")
                     {
@@ -208,6 +209,7 @@ namespace Repositorio.Services.PelmeLia
                     {
                         msg = string.Format("CTeDistribuicaoDFe, CNPJ Filial: {0}, cStat: {1}, xMotivo: {2}.", pFilial.cnpj, retdistdfeint.cStat, retdistdfeint.xMotivo);
                         plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ExecuteConsultaSefazCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
+                        break;
                     }
                 }
             }
@@ -850,6 +852,7 @@ namespace Repositorio.Services.PelmeLia
                             nfeUsoIndevidoPorCNPJ[pFilial.cnpj] = DateTime.Now;
                         else
                             nfeUsoIndevidoPorCNPJ.Add(pFilial.cnpj, DateTime.Now);
+                        break;
                     }
                     else if (retdistdfeint.cStat == "138")
                     {
@@ -892,6 +895,7 @@ namespace Repositorio.Services.PelmeLia
                     {
                         msg = string.Format("NFeDistribuicaoDFe, CNPJ Filial: {0}, cStat: {1}, xMotivo: {2}.", pFilial.cnpj, retdistdfeint.cStat, retdistdfeint.xMotivo);
                         plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ExecuteConsultaSefazNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
+                        break;
                     }
                 }
             }
