@@ -386,8 +386,8 @@ namespace Repositorio.Services.Maintenance
 
             try
             {
-                _gerenciamentoservico_parametroRepositorio = new gerenciamentoservico_parametroRepositorio();
-                _gerenciamentoservico_parametro_listaRepositorio = new gerenciamentoservico_parametro_listaRepositorio();
+                _gerenciamentoservico_parametroRepositorio = (ctxExterno == null) ? new gerenciamentoservico_parametroRepositorio() : new gerenciamentoservico_parametroRepositorio(ctxExterno);
+                _gerenciamentoservico_parametro_listaRepositorio = (ctxExterno == null) ? new gerenciamentoservico_parametro_listaRepositorio() : new gerenciamentoservico_parametro_listaRepositorio(ctxExterno);
 
                 gerenciamentoservico_parametro _gerenciamentoservico_parametro = _gerenciamentoservico_parametroRepositorio.Get(x => x.codigoservico == nCodigoServico && x.nomeparametro == NomeParametro).FirstOrDefault();
 
