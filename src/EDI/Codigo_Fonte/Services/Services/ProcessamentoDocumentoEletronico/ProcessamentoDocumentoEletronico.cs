@@ -254,7 +254,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     RegErro = false;
 
                     string msg = $"Retorno do EDIWS método \"EnviarLoteDocumentoEletronicoLote\" paramêtros" +
-                                 $"({confEmp.chaveacessowebservicedocumentoeletronico},{DocEle.grupo},{DocEle.empresa},{DocEle.uf}," +
+                                 $"(***,{DocEle.grupo},{DocEle.empresa},{DocEle.uf}," +
                                  $"{DocEle.tipodocumento},{DocEle.numerolote}): {Environment.NewLine}{rovcte.Mensagem}";
 
                     plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Debug, ToString() + ".processarLote",
@@ -291,7 +291,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 else
                 {
                     string msg = $"Retorno do EDIWS método \"EnviarLoteDocumentoEletronicoLote\" paramêtros" +
-                                 $"({confEmp.chaveacessowebservicedocumentoeletronico},{DocEle.grupo},{DocEle.empresa},{DocEle.uf}," +
+                                 $"(***,{DocEle.grupo},{DocEle.empresa},{DocEle.uf}," +
                                  $"{DocEle.tipodocumento},{DocEle.numerolote}): {Environment.NewLine}{rovcte.Mensagem}";
                     plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".processarLote",
                            msg, null, 158, DocEle.grupo, DocEle.empresa, DocEle.filial, DocEle.unidade,
