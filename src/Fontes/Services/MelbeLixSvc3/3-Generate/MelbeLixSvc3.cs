@@ -293,7 +293,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                 if (ParametroSistema.QuantidadeEmailHora != 0)
                 {
                     //realiza a validação de limite de envio por hora e reset variavel caso seja hora atual
-                    if (this.horaLimiteEmails == 0 || this.horaLimiteEmails != DateTime.Now.Hour)
+                    if (this.horaLimiteEmails != DateTime.Now.Hour)
                     {
                         this.horaLimiteEmails = DateTime.Now.Hour;
                         this.qtdEmailsEnviadosHora = 0;
