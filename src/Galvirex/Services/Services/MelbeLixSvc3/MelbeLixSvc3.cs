@@ -316,7 +316,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                 {
                     stbURL.Append(key);
                     stbURL.Append("=");
-                    stbURL.Append(query[key]);
+                    stbURL.Append(HttpUtility.UrlEncode(query[key]));
 
                     if (cntQuery > 1)
                     {
@@ -401,7 +401,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                     stbRetorno.Append("&");
                     stbRetorno.Append(Parametro.nomeparametro);
                     stbRetorno.Append("=");
-                    stbRetorno.Append(Parametro.valorparametro);
+                    stbRetorno.Append(HttpUtility.UrlEncode(Parametro.valorparametro));
                 }
             }
             
