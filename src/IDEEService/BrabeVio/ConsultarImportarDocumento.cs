@@ -23,6 +23,7 @@ namespace Repositorio.Services.BrabeVio
             var strSQL = "";
 
             var URL = "";
+            var bSucesso = false;
             try
             {
                 if (pIntegXmlEmitxml.ambienteemissao == 1)
@@ -91,6 +92,7 @@ namespace Repositorio.Services.BrabeVio
                         return;
                     }
 
+                    bSucesso = true;
                     var listXML = new List<List<int>>();
                     var tempList = new List<int>();
 
@@ -120,6 +122,7 @@ namespace Repositorio.Services.BrabeVio
                                 ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", strSQL, null, null, null,
                                 pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null,
                                 null, null, null, null, pIntegXmlEmitxml.id);
+                            bSucesso = false;
                         }
                         else
                         {
@@ -185,6 +188,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception e)
             {
+                bSucesso = false;
                 plog.GravarLog(enuTipoLog.Debug,
                             ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", null, null, null,
                             pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial,
@@ -193,7 +197,7 @@ namespace Repositorio.Services.BrabeVio
             }
             finally
             {
-                if (pIntegXmlEmitxml.consultardataespecifica == 1)
+                if (pIntegXmlEmitxml.consultardataespecifica == 1 && bSucesso)
                 {
                     using (var repositorio = new integracaoxmlemitidoterceiro_xmlRepositorio(pTransacao.getContext()))
                     {
