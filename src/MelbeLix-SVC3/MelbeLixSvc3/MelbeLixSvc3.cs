@@ -199,7 +199,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                 if (pControleSeq > 9999)
                     pControleSeq = pControleSeq - (Convert.ToInt32(Math.Truncate(Convert.ToDecimal(pControleSeq / 9999))) * 9999);
 
-                cVal = System.Text.RegularExpressions.Regex.Replace(pValorParametro.ToUpper(), "{SEQUENCIACLIENTE}", Convert.ToString(pControleSeq).PadLeft(4, '0'), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                cVal = System.Text.RegularExpressions.Regex.Replace(cVal, "{SEQUENCIACLIENTE}", Convert.ToString(pControleSeq).PadLeft(4, '0'), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             }
 
             if (cVal.Equals(pValorParametro?.ToUpper()))
@@ -222,6 +222,8 @@ namespace Repositorio.Services.MelbeLixSvc3
             {
                 while (bNonStop)
                 {
+                    try
+                    {
                     using (var transacao = new Transacao())
                     {
 
@@ -264,6 +266,11 @@ namespace Repositorio.Services.MelbeLixSvc3
                                 }
                             }
                         }
+                    }
+                    }
+                    catch (Exception exLoop)
+                    {
+                        EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, null, EventLogEntryType.Error, exLoop);
                     }
 
                     if (bNonStop)
