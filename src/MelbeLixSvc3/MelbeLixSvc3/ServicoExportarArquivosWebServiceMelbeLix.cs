@@ -165,7 +165,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                                 c.postDados = str.ToString();
                             else
                             {
-                                using (StreamReader sr = new StreamReader(str))
+                                using (StreamReader sr = new StreamReader(str, (Path.GetExtension(vFileName).ToLower() == ".csv" || Path.GetExtension(vFileName).ToLower() == ".xls") ? Encoding.Default : Encoding.UTF8))
                                 {
                                     c.postDados = sr.ReadToEnd();
                                     c.postDados = c.postDados.TrimStart('"').TrimEnd('"');
