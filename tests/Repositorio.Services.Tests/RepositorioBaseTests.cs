@@ -61,5 +61,25 @@ namespace Repositorio.Services.Tests
                 Banco.Valor(Apagar);
             }
         }
+
+        [Fact]
+        public void SaveAll_SemTransacaoAberta_GravaTudoOuNada()
+        {
+            Banco.Valor(Apagar);
+            try
+            {
+                using (var rep = new gerenciamentoservico_parametroRepositorio())
+                {
+                    rep.Adicionar(Novo("a", "1"));
+                    rep.Adicionar(Novo("a", "2"));   // a mesma chave
+                    Assert.ThrowsAny<Exception>(() => rep.SaveAll());
+                }
+                Assert.Equal(0L, Banco.Contar("SELECT count(*) FROM manutencao.gerenciamentoservico_parametro WHERE codigoservico = 9002"));
+            }
+            finally
+            {
+                Banco.Valor(Apagar);
+            }
+        }
     }
 }

@@ -30,6 +30,8 @@ namespace Repositorio.DAL.Contexto
         public IQueryable<redespachocontratado_parametro> redespachocontratado_parametro =>
             Consultar<redespachocontratado_parametro>("SELECT * FROM public.redespachocontratado_parametro").AsQueryable();
 
+        public bool EmTransacao => transacao != null;
+
         public void Begin()
         {
             Abrir();

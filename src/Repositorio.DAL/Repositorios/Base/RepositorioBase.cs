@@ -131,9 +131,23 @@ namespace Repositorio.DAL.Repositorios.Base
         public void SaveAll()
         {
             var executar = pendentes.ToList();
-            pendentes.Clear();
-            foreach (var acao in executar)
-                acao();
+            bool transacaoPropria = !contexto.EmTransacao; // tudo ou nada, como o SaveChanges do EF6
+            if (transacaoPropria)
+                contexto.Begin();
+            try
+            {
+                foreach (var acao in executar)
+                    acao();
+                if (transacaoPropria)
+                    contexto.Commit();
+            }
+            catch
+            {
+                if (transacaoPropria)
+                    contexto.Rollback();
+                throw;
+            }
+            pendentes.RemoveRange(0, executar.Count);
         }
 
         /// <summary>Próximo número da tabela (e chaves) por fnc_sequence.</summary>
