@@ -133,7 +133,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 			{
 				var retorno = new DAL.Funcoes.fnc_gerardocumentoautomatico_processar_programacaoembarqueFuncao(pTransacao.getContext()).Executar(gerardocaut.usuariocodigoemissor, gerardocaut.sequencia);
 
-				if (retorno.erro)
+				if (!retorno.erro)
 				{
 					// Sem erro
 					if (retorno.numeroprogramacaoembarque != null)
