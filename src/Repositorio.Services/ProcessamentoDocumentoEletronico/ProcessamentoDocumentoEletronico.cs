@@ -131,7 +131,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                         plog.GravarLog(retornoAverbarDocMDFe.tipolog, retornoAverbarDocMDFe.rotina, retornoAverbarDocMDFe.mensagem, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, docEleLoteDoc.cnpjcpfcodigoemissordocumento);
 
                                         if (retornoAverbarDocMDFe.tipolog == enuTipoLog.Warning || retornoAverbarDocMDFe.tipolog == enuTipoLog.Error)
-                                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, retornoAverbarDocMDFe.rotina, sMensagemErro, (int)docEleLote.usuario, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
+                                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, retornoAverbarDocMDFe.rotina, retornoAverbarDocMDFe.mensagem, (int)docEleLote.usuario, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
                                     }
                                 }
 
