@@ -40,6 +40,7 @@ namespace Repositorio.Util.Mail
     public class Smtp : IDisposable
     {
         private SmtpClient cliente;
+        private bool aceitarQualquerCertificado;
 
         public SslProtocols SslProtocols { get; set; }
 
@@ -60,15 +61,15 @@ namespace Repositorio.Util.Mail
             cliente = new SmtpClient(pServidor, pPorta ?? 25) { EnableSsl = pSsl, DeliveryMethod = SmtpDeliveryMethod.Network };
             if (SslProtocols != SslProtocols.None)
                 ServicePointManager.SecurityProtocol = (SecurityProtocolType)(int)SslProtocols;
-            if (pAceitarQualquerCertificado)
-                ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
+            aceitarQualquerCertificado = pAceitarQualquerCertificado;
         }
 
         /// <summary>Conta de envio; com autenticar false o servidor não recebe credenciais.</summary>
         public void login(string pUsuario, string pSenha, bool pAutenticar, bool pUsarCredencialPadrao)
         {
             cliente.UseDefaultCredentials = pUsarCredencialPadrao;
-            cliente.Credentials = pAutenticar && !pUsarCredencialPadrao ? new NetworkCredential(pUsuario, pSenha) : null;
+            if (!pUsarCredencialPadrao)
+                cliente.Credentials = pAutenticar ? new NetworkCredential(pUsuario, pSenha) : null;
         }
 
         private static IEnumerable<string> Enderecos(string pLista)
@@ -120,7 +121,18 @@ namespace Repositorio.Util.Mail
                         logo.ContentDisposition.Inline = true;
                         mensagem.Attachments.Add(logo);
                     }
-                    cliente.Send(mensagem);
+                    var validacaoAnterior = ServicePointManager.ServerCertificateValidationCallback;
+                    if (aceitarQualquerCertificado)
+                        ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
+                    try
+                    {
+                        cliente.Send(mensagem);
+                    }
+                    finally
+                    {
+                        if (aceitarQualquerCertificado)
+                            ServicePointManager.ServerCertificateValidationCallback = validacaoAnterior;
+                    }
                 }
                 resposta.erro = false;
                 resposta.mensagem = "E-mail enviado.";
