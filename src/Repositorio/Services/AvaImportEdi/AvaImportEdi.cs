@@ -57,6 +57,10 @@ namespace Repositorio.Services.AvaImportEdi
                 {
                     importExecutor = new PelvivioImportaNotaFiscalSimples.PelvivioImportaNotaFiscalSimples(this.log);
                 }
+                else
+                {
+                    continue;
+                }
                 this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos3", str);
                 foreach (FileInfo file in target1)
                 {
@@ -92,6 +96,10 @@ namespace Repositorio.Services.AvaImportEdi
                 else if (new int[] { 3, 4 }.Contains(agenda.tipoimportacao))
                 {
                     importExecutor = new PelvivioImportaNotaFiscalSimples.PelvivioImportaNotaFiscalSimples(this.log);
+                }
+                else
+                {
+                    continue;
                 }
                 try
                 {
