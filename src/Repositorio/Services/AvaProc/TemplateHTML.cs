@@ -112,7 +112,7 @@ namespace Repositorio.Services.AvaProc
 						{
 							caminhoTemplate =
 								CarregarTemplateHTML("DrateVio.ArquivoModeloNFSe"
-								, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/nfs-e.html") : ParametroSistema.DrateVioArquivoModeloCTe);
+								, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/nfs-e.html") : ParametroSistema.DrateVioArquivoModeloNFSe);
 						}
 						else
 						{
@@ -120,7 +120,7 @@ namespace Repositorio.Services.AvaProc
 							{
 								caminhoTemplate =
 									CarregarTemplateHTML("DrateVio.ArquivoModeloCancelamentoNFSe"
-									, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/canc_nfs-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoCTe);
+									, (!ParametroSistema.DrateVioArquivoEspecificarCaminho) ? Path.Combine(diretorio, "mail/canc_nfs-e.html") : ParametroSistema.DrateVioArquivoModeloCancelamentoNFSe);
 							}
 						}
 					}
