@@ -276,7 +276,7 @@ namespace Repositorio.Services.Maintenance
             }
             finally
             {
-                repositorioFunction.Dispose();
+                if (repositorioFunction != null) repositorioFunction.Dispose();
             }
         }
     }
