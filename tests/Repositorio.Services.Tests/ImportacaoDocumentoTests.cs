@@ -100,17 +100,20 @@ namespace Repositorio.Services.Tests
             Arquivo($"unidocs/{cnpj}/{ontem}/c.xml", NFe(nfe, cnpj, 2));
             Arquivo($"unidocs/{cnpj}/{ontem}/d.xml", MDFe(mdfe, cnpj));
             Parametros("UrlProducaoWSUnidocsAutenticacao", Stubs + "Unidocs/WsAutenticacao.asmx", "UrlProducaoWSUnidocsConsultaDownloadCTe", Stubs + "Unidocs/WsConsultaDownloadCTe.asmx");
-            Banco.Valor($"INSERT INTO filial (grupo, empresa, codigo, cnpj) VALUES (130, 1, 1, '{cnpj}'); INSERT INTO integracaoxmlemitidoterceiro_xml (grupo, empresa, filial, tipointegracao, senha, " +
-                        $"consultardataespecifica, dtdataespecifica) VALUES (130, 1, 1, 2, 'segredo', 1, '{ontem}')");
+            Banco.Valor($"INSERT INTO filial (grupo, empresa, codigo, cnpj) VALUES (130, 1, 1, '{cnpj}'), (130, 1, 2, '13000000000102'); INSERT INTO integracaoxmlemitidoterceiro_xml (grupo, empresa, filial, tipointegracao, senha, " +
+                        $"consultardataespecifica, dtdataespecifica) VALUES (130, 1, 1, 2, 'segredo', 1, '{ontem}'), (130, 1, 2, 2, 'errada', 1, '{ontem}')");
 
-            Assert.True(Banco.ExecutarPartida("IDEEService", () => Contar("SELECT count(*) FROM integracaoxmlemitidoterceiro_xml WHERE grupo = 130 AND dtdataespecifica = current_date") == 1),
+            Assert.True(Banco.ExecutarPartida("IDEEService", () => Contar("SELECT count(*) FROM integracaoxmlemitidoterceiro_xml WHERE grupo = 130 AND filial = 1 AND dtdataespecifica = current_date") == 1 &&
+                Contar("SELECT count(*) FROM manutencao.logservico WHERE codigoservico = 5 AND grupo = 130 AND filial = 2 AND mensagem LIKE '%autenticar a sessão%'") > 0),
                 "a data específica não avançou");
+
+            Assert.Equal(DateTime.Today.AddDays(-1), (DateTime)Banco.Valor("SELECT dtdataespecifica FROM integracaoxmlemitidoterceiro_xml WHERE grupo = 130 AND filial = 2"));   // sem sessão, o dia fica para a próxima
 
             Assert.Equal(3L, Contar("SELECT count(*) FROM xmldocumentoeletronico WHERE grupo = 130 AND tipoinclusao = 10 AND emissaoterceiro = 1"));
             Assert.Equal(6L, Contar($"SELECT tipodocumento FROM xmldocumentoeletronico WHERE chaveacesso = '{cte}'"));
             Assert.Equal(12L, Contar($"SELECT tipodocumento FROM xmldocumentoeletronico WHERE chaveacesso = '{nfe}'"));
             Assert.Equal(142L, Contar($"SELECT tipodocumento FROM xmldocumentoeletronico WHERE chaveacesso = '{mdfe}'"));
-            Assert.NotEmpty(Texto("SELECT idsessao FROM integracaoxmlemitidoterceiro_xml WHERE grupo = 130"));
+            Assert.NotEmpty(Texto("SELECT idsessao FROM integracaoxmlemitidoterceiro_xml WHERE grupo = 130 AND filial = 1"));
         }
 
         [Fact]

@@ -274,6 +274,7 @@ namespace Repositorio.Services.BrabeVio
             #region Variáveis de controle interno do método
             List<string> lstDatas = new List<string>();
             string cTextoLog = "";
+            bool bProcessado = false;
             #endregion
 
             try
@@ -370,6 +371,7 @@ namespace Repositorio.Services.BrabeVio
                         #endregion
                         ImportarDocumentoEletronicoEmitidoZALVETRA_Embarcador(string.Empty, data, pIntegxmlemitxml, filialEnvio, pTransacao, plog);
                     }
+                    bProcessado = true;
                     #endregion
                 }
                 #endregion
@@ -380,7 +382,7 @@ namespace Repositorio.Services.BrabeVio
             }
             finally
             {
-                if (pIntegxmlemitxml.consultardataespecifica == 1)
+                if (pIntegxmlemitxml.consultardataespecifica == 1 && bProcessado)
                 {
                     using (integracaoxmlemitidoterceiro_xmlRepositorio repIntegXmlEmitidoTerceiro = new integracaoxmlemitidoterceiro_xmlRepositorio(pTransacao.getContext()))
                     {
