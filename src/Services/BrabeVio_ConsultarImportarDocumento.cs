@@ -20,6 +20,7 @@ namespace Repositorio.Services.BrabeVio
         {
             string sRetorno = "";
             string sEnderecoWebService = "";
+            bool bFalhou = false;
 
             try
             {
@@ -84,6 +85,7 @@ namespace Repositorio.Services.BrabeVio
                     }
                     catch (Exception ex)
                     {
+                        bFalhou = true;
                         sRetorno = string.Format("Url WebService: {0},", sEnderecoWebService);
                         plog.GravarLog(enuTipoLog.Exception, string.Concat(this.ToString(), ".", "ProcessarImportacaoMULTICTE_ImportarXMLCTe", ".", "AcessoWebService"), sRetorno, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null, null, null, null, null, null, pIntegXmlEmitxml.id, ex, EventoWindowsLog, EventoWindowsFonte);
                         return;
@@ -91,6 +93,7 @@ namespace Repositorio.Services.BrabeVio
                     //
                     if (RetornoProtocolosCTe.Status == false)
                     {
+                        bFalhou = true;
                         sRetorno = string.Format("Ocorreu um erro ao ObterProtocolos, Status: {0}, Mensagem: {1}.", RetornoProtocolosCTe.Status, RetornoProtocolosCTe.Mensagem);
                         plog.GravarLog(enuTipoLog.Exception, string.Concat(this.ToString(), ".", "ProcessarImportacaoMULTICTE_ImportarXMLCTe"), sRetorno, null, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null, null, null, null, null, pIntegXmlEmitxml.id);
                         return;
@@ -121,6 +124,7 @@ namespace Repositorio.Services.BrabeVio
                             protocolos.ToArray());
                         if (RetornoXMLsCTe.Status == false)
                         {
+                            bFalhou = true;
                             sRetorno = string.Format("Ocorreu um erro ao ObterXML, Status: {0}, Mensagem: {1}.", RetornoXMLsCTe.Status, RetornoXMLsCTe.Mensagem);
                             plog.GravarLog(enuTipoLog.Exception, string.Concat(this.ToString(), ".", "ProcessarImportacaoMULTICTE_ImportarXMLCTe"), sRetorno, null, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null, null, null, null, null, pIntegXmlEmitxml.id);
                             continue;
@@ -167,6 +171,7 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception ex)
             {
+                bFalhou = true;
                 plog.GravarLog(enuTipoLog.Exception, string.Concat(this.ToString(), ".", "ProcessarImportacaoMULTICTE_ImportarXMLCTe"), null, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null, null, null, null, null, null, pIntegXmlEmitxml.id, ex, EventoWindowsLog, EventoWindowsFonte);
             }
             finally
@@ -174,7 +179,7 @@ namespace Repositorio.Services.BrabeVio
                 //
                 // Atualizar a data de importacao para o dia seguinte
                 //
-                if (pIntegXmlEmitxml.consultardataespecifica == 1)
+                if (pIntegXmlEmitxml.consultardataespecifica == 1 && !bFalhou)
                 {
                     using (DAL.Repositorios.integracaoxmlemitidoterceiro_xmlRepositorio EmpRepo = new DAL.Repositorios.integracaoxmlemitidoterceiro_xmlRepositorio(pTransacao.getContext()))
                     {
