@@ -6,8 +6,8 @@ namespace Repositorio.Services.Tests
     public class LimpezaTests
     {
         private const string Apagar =
-            "DELETE FROM manutencao.agendamentodelecaoregistro WHERE sequencia IN (9101, 9102, 9103, 9104); DELETE " + Aviso + "; " +
-            "DROP TABLE IF EXISTS public.teste_limpeza_a, public.teste_limpeza_b, public.teste_limpeza_c, public.teste_limpeza_d";
+            "DELETE FROM manutencao.agendamentodelecaoregistro WHERE sequencia IN (9101, 9102, 9103, 9104, 9105); DELETE " + Aviso + "; " +
+            "DROP TABLE IF EXISTS public.teste_limpeza_a, public.teste_limpeza_b, public.teste_limpeza_c, public.teste_limpeza_d, public.teste_limpeza_e";
 
         private const string Aviso = "FROM manutencao.logservico WHERE codigoservico = 2 AND mensagem LIKE '%condição para o agendamento de sequencia 9104,%'";
 
@@ -28,15 +28,17 @@ namespace Repositorio.Services.Tests
         public void CleanService_PelaPartida_ExcluiSoOsRegistrosAntigosDoAgendamentoNaJanela()
         {
             Banco.Valor(Apagar);
-            Banco.Valor(Tabela("teste_limpeza_a") + Tabela("teste_limpeza_b") + Tabela("teste_limpeza_c") + Tabela("teste_limpeza_d") +
+            Banco.Valor(Tabela("teste_limpeza_a") + Tabela("teste_limpeza_b") + Tabela("teste_limpeza_c") + Tabela("teste_limpeza_d") + Tabela("teste_limpeza_e") +
                 Agendamento(9101, "teste_limpeza_a", "'2000-01-01 00:00:00'", "'2000-01-01 23:59:59'") +
                 Agendamento(9102, "teste_limpeza_b", "now() + interval '2 hours'", "now() + interval '3 hours'") +
                 Agendamento(9103, "teste_limpeza_c", "'2000-01-01 00:00:00'", "'2000-01-01 23:59:59'", semanaSemHoje: "sim") +
-                Agendamento(9104, "teste_limpeza_d", "'2000-01-01 00:00:00'", "'2000-01-01 23:59:59'").Replace("'dtinclusao'", "'naoexiste'"));
+                Agendamento(9104, "teste_limpeza_d", "'2000-01-01 00:00:00'", "'2000-01-01 23:59:59'").Replace("'dtinclusao'", "'naoexiste'") +
+                Agendamento(9105, "teste_limpeza_e", "now() - interval '1 minute'", "now() - interval '2 minutes'"));   // janela que passa da meia-noite
             Banco.Valor("UPDATE manutencao.gerenciamentoservico SET dtultimaexecucao = NULL WHERE codigoservico = 2");
             try
             {
                 bool limpou = Banco.ExecutarPartida("CleanService", () => Banco.Contar("SELECT count(*) FROM public.teste_limpeza_a") == 29 &&
+                    Banco.Contar("SELECT count(*) FROM public.teste_limpeza_e") == 29 &&
                     Banco.Contar("SELECT count(*) " + Aviso + " AND datahora < now() - interval '1 second'") > 0);   // o aviso já tem um segundo
 
                 Assert.True(limpou, "os registros antigos não foram excluídos");

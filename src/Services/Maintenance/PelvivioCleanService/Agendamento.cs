@@ -118,7 +118,7 @@ namespace Repositorio.Services.PelvivioCleanService
                                         bMontarThread = true;
                                     }
                                 }
-                                else if ((DateTime.Now >= dtHrExecIni && DateTime.Now <= dtHrIniDia) ||
+                                else if ((DateTime.Now >= dtHrExecIni && DateTime.Now <= dtHrIniDia.AddDays(1)) ||
                                          (DateTime.Now >= dtHrIniDia && DateTime.Now <= dtHrExecFim))
                                 {
                                     bMontarThread = true;
@@ -172,8 +172,11 @@ namespace Repositorio.Services.PelvivioCleanService
             }
             catch (Exception ex)
             {
-                log.GravarLog(enuTipoLog.Error, this.ToString() + ".DeletarRegistro", null, null,
-                    null, null, null, null, null, null, null, null, null, null, null, null, ex);
+                if (log == null)
+                    EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, null, EventLogEntryType.Error, ex);
+                else
+                    log.GravarLog(enuTipoLog.Error, this.ToString() + ".DeletarRegistro", null, null,
+                        null, null, null, null, null, null, null, null, null, null, null, null, ex);
             }
         }
 
@@ -188,7 +191,10 @@ namespace Repositorio.Services.PelvivioCleanService
                 sMensagem = string.Format("Inicio processo exclusão tabela {0}.", pAgendamento.nometabela);
                 plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ProcessarDeletarRegistro", sMensagem,
                     null, null, null, null, null, null, null, null, pAgendamento.sequencia);
-                while (Convert.ToDateTime(DateTime.Now.ToString("dd/MM/yyyy", cult) + " " + pAgendamento.hrexecucaofinal.ToString("HH:mm:ss", cult), cult) - DateTime.Now > new TimeSpan(0) && estourarDeletarTabela == false)
+                DateTime dtHrFinal = Convert.ToDateTime(DateTime.Now.ToString("dd/MM/yyyy", cult) + " " + pAgendamento.hrexecucaofinal.ToString("HH:mm:ss", cult), cult);
+                if (pAgendamento.hrexecucaofinal.TimeOfDay < pAgendamento.hrexecucaoinicial.TimeOfDay && dtHrFinal < DateTime.Now)
+                    dtHrFinal = dtHrFinal.AddDays(1);
+                while (dtHrFinal - DateTime.Now > new TimeSpan(0) && estourarDeletarTabela == false)
                 {
                     fnc_agendamentodelecaoregistro_montarcondicao montar = new fnc_agendamentodelecaoregistro_montarcondicaoFuncao(pTransacao.getContext()).ExecuteProc("fnc_agendamentodelecaoregistro_montarcondicao", pAgendamento.sequencia.ToString()).FirstOrDefault();
                     if (!montar.retorno)
