@@ -97,6 +97,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
             var pre_notafiscalsimplesrepositorio = new pre_notafiscalsimplesRepositorio(transacao.getContext());
             bool passaArquivoJaImportado = false;
             string identificadorRemessa = "";
+            StreamReader arquivoAberto = null;
             try
             {
                 //Monta Objeto Tipando Edi
@@ -110,7 +111,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                     edi = new edi2010();
                 }
 
-                StreamReader arquivoAberto = new StreamReader(Path.Combine(file.DirectoryName, file.Name));
+                arquivoAberto = new StreamReader(Path.Combine(file.DirectoryName, file.Name));
                 identificadorRemessa = edi.retornoIdentificacaoIntercambio(arquivoAberto);
                 if (identificadorRemessa != null && new ediprocessadoRepositorio(transacao.getContext()).ediImportado(identificadorRemessa.ToString()))
                 {
@@ -352,6 +353,10 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                 ediprocessadoRepositorio.Excluir(new ediprocessado { identificador = identificadorRemessa });   // não importado: o arquivo corrigido pode vir de novo
                 ediprocessadoRepositorio.SaveAll();
             }
+            finally
+            {
+                arquivoAberto?.Close();
+            }
 
             //Grava arquivo como Processado
             OnComplete(file, agenda, sb);
@@ -538,13 +543,13 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                         {
                             //Verifica se o centro de custo e o reduzido estão habilitados 
                             if (new planoconta_habilitado_centrocustoRepositorio(transacao.getContext())
-                                                                    .Get(x => x.grupo == notaItemType.grupo &&
-                                                                                   x.empresa == notaItemType.empresa &&
-                                                                                   x.reduzido == notaItemType.reduzido &&
-                                                                                   x.centrocusto == notaItemType.centrocusto)
+                                                                    .Get(x => x.grupo == item.grupo &&
+                                                                                   x.empresa == item.empresa &&
+                                                                                   x.reduzido == item.reduzido &&
+                                                                                   x.centrocusto == item.centrocusto)
                                                                     .Count() == 0)
                             {
-                                mensagensDeErro.Add("Centro de Custo " + notaItemType.centrocusto + " não habilitado para o Reduzido ");
+                                mensagensDeErro.Add("Centro de Custo " + item.centrocusto + " não habilitado para o Reduzido ");
                             }
 
                             if (string.IsNullOrEmpty(item.reduzido.ToString()))
@@ -559,6 +564,12 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             foreach (var mensagem in mensagensDeErro)
                             {
                                 gravarLogRetorno(transacao, mensagem, Convert.ToInt32(prenota.id));
+                            }
+                            if (mensagensDeErro.Count > 0)
+                            {
+                                transacao.Rollback();
+                                transacaoDb2.Rollback();
+                                return;
                             }
 
                             //atribui os valores de pre_notafiscalsimplesitem para notafiscalsimplesitem
@@ -626,7 +637,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                     var operacaoBloqueioKmMaior = preNotaSimplesRepositorio.bloqueiaKmMaior(transacao, prenota, (int)parametroUnidade.diferenciadornumeropadrao, deTransformDiferenciador.sequencia, deTransformDiferenciador.marcador);
                      if (!string.IsNullOrEmpty(operacaoBloqueioKmMaior.mensagem) && !operacaoBloqueioKmMaior.mensagem.Equals(""))
                     {
-                        errosImportacaoArquivo.insereErro(operacaoBloqueioKmMaior.mensagem, Convert.ToInt32(prenota.id), 1, (int)Ati_tiporegra.Critica);
+                        gravarLogRetorno(transacao, operacaoBloqueioKmMaior.mensagem, Convert.ToInt32(prenota.id));
                         transacao.Rollback();
                         transacaoDb2.Rollback();
                         return;
