@@ -24,6 +24,7 @@ namespace Repositorio.Services.KnLogin
 
         Maintenance.LogIncluir log = new Maintenance.LogIncluir(Maintenance.Enums.enuCodigoServico.KnLogin, EventoWindowsLog, EventoWindowsFonte);
         int? ordemexecucao_KnLogin = null;
+        private readonly object bloqueio_KnLogin = new object();
 
         public void ExecutarProcedimento()
         {
@@ -40,14 +41,18 @@ namespace Repositorio.Services.KnLogin
                     {
                         if (ParametroSistema.ProcessoSimultaneoDeRegistro)
                         {
-                            while (ordem != ordemexecucao_KnLogin && ordemexecucao_KnLogin != null)
-                                System.Threading.Thread.Sleep(100000);
-                            ordemexecucao_KnLogin = ordem;
-
-                            if (!Thread_KnLogin.Contains(embTab.tabela))
+                            lock (bloqueio_KnLogin)
                             {
-                                Thread t = new Thread(delegate () { ThreadAuditoria(embTab); });
-                                t.Start();
+                                while (ordem != ordemexecucao_KnLogin && ordemexecucao_KnLogin != null)
+                                    Monitor.Wait(bloqueio_KnLogin, 100000);
+                                ordemexecucao_KnLogin = ordem;
+
+                                if (!Thread_KnLogin.Contains(embTab.tabela))
+                                {
+                                    Thread_KnLogin.Add(embTab.tabela);
+                                    Thread t = new Thread(delegate () { ThreadAuditoria(embTab); });
+                                    t.Start();
+                                }
                             }
                         }
                         else
@@ -81,18 +86,20 @@ namespace Repositorio.Services.KnLogin
             {
                 try
                 {
-                    Thread_KnLogin.Add(embTab.tabela);
                     log.GravarLog(Maintenance.Enums.enuTipoLog.Debug, $"{this.ToString()}.Add", $"{embTab.tabela}");
                     ExportarDocumento(embTab);
                 }
                 finally
                 {
-                    Thread_KnLogin.RemoveAll(x => x == embTab.tabela);
+                    lock (bloqueio_KnLogin)
+                    {
+                        Thread_KnLogin.RemoveAll(x => x == embTab.tabela);
 
-                    if (Thread_KnLogin.Count == 0)
-                        ordemexecucao_KnLogin = null;
+                        if (Thread_KnLogin.Count == 0)
+                            ordemexecucao_KnLogin = null;
 
-                    log.GravarLog(Maintenance.Enums.enuTipoLog.Debug, $"{this.ToString()}.Remove", $"{embTab.tabela}" + $"Contador {Thread_KnLogin.Count}" + $"Ordem {ordemexecucao_KnLogin ?? 0}");
+                        log.GravarLog(Maintenance.Enums.enuTipoLog.Debug, $"{this.ToString()}.Remove", $"{embTab.tabela}" + $"Contador {Thread_KnLogin.Count}" + $"Ordem {ordemexecucao_KnLogin ?? 0}");
+                    }
                 }
             }
             catch (Exception ex)
