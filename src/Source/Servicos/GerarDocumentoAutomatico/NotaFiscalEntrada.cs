@@ -25,6 +25,8 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                     using (manifestacaodestinatario_parametroRepositorio _manifestacaodestinatario_parametroRepositorio = new manifestacaodestinatario_parametroRepositorio(new Action<string>(plog.GravaLog)))
                     {
                         manifestacaodestinatario_parametro _manifestacaodestinatario_parametro = _manifestacaodestinatario_parametroRepositorio.Get(x => x.grupo == gef.Grupo && x.empresa == gef.Empresa && x.filial == gef.Filial).FirstOrDefault();
+                        if (_manifestacaodestinatario_parametro == null)
+                            continue;
                         int _unidade = 1;
                         if (_manifestacaodestinatario_parametro.unidadeimportacaonotafiscalentrada.HasValue)
                             _unidade = _manifestacaodestinatario_parametro.unidadeimportacaonotafiscalentrada.Value;
