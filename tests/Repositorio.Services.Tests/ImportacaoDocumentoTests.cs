@@ -77,7 +77,8 @@ namespace Repositorio.Services.Tests
         private static string MDFe(string chave, string cnpjEmitente)
         {
             return $"<mdfeProc xmlns=\"http://www.portalfiscal.inf.br/mdfe\" versao=\"3.00\"><MDFe><infMDFe Id=\"MDFe{chave}\" versao=\"3.00\">" +
-                   $"<emit><CNPJ>{cnpjEmitente}</CNPJ></emit></infMDFe></MDFe></mdfeProc>";
+                   $"<emit><CNPJ>{cnpjEmitente}</CNPJ></emit><infDoc><infMunDescarga><infNFe><chNFe>{Chave(cnpjEmitente, 55, 99)}</chNFe></infNFe></infMunDescarga></infDoc>" +
+                   "</infMDFe></MDFe></mdfeProc>";
         }
 
         private static string CancelamentoCTe(string chave, string protocolo)

@@ -55,7 +55,7 @@ namespace Repositorio.Services.BrabeVio
 
                 if (registro == null)
                 {
-                    registro = pXML.GetElementsByTagName("infNFe")[0];
+                    registro = pXML.GetElementsByTagName("infMDFe")[0] == null ? pXML.GetElementsByTagName("infNFe")[0] : null;
                     tipodocumento = 12;
                     cancelado = false;
                 }
@@ -272,7 +272,7 @@ namespace Repositorio.Services.BrabeVio
                         chaveacesso = registro.Attributes["Id"].Value;
                         chaveacesso = chaveacesso.Replace("NFe", "");
                         cnpjcpfcodigoemissor = registro.SelectSingleNode(
-                            "//*[local-name()='emit']/*[local-name()='CNPJ']").InnerXml.ToString();
+                            "//*[local-name()='emit']/*[local-name()='CNPJ' or local-name()='CPF']")?.InnerXml.ToString();
                     }
                     else if (tipodocumento == (int)enuIDEETipoDocumento.CTE)
                     {
