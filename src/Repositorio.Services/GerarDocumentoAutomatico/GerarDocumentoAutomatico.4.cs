@@ -1,6 +1,0 @@
-namespace Repositorio.Services.GerarDocumentoAutomatico
-{
-    public partial class GerarDocumentoAutomatico
-    {
-    }
-}
