@@ -113,7 +113,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                             }
                         }
 
-                        RegistraQtdDertentativasNfse(NotificaFalhaEmail, pTransacao, plog, nfse);
+                        RegistraQtdDeTentativasNfse(NotificaFalhaEmail, pTransacao, plog, nfse);
                     }
                 }
             }
@@ -150,7 +150,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             }
         }
 
-        private void RegistraQtdDertentativasNfse(bool pErro, Transacao pTransacao, LogIncluir plog, notafiscalservico pNfse)
+        private void RegistraQtdDeTentativasNfse(bool pErro, Transacao pTransacao, LogIncluir plog, notafiscalservico pNfse)
         {
 
             if (pErro == true)
