@@ -67,12 +67,12 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
         private void ProcessarAverbacao(averbacaoseguro averbseg, List<string> lstReprocessar, REP_ENT.empresa_configuracao pEmpresa_configuracao, Averbacao.Averbacao pWsAverbacao, Transacao pTransacao, LogIncluir plog)
         {
-            string cMetodo = "";
+            string cUrlAverbacao = "";
             bool RegistroQtdDeTentativa = false;
             try
             {
                 //INICIA OBTENCÃO DOS DADOS PARA A CHAMADA DO WEBSERVICE
-                cMetodo = cUrlWebService + @"DrateVio/EDIWS/Averbacao.asmx";
+                cUrlAverbacao = cUrlWebService + @"DrateVio/EDIWS/Averbacao.asmx";
 
                 #region ValidaCodigosReprocessarWsAverbacao
 
@@ -88,7 +88,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         //Caso não tenha códigos configurados para reenvio, saí do metodo, e não efetua o envio da averbação
                         if (lstReprocessar.Count() == 0)
                         {
-                            string cMensagem = string.Format("Documento em situação de erro, não existem códigos configurados para efetuar nova tentativa, averbação interrompida.");
+                            string cMensagem = "Documento em situação de erro, não existem códigos configurados para efetuar nova tentativa, averbação interrompida.";
                             plog.GravarLog(enuTipoLog.Information, ToString() + ".ProcessarAverbacao.VerificarCodigoEnvioAnterior", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia);
 
                             //Atualiza a qtd de tentativas desta averbação.
@@ -139,7 +139,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 {
                     //Caso ocorra erro gera log
                     var cMensagem = String.Format("UrlWebService: {0}."
-                                                , cMetodo);
+                                                , cUrlAverbacao);
 
                     plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarAverbacao.VerificarCodigoEnvioAnterior", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 
@@ -188,7 +188,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 {
                     //Caso ocorra erro gera log
                     var cMensagem = String.Format("UrlWebService: {0},"
-                                                , cMetodo);
+                                                , cUrlAverbacao);
 
                     plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarAverbacao.VerificarDocumentoComposicao", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 
@@ -203,7 +203,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                 try
                 {
-                    Averbacao.Averbacao.retornoaverbardocumento rRetornoWs = pWsAverbacao.AverbarDocumento(cMetodo
+                    Averbacao.Averbacao.retornoaverbardocumento rRetornoWs = pWsAverbacao.AverbarDocumento(cUrlAverbacao
                                                                                                          , pEmpresa_configuracao.chaveacessowebservicedocumentoeletronico
                                                                                                          , averbseg.grupo
                                                                                                          , averbseg.empresa
@@ -229,7 +229,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 {
                     //Caso ocorra erro gera log
                     var cMensagem = String.Format("UrlWebService: {0},"
-                                                , cMetodo);
+                                                , cUrlAverbacao);
 
                     plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarAverbacao.ChamarWebServiceAverbacao", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 
@@ -245,7 +245,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             {
                 //Caso ocorra erro gera log
                 var cMensagem = String.Format("UrlWebService: {0},"
-                                            , cMetodo);
+                                            , cUrlAverbacao);
 
                 plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarAverbacao", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 

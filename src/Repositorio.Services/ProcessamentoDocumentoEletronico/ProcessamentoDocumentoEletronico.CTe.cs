@@ -145,7 +145,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     }
                     else
                     {
-                        lstLoteDocumento = IORepositorioLoteDocumento.Get(x => x.situacao == 1 && x.sincronizarsefaz == 1 && x.tipodocumento == ((int)Repositorio.Util.enuTipoDocumento.Cte) && x.grupo == pGrupo && x.empresa == pEmpresa && x.filialdocumento == pFilial && x.dtinc >= dtInclusaoFiltro)
+                        lstLoteDocumento = IORepositorioLoteDocumento.Get(x => x.situacao == (int)enuStatusLote.Gerado && x.sincronizarsefaz == (int)enuSimNao.Sim && x.tipodocumento == ((int)Repositorio.Util.enuTipoDocumento.Cte) && x.grupo == pGrupo && x.empresa == pEmpresa && x.filialdocumento == pFilial && x.dtinc >= dtInclusaoFiltro)
                                                                          .OrderBy(x => x.filialdocumento)
                                                                          .ThenBy(x => x.unidadedocumento)
                                                                          .ToList();
@@ -155,7 +155,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         SincronizarLoteDocumento(item, IOEmpresaConfiguracao, pTransacao, plog);
 
                         var itemLD = IORepositorioLoteDocumento.Find(item.grupo, item.empresa, item.uf, item.tipodocumento, item.numerolote, item.sequencia);
-                        itemLD.sincronizarsefaz = 2;
+                        itemLD.sincronizarsefaz = (int)enuSimNao.Concluido;
                         IORepositorioLoteDocumento.Atualizar(itemLD, "sincronizarsefaz");
                         IORepositorioLoteDocumento.SaveAll();
                     }
@@ -174,11 +174,11 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                     if (ParametroSistema.processarSomenteTipoInclusaoEspecifica)
                     {
-                        lstLoteAberto = IORepositorioLote.BuscarLoteTipoInclusao( ((int)Repositorio.Util.enuTipoDocumento.Cte), pGrupo, pEmpresa, pFilial, ParametroSistema.TipoInclusaoCTe, 1, dtInclusaoFiltro).ToList();
+                        lstLoteAberto = IORepositorioLote.BuscarLoteTipoInclusao( ((int)Repositorio.Util.enuTipoDocumento.Cte), pGrupo, pEmpresa, pFilial, ParametroSistema.TipoInclusaoCTe, (int)enuStatusLote.Gerado, dtInclusaoFiltro).ToList();
                     }
                     else
                     {
-                        lstLoteAberto = IORepositorioLote.Get(x => x.situacao == 1 && x.tipodocumento == ((int)Repositorio.Util.enuTipoDocumento.Cte) && x.grupo == pGrupo && x.empresa == pEmpresa && x.filial == pFilial && x.dtinc >= dtInclusaoFiltro && x.qtdtentativatransmissao < 3)
+                        lstLoteAberto = IORepositorioLote.Get(x => x.situacao == (int)enuStatusLote.Gerado && x.tipodocumento == ((int)Repositorio.Util.enuTipoDocumento.Cte) && x.grupo == pGrupo && x.empresa == pEmpresa && x.filial == pFilial && x.dtinc >= dtInclusaoFiltro && x.qtdtentativatransmissao < 3)
                                                      .OrderBy(x => x.filial)
                                                      .ThenBy(x => x.unidade)
                                                      .ToList();
@@ -222,11 +222,11 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                     if (ParametroSistema.processarSomenteTipoInclusaoEspecifica)
                     {
-                        lstLoteAberto = IORepositorioLote.BuscarLoteTipoInclusao( ((int)Repositorio.Util.enuTipoDocumento.Cte), pGrupo, pEmpresa, pFilial, ParametroSistema.TipoInclusaoCTe, 2, dtInclusaoFiltro).ToList();
+                        lstLoteAberto = IORepositorioLote.BuscarLoteTipoInclusao( ((int)Repositorio.Util.enuTipoDocumento.Cte), pGrupo, pEmpresa, pFilial, ParametroSistema.TipoInclusaoCTe, (int)enuStatusLote.Transmitido, dtInclusaoFiltro).ToList();
                     }
                     else
                     {
-                        lstLoteAberto = IORepositorioLote.Get(x => x.situacao == 2 && x.tipodocumento == ((int)Repositorio.Util.enuTipoDocumento.Cte) && x.grupo == pGrupo && x.empresa == pEmpresa && x.filial == pFilial && x.dtinc >= dtInclusaoFiltro && x.qtdtentativatransmissao < 3)
+                        lstLoteAberto = IORepositorioLote.Get(x => x.situacao == (int)enuStatusLote.Transmitido && x.tipodocumento == ((int)Repositorio.Util.enuTipoDocumento.Cte) && x.grupo == pGrupo && x.empresa == pEmpresa && x.filial == pFilial && x.dtinc >= dtInclusaoFiltro && x.qtdtentativatransmissao < 3)
                                                      .OrderBy(x => x.filial)
                                                     .ThenBy(x => x.unidade)
                                                     .ToList();

@@ -61,9 +61,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 						plog.GravarLog(enuTipoLog.Warning, string.Concat(ToString(), ".processarCancelamentoPEF"), str, null, (int?)133, pGrupo, pEmpresa, (int?)null, (int?)null, (int?)null, (int?)null, (long?)pSequenciaPEF, null, null);
 					}
 				}
-				catch (Exception exception1)
+				catch (Exception exception)
 				{
-					Exception exception = exception1;
 					string message = (exception.Message == null ? "" : exception.Message.ToString());
 					string str1 = (exception.InnerException == null ? "" : exception.InnerException.ToString());
 					string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace.ToString());
@@ -102,7 +101,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 							gerenciamentorisco gerenciamentorisco = _gerenciamentoriscoRepositorio.Get((gerenciamentorisco x) => x.sequencia == pSequenciaGR).ToList<gerenciamentorisco>().FirstOrDefault<gerenciamentorisco>();
 							if (gerenciamentorisco == null)
 							{
-								str = string.Format("Gerenciamento de risco não encontrado.", Array.Empty<object>());
+								str = "Gerenciamento de risco não encontrado.";
 								retornoProcedimento.mensagem = str;
 								plog.GravarLog(enuTipoLog.Warning, string.Concat(ToString(), ".processarCancelamentoGerenciamentoRisco"), str, null, (int?)159, (int?)null, (int?)null, (int?)null, (int?)null, (int?)null, (int?)null, (long?)pSequenciaGR, null, null);
 							}
@@ -128,9 +127,8 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 						plog.GravarLog(enuTipoLog.Warning, string.Concat(ToString(), ".processarCancelamentoGerenciamentoRisco"), str, null, (int?)159, (int?)null, (int?)null, (int?)null, (int?)null, (int?)null, (int?)null, (long?)pSequenciaGR, null, null);
 					}
 				}
-				catch (Exception exception1)
+				catch (Exception exception)
 				{
-					Exception exception = exception1;
 					string message = (exception.Message == null ? "" : exception.Message.ToString());
 					string str1 = (exception.InnerException == null ? "" : exception.InnerException.ToString());
 					string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace.ToString());
@@ -151,12 +149,12 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
         private bool EncerrarMDFeAnteriorEmAberto(documentoeletronicolote docEleLote, Transacao pTransacao, LogIncluir plog)
 		{
-			bool flag;
+			bool bRetorno;
 			manifestoeletronicoRepositorio _manifestoeletronicoRepositorio = new manifestoeletronicoRepositorio(pTransacao.getContext());
-			bool value = false;
-			bool flag1 = false;
-			bool flag2 = false;
-			string str = "";
+			bool bVerificarAnterior = false;
+			bool bEncerrarSeTiverAnteriorEmAberto = false;
+			bool bExisteAnteriorEmAberto = false;
+			string cMensagem = "";
 			try
 			{
 				try
@@ -166,7 +164,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 						unidade_parametro unidadeParametro = _unidadeParametroRepositorio.Find(new object[] { docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, 142 });
 						if (unidadeParametro != null)
 						{
-							flag1 = unidadeParametro.encerrarsetiveranterioremaberto == 1;
+							bEncerrarSeTiverAnteriorEmAberto = unidadeParametro.encerrarsetiveranterioremaberto == 1;
 						}
 					}
 					using (List<manifestoeletronico>.Enumerator enumerator = _manifestoeletronicoRepositorio.Get((manifestoeletronico x) => (x.grupo == docEleLote.grupo && x.empresa == docEleLote.empresa && x.filial == docEleLote.filial && x.unidade == docEleLote.unidade && x.numerolotemdfe == docEleLote.numerolote && x.tipodocumento == 142)).ToList<manifestoeletronico>().GetEnumerator())
@@ -177,31 +175,31 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 							int? tipodocumentoorigem = current.tipodocumentoorigem;
 							if ((tipodocumentoorigem.GetValueOrDefault() != 23 ? false : tipodocumentoorigem.HasValue) || (tipodocumentoorigem.GetValueOrDefault() != 71 ? false : tipodocumentoorigem.HasValue))
 							{
-								value = flag1;
+								bVerificarAnterior = bEncerrarSeTiverAnteriorEmAberto;
 							}
 							else
 							{
-								value = false;
+								bVerificarAnterior = false;
 							}
-							if (!value)
+							if (!bVerificarAnterior)
 							{
 								continue;
 							}
 							foreach (manifestoeletronico manifestoeletronico in _manifestoeletronicoRepositorio.Get((manifestoeletronico x) => (x.grupo == current.grupo && x.empresa == current.empresa && x.filial == current.filial && x.veiculo == current.veiculo && x.tipoemitentemdfe == current.tipoemitentemdfe && x.paiscarregamento == current.paiscarregamento && x.ufcarregamento == current.ufcarregamento && x.paisdescarregamento == current.paisdescarregamento && x.ufdescarregamento == current.ufdescarregamento && x.situacaomdfe == (int?)3 && x.dtcancelamento == null)).OrderBy<manifestoeletronico, DateTime?>((manifestoeletronico x) => x.dtinc).ToList<manifestoeletronico>())
 							{
-								if (!string.IsNullOrEmpty(str))
+								if (!string.IsNullOrEmpty(cMensagem))
 								{
-									str = string.Concat(str, Environment.NewLine);
+									cMensagem = string.Concat(cMensagem, Environment.NewLine);
 								}
 								if (manifestoeletronico.encerrarautomaticamente != 4)
 								{
 									if (manifestoeletronico.encerrarautomaticamente == 3)
 									{
-										str = string.Concat(str, string.Format("Manifesto eletrônico {0} chave de acesso {1} não foi encerrado, ocorreu um erro ao transmitir o encerramento do documento.", manifestoeletronico.numero, manifestoeletronico.chaveacessomdfe));
+										cMensagem = string.Concat(cMensagem, string.Format("Manifesto eletrônico {0} chave de acesso {1} não foi encerrado, ocorreu um erro ao transmitir o encerramento do documento.", manifestoeletronico.numero, manifestoeletronico.chaveacessomdfe));
 									}
 									else if (manifestoeletronico.encerrarautomaticamente == 1)
 									{
-										str = string.Concat(str, string.Format("Manifesto eletrônico {0} chave de acesso {1} não foi encerrado, aguardando encerramento do documento.", manifestoeletronico.numero, manifestoeletronico.chaveacessomdfe));
+										cMensagem = string.Concat(cMensagem, string.Format("Manifesto eletrônico {0} chave de acesso {1} não foi encerrado, aguardando encerramento do documento.", manifestoeletronico.numero, manifestoeletronico.chaveacessomdfe));
 									}
 								}
 								else
@@ -209,38 +207,33 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 									manifestoeletronico.encerrarautomaticamente = 1;
 									_manifestoeletronicoRepositorio.Atualizar(manifestoeletronico, new string[] { "encerrarautomaticamente" });
 									_manifestoeletronicoRepositorio.SaveAll();
-									str = string.Concat(str, string.Format("Manifesto eletrônico {0} chave de acesso {1} não foi encerrado, documento encaminhado para ser efetuado o encerramento automático.", manifestoeletronico.numero, manifestoeletronico.chaveacessomdfe));
+									cMensagem = string.Concat(cMensagem, string.Format("Manifesto eletrônico {0} chave de acesso {1} não foi encerrado, documento encaminhado para ser efetuado o encerramento automático.", manifestoeletronico.numero, manifestoeletronico.chaveacessomdfe));
 								}
-								if (string.IsNullOrEmpty(str))
+								if (string.IsNullOrEmpty(cMensagem))
 								{
 									continue;
 								}
-								string str1 = string.Format("Existe MDF-e não encerrado com mesmo veículo, UF carregamento e UF descarregamento:{0}{1}", Environment.NewLine, str);
-								plog.GravarLog(enuTipoLog.Warning, string.Concat(ToString(), ".EncerrarMDFeAnteriorEmAberto"), str1, null, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), (int?)null, (int?)null, new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
-								int num = ParametroSistema.CodigoServico;
-								long num1 = (long)0;
-								plog.GravarLogDocumentoAutomatico(3, num, num1, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".EncerrarMDFeAnteriorEmAberto", str1, docEleLote.usuario.Value, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), new int?(docEleLote.filial), new int?(docEleLote.unidade), new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
-								flag2 = true;
+								string cMensagemLog = string.Format("Existe MDF-e não encerrado com mesmo veículo, UF carregamento e UF descarregamento:{0}{1}", Environment.NewLine, cMensagem);
+								plog.GravarLog(enuTipoLog.Warning, string.Concat(ToString(), ".EncerrarMDFeAnteriorEmAberto"), cMensagemLog, null, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), (int?)null, (int?)null, new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
+								plog.GravarLogDocumentoAutomatico(3, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".EncerrarMDFeAnteriorEmAberto", cMensagemLog, docEleLote.usuario.Value, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), new int?(docEleLote.filial), new int?(docEleLote.unidade), new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
+								bExisteAnteriorEmAberto = true;
 							}
 						}
 					}
-					flag = (!flag2 ? true : false);
+					bRetorno = (!bExisteAnteriorEmAberto ? true : false);
 				}
-				catch (Exception exception1)
+				catch (Exception exception)
 				{
-					Exception exception = exception1;
 					plog.GravarLog(enuTipoLog.Error, string.Concat(ToString(), ".EncerrarMDFeAnteriorEmAberto"), null, null, null, null, null, null, null, null, null, null, null, null, null, null, exception, ProcessamentoDocumentoEletronico.EventoWindowsLog, ProcessamentoDocumentoEletronico.EventoWindowsFonte);
-					int num1 = ParametroSistema.CodigoServico;
-					long num2 = (long)0;
-					plog.GravarLogDocumentoAutomatico(2, num1, num2, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".EncerrarMDFeAnteriorEmAberto", exception, docEleLote.usuario.Value, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), new int?(docEleLote.filial), new int?(docEleLote.unidade), new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
-					flag = false;
+					plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".EncerrarMDFeAnteriorEmAberto", exception, docEleLote.usuario.Value, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), new int?(docEleLote.filial), new int?(docEleLote.unidade), new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
+					bRetorno = false;
 				}
 			}
 			finally
 			{
 				_manifestoeletronicoRepositorio.Dispose();
 			}
-			return flag;
+			return bRetorno;
 		}
 
 		private TimeSpan BuscaTempoPadrao(int TempoMinuto)

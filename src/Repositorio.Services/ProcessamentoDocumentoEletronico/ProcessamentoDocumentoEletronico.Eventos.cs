@@ -283,7 +283,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 string Message = ex.Message == null ? "" : ex.Message.ToString();
                 string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
                 string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
-                string Connection = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString.ToString(), @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
+                string Connection = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString, @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
                 string cUrlWebServicecompleta = wsDrateVioVirt2.Url;
                 EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, "Message: " + Message + ";\r\n InnerException: " + InnerException + ";\r\n StackTrace: " + StackTrace + ";\r\n Conexao: " + Connection + ";\r\n Url WebService: " + cUrlWebServicecompleta, EventLogEntryType.Error, null);
                 vMensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}" + Environment.NewLine + " Url WebService: {3}.", Message, InnerException, StackTrace, cUrlWebServicecompleta);
@@ -380,7 +380,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 string Message = ex.Message == null ? "" : ex.Message.ToString();
                 string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
                 string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
-                string Connection = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString.ToString(), @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
+                string Connection = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString, @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
                 string cUrlWebServicecompleta = wsNfse.Url;
                 EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, "Message: " + Message + ";\r\n InnerException: " + InnerException + ";\r\n StackTrace: " + StackTrace + ";\r\n Conexao: " + Connection + ";\r\n Url WebService: " + cUrlWebServicecompleta, EventLogEntryType.Error, null);
                 vMensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}" + Environment.NewLine + " Url WebService: {3}.", Message, InnerException, StackTrace, cUrlWebServicecompleta);

@@ -162,14 +162,14 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             }
         }
 
-        private void ProcessarLote(documentoeletronicolote docele, String chaceAcessoWs, Transacao pTransacao, LogIncluir plog)
+        private void ProcessarLote(documentoeletronicolote docele, String chaveAcessoWs, Transacao pTransacao, LogIncluir plog)
         {
             global::Services.WS.GNRE.Gnre wsGNRE = new global::Services.WS.GNRE.Gnre();
             
             try
             {
                 wsGNRE.Url = cUrlWebService + "DrateVio/EDIWS/Gnre.asmx";
-                global::Services.WS.GNRE.RetornoWSDrateVio lRetorno = wsGNRE.ProcessarLoteGNRE(chaceAcessoWs, docele.grupo, docele.empresa, docele.uf, docele.numerolote);
+                global::Services.WS.GNRE.RetornoWSDrateVio lRetorno = wsGNRE.ProcessarLoteGNRE(chaveAcessoWs, docele.grupo, docele.empresa, docele.uf, docele.numerolote);
 
                 if (!lRetorno.sucesso)
                 {

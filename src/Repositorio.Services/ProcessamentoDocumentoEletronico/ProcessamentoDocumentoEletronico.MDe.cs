@@ -66,12 +66,12 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                             #endregion
 
                             #region EventoDesacordoPrestacaoServico
-                            var evtDesacodordoPrestSrv = MDE.BuscarEventoAutomatico(
+                            var evtDesacordoPrestSrv = MDE.BuscarEventoAutomatico(
                                                 (int)Repositorio.Entidades.Repositorios.documentoeletronicoeventoregistrado.enuevento.EventoMDfe_EncerramentoSEFAZ, 0, 0,
                                                 (int)enutipoevento.EventoDocumentoEletronico, ParametroSistema.TipoInclusaoNFe_EventoMDE, dtinicio).ToList();
-                            if (evtDesacodordoPrestSrv.Count() > 0)
+                            if (evtDesacordoPrestSrv.Count() > 0)
                             {
-                                foreach (var item in evtDesacodordoPrestSrv.GroupBy(x => new { x.grupodocumento, x.empresadocumento, x.filialdocumento })
+                                foreach (var item in evtDesacordoPrestSrv.GroupBy(x => new { x.grupodocumento, x.empresadocumento, x.filialdocumento })
                                                 .Select(y => new { Grupo = y.Key.grupodocumento, Empresa = y.Key.empresadocumento, Filial = y.Key.filialdocumento, mde = y }))
                                 {
                                     cGefu = string.Format("{0}.{1}.{2}", item.Grupo, item.Empresa, item.Filial);

@@ -40,7 +40,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                     foreach (notafiscalservico nfse in pNotaFiscalServico)
                     {
-                        Boolean NotificaFalhaEmail = false;
+                        Boolean bErro = false;
 
                         if (nfse.situacaonfse == 5) // método Enviar
                         {
@@ -55,14 +55,14 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                     String Msg = "Retorno do EDIWS método \"Enviar\" paramêtros("+ nfse.grupo + "," + nfse.empresa + "," + nfse.filial + "," + nfse.unidade + "," + nfse.diferenciadornumero + "," + nfse.serie + "," + nfse.numero + "): " + Retorno.Mensagem;
                                     plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarNFSE", Msg, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                     plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                    NotificaFalhaEmail = true;
+                                    bErro = true;
                                 }
                                 else if ( Retorno.SituacaoNFSe == Repositorio.Services.WS.NFSe.SituacaoArquivo.Item2)
                                 {
                                     String Msg = "Retorno do EDIWS método \"Enviar\" paramêtros(" + nfse.grupo + "," + nfse.empresa + "," + nfse.filial + "," + nfse.unidade + "," + nfse.diferenciadornumero + "," + nfse.serie + "," + nfse.numero + "): " + Retorno.Mensagem;
                                     plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarNFSE", Msg, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                     plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                    NotificaFalhaEmail = true;
+                                    bErro = true;
                                 }
                                 else if (Retorno.SituacaoProcessamento == SituacaoProcessamento.Item0 && Retorno.SituacaoNFSe == SituacaoArquivo.Item0)
                                 {
@@ -86,7 +86,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                             {
                                 plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ProcessarNFSE", null, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero, null, null, null, null, e, EventoWindowsLog, EventoWindowsFonte);
                                 plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", e, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                NotificaFalhaEmail = true;
+                                bErro = true;
                             }
                         }
 
@@ -102,18 +102,18 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                     String Msg = "Retorno do EDIWS método \"ProcessarRetornoNFSe\" paramêtros("+ nfse.grupo + "," + nfse.empresa + "," + nfse.filial + "," + nfse.unidade + "," + nfse.diferenciadornumero + "," + nfse.serie + "," + nfse.numero + "): " + Retorno.Mensagem;
                                     plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarNFSE", Msg, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                     plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                    NotificaFalhaEmail = true;
+                                    bErro = true;
                                 }
                             }
                             catch (Exception e)
                             {
                                 plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ProcessarNFSE", null, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero, null, null, null, null, e, EventoWindowsLog, EventoWindowsFonte);
                                 plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", e, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                NotificaFalhaEmail = true;
+                                bErro = true;
                             }
                         }
 
-                        RegistraQtdDeTentativasNfse(NotificaFalhaEmail, pTransacao, plog, nfse);
+                        RegistraQtdDeTentativasNfse(bErro, pTransacao, plog, nfse);
                     }
                 }
             }
@@ -161,15 +161,15 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                 {
 
 
-                    using (notafiscalservicoRepositorio NetafiscalServicoRepositorio = new notafiscalservicoRepositorio(pTransacao.getContext()))
+                    using (notafiscalservicoRepositorio NotaFiscalServicoRepositorio = new notafiscalservicoRepositorio(pTransacao.getContext()))
                     {
-                        notafiscalservico GetNota = NetafiscalServicoRepositorio.Find(new object[] { pNfse.grupo, pNfse.empresa, pNfse.filial, pNfse.unidade, pNfse.diferenciadornumero, pNfse.serie, pNfse.numero });
+                        notafiscalservico GetNota = NotaFiscalServicoRepositorio.Find(new object[] { pNfse.grupo, pNfse.empresa, pNfse.filial, pNfse.unidade, pNfse.diferenciadornumero, pNfse.serie, pNfse.numero });
 
                         if (GetNota != null)
                         {
                             GetNota.qtdtentativatransmissao = GetNota.qtdtentativatransmissao + 1;
-                            NetafiscalServicoRepositorio.Atualizar(GetNota, "qtdtentativatransmissao");
-                            NetafiscalServicoRepositorio.SaveAll();
+                            NotaFiscalServicoRepositorio.Atualizar(GetNota, "qtdtentativatransmissao");
+                            NotaFiscalServicoRepositorio.SaveAll();
                         }
                     }
 

@@ -163,19 +163,19 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
         {
             try
             {
-                foreach (var EdiList in ControleExecucaoThreadValePedagio.ToList())
+                foreach (var controleExecucaoThread in ControleExecucaoThreadValePedagio.ToList())
                 {
                     //Se a Thread Já Rodou então remove a mesma.
-                    if (!EdiList.thrd.IsAlive)
+                    if (!controleExecucaoThread.thrd.IsAlive)
                     {
                         if (plog != null)
                         {
                             plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Debug,
-                          "ControleExecucaoThreadValePedagio", EdiList.processo, EdiList.controle, null, null, null, null, null,
+                          "ControleExecucaoThreadValePedagio", controleExecucaoThread.processo, controleExecucaoThread.controle, null, null, null, null, null,
                            null, null, null, "REMOVIDO", null);
                         }
 
-                        ControleExecucaoThreadValePedagio.Remove(EdiList);
+                        ControleExecucaoThreadValePedagio.Remove(controleExecucaoThread);
 
                     }
                     else
@@ -183,10 +183,10 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         if (!bNonStop)
                         {
                             //espera a thread terminar, se você não usar isso a thread continua rodando separada e a sua chamada é finalizada.
-                            EdiList.thrd.Join();
+                            controleExecucaoThread.thrd.Join();
 
                             //remove a thread.
-                            ControleExecucaoThreadValePedagio.Remove(EdiList);
+                            ControleExecucaoThreadValePedagio.Remove(controleExecucaoThread);
                         }
                     }
                 }

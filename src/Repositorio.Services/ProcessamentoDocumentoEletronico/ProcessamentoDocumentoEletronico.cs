@@ -113,11 +113,11 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                             plog.GravarLog(enuTipoLog.Information, ToString() + ".processarRetornoEnvioLote", sMensagemErro, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, null);
 
-                            if (docEleLoteDoc.tipodocumento == 6)
+                            if (docEleLoteDoc.tipodocumento == (int)enuDocumentoEletronicoTipo.CTe)
                             {
                                 Repositorio.DAL.Repositorios.averbacaoseguroRepositorio repAverbacaoSeguro = new Repositorio.DAL.Repositorios.averbacaoseguroRepositorio(plog.GravaLog);
 
-                                Repositorio.Entidades.Repositorios.averbacaoseguro averbacaoSeguroProcessar = repAverbacaoSeguro.Get(x => x.evento == 1 && x.situacao == 1 && x.tipodocumento == 6
+                                Repositorio.Entidades.Repositorios.averbacaoseguro averbacaoSeguroProcessar = repAverbacaoSeguro.Get(x => x.evento == 1 && x.situacao == 1 && x.tipodocumento == (int)enuDocumentoEletronicoTipo.CTe
                                                                                                                                                                 && x.grupo == docEleLoteDoc.grupo && x.empresa == docEleLoteDoc.empresa && x.filialaverbacao == docEleLoteDoc.filialdocumento && x.unidadeaverbacao == docEleLoteDoc.unidadedocumento
                                                                                                                                                                 && x.diferenciadornumerodocumento == docEleLoteDoc.diferenciadornumerodocumento && x.seriedocumento == docEleLoteDoc.seriedocumento
                                                                                                                                                                 && x.numerodocumento == docEleLoteDoc.numerosequenciadocumento).ToList().FirstOrDefault();
@@ -181,7 +181,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     string XmlRetornoCompleto = EDIWSXmlNodeRetorno.InnerXml;
                     if (EDIWSXmlNodeSituacao != null)
                     {
-                        sValor = EDIWSXmlNodeSituacao.InnerXml.ToString();
+                        sValor = EDIWSXmlNodeSituacao.InnerXml;
                     }
                     if (sValor.ToUpper() == "ERRO")
                     {
@@ -190,7 +190,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         {
                             string sMensagemErro;
 
-                            sMensagemErro = "Retorno do EDIWS método \"ConsultarDocumentoEletronico\" paramêtros(xxx," + docEleLoteDoc.chaveacesso + "): " + Environment.NewLine + EDIWSXmlNodeMensagem.InnerXml.ToString();
+                            sMensagemErro = "Retorno do EDIWS método \"ConsultarDocumentoEletronico\" paramêtros(xxx," + docEleLoteDoc.chaveacesso + "): " + Environment.NewLine + EDIWSXmlNodeMensagem.InnerXml;
                             plog.GravarLog(enuTipoLog.Error, ToString() + ".SincronizarLoteDocumento", sMensagemErro, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, docEleLoteDoc.cnpjcpfcodigoemissordocumento);
                             plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".SincronizarLoteDocumento", sMensagemErro, 1, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
 
