@@ -22,11 +22,11 @@ namespace Repositorio.Services.AvaImportEdi
         {
             ProcessamentoEDI moveArquivosEdi = null;
             IImport importExecutor = null;
-            IList<FileInfo> target1 = null;
+            IList<FileInfo> arquivosPendentes = null;
             foreach (ediprogramacao agenda in new Repositorio.DAL.Repositorios.ediprogramacaoRepositorio(log.GravaLog).Get(x => x.ativoinativo == 1).ToList<ediprogramacao>())
             {
-                string str = string.Format("Executando agendamento: " + agenda.ToString());
-                log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos", str);
+                string msg = "Executando agendamento: " + agenda.ToString();
+                log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos", msg);
                 if (agenda.origemimportacao == 1)
                 {
                     moveArquivosEdi = new Repositorio.Util.EDIArquivo(agenda.mascaraarquivo);
@@ -35,14 +35,14 @@ namespace Repositorio.Services.AvaImportEdi
                 {
                     moveArquivosEdi = new Repositorio.Util.EDIFTP(agenda.diretorioorigemimportacao, agenda.usuarioftpimportacao, agenda.senhaftpimportacao, agenda.portaftpimportacao.ToString(), agenda.caminhopastaftp, agenda.mascaraarquivo);
                 }
-                this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos1bbb", str);
+                this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos1bbb", msg);
                 try
                 {
                     agenda.diretoriodestino = moveArquivosEdi.moveEDI(agenda.diretorioorigemimportacao, agenda.diretoriodestino, agenda.sequencia.ToString() + agenda.cnpjcpfcodigo);
-                    this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos1aaa", "marta aqui: " + agenda.diretoriodestino + "\n" + str);
+                    this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos1aaa", "marta aqui: " + agenda.diretoriodestino + "\n" + msg);
                     agenda.diretoriobackup = Path.Combine(agenda.diretoriobackup, agenda.sequencia.ToString() + agenda.cnpjcpfcodigo);
-                    this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos2", str);
-                    target1 = moveArquivosEdi.getPendente(agenda.diretoriodestino);
+                    this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos2", msg);
+                    arquivosPendentes = moveArquivosEdi.getPendente(agenda.diretoriodestino);
                 }
                 catch (Exception ex)
                 {
@@ -61,8 +61,8 @@ namespace Repositorio.Services.AvaImportEdi
                 {
                     continue;
                 }
-                this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos3", str);
-                foreach (FileInfo file in target1)
+                this.log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos3", msg);
+                foreach (FileInfo file in arquivosPendentes)
                 {
                     try
                     {
@@ -73,9 +73,9 @@ namespace Repositorio.Services.AvaImportEdi
                     catch (Exception ex)
                     {
                         this.log.GravarLog(Enums.enuTipoLog.Error, "executaAgendamentos", ex);
-                        string str1 = ex.Message == null ? "" : ex.Message.ToString();
+                        string str1 = ex.Message == null ? "" : ex.Message;
                         string str2 = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                        string str3 = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                        string str3 = ex.StackTrace == null ? "" : ex.StackTrace;
                         EventoWindows.GravarEvento("AvaImportEdi", "executaAgendamentos", string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", str1, str2, str3), System.Diagnostics.EventLogEntryType.Error, null);
                     }
                 }
@@ -87,7 +87,7 @@ namespace Repositorio.Services.AvaImportEdi
             IImport importExecutor = null;
             foreach (ediprogramacao agenda in new Repositorio.DAL.Repositorios.ediprogramacaoRepositorio(log.GravaLog).Get(x => x.ativoinativo == 1).ToList<ediprogramacao>())
             {
-                string msg = string.Format("Executando agendamento: " + agenda.ToString());
+                string msg = "Executando agendamento: " + agenda.ToString();
                 log.GravarLog(Enums.enuTipoLog.Debug, this.ToString() + ".ExecutaAgendamentos", msg);
                 if (agenda.tipoimportacao == 1)
                 {
@@ -108,9 +108,9 @@ namespace Repositorio.Services.AvaImportEdi
                 catch (Exception ex)
                 {
                     this.log.GravarLog(Enums.enuTipoLog.Error, "ExecutaProcessamento", ex);
-                    string str1 = ex.Message == null ? "" : ex.Message.ToString();
+                    string str1 = ex.Message == null ? "" : ex.Message;
                     string str2 = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                    string str3 = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                    string str3 = ex.StackTrace == null ? "" : ex.StackTrace;
                     EventoWindows.GravarEvento("AvaImportEdi", "ExecutaProcessamento", string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", str1, str2, str3), System.Diagnostics.EventLogEntryType.Error, null);
                 }
             }

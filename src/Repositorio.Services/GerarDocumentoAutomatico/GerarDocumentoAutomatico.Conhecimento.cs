@@ -69,7 +69,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                         {
                             switch (pDocArquivo.tipodocumento)
                             {
-                                case 27: //COLETA
+                                case (int)enuDocumentoAutomatico.Coleta: //COLETA
                                     if (GerarCTeApartirColeta(pDocArquivo, pTransacao, plog))
                                     {
                                         vProcessar = true;

@@ -19,20 +19,20 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
         {
             try
             {
-                foreach (ControleEmissao controlemailitem in ControleExecucaoThreadDespesaOperacional.ToList())
+                foreach (ControleEmissao item in ControleExecucaoThreadDespesaOperacional.ToList())
                 {
-                    if (!controlemailitem.thrd.IsAlive)
+                    if (!item.thrd.IsAlive)
                     {
                         if (plog != null)
                         {
-                            plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "RemoveThreadListaDespesaOperacional", controlemailitem.processo, controlemailitem.controle, null, null, null, null, null, null, null, null, "REMOVIDO");
+                            plog.GravarLog(Maintenance.Enums.enuTipoLog.Debug, "RemoveThreadListaDespesaOperacional", item.processo, item.controle, null, null, null, null, null, null, null, null, "REMOVIDO");
                         }
-                        ControleExecucaoThreadDespesaOperacional.Remove(controlemailitem);
+                        ControleExecucaoThreadDespesaOperacional.Remove(item);
                     }
                     else if (this.bNonStop == false)
                     {
-                        controlemailitem.thrd.Join();
-                        ControleExecucaoThreadDespesaOperacional.Remove(controlemailitem);
+                        item.thrd.Join();
+                        ControleExecucaoThreadDespesaOperacional.Remove(item);
                     }
                 }
             }
@@ -96,22 +96,22 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             try
             {
                 int xUsuario = (pFatura_BaixaLote.codigousuario == null) ? 1 : Convert.ToInt32(pFatura_BaixaLote.codigousuario);
-                fnc_fatura_baixalote_processar lista = new fnc_fatura_baixalote_processarFuncao(pTransacao.getContext())
+                fnc_fatura_baixalote_processar retorno = new fnc_fatura_baixalote_processarFuncao(pTransacao.getContext())
                            .Executar("LIQUIDACAO", xUsuario, Convert.ToInt32(pFatura_BaixaLote.grupo), Convert.ToInt32(pFatura_BaixaLote.empresa),
                                     Convert.ToInt32(pFatura_BaixaLote.filialdocumento), Convert.ToInt32(pFatura_BaixaLote.unidadedocumento),
                                     pFatura_BaixaLote.id);
 
-                if (lista.erro == true)
+                if (retorno.erro == true)
                 {
 
-                    string repositorioMensagemErro = lista.mensagem;
+                    string repositorioMensagemErro = retorno.mensagem;
 
                     plog.GravarLog(Maintenance.Enums.enuTipoLog.Error, this.ToString() + ".EfetuarBaixaFatura", repositorioMensagemErro, null, null,
                         pFatura_BaixaLote.grupo, pFatura_BaixaLote.empresa, pFatura_BaixaLote.filial, pFatura_BaixaLote.unidade, null, null, pFatura_BaixaLote.id);
                 }
                 else
                 {
-                    string repositorioMensagemErro = lista.mensagem;
+                    string repositorioMensagemErro = retorno.mensagem;
 
                     plog.GravarLog(Maintenance.Enums.enuTipoLog.Info, this.ToString() + ".EfetuarBaixaFatura", repositorioMensagemErro, null, null,
                         pFatura_BaixaLote.grupo, pFatura_BaixaLote.empresa, pFatura_BaixaLote.filial, pFatura_BaixaLote.unidade, null, null, pFatura_BaixaLote.id);

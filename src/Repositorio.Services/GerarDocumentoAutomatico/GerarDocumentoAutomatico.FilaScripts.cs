@@ -66,11 +66,11 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
         {
             try
             {
-                using (gerarcoletaautomaticoRepositorio r_gervarcoleta = new gerarcoletaautomaticoRepositorio(pTransacao.getContext()))
+                using (gerarcoletaautomaticoRepositorio r_gerarcoleta = new gerarcoletaautomaticoRepositorio(pTransacao.getContext()))
                 {
                     DateTime dtInclusaoFiltro = DateTime.Now.AddDays(-ParametroSistema.DiaAnteriorGerarDocumento);
 
-                    foreach (gerarcoletaautomatico scriptatual in r_gervarcoleta.Get(x => x.situacao == 1 && x.dtinc >= dtInclusaoFiltro).OrderBy(x => x.id).ToList())
+                    foreach (gerarcoletaautomatico scriptatual in r_gerarcoleta.Get(x => x.situacao == 1 && x.dtinc >= dtInclusaoFiltro).OrderBy(x => x.id).ToList())
                     {
                         try
                         {
@@ -120,7 +120,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                 }
 
                                 // atualizar situação
-                                gerarcoletaautomatico update_coleta = r_gervarcoleta.Find(scriptatual.id);
+                                gerarcoletaautomatico update_coleta = r_gerarcoleta.Find(scriptatual.id);
                                 if (!resultExec1.erro)
                                 {
                                     update_coleta.situacao = 2;
@@ -169,8 +169,8 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                 }
 
                                 update_coleta.dtprocessado = DateTime.Now;
-                                r_gervarcoleta.Atualizar(update_coleta, "situacao", "mensagemretorno", "acaoexecutada", "grupocoleta", "empresacoleta", "filialcoleta", "unidadecoleta", "diferenciadornumerocoleta", "seriecoleta", "numerocoleta","dtprocessado");
-                                r_gervarcoleta.SaveAll();
+                                r_gerarcoleta.Atualizar(update_coleta, "situacao", "mensagemretorno", "acaoexecutada", "grupocoleta", "empresacoleta", "filialcoleta", "unidadecoleta", "diferenciadornumerocoleta", "seriecoleta", "numerocoleta","dtprocessado");
+                                r_gerarcoleta.SaveAll();
                             }
 
                         }

@@ -50,7 +50,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
         {
             try
             {
-                if (pGerarDocAut.tipodocumento == 27)
+                if (pGerarDocAut.tipodocumento == (int)enuDocumentoAutomatico.Coleta)
                 {//27 - Coleta
                     if (pGerarDocAut.agrupador == 1)
                     {//Aglutina várias coletas em apenas 1 documento gerado...

@@ -138,7 +138,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                     using (Transacao pTransacao = new Transacao())
                     {
                         LogIncluir plog;
-                        plog = plog = new LogIncluir(enuCodigoServico.FensaBex, EventoWindowsLog, EventoWindowsFonte, pTransacao.getContext());
+                        plog = new LogIncluir(enuCodigoServico.FensaBex, EventoWindowsLog, EventoWindowsFonte, pTransacao.getContext());
                         pTransacao.SetProcedureLog(plog.GravaLog);
                         ProcessarNotaFiscalEntrada(pGrupo, pEmpresa, pTransacao, plog);
                     }

@@ -133,7 +133,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                             }
                                             else
                                             {
-                                                string aviso = string.Format("Não foi possível encontrar o afretamento do manifesto ao buscar o valor do vale pedágio.");
+                                                string aviso = "Não foi possível encontrar o afretamento do manifesto ao buscar o valor do vale pedágio.";
 
                                                 plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".GerarManifestoApartirColeta", aviso, null, (int)enuTipoDocumento.Manifesto,
                                                                manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero, null, null, null, gerardocaut.sequencia);

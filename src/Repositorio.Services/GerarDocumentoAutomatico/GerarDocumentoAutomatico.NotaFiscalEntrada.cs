@@ -103,10 +103,10 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
         {
             try
             {
-                using (var _filSql5 = new xmlemissaonotafiscalentradaRepositorio(pTransacao.getContext()))
+                using (var _xmlemissaonotafiscalentradaRepositorio = new xmlemissaonotafiscalentradaRepositorio(pTransacao.getContext()))
                 {
                     DateTime dtInclusaoFiltro = System.DateTime.Now.AddDays(ParametroSistema.DiaAnteriorGerarDocumento * -1);
-                    foreach (xmlemissaonotafiscalentrada x in _filSql5.Get(x => x.dtinc >= dtInclusaoFiltro && x.situacaoemissao == 1).OrderBy(x => x.dtinc).ToList())
+                    foreach (xmlemissaonotafiscalentrada x in _xmlemissaonotafiscalentradaRepositorio.Get(x => x.dtinc >= dtInclusaoFiltro && x.situacaoemissao == 1).OrderBy(x => x.dtinc).ToList())
                     {
                         ProcessarNotaFiscalEntradaFilaEmissao_ChaveAcesso(x, pTransacao, plog);
                     }

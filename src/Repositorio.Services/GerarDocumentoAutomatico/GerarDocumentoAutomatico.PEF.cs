@@ -46,9 +46,9 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             }
             catch (Exception ex)
             {
-                string result = ex.Message == null ? "" : ex.Message.ToString();
+                string result = ex.Message == null ? "" : ex.Message;
                 string result1 = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string result2 = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string result2 = ex.StackTrace == null ? "" : ex.StackTrace;
                 Repositorio.Util.EventoWindows.GravarEvento("Ava_E", "BuscaTempoPadrao", string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", result, result1, result2), EventLogEntryType.Error, null);
             }
             return Somasegundo;
@@ -131,12 +131,12 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 
                             if (manifestoPK != null && manifestoPK.dtcancelamento == null)
                             {
-                                fnc_gerar_pef returnReadParameter = fnc_pef.ExecuteProc("fnc_gerar_pef", new string[] { "23", m.grupo.ToString(), m.empresa.ToString(), m.filial.ToString(), m.unidade.ToString(), m.diferenciadornumero.ToString(), m.serie.ToString(), m.numero.ToString(), "NULL", gerardocaut.usuariocodigoemissor.ToString(), gerardocaut.sequencia.ToString() }).FirstOrDefault();
+                                fnc_gerar_pef retorno = fnc_pef.ExecuteProc("fnc_gerar_pef", new string[] { "23", m.grupo.ToString(), m.empresa.ToString(), m.filial.ToString(), m.unidade.ToString(), m.diferenciadornumero.ToString(), m.serie.ToString(), m.numero.ToString(), "NULL", gerardocaut.usuariocodigoemissor.ToString(), gerardocaut.sequencia.ToString() }).FirstOrDefault();
 
-                                if (returnReadParameter.erro)
+                                if (retorno.erro)
                                 {
-                                    string mensagemNCON = string.Format("Retorno método \"fnc_gerar_pef\" paramêtros({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}): ", "23", m.grupo, m.empresa, m.filial, m.unidade, m.diferenciadornumero, m.serie, m.numero, "NULL", gerardocaut.usuariocodigoemissor, gerardocaut.sequencia) + Environment.NewLine + returnReadParameter.mensagem;
-                                    plog.GravarLog(enuTipoLog.Information, ToString() + ".GerarPefApartirColeta", mensagemNCON, returnReadParameter.exceptioncontext, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, null, null, null);
+                                    string mensagemNCON = string.Format("Retorno método \"fnc_gerar_pef\" paramêtros({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}): ", "23", m.grupo, m.empresa, m.filial, m.unidade, m.diferenciadornumero, m.serie, m.numero, "NULL", gerardocaut.usuariocodigoemissor, gerardocaut.sequencia) + Environment.NewLine + retorno.mensagem;
+                                    plog.GravarLog(enuTipoLog.Information, ToString() + ".GerarPefApartirColeta", mensagemNCON, retorno.exceptioncontext, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, null, null, null);
                                     plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.gerarpef_ton, this.ToString() + ".GerarPefApartirColeta", mensagemNCON, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                                 }
                             }

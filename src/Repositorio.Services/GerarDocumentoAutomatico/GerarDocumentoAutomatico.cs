@@ -23,9 +23,9 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             {
                 if (ex != null)
                 {
-                    string Message = ex.Message == null ? "" : ex.Message.ToString();
+                    string Message = ex.Message == null ? "" : ex.Message;
                     string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                    string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                    string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                     string conexao = System.Configuration.ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString;
 
                     if (string.IsNullOrEmpty(pMensagem))
@@ -40,10 +40,10 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 
                 using (var processa_filalog = new filaexecucaoscript_logRepositorio(plog.GravaLog))
                 {
-                    var fnc_bo_log_execucao_cte_geradoFacade = new fnc_sequenceFuncao(plog.GravaLog);
+                    var fnc_sequence = new fnc_sequenceFuncao(plog.GravaLog);
 
                     var _servicologexecucao = new filaexecucaoscript_log();
-                    _servicologexecucao.id = fnc_bo_log_execucao_cte_geradoFacade.Executar("manutencao.filaexecucaoscript_log");
+                    _servicologexecucao.id = fnc_sequence.Executar("manutencao.filaexecucaoscript_log");
                     _servicologexecucao.idfilaexecucaoscript = pIdFilaExecucaoScript;
                     _servicologexecucao.mensagem = pMensagem;
                     _servicologexecucao.tipolog = 2; // 2 erro sempre

@@ -65,9 +65,9 @@ namespace Repositorio.Services.KnLogin
             }
             catch (Exception ex)
             {
-                String Message = ex.Message == null ? "" : ex.Message.ToString();
+                String Message = ex.Message == null ? "" : ex.Message;
                 String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 String Conexao = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                 EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, $@"Message: {Message};
  InnerException: {InnerException};
@@ -104,9 +104,9 @@ namespace Repositorio.Services.KnLogin
             }
             catch (Exception ex)
             {
-                String Message = ex.Message == null ? "" : ex.Message.ToString();
+                String Message = ex.Message == null ? "" : ex.Message;
                 String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 String Conexao = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                 EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, $@"Message: {Message};
  InnerException: {InnerException};
@@ -158,9 +158,9 @@ namespace Repositorio.Services.KnLogin
                     {
                         transacao.Rollback();
 
-                        String Message = ex.Message == null ? "" : ex.Message.ToString();
+                        String Message = ex.Message == null ? "" : ex.Message;
                         String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                        String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                        String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                         String Conexao = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                         EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, $@"Message: {Message};
  InnerException: {InnerException};
@@ -180,9 +180,9 @@ namespace Repositorio.Services.KnLogin
 
             catch (Exception ex)
             {
-                String Message = ex.Message == null ? "" : ex.Message.ToString();
+                String Message = ex.Message == null ? "" : ex.Message;
                 String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 String Conexao = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                 EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, $@"Message: {Message};
  InnerException: {InnerException};
@@ -214,9 +214,9 @@ namespace Repositorio.Services.KnLogin
                 {
                     transacao.Rollback();
 
-                    String Message = ex.Message == null ? "" : ex.Message.ToString();
+                    String Message = ex.Message == null ? "" : ex.Message;
                     String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                    String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                    String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                     String Conexao = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                     EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, $@"Message: {Message};
  InnerException: {InnerException};

@@ -70,7 +70,7 @@ namespace Repositorio.Services.PelvivioAuditoria
                                     repositorio.AtualizarEstruturaTabela();
                                     using (gerenciamentoservico_parametroRepositorio rep = new gerenciamentoservico_parametroRepositorio(Transacao.getContext()))
                                     {
-                                        var parametro = rep.Find(19, "VersaoDratevio");
+                                        var parametro = rep.Find((int)enuCodigoServico.AvaAuditoria, "VersaoDratevio");
                                         parametro.valorparametro = versaosistema;
                                         rep.Atualizar(parametro);
                                         rep.SaveAll();
@@ -81,7 +81,7 @@ namespace Repositorio.Services.PelvivioAuditoria
 
                         foreach (Entidades.Repositorios.auditoriadetalhe_controle tabela in repositorio.Get(x => x.modificado == true).OrderBy(x => x.tabela).ToList())
                         {
-                            AtualizarAuditoriaTabela((Entidades.Repositorios.auditoriadetalhe_controle)tabela, Transacao, log);
+                            AtualizarAuditoriaTabela(tabela, Transacao, log);
                         }
 
                         bool executar = true;
@@ -101,9 +101,9 @@ namespace Repositorio.Services.PelvivioAuditoria
                             }
                             catch (Exception ex)
                             {
-                                var error = ex.Message == null ? "" : ex.Message.ToString();
+                                var error = ex.Message == null ? "" : ex.Message;
                                 var innerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                                var stackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                                var stackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
 
                                 EventoWindows.GravarEvento("PelvivioAuditoria", "ServicoGerarAuditoriaDetalhada", string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", error, innerException, stackTrace), EventLogEntryType.Error);
                             }
@@ -125,7 +125,7 @@ namespace Repositorio.Services.PelvivioAuditoria
                                         thr.dtexecucao = DateTime.Now;
                                         thr.thrd = new Thread(delegate ()
                                         {
-                                            ThreadAuditoria((Entidades.Repositorios.auditoriadetalhe_controle)tabela);
+                                            ThreadAuditoria(tabela);
                                         });
                                         thr.thrd.Start();
                                         ControleExecucaoThread.Add(thr);
@@ -136,7 +136,7 @@ namespace Repositorio.Services.PelvivioAuditoria
                                 }
                                 else
                                 {
-                                    GerarAuditoriaDetalhe((Entidades.Repositorios.auditoriadetalhe_controle)tabela, Transacao, log);
+                                    GerarAuditoriaDetalhe(tabela, Transacao, log);
                                 }
                             }
                         }
@@ -157,7 +157,7 @@ namespace Repositorio.Services.PelvivioAuditoria
                 {
                     LogIncluir log = new LogIncluir(enuCodigoServico.AvaAuditoria, EventoWindowsLog, EventoWindowsFonte, Transacao.getContext());
                     Transacao.SetProcedureLog(new Action<string>(log.GravaLog));
-                    GerarAuditoriaDetalhe((Entidades.Repositorios.auditoriadetalhe_controle)tabela, Transacao, log);
+                    GerarAuditoriaDetalhe(tabela, Transacao, log);
                 }
             }
             catch (Exception error)

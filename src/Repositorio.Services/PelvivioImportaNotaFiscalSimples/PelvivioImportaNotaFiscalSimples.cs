@@ -92,7 +92,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 
             var transacao = new Transacao(log.GravaLog);
             var prenotafiscalsimples_erroRepositorio = new pre_notafiscalsimples_erroRepositorio(transacao.getContext());
-            List<EdiProgramacao_Log> sb = new List<EdiProgramacao_Log>();
+            List<EdiProgramacao_Log> retorno = new List<EdiProgramacao_Log>();
             var ediprocessadoRepositorio = new ediprocessadoRepositorio(transacao.getContext());
             var pre_notafiscalsimplesrepositorio = new pre_notafiscalsimplesRepositorio(transacao.getContext());
             bool passaArquivoJaImportado = false;
@@ -113,9 +113,9 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 
                 arquivoAberto = new StreamReader(Path.Combine(file.DirectoryName, file.Name));
                 identificadorRemessa = edi.retornoIdentificacaoIntercambio(arquivoAberto);
-                if (identificadorRemessa != null && new ediprocessadoRepositorio(transacao.getContext()).ediImportado(identificadorRemessa.ToString()))
+                if (identificadorRemessa != null && new ediprocessadoRepositorio(transacao.getContext()).ediImportado(identificadorRemessa))
                 {
-                    sb.Add(new EdiProgramacao_Log(agenda.sequencia, "Arquivo: " + file.Name.ToString() + " já importado"));
+                    retorno.Add(new EdiProgramacao_Log(agenda.sequencia, "Arquivo: " + file.Name + " já importado"));
                     passaArquivoJaImportado = true;
                 }
 
@@ -128,21 +128,21 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                     var parametroUnidade = new unidade_parametroRepositorio(transacao.getContext()).Find(agenda.grupo, agenda.empresa, agenda.filial, agenda.unidade, 30);
                     if (parametroUnidade == null)
                     {
-                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros da unidade não definido para a GEFU: " + agenda.grupo + "/" + agenda.empresa + "/" + agenda.filial + "/" + agenda.unidade).ToString(), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
+                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros da unidade não definido para a GEFU: " + agenda.grupo + "/" + agenda.empresa + "/" + agenda.filial + "/" + agenda.unidade), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
                         statusNota = 3;
                     }
 
                     var parametroEmpresa = new empresa_parametroRepositorio(transacao.getContext()).Find(agenda.grupo, agenda.empresa, 30);
                     if (parametroEmpresa == null)
                     {
-                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros da empresa não informados para o GE: " + agenda.grupo + "/" + agenda.empresa).ToString(), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
+                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros da empresa não informados para o GE: " + agenda.grupo + "/" + agenda.empresa), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
                         statusNota = 3;
                     }
 
                     var parametroTipoDocumento = new cadastro_vinculo_parametrotipodocumentoRepositorio(transacao.getContext()).Find(agenda.grupo, agenda.empresa, agenda.cnpjcpfcodigo, 2, 30);
                     if (parametroTipoDocumento == null)
                     {
-                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros por tipo de documento não definidos para o CNPJ: " + agenda.cnpjcpfcodigo).ToString(), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
+                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros por tipo de documento não definidos para o CNPJ: " + agenda.cnpjcpfcodigo), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
                         statusNota = 3;
                     }
 
@@ -150,18 +150,18 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                     foreach (var nf in listaPlanilha.ToList())
                     {
                         statusNota = statusArquivo;
-                        if (!pre_notafiscalsimplesrepositorio.verificaNotaImportada(agenda.tipoimportacao == 4 ? agenda.cnpjcpfcodigo : nf.fornecedor, nf.numero, nf.dtemissao, nf.veiculo))
+                        if (!pre_notafiscalsimplesrepositorio.verificaNotaImportada(agenda.tipoimportacao == (int)Ati_ProgramacaoTipoImportacao.Pedagio ? agenda.cnpjcpfcodigo : nf.fornecedor, nf.numero, nf.dtemissao, nf.veiculo))
                         {
                             int next = (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq");
                             var objmovitem = new pre_notafiscalsimples_itemRepositorio(transacao.getContext());
                             var item = new pre_notafiscalsimples_item();
                             var tipovecentro = new tipoveiculo_centrocustoRepositorio(transacao.getContext());
-                            var manifesto = new manifestoRepositorio(transacao.getContext());
+                            var manifestoRepositorio = new manifestoRepositorio(transacao.getContext());
                             var veiculoMotorista = new veiculo_motoristaRepositorio(transacao.getContext());
                             var produto_clifor = new produto_clifor_fornecedorRepositorio(transacao.getContext());
                             tipoveiculo_centrocusto centroCusto = null;
                             produto produto = null;
-                            var notafiscalentrada = new notafiscalentradaRepositorio(transacao.getContext());
+                            var notafiscalentradaRepositorio = new notafiscalentradaRepositorio(transacao.getContext());
 
                             //Busca se deve verificar se efetiva duplicaidade na nota simples
                             int checarDuplicidadeNotaFiscalEntrada = new empresa_configuracaoRepositorio(transacao.getContext()).Get(x => x.grupo == agenda.grupo && x.empresa == agenda.empresa).Select(x => x.checarduplicidadenotafiscalentrada).FirstOrDefault();
@@ -169,15 +169,15 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
 
                             if (checarDuplicidadeNotaFiscalEntrada == 2)
                             {
-                                verificacaoNotaNormalSimples = notafiscalentrada.checarDuplicidadeNotaSimples(nf.grupo, nf.empresa, agenda.tipoimportacao == 4 ? agenda.cnpjcpfcodigo : nf.fornecedor, (int)nf.numero, (DateTime)nf.dtemissao);
+                                verificacaoNotaNormalSimples = notafiscalentradaRepositorio.checarDuplicidadeNotaSimples(nf.grupo, nf.empresa, agenda.tipoimportacao == (int)Ati_ProgramacaoTipoImportacao.Pedagio ? agenda.cnpjcpfcodigo : nf.fornecedor, (int)nf.numero, (DateTime)nf.dtemissao);
                             }
                             else if (checarDuplicidadeNotaFiscalEntrada == 3)
                             {
-                                verificacaoNotaNormalSimples = notafiscalentrada.checarDuplicidadeNotaSimples(nf.grupo, nf.empresa, agenda.tipoimportacao == 4 ? agenda.cnpjcpfcodigo : nf.fornecedor, (int)nf.numero);
+                                verificacaoNotaNormalSimples = notafiscalentradaRepositorio.checarDuplicidadeNotaSimples(nf.grupo, nf.empresa, agenda.tipoimportacao == (int)Ati_ProgramacaoTipoImportacao.Pedagio ? agenda.cnpjcpfcodigo : nf.fornecedor, (int)nf.numero);
                             }
                             if (verificacaoNotaNormalSimples == false)
                             {
-                                prenotafiscalsimples_erroRepositorio.insereErro(("Nota fiscal de entrada simplificada do Fornecedor: " + (agenda.tipoimportacao == 4 ? agenda.cnpjcpfcodigo : nf.fornecedor) + " e Número: " + nf.numero + " já cadastrada em nota fiscal de entrada normal."), next, 1, 99);
+                                prenotafiscalsimples_erroRepositorio.insereErro(("Nota fiscal de entrada simplificada do Fornecedor: " + (agenda.tipoimportacao == (int)Ati_ProgramacaoTipoImportacao.Pedagio ? agenda.cnpjcpfcodigo : nf.fornecedor) + " e Número: " + nf.numero + " já cadastrada em nota fiscal de entrada normal."), next, 1, 99);
                                 statusNota = 3;
                             }
 
@@ -203,7 +203,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             if (parametroTipoDocumento != null)
                             {
                                 nf.formapagamento = parametroTipoDocumento.formapagamento1;
-                                if (agenda.tipoimportacao == 4)
+                                if (agenda.tipoimportacao == (int)Ati_ProgramacaoTipoImportacao.Pedagio)
                                 {
                                     item.produto = parametroTipoDocumento.produtopadraoimportacaopedagio;
                                     item.grupoproduto = parametroTipoDocumento.grupoprodutopadraoimportacaopedagio;
@@ -232,7 +232,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                                     }
                                     else if (parametroEmpresa.buscarmotorista == 2)
                                     {
-                                        buscaMotorista = manifesto.buscarMotorista(agenda.grupo, agenda.empresa, nf.veiculo, (DateTime)nf.dtemissao);
+                                        buscaMotorista = manifestoRepositorio.buscarMotorista(agenda.grupo, agenda.empresa, nf.veiculo, (DateTime)nf.dtemissao);
                                     }
                                 }
 
@@ -340,7 +340,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                         }
                         else
                         {
-                            sb.Add(new EdiProgramacao_Log(agenda.sequencia, "Nota número: " + nf.numero + " Fornecedor: " + agenda.cnpjcpfcodigo + " Placa :" + nf.veiculo + " Data de emissão" + nf.dtemissao + " já importada"));
+                            retorno.Add(new EdiProgramacao_Log(agenda.sequencia, "Nota número: " + nf.numero + " Fornecedor: " + agenda.cnpjcpfcodigo + " Placa :" + nf.veiculo + " Data de emissão" + nf.dtemissao + " já importada"));
                         }
                     }
                 }
@@ -349,7 +349,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
             }
             catch (Exception ex)
             {
-                sb.Add(new EdiProgramacao_Log(agenda.sequencia, "Arquivo: " + file.Name + " " + ex.Message));
+                retorno.Add(new EdiProgramacao_Log(agenda.sequencia, "Arquivo: " + file.Name + " " + ex.Message));
                 ediprocessadoRepositorio.Excluir(new ediprocessado { identificador = identificadorRemessa });   // não importado: o arquivo corrigido pode vir de novo
                 ediprocessadoRepositorio.SaveAll();
             }
@@ -359,9 +359,9 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
             }
 
             //Grava arquivo como Processado
-            OnComplete(file, agenda, sb);
+            OnComplete(file, agenda, retorno);
 
-            return sb;
+            return retorno;
         }
 
         public override void executeProcessing(ediprogramacao ediProgramacao)
