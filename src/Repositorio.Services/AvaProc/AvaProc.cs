@@ -275,9 +275,9 @@ namespace Repositorio.Services.AvaProc
 
             try
             {
-                String cRecebedor;
+                String cMensagem;
                 anexoPDFLogAnexo1 = GerarPDF(pDoc, (int)DocumentoEletronicoEmailTipoMensagem.EmissaoXmlPdf, pUnidadeParametro, ParametroSistema.DrateVioCaminhoSistema,
-                                                ParametroSistema.AvaWebRPT_Url, out cRecebedor, pTransacao, plog, null);
+                                                ParametroSistema.AvaWebRPT_Url, out cMensagem, pTransacao, plog, null);
             }
             catch (Exception e)
             {
@@ -357,11 +357,11 @@ namespace Repositorio.Services.AvaProc
                     else if (pDoc.tipodocumento == (int)DocumentoEletronicoTipo.CRT)
                     {
                         var crtbaserepositorio = new crtRepositorio(pTransacao.getContext());
-                        var objnf = crtbaserepositorio.Find(pDoc.Grupo, pDoc.Empresa, pDoc.Filial, pDoc.Unidade, pDoc.DiferenciadorNumero, pDoc.NumeroSequencia);
-                        if (objnf != null)
+                        var objCrt = crtbaserepositorio.Find(pDoc.Grupo, pDoc.Empresa, pDoc.Filial, pDoc.Unidade, pDoc.DiferenciadorNumero, pDoc.NumeroSequencia);
+                        if (objCrt != null)
                         {
-                            objnf.situacaocopiapdf = 2;
-                            crtbaserepositorio.Atualizar(objnf, new string[] { "situacaocopiapdf" });
+                            objCrt.situacaocopiapdf = 2;
+                            crtbaserepositorio.Atualizar(objCrt, new string[] { "situacaocopiapdf" });
                             crtbaserepositorio.SaveAll();
                         }
                     }
@@ -559,7 +559,7 @@ namespace Repositorio.Services.AvaProc
 
                                             if (objLogEmailEnviadoBase != null)
                                             {
-                                                cMsg = string.Format("Já existe e-mail gerado para o destinatário: {0}, finalidade: {1}.", Documento.DestinatarioEmail, (finalidade == 2 ? "Cancelamento" : "Emissão"));
+                                                cMsg = string.Format("Já existe e-mail gerado para o destinatário: {0}, finalidade: {1}.", Documento.DestinatarioEmail, (finalidade == (int)DocumentoEletronicoEmailTipoMensagem.Cancelamento ? "Cancelamento" : "Emissão"));
                                                 plog.GravarLog(enuTipoLog.Debug, ToString() + ".processarFilaDocumento", cMsg, null, g.TipoDocumento, Documento.Grupo, Documento.Empresa, Documento.Filial, Documento.Unidade, Documento.DiferenciadorNumero, Documento.Serie, (Documento.NumeroSequencia != null ? (long?)Documento.NumeroSequencia : null), null);
                                                 AtualizarEnvioDocumento(Documento, finalidade, pTransacao, plog);
                                                 continue;
@@ -586,7 +586,7 @@ namespace Repositorio.Services.AvaProc
 
                                             if (objexportacaoArquivoBase != null)
                                             {
-                                                cMsg = string.Format("Já existe e-mail gerado para o destinatário: {0}, finalidade: {1}.", Documento.DestinatarioEmail, (finalidade == 2 ? "Cancelamento" : "Emissão"));
+                                                cMsg = string.Format("Já existe e-mail gerado para o destinatário: {0}, finalidade: {1}.", Documento.DestinatarioEmail, (finalidade == (int)DocumentoEletronicoEmailTipoMensagem.Cancelamento ? "Cancelamento" : "Emissão"));
                                                 plog.GravarLog(enuTipoLog.Debug, ToString() + ".processarFilaDocumento", cMsg, null, g.TipoDocumento, Documento.Grupo, Documento.Empresa, Documento.Filial, Documento.Unidade, Documento.DiferenciadorNumero, Documento.Serie, (Documento.NumeroSequencia != null ? (long?)Documento.NumeroSequencia : null), null);
                                                 AtualizarEnvioDocumento(Documento, finalidade, pTransacao, plog);
                                                 continue;
@@ -667,9 +667,9 @@ namespace Repositorio.Services.AvaProc
             
             if (pEnviarPDF)
             {
-                String tomador = null;
+                String cMensagemPDF = null;
                 anexoPDFLogAnexo1 = GerarPDF(pDoc, pFinalidade, pUnidadeParametro, ParametroSistema.DrateVioCaminhoSistema, ParametroSistema.AvaWebRPT_Url,
-                                                    out tomador, pTransacao, plog, null);
+                                                    out cMensagemPDF, pTransacao, plog, null);
             }
             #endregion
 
@@ -688,7 +688,7 @@ namespace Repositorio.Services.AvaProc
                 objMDFE.CodigoUsuario = pDoc.CodigoUsuarioMDFe;
                 objMDFE.tipodocumento = (int)DocumentoEletronicoTipo.MDFe;
                 objMDFE.EmissaoEletronica = (int)pDoc.EmissaoEletronicaMDFe;
-                objMDFE.TipoDocumentoOrigem = (int)pDoc.tipodocumento;
+                objMDFE.TipoDocumentoOrigem = pDoc.tipodocumento;
                 objMDFE.FilialOrigem = pDoc.Filial;
                 objMDFE.UnidadeOrigem = pDoc.Unidade;
                 objMDFE.DiferenciadorNumeroOrigem = pDoc.DiferenciadorNumero;
@@ -698,12 +698,12 @@ namespace Repositorio.Services.AvaProc
                 unidade_parametro objUnidadeParametro = new unidade_parametroRepositorio(pTransacao.getContext()).Find(objMDFE.Grupo, objMDFE.Empresa, objMDFE.Filial, objMDFE.Unidade, (int)DocumentoEletronicoTipo.MDFe);
                 if (objUnidadeParametro != null)
                 {
-                    string cRecebedor = null;
+                    string cMensagemMDFe = null;
                     
                     // PDF do MDFe
                     anexoPDFLogAnexoMDFE = GerarPDF(objMDFE, pFinalidade, objUnidadeParametro,
                                                 ParametroSistema.DrateVioCaminhoSistema, ParametroSistema.AvaWebRPT_Url,
-                                                out cRecebedor, pTransacao, plog, null);
+                                                out cMensagemMDFe, pTransacao, plog, null);
                 }
 
                 lEmailMDFeEnviado = (anexoPDFLogAnexoMDFE != null);
@@ -788,7 +788,7 @@ namespace Repositorio.Services.AvaProc
                             }
                             else
                             {
-                                objLogEmailEnviado.sequencia = (long)logEmailEnviadoRepositorio.Sequence("logemailenviado", "public");
+                                objLogEmailEnviado.sequencia = logEmailEnviadoRepositorio.Sequence("logemailenviado", "public");
                                 objLogEmailEnviado.dtinc = DateTime.Now;
                                 objLogEmailEnviado.grupo = pDoc.Grupo;
                                 objLogEmailEnviado.empresa = pDoc.Empresa;
@@ -1168,7 +1168,7 @@ namespace Repositorio.Services.AvaProc
                         pDoc.Unidade = objCC.unidade;
                         pDoc.DiferenciadorNumero = objCC.diferenciadornumero;
                         pDoc.NumeroSequencia = objCC.numero;
-                        pDoc.ChaveAcesso = objCC.ideventocce.ToString().Substring(8, 44);
+                        pDoc.ChaveAcesso = objCC.ideventocce.Substring(8, 44);
                         pDoc.tipodocumentoCCe = objCC.tipodocumentoorigem;
                         pDoc.NumeroDocumentoCCe = objCC.numerosequenciadocumentoorigem;
                         pDoc.IdEventoCCE = objCC.ideventocce;
@@ -1289,7 +1289,7 @@ namespace Repositorio.Services.AvaProc
 
             switch (pDoc.tipodocumento)
             {
-                case 6:
+                case (int)DocumentoEletronicoTipo.CTe:
                     listaRetorno.Add(new Param() { nome = "Grupo", value = Convert.ToString(pDoc.Grupo) });
                     listaRetorno.Add(new Param() { nome = "Empresa", value = Convert.ToString(pDoc.Empresa) });
                     listaRetorno.Add(new Param() { nome = "Filial", value = Convert.ToString(pDoc.Filial) });
@@ -1301,7 +1301,7 @@ namespace Repositorio.Services.AvaProc
                     listaRetorno.Add(new Param() { nome = "Usuario", value = Convert.ToString(pDoc.CodigoUsuario) });
                     listaRetorno.Add(new Param() { nome = "DacteImpressa", value = "Todos" });
                     break;
-                case 10:
+                case (int)DocumentoEletronicoTipo.NFSe:
                     listaRetorno.Add(new Param() { nome = "Grupo", value = Convert.ToString(pDoc.Grupo) });
                     listaRetorno.Add(new Param() { nome = "Empresa", value = Convert.ToString(pDoc.Empresa) });
                     listaRetorno.Add(new Param() { nome = "Filial", value = Convert.ToString(pDoc.Filial) });
@@ -1312,7 +1312,7 @@ namespace Repositorio.Services.AvaProc
                     listaRetorno.Add(new Param() { nome = "Numerofinal", value = Convert.ToString(pDoc.NumeroSequencia) });
                     listaRetorno.Add(new Param() { nome = "Codigousuario", value = Convert.ToString(pDoc.CodigoUsuario) });
                     break;
-                case 12:
+                case (int)DocumentoEletronicoTipo.NFe:
                     listaRetorno.Add(new Param() { nome = "Grupo", value = Convert.ToString(pDoc.Grupo) });
                     listaRetorno.Add(new Param() { nome = "Empresa", value = Convert.ToString(pDoc.Empresa) });
                     listaRetorno.Add(new Param() { nome = "Filial", value = Convert.ToString(pDoc.Filial) });
@@ -1332,7 +1332,7 @@ namespace Repositorio.Services.AvaProc
                     listaRetorno.Add(new Param() { nome = "Sequencia", value = Convert.ToString(pDoc.NumeroSequencia) });
                     listaRetorno.Add(new Param() { nome = "Usuario", value = Convert.ToString(pDoc.CodigoUsuario) });
                     break;
-                case 13://CRT
+                case (int)DocumentoEletronicoTipo.CRT://CRT
                     listaRetorno.Add(new Param() { nome = "Grupo", value = Convert.ToString(pDoc.Grupo) });
                     listaRetorno.Add(new Param() { nome = "Empresa", value = Convert.ToString(pDoc.Empresa) });
                     listaRetorno.Add(new Param() { nome = "Filial", value = Convert.ToString(pDoc.Filial) });
@@ -1344,7 +1344,7 @@ namespace Repositorio.Services.AvaProc
                     listaRetorno.Add(new Param() { nome = "QuantidadeVerso", value = "0" });
                     listaRetorno.Add(new Param() { nome = "Imprimir", value = "2" }); //2-Todas as folhas
                     break;
-                case 59:
+                case (int)DocumentoEletronicoTipo.CCe:
                     listaRetorno.Add(new Param() { nome = "Grupo", value = Convert.ToString(pDoc.Grupo) });
                     listaRetorno.Add(new Param() { nome = "Empresa", value = Convert.ToString(pDoc.Empresa) });
                     listaRetorno.Add(new Param() { nome = "Filial", value = Convert.ToString(pDoc.Filial) });

@@ -77,7 +77,7 @@ namespace Repositorio.Services.AvaProc
 			}
 			else
 			{
-				String diretorio = AppDomain.CurrentDomain.BaseDirectory.ToString();
+				String diretorio = AppDomain.CurrentDomain.BaseDirectory;
 
 				//-- CTe
 				if (tipodocumento == 6)
@@ -285,7 +285,7 @@ namespace Repositorio.Services.AvaProc
 			//-- populando as macros de acordo com a lista _macros
 
 			_macros["{TextoEmail}"] = Convert.ToString(r.Text.Replace("\n", "<br />"));
-			String diretorio = AppDomain.CurrentDomain.BaseDirectory.ToString();
+			String diretorio = AppDomain.CurrentDomain.BaseDirectory;
 			string caminhoTemplate = Path.Combine(diretorio, "mail/MelbeLixSvc.html");
 
 			if (string.IsNullOrEmpty(conteudoTemplate))

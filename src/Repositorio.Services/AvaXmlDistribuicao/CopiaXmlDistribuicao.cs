@@ -201,9 +201,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             try
             {
                 fnc_avaproc_filaemail objSolicitacaoPDF = new fnc_avaproc_filaemail();
-                objSolicitacaoPDF.tipodocumento = (Int32)pFilaXmlDistribuicao.tipodocumento;
-                objSolicitacaoPDF.Grupo = (Int32)pFilaXmlDistribuicao.grupo;
-                objSolicitacaoPDF.Empresa = (Int32)pFilaXmlDistribuicao.empresa;
+                objSolicitacaoPDF.tipodocumento = pFilaXmlDistribuicao.tipodocumento;
+                objSolicitacaoPDF.Grupo = pFilaXmlDistribuicao.grupo;
+                objSolicitacaoPDF.Empresa = pFilaXmlDistribuicao.empresa;
                 objSolicitacaoPDF.Filial = pFilaXmlDistribuicao.filial;
                 objSolicitacaoPDF.Unidade = pFilaXmlDistribuicao.unidade;
                 objSolicitacaoPDF.DiferenciadorNumero = pFilaXmlDistribuicao.diferenciadornumero;
@@ -215,7 +215,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 var lstTipoDoc = new List<int>();
                 lstTipoDoc.Add(6);      // CTe
                 lstTipoDoc.Add(142);    // MDFe
-                if (lstTipoDoc.Contains((Int32)pFilaXmlDistribuicao.tipodocumento) == false)
+                if (lstTipoDoc.Contains(pFilaXmlDistribuicao.tipodocumento) == false)
                 {
                     string sMensagemErro = string.Format("Processo Abortado! Tipo de Documento: {0} não homologado para geração de PDF."
                                                          , objSolicitacaoPDF.tipodocumento);
@@ -253,7 +253,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 }
                 if (string.IsNullOrEmpty(ParametroSistema.PDF_Caminho))
                 {
-                    string sMensagemErro = string.Format("Processo Abortado! Local para salvar o PDF não definido.");
+                    string sMensagemErro = "Processo Abortado! Local para salvar o PDF não definido.";
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagemErro
                                    , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
                                    , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
@@ -262,7 +262,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 }
                 if (string.IsNullOrEmpty(ParametroSistema.DrateVioCaminhoSistema))
                 {
-                    string sMensagem = string.Format("Processo Abortado! Caminho do sistema não definido.");
+                    string sMensagem = "Processo Abortado! Caminho do sistema não definido.";
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
                                    , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
                                    , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
@@ -285,7 +285,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                                                                                              objSolicitacaoPDF.DiferenciadorNumero, objSolicitacaoPDF.Serie, objSolicitacaoPDF.NumeroSequencia);
                     if (objConhecimento == null)
                     {
-                        string sMensagem = string.Format("Processo Abortado! Documento não localizado.");
+                        string sMensagem = "Processo Abortado! Documento não localizado.";
                         plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
                                        , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
                                        , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
@@ -308,7 +308,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                                                                                             objSolicitacaoPDF.DiferenciadorNumero, objSolicitacaoPDF.Serie, objSolicitacaoPDF.NumeroSequencia);
                     if (objNFSAnt == null)
                     {
-                        string sMensagem = string.Format("Processo Abortado! Documento não localizado.");
+                        string sMensagem = "Processo Abortado! Documento não localizado.";
                         plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
                                        , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
                                        , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
@@ -330,7 +330,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                                                                  , out sMensagemRetornoPDF, pTransacao, plog, null);
                 if (objLogEmailEnviadoAnexo == null)
                 {
-                    string sMensagem = string.Format("Processo Abortado! Ocorreu um erro ao gerar o PDF.");
+                    string sMensagem = "Processo Abortado! Ocorreu um erro ao gerar o PDF.";
                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, this.ToString() + ".ProcessarCopiaPDF", sMensagem
                                    , pTipoDocumento: objSolicitacaoPDF.tipodocumento, pGrupo: objSolicitacaoPDF.Grupo, pEmpresa: objSolicitacaoPDF.Empresa, pFilial: objSolicitacaoPDF.Filial
                                    , pUnidade: objSolicitacaoPDF.Unidade, pDiferenciadorNumero: objSolicitacaoPDF.DiferenciadorNumero, pSerie: objSolicitacaoPDF.Serie, pNumeroSequencia: objSolicitacaoPDF.NumeroSequencia
@@ -714,10 +714,10 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                     continue;
                                 }
                                 #endregion
-                                sac_solicitacaodownloaddocumento lstEncontrado = null;
+                                sac_solicitacaodownloaddocumento objEncontrado = null;
                                 using (var sac_solicitacaodownloaddocumentoRepositorioAux = new sac_solicitacaodownloaddocumentoRepositorio(pTransacao.getContext()))
                                 {
-                                    lstEncontrado = sac_solicitacaodownloaddocumentoRepositorioAux.Get(x => x.situacaofatura == (Int32)Maintenance.Enums.enuSACXMLSituacao.Processado
+                                    objEncontrado = sac_solicitacaodownloaddocumentoRepositorioAux.Get(x => x.situacaofatura == (Int32)Maintenance.Enums.enuSACXMLSituacao.Processado
                                                                                                           && x.grupo == item.grupo
                                                                                                           && x.empresa == item.empresa
                                                                                                           && x.filialfatura == item.filialfatura
@@ -726,11 +726,11 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                                                                                           && x.numerofatura == item.numerofatura
                                                                                                           ).FirstOrDefault();
                                 }
-                                if (lstEncontrado != null)
+                                if (objEncontrado != null)
                                 {
                                     objSAC.situacaofatura = (Int32)Maintenance.Enums.enuSACXMLSituacao.Processado;
-                                    objSAC.nomearquivopdffatura = lstEncontrado.nomearquivopdffatura;
-                                    objSAC.conteudoarquivopdffatura = lstEncontrado.conteudoarquivopdffatura;
+                                    objSAC.nomearquivopdffatura = objEncontrado.nomearquivopdffatura;
+                                    objSAC.conteudoarquivopdffatura = objEncontrado.conteudoarquivopdffatura;
                                     sac_solicitacaodownloaddocumentoRepositorio.Atualizar(objSAC, new string[] { "situacaofatura", "nomearquivopdffatura", "conteudoarquivopdffatura" });
                                     sac_solicitacaodownloaddocumentoRepositorio.SaveAll();
                                     continue;
@@ -826,7 +826,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                 using (var repositorio = new sac_solicitacaodownloadlogRepositorio(pTransacao.getContext()))
                 {
                     var item = new sac_solicitacaodownloadlog();
-                    item.id = (long)repositorio.Sequence("sac_solicitacaodownloadlog", "manutencao");
+                    item.id = repositorio.Sequence("sac_solicitacaodownloadlog", "manutencao");
                     item.idsolicitacaodownload = pIdSolicitacaoDownload;
                     item.idsolicitacaodownloaddoc = pIdSolicitacaoDownloadDoc;
                     item.tipolog = (int)pTipoLog;
@@ -849,8 +849,8 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             {
                 using (var repositorio = new sac_solicitacaodownloadRepositorio(pTransacao.getContext()))
                 {
-                    var lstLst = repositorio.Get(x => x.dtexpira <= DateTime.Now).ToList();
-                    foreach (var item in lstLst)
+                    var lstSolicitacaoExpirada = repositorio.Get(x => x.dtexpira <= DateTime.Now).ToList();
+                    foreach (var item in lstSolicitacaoExpirada)
                     {
                         try
                         {
@@ -964,7 +964,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                 lstTipoDoc.Add(10);     // NFSe
                                 lstTipoDoc.Add(12);     // NFSAnt
                                 lstTipoDoc.Add(142);    // MDFe
-                                if (lstTipoDoc.Contains((Int32)item.tipodocumento) == false)
+                                if (lstTipoDoc.Contains(item.tipodocumento) == false)
                                 {
                                     if (!string.IsNullOrEmpty(sErros))
                                     {
@@ -978,7 +978,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                     {
                                         sErros = sErros + Environment.NewLine;
                                     }
-                                    sErros = sErros + string.Format("Diretório envio não definido.");
+                                    sErros = sErros + "Diretório envio não definido.";
                                 }
                                 if (item.situacaoenvioftp == (Int32)enumSituacaoEnvioFilaXmlDistribuicao.Pendente && (string.IsNullOrEmpty(this.ParametroSistema.FTP_Endereco)))
                                 {
@@ -986,7 +986,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                     {
                                         sErros = sErros + Environment.NewLine;
                                     }
-                                    sErros = sErros + string.Format("Endereço do FTP não definido.");
+                                    sErros = sErros + "Endereço do FTP não definido.";
                                 }
                                 if (string.IsNullOrEmpty(sErros) == false)
                                 {
@@ -1317,7 +1317,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                         methodNodeDest = NodeCTe.SelectSingleNode("//*[local-name()='dest']/*[local-name()='CPF']");
                                     }
                                 }
-                                sCNPJCliente = methodNodeDest.InnerXml.ToString();
+                                sCNPJCliente = methodNodeDest.InnerXml;
                             }
                         }
                         else if (pRegistro.tipodocumento == 12)  // NFSAnt
@@ -1331,7 +1331,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                 {
                                     methodNodeDest = NodeNFSe.SelectSingleNode("//*[local-name()='dest']/*[local-name()='CPF']");
                                 }
-                                sCNPJCliente = methodNodeDest.InnerXml.ToString();
+                                sCNPJCliente = methodNodeDest.InnerXml;
                             }
                         }
                         else if (pRegistro.tipodocumento == 142)  // MDFe
@@ -1345,7 +1345,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                                 {
                                     methodNodeDest = NodeCTe.SelectSingleNode("//*[local-name()='emit']/*[local-name()='CPF']");
                                 }
-                                sCNPJCliente = methodNodeDest.InnerXml.ToString();
+                                sCNPJCliente = methodNodeDest.InnerXml;
                             }
                         }                        
                     }
@@ -1362,7 +1362,7 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     return;
                 }
 
-                string pasta = this.CaminhoArquivo((int)pRegistro.tipodocumento, filial_cnpj, sCNPJCliente, pPastaDestino, this.ParametroSistema.XMLDistribuicao_PastaPorEmitente
+                string pasta = this.CaminhoArquivo(pRegistro.tipodocumento, filial_cnpj, sCNPJCliente, pPastaDestino, this.ParametroSistema.XMLDistribuicao_PastaPorEmitente
                                                   , this.ParametroSistema.XMLDistribuicao_PastaPorDocumento, this.ParametroSistema.XMLDistribuicao_PastaPorCliente);
                 string filePath = Path.Combine(pasta, pRetornoXML.nomeArquivoXml);
 
@@ -1529,11 +1529,11 @@ namespace Repositorio.Services.AvaXmlDistribuicao
 
         private void EnviarFTP(List<RetornoXml> xmldist, Transacao pTransacao, Repositorio.Services.Maintenance.LogIncluir plog)
         {
-            var CreateFTP = new CultureInfo("pt-BR");
-            string zip = DateTime.Now.ToString("yyyyMMddHHmmss", CreateFTP) + "_XmlCompactado.zip";
+            var cultureInfoPtBR = new CultureInfo("pt-BR");
+            string zip = DateTime.Now.ToString("yyyyMMddHHmmss", cultureInfoPtBR) + "_XmlCompactado.zip";
 
-            var path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory.ToString(), "TEMP");
-            var folder = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory.ToString(), "TEMP", DateTime.Now.ToString("yyyyMMddHHmmss", CreateFTP));
+            var path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TEMP");
+            var folder = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "TEMP", DateTime.Now.ToString("yyyyMMddHHmmss", cultureInfoPtBR));
 
             try
             {

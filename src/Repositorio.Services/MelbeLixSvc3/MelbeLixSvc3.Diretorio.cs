@@ -105,7 +105,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                 if (string.IsNullOrEmpty(pRegistro.diretorioexportacao))
                 {
                     retorno.erro = true;
-                    retorno.mensagem = string.Format("Processo Abortado! O diretório não foi informado.");
+                    retorno.mensagem = "Processo Abortado! O diretório não foi informado.";
                     return retorno;
                 }
                 ExportacaoArquivoIncluirLog(pTransacao, plog, pRegistro.id, string.Format("Exportando Arquivo Via Diretorio {0}", pRegistro.diretorioexportacao));
@@ -115,7 +115,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                 int? tamanho_Arquivo = null;
                 long? tamanho_descompressao = null;
 
-                ExportacaoArquivoIncluirLog(pTransacao, plog, pRegistro.id, string.Format("Buscando Arquivos pendentes de envio"));
+                ExportacaoArquivoIncluirLog(pTransacao, plog, pRegistro.id, "Buscando Arquivos pendentes de envio");
                 using (var repo_exportacaoarquivo_arquivobinarioRepository = new exportacaoarquivo_arquivobinarioRepositorio(pTransacao.getContext()))
                 {
                     // Lista anexos pendentes de exportação e processados como texto e binarios
@@ -180,10 +180,10 @@ namespace Repositorio.Services.MelbeLixSvc3
                         }
                         try
                         {
-                            long Longsize_Arq_Origem = -1;
+                            long tamanhoArquivoOrigem = -1;
                             using (var stream = new MemoryStream(byteRegistro))
                             {
-                                Longsize_Arq_Origem = stream.Length;
+                                tamanhoArquivoOrigem = stream.Length;
                                 ExportacaoArquivoIncluirLog(pTransacao, plog, pRegistro.id, string.Format("Gravando arquivo {0}", finalName));
                                 if (!(Arquivo.gravarArquivo(Path.Combine(pRegistro.diretorioexportacao, string.Format(@"{0}", finalName)), stream)))
                                 {
@@ -195,10 +195,10 @@ namespace Repositorio.Services.MelbeLixSvc3
                             // Verifica se arquivo foi gravado corretamente comparando tamanho arquivo em memória e no arquivo fisico no REDE
 
                             ExportacaoArquivoIncluirLog(pTransacao, plog, pRegistro.id, string.Format("Verificando Arquivo Gravado {0}", finalName));
-                            var LongDescompile_Diretorio = Arquivo.tamanhoArquivo(Path.Combine(pRegistro.diretorioexportacao, string.Format(@"{0}", finalName)));
-                            if (Longsize_Arq_Origem != LongDescompile_Diretorio)
+                            var tamanhoArquivoDiretorio = Arquivo.tamanhoArquivo(Path.Combine(pRegistro.diretorioexportacao, string.Format(@"{0}", finalName)));
+                            if (tamanhoArquivoOrigem != tamanhoArquivoDiretorio)
                             {
-                                if (LongDescompile_Diretorio == -1)
+                                if (tamanhoArquivoDiretorio == -1)
                                 {
                                     ExportacaoArquivoIncluirLog(pTransacao, plog, pRegistro.id, string.Format("Não foi possível obter o tamanho do arquivo {0} no diretório.", finalName));
                                 }

@@ -83,7 +83,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                     ExportacaoArquivoIncluirLog(pTransacao,
                                             plog,
                                             pRegistro.id,
-                                            string.Format("Buscando Arquivo pendente de envio"));
+                                            "Buscando Arquivo pendente de envio");
 
                     using (exportacaoarquivo_arquivobinarioRepositorio rep = new exportacaoarquivo_arquivobinarioRepositorio(pTransacao.getContext()))
                     {

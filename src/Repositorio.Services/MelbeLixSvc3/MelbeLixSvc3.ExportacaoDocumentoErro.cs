@@ -57,7 +57,7 @@ namespace Repositorio.Services.MelbeLixSvc3
           }
           else
           {
-            exportDocDestHorStatus.id = (long)repHoraStatus.Sequence("exportacaodocumento_destino_horario_status", "public");
+            exportDocDestHorStatus.id = repHoraStatus.Sequence("exportacaodocumento_destino_horario_status", "public");
             exportDocDestHorStatus.idexportacaodocumentodestino = pRegistro.idexportacaodocumentodestino.Value;
             exportDocDestHorStatus.idexportacaodocumentohorario = pRegistro.idexportacaodocumentohorario.Value;
             exportDocDestHorStatus.dthoraexecucao = pRegistro.datahoraexecucao;

@@ -271,12 +271,12 @@ namespace Repositorio.Services.MelbeLixSvc3
                     }
                     if (pArquivoGerado.lstParametros != null)
                     {
-                        foreach (exportacaodocumento_destino_horario_status_parametro lstParam in pArquivoGerado.lstParametros)
+                        foreach (exportacaodocumento_destino_horario_status_parametro regParam in pArquivoGerado.lstParametros)
                         {
                             var exportDocDestHorStatusParam = new exportacaodocumento_destino_horario_status_parametro();
                             exportDocDestHorStatusParam.idexportdocdesthorstat = exportDocDestHorStatus.id;
-                            exportDocDestHorStatusParam.nome = lstParam.nome;
-                            exportDocDestHorStatusParam.valor = lstParam.valor;
+                            exportDocDestHorStatusParam.nome = regParam.nome;
+                            exportDocDestHorStatusParam.valor = regParam.valor;
 
                             exportDocDestHorStatusParamRep.Adicionar(exportDocDestHorStatusParam);
                             exportDocDestHorStatusParamRep.SaveAll();

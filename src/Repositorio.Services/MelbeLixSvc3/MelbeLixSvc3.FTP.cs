@@ -114,10 +114,10 @@ namespace Repositorio.Services.MelbeLixSvc3
                             }
                             #endregion LogVeririficando
                             //FTP verifica
-                            long ntamanhoOriginalConteudoSFTP = pFtp.listarArquivoDetalhe("", nomeIntarnet.ToUpper()).Size;
-                            if (ntamanhoOriginalConteudoMemoryStream != ntamanhoOriginalConteudoSFTP)
+                            long ntamanhoConteudoFTP = pFtp.listarArquivoDetalhe("", nomeIntarnet.ToUpper()).Size;
+                            if (ntamanhoOriginalConteudoMemoryStream != ntamanhoConteudoFTP)
                             {
-                                if (ntamanhoOriginalConteudoSFTP == -1)
+                                if (ntamanhoConteudoFTP == -1)
                                 {
                                     #region LogErroobterTamanho
                                     {

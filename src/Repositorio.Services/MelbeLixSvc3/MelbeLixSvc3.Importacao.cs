@@ -117,11 +117,11 @@ namespace Repositorio.Services.MelbeLixSvc3
 				{
 					using (DAL.Contexto.Transacao ctx = new DAL.Contexto.Transacao())
 					{
-						Repositorio.Services.Maintenance.LogIncluir logSaceSvc93 = new Repositorio.Services.Maintenance.LogIncluir(Repositorio.Services.Maintenance.Enums.enuCodigoServico.MelbeLixSvc3, EventoWindowsLog, EventoWindowsFonte, ctx.getContext());
-						ctx.SetProcedureLog(logSaceSvc93.GravaLog);
+						Repositorio.Services.Maintenance.LogIncluir plog = new Repositorio.Services.Maintenance.LogIncluir(Repositorio.Services.Maintenance.Enums.enuCodigoServico.MelbeLixSvc3, EventoWindowsLog, EventoWindowsFonte, ctx.getContext());
+						ctx.SetProcedureLog(plog.GravaLog);
 
 						//EXCLUSÃO DE THREADS FINALIZADAS
-						RemoveThreadListaProcessarImportacao(logSaceSvc93);
+						RemoveThreadListaProcessarImportacao(plog);
 
 						DateTime dtInclusaoFiltro = DateTime.Now.AddDays(-ParametroSistema.DiaAnteriorProcessarDocumento);
                     }
@@ -369,13 +369,13 @@ namespace Repositorio.Services.MelbeLixSvc3
 						int nQtd_Background = 4;
 						int nAtual = 0;
 						DateTime dtInclusaoFiltro = DateTime.Now.AddDays(-ParametroSistema.DiaAnteriorProcessarDocumento);
-						List<Entidades.Repositorios.preexportacaoarquivo> fListaSeravaEDISvc3_xml = null;
+						List<Entidades.Repositorios.preexportacaoarquivo> fListaPreExportacaoArquivo = null;
 
 						if (fRegistro == null)
 						{
 							using (DAL.Repositorios.preexportacaoarquivoRepositorio fPreExportacaoArquivoRepositorio = new DAL.Repositorios.preexportacaoarquivoRepositorio(ctx.getContext()))
 							{
-								fListaSeravaEDISvc3_xml = fPreExportacaoArquivoRepositorio
+								fListaPreExportacaoArquivo = fPreExportacaoArquivoRepositorio
 									.Get(x => (x.situacao == 1 || x.situacao == 5)
 												&& x.dtinc >= dtInclusaoFiltro
 										).OrderBy(x => x.id).ToList();
@@ -383,10 +383,10 @@ namespace Repositorio.Services.MelbeLixSvc3
 						}
 						else
 						{
-							fListaSeravaEDISvc3_xml = fRegistro;
+							fListaPreExportacaoArquivo = fRegistro;
 							fRegistro = null;
 						}
-						foreach (Entidades.Repositorios.preexportacaoarquivo item in fListaSeravaEDISvc3_xml)
+						foreach (Entidades.Repositorios.preexportacaoarquivo item in fListaPreExportacaoArquivo)
 						{
 							try
 							{

@@ -411,11 +411,11 @@ namespace Repositorio.Services.MelbeLixSvc3
             {
                 using (var _repositorio = new exportacaoarquivo_logRepositorio(pTransacao.getContext()))
                 {
-                    var entitade = new exportacaoarquivo_log();
-                    entitade.idexportacaoarquivo = pIdExportacaoArquivo;
-                    entitade.mensagem = pMensagem;
-                    entitade.dtinc = DateTime.Now;
-                    _repositorio.Adicionar(entitade);
+                    var entidade = new exportacaoarquivo_log();
+                    entidade.idexportacaoarquivo = pIdExportacaoArquivo;
+                    entidade.mensagem = pMensagem;
+                    entidade.dtinc = DateTime.Now;
+                    _repositorio.Adicionar(entidade);
                     _repositorio.SaveAll();
                 }
             }

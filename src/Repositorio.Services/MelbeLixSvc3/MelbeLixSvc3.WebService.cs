@@ -272,13 +272,13 @@ namespace Repositorio.Services.MelbeLixSvc3
         {
             try
             {
-                using (ocorrencia_filaemailRepositorio wRepEXR = new ocorrencia_filaemailRepositorio(pTransacao.getContext()))
+                using (ocorrencia_filaemailRepositorio wRepOcorrenciaFilaEmail = new ocorrencia_filaemailRepositorio(pTransacao.getContext()))
                 {
                     var dtInclusaoFiltro = DateTime.Now.AddDays(-ParametroSistema.DiaAnteriorProcessarDocumento);
 
-                    var vLst1 = wRepEXR.Get(x => x.situacaoemail == (int)Enums.enuOcorrenciaEmailSituacao.Aberta && x.dtinc >= dtInclusaoFiltro).ToList();
+                    var vLstOcorrenciaFilaEmail = wRepOcorrenciaFilaEmail.Get(x => x.situacaoemail == (int)Enums.enuOcorrenciaEmailSituacao.Aberta && x.dtinc >= dtInclusaoFiltro).ToList();
 
-                    foreach (ocorrencia_filaemail x in vLst1)
+                    foreach (ocorrencia_filaemail x in vLstOcorrenciaFilaEmail)
                     {
                         ProcessarGeracaoEmailOcorrenciaItem(pTransacao, plog, x);
                     }
