@@ -140,7 +140,7 @@ namespace Repositorio.Services.Maintenance
                     try
                     {
                         if (string.IsNullOrEmpty(cHostName))
-                            cHostName = Dns.GetHostName()?.ToString();
+                            cHostName = Dns.GetHostName();
                     }
                     catch { }
 
@@ -170,7 +170,7 @@ namespace Repositorio.Services.Maintenance
                             repositorioLogServico = new logservicoRepositorio();
 
                         logservico logServico = new logservico();
-                        logServico.sequencia = (long)repositorioLogServico.Sequence("logservico", "public");
+                        logServico.sequencia = repositorioLogServico.Sequence("logservico", "public");
                         logServico.codigoservico = (int)nCodigoServico;
                         logServico.datahora = DateTime.Now;
                         logServico.tipolog = (int)pTipoLog;

@@ -174,7 +174,7 @@ namespace Repositorio.Services.PelmeLia
                         plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecuteConsultaSefazCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
 
                         int countxml = 0;
-                        string strchaveaacessoxml = "";
+                        string strchaveacessoxml = "";
                         foreach (CTeXml.retDistDFeIntLoteDistDFeIntDocZip item in retdistdfeint.loteDistDFeInt.docZip)
                         {
                             RetornoImportarArquivoCTe objRetornoImportarArquivoCTe = ImportarArquivoCTe(pFilial, item, pTransacao, plog);
@@ -184,13 +184,13 @@ namespace Repositorio.Services.PelmeLia
                             if (objRetornoImportarArquivoCTe.importado && !objRetornoImportarArquivoCTe.evento)
                             {
                                 countxml += 1;
-                                strchaveaacessoxml = string.IsNullOrEmpty(strchaveaacessoxml) ? objRetornoImportarArquivoCTe.chaveacesso : strchaveaacessoxml + ", " + objRetornoImportarArquivoCTe.chaveacesso;
+                                strchaveacessoxml = string.IsNullOrEmpty(strchaveacessoxml) ? objRetornoImportarArquivoCTe.chaveacesso : strchaveacessoxml + ", " + objRetornoImportarArquivoCTe.chaveacesso;
                             }
                         }
 
                         if (countxml > 0)
                         {
-                            msg = string.Format("CTeDistribuicaoDFe, CNPJ Filial: {0}, Total XML Importados: {1}, ChaveAcesso: {2}.", pFilial.cnpj, countxml.ToString(), strchaveaacessoxml);
+                            msg = string.Format("CTeDistribuicaoDFe, CNPJ Filial: {0}, Total XML Importados: {1}, ChaveAcesso: {2}.", pFilial.cnpj, countxml.ToString(), strchaveacessoxml);
                             plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecuteConsultaSefazCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         }
 
@@ -860,7 +860,7 @@ namespace Repositorio.Services.PelmeLia
                         plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecuteConsultaSefazNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
 
                         int countxml = 0;
-                        string strchaveaacessoxml = "";
+                        string strchaveacessoxml = "";
                         foreach (retDistDFeIntLoteDistDFeIntDocZip item in retdistdfeint.loteDistDFeInt.docZip)
                         {
                             RetornoImportarArquivoNFe objRetornoImportarArquivoNFe = ImportarArquivoNFe(pFilial, item, pTransacao, plog);
@@ -870,13 +870,13 @@ namespace Repositorio.Services.PelmeLia
                             if (objRetornoImportarArquivoNFe.importado && !objRetornoImportarArquivoNFe.evento)
                             {
                                 countxml += 1;
-                                strchaveaacessoxml = string.IsNullOrEmpty(strchaveaacessoxml) ? objRetornoImportarArquivoNFe.chaveacesso : strchaveaacessoxml + ", " + objRetornoImportarArquivoNFe.chaveacesso;
+                                strchaveacessoxml = string.IsNullOrEmpty(strchaveacessoxml) ? objRetornoImportarArquivoNFe.chaveacesso : strchaveacessoxml + ", " + objRetornoImportarArquivoNFe.chaveacesso;
                             }
                         }
 
                         if (countxml > 0)
                         {
-                            msg = string.Format("NFeDistribuicaoDFe, CNPJ Filial: {0}, Total XML Importados: {1}, ChaveAcesso: {2}.", pFilial.cnpj, countxml.ToString(), strchaveaacessoxml);
+                            msg = string.Format("NFeDistribuicaoDFe, CNPJ Filial: {0}, Total XML Importados: {1}, ChaveAcesso: {2}.", pFilial.cnpj, countxml.ToString(), strchaveacessoxml);
                             plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecuteConsultaSefazNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         }
 

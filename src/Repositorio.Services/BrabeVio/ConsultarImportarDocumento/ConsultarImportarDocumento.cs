@@ -195,9 +195,9 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception e)
             {
-                String vMessage = e.Message == null ? (String)"" : e.Message.ToString();
-                String vInnerException = e.InnerException == null ? (String)"" : e.InnerException.ToString();
-                String vStackTrace = e.StackTrace == null ? (string)"" : e.StackTrace.ToString();
+                String vMessage = e.Message == null ? "" : e.Message;
+                String vInnerException = e.InnerException == null ? "" : e.InnerException.ToString();
+                String vStackTrace = e.StackTrace == null ? "" : e.StackTrace;
 
                 EventoWindows.GravarEvento("Ava_E", "BuscaTempoPadrao", String.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", vMessage, vInnerException, vStackTrace), System.Diagnostics.EventLogEntryType.Error);
             }
@@ -311,7 +311,7 @@ namespace Repositorio.Services.BrabeVio
                     {
                         if (pIntegxmlemitxml.dtdataespecifica == null)
                         {
-                            cTextoLog = string.Format("Data específica para importação não definida.");
+                            cTextoLog = "Data específica para importação não definida.";
                             plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Warning, ToString() + ".ImportarDocumentoEletronicoEmitidoHBSIS", cTextoLog, pGrupo: pIntegxmlemitxml.grupo, pEmpresa: pIntegxmlemitxml.empresa, pFilial: pIntegxmlemitxml.filial, pSeq_GerarDocumentoAutomatico: pIntegxmlemitxml.id);
                             return;
                         }
@@ -401,9 +401,9 @@ namespace Repositorio.Services.BrabeVio
                                 }
                                 else
                                 {
-                                    cTextoLog = string.Format("Data específica desmarcada.");
+                                    cTextoLog = "Data específica desmarcada.";
                                     plog.GravarLog(Services.Maintenance.Enums.enuTipoLog.Debug, ToString() + ".ProcessarImportacaoHBSIS", cTextoLog, pGrupo: pIntegxmlemitxml.grupo, pEmpresa: pIntegxmlemitxml.empresa, pFilial: pIntegxmlemitxml.filial, pSeq_GerarDocumentoAutomatico: pIntegxmlemitxml.id);
-                                    integracaoterceiro.consultardataespecifica = 2; //Não consultar
+                                    integracaoterceiro.consultardataespecifica = (int)Services.Maintenance.Enums.enuSimNao.Nao; //Não consultar
                                     integracaoterceiro.dtdataespecifica = null;
                                 }
 

@@ -196,7 +196,7 @@ namespace Repositorio.Services.BrabeVio
             if (arquivo.statusArquivoCompactado == 3 || arquivo.statusArquivoCompactado == 4)
             {
                 string xmlFileName = "Arquivo.zip";
-                string xmlPath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "TEMP" + Path.DirectorySeparatorChar + pIntegxmlemitxml.id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
+                string xmlPath = AppDomain.CurrentDomain.BaseDirectory + "TEMP" + Path.DirectorySeparatorChar + pIntegxmlemitxml.id + "_" + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
 
                 try
                 {

@@ -97,11 +97,11 @@ namespace Repositorio.Services.BrabeVio
                                         {
                                             case (int)enuTipoDocumento.CTe:
                                                 GravarLogErroImportacaoEmissaoTerceiro(pTransacao, plog, true,
-                                                    (int)enuTipoDocumento.CTe, xml.grupo, xml.empresa, xml.filial, null, null, null, null, xml.chaveacesso, exception.Message.ToString());
+                                                    (int)enuTipoDocumento.CTe, xml.grupo, xml.empresa, xml.filial, null, null, null, null, xml.chaveacesso, exception.Message);
                                                 break;
                                             case (int)enuTipoDocumento.NFSAutonomo:
                                                 GravarLogErroImportacaoEmissaoTerceiro(pTransacao, plog, true,
-                                                    (int)enuTipoDocumento.NFSAutonomo, xml.grupo, xml.empresa, xml.filial, null, null, null, null, xml.chaveacesso, exception.Message.ToString());
+                                                    (int)enuTipoDocumento.NFSAutonomo, xml.grupo, xml.empresa, xml.filial, null, null, null, null, xml.chaveacesso, exception.Message);
                                                 break;
                                         }
                                     }
@@ -222,9 +222,9 @@ namespace Repositorio.Services.BrabeVio
 
         private void CancelaDocumentosImportados(Transacao pTransacao, LogIncluir plog, DateTime pDtInclusaoFiltro)
         {
-            var tiposdoctomns = new int[] { 6, 12, 142 };
+            var tiposDocumento = new int[] { 6, 12, 142 };
 
-            foreach (var tipos_doc in tiposdoctomns)
+            foreach (var tipos_doc in tiposDocumento)
             {
                 CancelarDocumentoImportado(pTransacao, plog, tipos_doc, pDtInclusaoFiltro);
             }

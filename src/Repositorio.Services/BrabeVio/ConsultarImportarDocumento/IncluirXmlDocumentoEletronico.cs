@@ -42,28 +42,28 @@ namespace Repositorio.Services.BrabeVio
                     registro = pXML.GetElementsByTagName("infCte")[0];
                 if (registro != null)
                 {
-                    tipodocumento = 6;
+                    tipodocumento = (int)enuIDEETipoDocumento.CTE;
                     cancelado = false;
                 }
 
                 if (registro == null)
                 {
                     registro = pXML.GetElementsByTagName("procEventoCTe")[0];
-                    tipodocumento = 6;
+                    tipodocumento = (int)enuIDEETipoDocumento.CTE;
                     cancelado = true;
                 }
 
                 if (registro == null)
                 {
                     registro = pXML.GetElementsByTagName("infMDFe")[0] == null ? pXML.GetElementsByTagName("infNFe")[0] : null;
-                    tipodocumento = 12;
+                    tipodocumento = (int)enuIDEETipoDocumento.NFE;
                     cancelado = false;
                 }
 
                 if (registro == null)
                 {
                     registro = pXML.GetElementsByTagName("procEventoNFe")[0];
-                    tipodocumento = 12;
+                    tipodocumento = (int)enuIDEETipoDocumento.NFE;
                     cancelado = true;
                 }
 
@@ -375,12 +375,12 @@ namespace Repositorio.Services.BrabeVio
             try
             {
                 using (Transacao
-                    s = new Transacao())
+                    tCore = new Transacao())
                 {
                     LogIncluir
-                        mlog = new LogIncluir(enuCodigoServico.IDEEService, EventoWindowsLog, EventoWindowsFonte, s.getContext());
-                    s.SetProcedureLog(mlog.GravaLog);
-                    this.ProcessarImportarDocumentoEletronicoEmitido(s, mlog);
+                        plog = new LogIncluir(enuCodigoServico.IDEEService, EventoWindowsLog, EventoWindowsFonte, tCore.getContext());
+                    tCore.SetProcedureLog(plog.GravaLog);
+                    this.ProcessarImportarDocumentoEletronicoEmitido(tCore, plog);
                 }
             }
             catch (Exception e)

@@ -33,14 +33,14 @@ namespace Repositorio.Services.BrabeVio
 
                 if (String.IsNullOrEmpty(pUrlWebService))
                 {
-                    String pMensagemErro = String.Format("Para efetuar a integração com o Sistema de Medicina e Segurança Senior é necessário informar a url do webservice.");
+                    String pMensagemErro = "Para efetuar a integração com o Sistema de Medicina e Segurança Senior é necessário informar a url do webservice.";
                     plog.GravarLog(Maintenance.Enums.enuTipoLog.Warning, ToString() + ".ExecutarProcedimentoIntegracaoSistemaMedicinaSegurancaSenior", pMensagemErro);
                     return;
                 }
 
                 if (string.IsNullOrEmpty(ParametroSistema.UsuarioIntegracaoMedicinaSegurancaSenior) || string.IsNullOrEmpty(ParametroSistema.SenhaIntegracaoMedicinaSegurancaSenior))
                 {
-                    String pMensagemErro = String.Format("Para efetuar a integração com o Sistema de Medicina e Segurança Senior é necessário informar o usuário e senha de autenticação.");
+                    String pMensagemErro = "Para efetuar a integração com o Sistema de Medicina e Segurança Senior é necessário informar o usuário e senha de autenticação.";
                     plog.GravarLog(Maintenance.Enums.enuTipoLog.Warning, ToString() + ".ExecutarProcedimentoIntegracaoSistemaMedicinaSegurancaSenior", pMensagemErro);
                     return;
                 }
@@ -286,14 +286,14 @@ namespace Repositorio.Services.BrabeVio
             {
                 if (string.IsNullOrEmpty(ParametroSistema.AutenticacaoTokenZENRIVIK) || string.IsNullOrEmpty(ParametroSistema.AutenticacaoUsuarioZENRIVIK))
                 {
-                    string pMensagemErro = string.Format("Para efetuar a integração com a ZENRIVIK é necessário informar o usuário e token de autenticação.");
+                    string pMensagemErro = "Para efetuar a integração com a ZENRIVIK é necessário informar o usuário e token de autenticação.";
                     plog.GravarLog(enuTipoLog.Warning, ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK", pMensagemErro);
                     return;
                 }
 
                 String xmlRequisicao = GerarRequisicaoEnvDocSub(pTransacao, plog, false);
                 RetornoWebApiZENRIVIK retornoVBLOGWS = ConsumirWebApiZENRIVIK(urlWebService, xmlRequisicao, plog);
-                GravarRetornoZenrivik(pTransacao, plog, 1, xmlRequisicao, retornoVBLOGWS.xmlRetorno);
+                GravarRetornoZenrivik(pTransacao, plog, (int)TipoConsultaZenrivik.UploadCteOrigem, xmlRequisicao, retornoVBLOGWS.xmlRetorno);
 
                 if (!retornoVBLOGWS.erro)
                 {
@@ -328,7 +328,7 @@ namespace Repositorio.Services.BrabeVio
                                                     pXmlextraido = new xmlintegracaovblog();
                                                     pXmlextraido.chaveacessocte = cChaveAcesso;
                                                     pXmlextraido.downloadxmlnfe = 1;
-                                                    pXmlextraido.enviarctesubcontratacao = 1;
+                                                    pXmlextraido.enviarctesubcontratacao = (int)SubcontratacaoZenrivik.AAguardarRetornoZenrivik;
                                                     pXmlextraido.dtinc = DateTime.Now;
                                                     pXmlintegracaovblogRepositorio.Adicionar(pXmlextraido);
                                                     pXmlintegracaovblogRepositorio.SaveAll();
@@ -343,7 +343,7 @@ namespace Repositorio.Services.BrabeVio
                                             {
                                                 try
                                                 {
-                                                    gerenciamentoservico_parametro pGerenciamentoServico_ParametroUltimaNSUImportada = pGerenciamentoServico_ParametroRepositorio.Find(5, "UltimaNSUImportadaZENRIVIK");
+                                                    gerenciamentoservico_parametro pGerenciamentoServico_ParametroUltimaNSUImportada = pGerenciamentoServico_ParametroRepositorio.Find((int)enuParametro.AIE_Empresa, "UltimaNSUImportadaZENRIVIK");
 
                                                     Int64 nNSU = Convert.ToInt64(grupoDoc.NSU);
                                                     Int64 nNSUUltimaNSUImportada = Convert.ToInt64(pGerenciamentoServico_ParametroUltimaNSUImportada.valorparametro);
@@ -354,7 +354,7 @@ namespace Repositorio.Services.BrabeVio
                                                         pGerenciamentoServico_ParametroRepositorio.Atualizar(pGerenciamentoServico_ParametroUltimaNSUImportada, new string[] { "valorparametro" });
                                                         pGerenciamentoServico_ParametroRepositorio.SaveAll();
 
-                                                        ParametroSistema.UltimaNSUImportadaZENRIVIK = grupoDoc.NSU.ToString();
+                                                        ParametroSistema.UltimaNSUImportadaZENRIVIK = grupoDoc.NSU;
                                                     }
                                                 }
                                                 catch (Exception pException)

@@ -20,7 +20,7 @@ namespace Repositorio.Services.BrabeVio
     {
         private void ProcessarImportacaoMULTICTE_ImportarXMLMDFe_Versao1(integracaoxmlemitidoterceiro_xml pIntegXmlEmitxml, Transacao pTransacao, LogIncluir plog)
         {
-            var strSQL = "";
+            var mensagem = "";
 
             var URL = "";
             var bSucesso = false;
@@ -44,9 +44,9 @@ namespace Repositorio.Services.BrabeVio
                     {
                         if (pIntegXmlEmitxml.dtdataespecifica == null)
                         {
-                            strSQL = string.Format("Data específica para importação não definida.");
+                            mensagem = "Data específica para importação não definida.";
                             plog.GravarLog(enuTipoLog.Warning, ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe",
-                            strSQL, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null, null, null, null,
+                            mensagem, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null, null, null, null,
                             null, null, pIntegXmlEmitxml.id);
                             return;
                         }
@@ -67,27 +67,27 @@ namespace Repositorio.Services.BrabeVio
                             pIntegXmlEmitxml.filial);
                     }
 
-                    RetornoOfArrayOfintuHEDJ7Dj retornoProtcolos = null;
+                    RetornoOfArrayOfintuHEDJ7Dj retornoProtocolos = null;
                     try
                     {
-                        retornoProtcolos = cliente.ObterProtocolos(filial.cnpj, pIntegXmlEmitxml.senha, strData, strData, null);
+                        retornoProtocolos = cliente.ObterProtocolos(filial.cnpj, pIntegXmlEmitxml.senha, strData, strData, null);
                     }
                     catch (Exception ex)
                     {
-                        strSQL = string.Format("Url WebService: {0},",
+                        mensagem = string.Format("Url WebService: {0},",
                         cliente.Url);
                         plog.GravarLog(enuTipoLog.Debug,
-                            ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe.AcessoWebService", strSQL, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa,
+                            ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe.AcessoWebService", mensagem, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa,
                             pIntegXmlEmitxml.filial, null, null, null, null, null, null, null, pIntegXmlEmitxml.id, ex, EventoWindowsLog, EventoWindowsFonte);
                         return;
                     }
 
-                    if (!retornoProtcolos.Status)
+                    if (!retornoProtocolos.Status)
                     {
-                        strSQL = string.Format("Ocorreu um erro ao ObterProtocolos, Status: {0}, Mensagem: {1}.",
-                            retornoProtcolos.Status, retornoProtcolos.Mensagem);
+                        mensagem = string.Format("Ocorreu um erro ao ObterProtocolos, Status: {0}, Mensagem: {1}.",
+                            retornoProtocolos.Status, retornoProtocolos.Mensagem);
                         plog.GravarLog(enuTipoLog.Debug,
-                            ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", strSQL, null, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa,
+                            ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", mensagem, null, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa,
                             pIntegXmlEmitxml.filial, null, null, null, null, null, null, pIntegXmlEmitxml.id);
                         return;
                     }
@@ -96,9 +96,9 @@ namespace Repositorio.Services.BrabeVio
                     var listXML = new List<List<int>>();
                     var tempList = new List<int>();
 
-                    foreach (var chaveacesso in retornoProtcolos.Objeto)
+                    foreach (var protocolo in retornoProtocolos.Objeto)
                     {
-                        tempList.Add(chaveacesso);
+                        tempList.Add(protocolo);
 
                         if (tempList.Count() == 10)
                         {
@@ -112,21 +112,21 @@ namespace Repositorio.Services.BrabeVio
 
                     foreach (var temp in listXML)
                     {
-                        var retornoProtocolos = cliente.ObterXML(filial.cnpj, pIntegXmlEmitxml.senha, temp.ToArray());
+                        var retornoXMLs = cliente.ObterXML(filial.cnpj, pIntegXmlEmitxml.senha, temp.ToArray());
 
-                        if (!retornoProtocolos.Status)
+                        if (!retornoXMLs.Status)
                         {
-                            strSQL = string.Format("Ocorreu um erro ao ObterXML, Status: {0}, Mensagem: {1}.",
-                                retornoProtocolos.Status, retornoProtocolos.Mensagem);
+                            mensagem = string.Format("Ocorreu um erro ao ObterXML, Status: {0}, Mensagem: {1}.",
+                                retornoXMLs.Status, retornoXMLs.Mensagem);
                             plog.GravarLog(enuTipoLog.Debug,
-                                ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", strSQL, null, null, null,
+                                ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", mensagem, null, null, null,
                                 pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null,
                                 null, null, null, null, pIntegXmlEmitxml.id);
                             bSucesso = false;
                         }
                         else
                         {
-                            foreach (var xml in retornoProtocolos.Objeto)
+                            foreach (var xml in retornoXMLs.Objeto)
                             {
                                 try
                                 {
@@ -201,34 +201,34 @@ namespace Repositorio.Services.BrabeVio
                 {
                     using (var repositorio = new integracaoxmlemitidoterceiro_xmlRepositorio(pTransacao.getContext()))
                     {
-                        var inteiro = repositorio.Find(pIntegXmlEmitxml.id);
+                        var integracao = repositorio.Find(pIntegXmlEmitxml.id);
 
-                        if (inteiro != null && inteiro.dtdataespecifica != null)
+                        if (integracao != null && integracao.dtdataespecifica != null)
                         {
-                            if ((DateTime) inteiro.dtdataespecifica < DateTime.Today)
+                            if ((DateTime) integracao.dtdataespecifica < DateTime.Today)
                             {
-                                strSQL = string.Format("Data específica incrementada: {0}.",
-                                    ((DateTime) inteiro.dtdataespecifica).AddDays(1).ToString("dd/MM/yyyy"));
+                                mensagem = string.Format("Data específica incrementada: {0}.",
+                                    ((DateTime) integracao.dtdataespecifica).AddDays(1).ToString("dd/MM/yyyy"));
                                 plog.GravarLog(enuTipoLog.Information,
-                                    ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", strSQL, null, null,
-                                    inteiro.grupo, inteiro.empresa, inteiro.filial, null, null, null, null, null, null,
-                                    null, inteiro.id);
+                                    ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", mensagem, null, null,
+                                    integracao.grupo, integracao.empresa, integracao.filial, null, null, null, null, null, null,
+                                    null, integracao.id);
 
-                                inteiro.dtdataespecifica = ((DateTime) inteiro.dtdataespecifica).AddDays(1);
+                                integracao.dtdataespecifica = ((DateTime) integracao.dtdataespecifica).AddDays(1);
                             }
                             else
                             {
-                                strSQL = string.Format("Data específica desmarcada.");
+                                mensagem = "Data específica desmarcada.";
                                 plog.GravarLog(enuTipoLog.Information,
-                                    ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", strSQL, null, null,
-                                    inteiro.grupo, inteiro.empresa, inteiro.filial, null, null, null, null, null, null,
-                                    null, inteiro.id);
+                                    ToString() + ".ProcessarImportacaoMULTICTE_ImportarXMLMDFe", mensagem, null, null,
+                                    integracao.grupo, integracao.empresa, integracao.filial, null, null, null, null, null, null,
+                                    null, integracao.id);
 
-                                inteiro.consultardataespecifica = 2;
-                                inteiro.dtdataespecifica = null;
+                                integracao.consultardataespecifica = (int)enuSimNao.Nao;
+                                integracao.dtdataespecifica = null;
                             }
 
-                            repositorio.Atualizar(inteiro, new[] {"consultardataespecifica", "dtdataespecifica"});
+                            repositorio.Atualizar(integracao, new[] {"consultardataespecifica", "dtdataespecifica"});
                             repositorio.SaveAll();
                         }
                     }

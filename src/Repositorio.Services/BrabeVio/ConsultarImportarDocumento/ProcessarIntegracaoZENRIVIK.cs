@@ -22,7 +22,7 @@ namespace Repositorio.Services.BrabeVio
             {
                 if (string.IsNullOrEmpty(ParametroSistema.AutenticacaoTokenZENRIVIK) || string.IsNullOrEmpty(ParametroSistema.AutenticacaoUsuarioZENRIVIK))
                 {
-                    string msg = String.Format("Para efetuar a integração com a ZENRIVIK é necessário informar o usuário e token de autenticação.");
+                    string msg = "Para efetuar a integração com a ZENRIVIK é necessário informar o usuário e token de autenticação.";
                     plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", msg);
                     return;
                 }
@@ -31,7 +31,7 @@ namespace Repositorio.Services.BrabeVio
 
                 oRetWebApi = this.ConsumirWebApiZENRIVIK(sUrlWS, sRequisicao, plog);
                 
-                this.GravarRetornoZenrivik(pTransacao, plog, 2, sRequisicao, oRetWebApi.xmlRetorno);
+                this.GravarRetornoZenrivik(pTransacao, plog, (int)TipoConsultaZenrivik.CanceladosOrigem, sRequisicao, oRetWebApi.xmlRetorno);
 
                 if (oRetWebApi.erro == false)
                 {
@@ -61,13 +61,13 @@ namespace Repositorio.Services.BrabeVio
                                                         xmlCTeCanc.dtcancelamento = xmlCanc.DT_CANC;
                                                         xmlCTeCanc.numeroprotocolocancelamento = Convert.ToInt64(xmlCanc.nProt_CANC);
                                                         xmlCTeCanc.motivocancelamento = "CANCELAMENTO RECEBIDO ATRAVES DA INTEGRAÇÃO ZENRIVIK";
-                                                        xmlCTeCanc.cancelardocumentoidee = 1;
+                                                        xmlCTeCanc.cancelardocumentoidee = (int)enuCancelarDocumentoIDEE.Sim;
                                                         oRepXml.Atualizar(xmlCTeCanc, "dtalt", "dtcancelamento", "numeroprotocolocancelamento", "motivocancelamento", "cancelardocumentoidee");
                                                         oRepXml.SaveAll();
                                                     }
                                                     else
                                                     {
-                                                        string msg = String.Format("Já consta dados de cancelamento para este documento.");
+                                                        string msg = "Já consta dados de cancelamento para este documento.";
                                                         plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ExecutarProcedimentoIntegracaoZENRIVIK_CTeCancelado", msg, pContexto: xmlCanc.nProt_CANC, pChaveAcesso: xmlCanc.CHV_CTE);
                                                     }
                                                 }
@@ -94,7 +94,7 @@ namespace Repositorio.Services.BrabeVio
                                                             oParametro.valorparametro = xmlCanc.NSU;
                                                             oRepParam.Atualizar(oParametro, "valorparametro");
                                                             oRepParam.SaveAll();
-                                                            ParametroSistema.UltimaNSUImportadaZENRIVIK = xmlCanc.NSU.ToString();
+                                                            ParametroSistema.UltimaNSUImportadaZENRIVIK = xmlCanc.NSU;
                                                         }
                                                     }
                                                     catch (Exception ex)
@@ -167,7 +167,7 @@ namespace Repositorio.Services.BrabeVio
                     
                     List<LstUploadCTe> lstUploadCTe = new List<LstUploadCTe>();
 
-                    foreach (var oDocParaEnvio in oRepDocsParaEnvio.Get(x => x.enviarctesubcontratacao == 1 && x.dtinc >= dDataFiltro).ToList())
+                    foreach (var oDocParaEnvio in oRepDocsParaEnvio.Get(x => x.enviarctesubcontratacao == (int)SubcontratacaoZenrivik.AAguardarRetornoZenrivik && x.dtinc >= dDataFiltro).ToList())
                     {
                         using (var oRepConhecimento = new conhecimentoRepositorio(pTransacao.getContext()))
                         {

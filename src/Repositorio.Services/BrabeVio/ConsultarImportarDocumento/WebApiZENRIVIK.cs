@@ -60,7 +60,7 @@ namespace Repositorio.Services.BrabeVio
 
                 if (matchInfDoc.Success)
                 {
-                    var pChaveNfeparaConsulta = matchInfDoc.Groups[1].Value.ToString();
+                    var pChaveNfeparaConsulta = matchInfDoc.Groups[1].Value;
 
                     //tem que fazer um loop no grupo infDoc, pois tem ocorrencia da tag <chave> para cada nfe, no mesmo CTe.
                     string patternInfNFe = @"<infNFe>.*?<chave>([0-9]{44})</chave>.*?</infNFe>";
@@ -68,7 +68,7 @@ namespace Repositorio.Services.BrabeVio
 
                     while (matchInfNFe.Success)
                     {
-                        string cChaveAcessoNFe = matchInfNFe.Groups[1].Value.ToString();
+                        string cChaveAcessoNFe = matchInfNFe.Groups[1].Value;
                         matchInfNFe = matchInfNFe.NextMatch();
 
                         using (xmldocumentoeletronicoRepositorio xmldocRepositorio = new xmldocumentoeletronicoRepositorio(pTransacao.getContext()))
@@ -85,7 +85,7 @@ namespace Repositorio.Services.BrabeVio
                         //chamar WebAPI ZENRIVIK para consulta NF-e
                         RetornoWebApiZENRIVIK pRetNfe = this.ConsumirWebApiZENRIVIK(cUrlNFeWebAPI, cXmlEnvioNFe, plog);
 
-                        this.GravarRetornoZenrivik(pTransacao, plog, 3, cXmlEnvioNFe, pRetNfe.xmlRetorno, cChaveAcessoNFe);
+                        this.GravarRetornoZenrivik(pTransacao, plog, (int)TipoConsultaZenrivik.DownloadNfesCte, cXmlEnvioNFe, pRetNfe.xmlRetorno, cChaveAcessoNFe);
 
                         if (!pRetNfe.erro)
                         {
@@ -188,7 +188,7 @@ namespace Repositorio.Services.BrabeVio
                 //chamar WebAPI ZENRIVIK para upload CT-e
                 RetornoWebApiZENRIVIK pRetCTe = this.ConsumirWebApiZENRIVIK(cUrlCTeUploadWebAPI, cXmlEnvioCTe, plog);
 
-                this.GravarRetornoZenrivik(pTransacao, plog, 4, cXmlEnvioCTe, pRetCTe.xmlRetorno);
+                this.GravarRetornoZenrivik(pTransacao, plog, (int)TipoConsultaZenrivik.UploadCteSubcontratacao, cXmlEnvioCTe, pRetCTe.xmlRetorno);
 
                 if (!pRetCTe.erro)
                 {
@@ -283,7 +283,7 @@ namespace Repositorio.Services.BrabeVio
                 {
                     using (gerenciamentoservico_parametroRepositorio parRep = new gerenciamentoservico_parametroRepositorio(plog.GravaLog))
                     {
-                        var par = parRep.Find(5, "UltimaNSUImportadaZENRIVIK");
+                        var par = parRep.Find((int)enuParametro.AIE_Empresa, "UltimaNSUImportadaZENRIVIK");
 
                         if (!string.IsNullOrEmpty(par.valorparametro))
                             pNsuConsulta = par.valorparametro;
@@ -293,7 +293,7 @@ namespace Repositorio.Services.BrabeVio
                 {
                     using (gerenciamentoservico_parametroRepositorio parRep = new gerenciamentoservico_parametroRepositorio(plog.GravaLog))
                     {
-                        var par = parRep.Find(5, "UltimaNSUImportadaZENRIVIK_CTeCancelado");
+                        var par = parRep.Find((int)enuParametro.AIE_Empresa, "UltimaNSUImportadaZENRIVIK_CTeCancelado");
 
                         if (!string.IsNullOrEmpty(par.valorparametro))
                             pNsuConsulta = par.valorparametro;
