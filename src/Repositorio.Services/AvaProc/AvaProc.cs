@@ -152,9 +152,9 @@ namespace Repositorio.Services.AvaProc
             }
             catch (Exception e)
             {
-                var Message = e.Message == null ? "" : e.Message.ToString();
+                var Message = e.Message == null ? "" : e.Message;
                 var InnerException = e.InnerException == null ? "" : e.InnerException.ToString();
-                var StackTrace = e.StackTrace == null ? "" : e.StackTrace.ToString();
+                var StackTrace = e.StackTrace == null ? "" : e.StackTrace;
                 EventoWindows.GravarEvento(AvaProc.EventoWindowsLog, AvaProc.EventoWindowsFonte, string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", Message, InnerException, StackTrace), EventLogEntryType.Error);
             }
 

@@ -373,9 +373,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     , pEventoWindowsLog: EventoWindowsLog
                     , pEventoWindowsFonte: EventoWindowsFonte);
 
-                string sMensagemException = ex.Message == null ? "" : ex.Message.ToString();
+                string sMensagemException = ex.Message == null ? "" : ex.Message;
                 string sInnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 string erroMensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", sMensagemException, sInnerException, sStackTrace);
                 this.MarcarItemFilaGerado(enumAcaoEnvio.Envio_Diretorio, true, erroMensagem, pFilaXmlDistribuicao, false, true, pTransacao, plog);
             }            
@@ -1061,9 +1061,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                         }
                         catch (Exception ex)
                         {
-                            string sMensagemException = ex.Message == null ? "" : ex.Message.ToString();
+                            string sMensagemException = ex.Message == null ? "" : ex.Message;
                             string sInnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                            string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                            string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                             string erroMensagem = string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", sMensagemException, sInnerException, sStackTrace);
                             if (item.situacaoenviodiretorio == (Int32)enumSituacaoEnvioFilaXmlDistribuicao.Pendente)
                             {
@@ -1157,9 +1157,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             }
             catch (Exception ex)
             {
-                string sMensagemException = ex.Message == null ? "" : ex.Message.ToString();
+                string sMensagemException = ex.Message == null ? "" : ex.Message;
                 string sInnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
 
                 pRetornoXML.sucesso = false;
                 pRetornoXML.mensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", sMensagemException, sInnerException, sStackTrace);
@@ -1202,9 +1202,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             }
             catch (Exception ex)
             {
-                string sMensagemException = ex.Message == null ? "" : ex.Message.ToString();
+                string sMensagemException = ex.Message == null ? "" : ex.Message;
                 string sInnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
 
                 pRetornoXML.sucesso = false;
                 pRetornoXML.mensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", sMensagemException, sInnerException, sStackTrace);
@@ -1378,9 +1378,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
             }
             catch(Exception ex)
             {
-                string sMensagemException = ex.Message == null ? "" : ex.Message.ToString();
+                string sMensagemException = ex.Message == null ? "" : ex.Message;
                 string sInnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 string erroMensagem = string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", sMensagemException, sInnerException, sStackTrace);
 
                 this.MarcarItemFilaGerado(enumAcaoEnvio.Envio_Diretorio, true, erroMensagem, pRegistro, true, false
@@ -1604,9 +1604,9 @@ namespace Repositorio.Services.AvaXmlDistribuicao
                     , pEventoWindowsLog: EventoWindowsLog
                     , pEventoWindowsFonte: EventoWindowsFonte);
 
-                string sMensagemException = ex.Message == null ? "" : ex.Message.ToString();
+                string sMensagemException = ex.Message == null ? "" : ex.Message;
                 string sInnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string sStackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 string erroMensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", sMensagemException, sInnerException, sStackTrace);
 
                 using (var repositorioFilaXmlDistribuicao = new filaxmldistribuicaoRepositorio(pTransacao.getContext()))

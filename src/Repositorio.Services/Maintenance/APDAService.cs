@@ -47,9 +47,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception ex)
             {
-                string Message = ex.Message == null ? "" : ex.Message.ToString();
+                string Message = ex.Message == null ? "" : ex.Message;
                 string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 string ConexaoString = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                 EventoWindows.GravarEvento(pEventoWindowsLog, pEventoWindowsFonte, string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};\r\n Conexao: {3}",
                     Message, InnerException, StackTrace, ConexaoString), EventLogEntryType.Error);

@@ -54,9 +54,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception ex)
             {
-                string Message = ex.Message == null ? "" : ex.Message.ToString();
+                string Message = ex.Message == null ? "" : ex.Message;
                 string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 string ConnectionString = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString ?? "", @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
                 EventoWindows.GravarEvento(pEventoWindowsLog, pEventoWindowsFonte, $"Message: {Message};\r\n InnerException: {InnerException};\r\n StackTrace: {StackTrace};\r\n Conexao: {ConnectionString}", EventLogEntryType.Error);
                 throw ex;

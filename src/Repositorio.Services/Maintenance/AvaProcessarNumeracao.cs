@@ -62,9 +62,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception _e)
             {
-                string erro = _e.Message == null ? "" : _e.Message.ToString();
+                string erro = _e.Message == null ? "" : _e.Message;
                 string erroInterno = _e.InnerException == null ? "" : _e.InnerException.ToString();
-                string pilha = _e.StackTrace == null ? "" : _e.StackTrace.ToString();
+                string pilha = _e.StackTrace == null ? "" : _e.StackTrace;
                 string strconn = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString ?? "", @"(?i)(password|pwd)\s*=[^;]*", "$1=***");
 
                 EventoWindows.GravarEvento(

@@ -54,9 +54,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception e)
             {
-                var Message = e.Message == null ? "" : e.Message.ToString();
+                var Message = e.Message == null ? "" : e.Message;
                 var InnerException = e.InnerException == null ? "" : e.InnerException.ToString();
-                var StackTrace = e.StackTrace == null ? "" : e.StackTrace.ToString();
+                var StackTrace = e.StackTrace == null ? "" : e.StackTrace;
                 var conn = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                 EventoWindows.GravarEvento(pEventoWindowsLog, pEventoWindowsFonte, $"Message: {Message};\r\n InnerException: {InnerException};\r\n StackTrace: {StackTrace};\r\n Conexao: {conn}", EventLogEntryType.Error);
 

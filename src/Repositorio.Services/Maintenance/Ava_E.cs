@@ -43,9 +43,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception ex)
             {
-                var strMessage = ex.Message == null ? "" : ex.Message.ToString();
+                var strMessage = ex.Message == null ? "" : ex.Message;
                 var strInnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                var strStackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                var strStackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
 
                 EventoWindows.GravarEvento(
                     pEventoWindowsLog,

@@ -54,9 +54,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception ex)
             {
-                string msg = ex.Message == null ? "" : ex.Message.ToString();
+                string msg = ex.Message == null ? "" : ex.Message;
                 string msgInner = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string msgStackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string msgStackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 DbConnectionStringBuilder conexaoSemSenha = new DbConnectionStringBuilder { ConnectionString = ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString };
                 conexaoSemSenha.Remove("password");
                 conexaoSemSenha.Remove("pwd");

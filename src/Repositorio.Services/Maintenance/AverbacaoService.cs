@@ -41,9 +41,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception ex)
             {
-                string msg = ex.Message == null ? "" : ex.Message.ToString();
+                string msg = ex.Message == null ? "" : ex.Message;
                 string inner = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string stack = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string stack = ex.StackTrace == null ? "" : ex.StackTrace;
                 string conn = ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString;
                 conn = System.Text.RegularExpressions.Regex.Replace(conn ?? "", @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
 

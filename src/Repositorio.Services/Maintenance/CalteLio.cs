@@ -59,9 +59,9 @@ namespace Repositorio.Services.Maintenance
             catch (Exception ex)
             {
                 //Grava evento no log do windows.
-                string Message = ex.Message == null ? "" : ex.Message.ToString();
+                string Message = ex.Message == null ? "" : ex.Message;
                 string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
 
                 string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString;
                 if (!string.IsNullOrEmpty(connectionString))

@@ -48,9 +48,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception ex)
             {
-                var msg = ex.Message == null ? "" : ex.Message.ToString();
+                var msg = ex.Message == null ? "" : ex.Message;
                 var inner = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                var stack = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                var stack = ex.StackTrace == null ? "" : ex.StackTrace;
                 var conn = ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString;
                 conn = System.Text.RegularExpressions.Regex.Replace(conn ?? "", @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
 

@@ -51,9 +51,9 @@ namespace Repositorio.Services.Maintenance
             catch (Exception ex) 
             {
                 //Tratamento de exceção no construtor não está acontecendo da forma correta, por está motivo estou registrando no Windows log
-                String Message = ex.Message == null ? "" : ex.Message.ToString();
+                String Message = ex.Message == null ? "" : ex.Message;
                 String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                String Stacktrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                String Stacktrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 String ConnString = ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString;
                 ConnString = ConnString == null ? "" : Regex.Replace(ConnString, @"(password|pwd)\s*=\s*[^;]*", "$1=******", RegexOptions.IgnoreCase);
                 EventoWindows.GravarEvento(pEventoWindowsLog, pEventoWindowsFonte, String.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};\r\n Conexao: {3}", Message, InnerException, Stacktrace, ConnString), EventLogEntryType.Error);

@@ -79,9 +79,9 @@ namespace Repositorio.Services.Maintenance
 
         public string GravarLog(enuTipoLog pTipoLog, string pRotina, Exception ex, bool pGravarEvento = false, string pEventoWindowsLog = null, string pEventoWindowsFonte = null)
         {
-            string Message = ex.Message == null ? "" : ex.Message.ToString();
+            string Message = ex.Message == null ? "" : ex.Message;
             string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-            string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+            string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
             string ConexaoString = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
 
             string pMensagem = string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", Message, InnerException, StackTrace);
@@ -150,9 +150,9 @@ namespace Repositorio.Services.Maintenance
                     {
                         if (ex != null)
                         {
-                            string Message = ex.Message == null ? "" : ex.Message.ToString();
+                            string Message = ex.Message == null ? "" : ex.Message;
                             string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                            string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                            string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                             string ConexaoString = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                             EventoWindows.GravarEvento(pEventoWindowsLog, pEventoWindowsFonte, string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};\r\n Conexao: {3}",
                                 Message, InnerException, StackTrace, ConexaoString), EventLogEntryType.Error);
@@ -251,9 +251,9 @@ namespace Repositorio.Services.Maintenance
             {
                 if (pException != null)
                 {
-                    string Message = pException.Message == null ? "" : pException.Message.ToString();
+                    string Message = pException.Message == null ? "" : pException.Message;
                     string InnerException = pException.InnerException == null ? "" : pException.InnerException.ToString();
-                    string StackTrace = pException.StackTrace == null ? "" : pException.StackTrace.ToString();
+                    string StackTrace = pException.StackTrace == null ? "" : pException.StackTrace;
 
                     if (string.IsNullOrEmpty(pMensagem))
                         pMensagem = "";

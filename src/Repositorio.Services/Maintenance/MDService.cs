@@ -39,9 +39,9 @@ namespace Repositorio.Services.Maintenance
             }
             catch (Exception ex)
             {
-                String Message = ex.Message == null ? "" : ex.Message.ToString();
+                String Message = ex.Message == null ? "" : ex.Message;
                 String InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                String StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 String Conexao = OcultarSenha(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString);
                 EventoWindows.GravarEvento(pEventoWindowsLog, pEventoWindowsFonte, $@"Message: {Message};
  InnerException: {InnerException};

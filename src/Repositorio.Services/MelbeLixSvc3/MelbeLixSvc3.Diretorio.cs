@@ -239,9 +239,9 @@ namespace Repositorio.Services.MelbeLixSvc3
                                 Arquivo.excluirArquivo(Path.Combine(pRegistro.diretorioexportacao, string.Format(@"{0}", finalName)));
                             }
                             catch { }
-                            string msg = ex.Message == null ? "" : ex.Message.ToString();
+                            string msg = ex.Message == null ? "" : ex.Message;
                             string descr = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                            string stack = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                            string stack = ex.StackTrace == null ? "" : ex.StackTrace;
                             retorno.erro = true;
                             retorno.mensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", msg, descr, stack);
                             return retorno;
@@ -273,9 +273,9 @@ namespace Repositorio.Services.MelbeLixSvc3
                     ex,
                     EventoWindowsLog,
                     EventoWindowsFonte);
-                string msg = ex.Message == null ? "" : ex.Message.ToString();
+                string msg = ex.Message == null ? "" : ex.Message;
                 string descr = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string stack = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string stack = ex.StackTrace == null ? "" : ex.StackTrace;
 
                 retorno.erro = true;
                 retorno.mensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", msg, descr, stack);

@@ -162,9 +162,9 @@ namespace Repositorio.Services.MelbeLixSvc3
                             {
                             }
 
-                            string Message = ex_ftp.Message == null ? "" : ex_ftp.Message.ToString();
+                            string Message = ex_ftp.Message == null ? "" : ex_ftp.Message;
                             string InnerException = ex_ftp.InnerException == null ? "" : ex_ftp.InnerException.ToString();
-                            string StackTrace = ex_ftp.StackTrace == null ? "" : ex_ftp.StackTrace.ToString();
+                            string StackTrace = ex_ftp.StackTrace == null ? "" : ex_ftp.StackTrace;
 
                             ret.erro = true;
                             ret.mensagem = String.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", Message, InnerException, StackTrace);
@@ -185,9 +185,9 @@ namespace Repositorio.Services.MelbeLixSvc3
             catch (Exception Ex)
             {
                 plog.GravarLog(enuTipoLog.ERRO, ToString() + ".ProcessarEnviarFTP", null, null, null, null, null, null, null, null, null, null, null, null, null, null, Ex, EventoWindowsLog, EventoWindowsFonte);
-                string Message = Ex.Message == null ? "" : Ex.Message.ToString();
+                string Message = Ex.Message == null ? "" : Ex.Message;
                 string InnerException = Ex.InnerException == null ? "" : Ex.InnerException.ToString();
-                string StackTrace = Ex.StackTrace == null ? "" : Ex.StackTrace.ToString();
+                string StackTrace = Ex.StackTrace == null ? "" : Ex.StackTrace;
 
                 ret.erro = true;
                 ret.mensagem = String.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", Message, InnerException, StackTrace);
@@ -440,9 +440,9 @@ namespace Repositorio.Services.MelbeLixSvc3
                             {
                             }
 
-                            string Message = ex_ftp.Message == null ? "" : ex_ftp.Message.ToString();
+                            string Message = ex_ftp.Message == null ? "" : ex_ftp.Message;
                             string InnerException = ex_ftp.InnerException == null ? "" : ex_ftp.InnerException.ToString();
-                            string StackTrace = ex_ftp.StackTrace == null ? "" : ex_ftp.StackTrace.ToString();
+                            string StackTrace = ex_ftp.StackTrace == null ? "" : ex_ftp.StackTrace;
 
                             ret.erro = true;
                             ret.mensagem = String.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", Message, InnerException, StackTrace);
@@ -463,9 +463,9 @@ namespace Repositorio.Services.MelbeLixSvc3
             catch (Exception Ex)
             {
                 plog.GravarLog(enuTipoLog.ERRO, ToString() + ".ProcessarExportacaoSFTP", null, null, null, null, null, null, null, null, null, null, null, null, null, null, Ex, EventoWindowsLog, EventoWindowsFonte);
-                string Message = Ex.Message == null ? "" : Ex.Message.ToString();
+                string Message = Ex.Message == null ? "" : Ex.Message;
                 string InnerException = Ex.InnerException == null ? "" : Ex.InnerException.ToString();
-                string StackTrace = Ex.StackTrace == null ? "" : Ex.StackTrace.ToString();
+                string StackTrace = Ex.StackTrace == null ? "" : Ex.StackTrace;
 
                 ret.erro = true;
                 ret.mensagem = String.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}", Message, InnerException, StackTrace);

@@ -341,9 +341,9 @@ namespace Repositorio.Services.MelbeLixSvc3
             catch (Exception ex)
             {
                 plog.GravarLog(Repositorio.Services.Maintenance.Enums.enuTipoLog.Error, ToString() + ".GerarArquivoRPT", ex: ex, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
-                string cmsg = ex.Message == null ? "" : ex.Message.ToString();
+                string cmsg = ex.Message == null ? "" : ex.Message;
                 string cinnerex = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string cstack = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string cstack = ex.StackTrace == null ? "" : ex.StackTrace;
                 fRetGerarArquivo.erro = true;
                 fRetGerarArquivo.mensagem = string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}", cmsg, cinnerex, cstack);
             }

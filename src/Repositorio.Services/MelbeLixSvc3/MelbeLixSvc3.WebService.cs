@@ -222,9 +222,9 @@ namespace Repositorio.Services.MelbeLixSvc3
                 plog.GravarLog(Enums.enuTipoLog.Error, this.ToString() + ".ProcessarEnviarWebService", null, null, null, null, null, null, null, null, null, null, null, null,
                      null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 
-                string MessEx = ex.Message == null ? "" : ex.Message.ToString();
+                string MessEx = ex.Message == null ? "" : ex.Message;
                 string InneEx = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string StacEx = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string StacEx = ex.StackTrace == null ? "" : ex.StackTrace;
 
                 vRetorno.erro = true;
                 vRetorno.mensagem = string.Format("Message: {0}," + Environment.NewLine + " InnerException: {1}," + Environment.NewLine + " StackTrace: {2}",

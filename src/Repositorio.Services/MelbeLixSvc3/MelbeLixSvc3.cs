@@ -212,9 +212,9 @@ namespace Repositorio.Services.MelbeLixSvc3
             }
             catch (Exception exc)
             {
-                string innerMessage = (exc.Message == null ? "" : exc.Message.ToString());
+                string innerMessage = (exc.Message == null ? "" : exc.Message);
                 string innerException = (exc.InnerException == null ? "" : exc.InnerException.ToString());
-                string stackTrace = (exc.StackTrace == null ? "" : exc.StackTrace.ToString());
+                string stackTrace = (exc.StackTrace == null ? "" : exc.StackTrace);
 
                 EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte
                     , string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}",
@@ -237,9 +237,9 @@ namespace Repositorio.Services.MelbeLixSvc3
                 plog.GravarLog(enuTipoLog.Error,$"{ToString()}.GerarArquivoCaquedi", 
                     ex: exc, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
 
-                string innerMessage = (exc.Message == null ? "" : exc.Message.ToString());
+                string innerMessage = (exc.Message == null ? "" : exc.Message);
                 string innerException = (exc.InnerException == null ? "" : exc.InnerException.ToString());
-                string stackTrace = (exc.StackTrace == null ? "" : exc.StackTrace.ToString());
+                string stackTrace = (exc.StackTrace == null ? "" : exc.StackTrace);
 
                 ret.erro = true;
                 ret.mensagem = string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}",
@@ -380,9 +380,9 @@ namespace Repositorio.Services.MelbeLixSvc3
                 plog.GravarLog(enuTipoLog.Error, $"{ToString()}.GerarArquivoLatromi", 
                     ex: exc, pGravarEvento: true, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
 
-                string innerMessage = (exc.Message == null ? "" : exc.Message.ToString());
+                string innerMessage = (exc.Message == null ? "" : exc.Message);
                 string innerException = (exc.InnerException == null ? "" : exc.InnerException.ToString());
-                string stackTrace = (exc.StackTrace == null ? "" : exc.StackTrace.ToString());
+                string stackTrace = (exc.StackTrace == null ? "" : exc.StackTrace);
 
                 ret.erro = true;
                 ret.mensagem = string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2}",

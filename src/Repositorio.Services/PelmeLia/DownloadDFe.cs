@@ -150,7 +150,7 @@ namespace Repositorio.Services.PelmeLia
 
                     XmlDocument retorno = new XmlDocument();
 
-                    msg = string.Format("CTeDistribuicaoDFe Enviando solicitação para sefaz, CNPJ Filial: {0}, XmlEnvio: {1}.", pFilial.cnpj, xml.InnerXml.ToString());
+                    msg = string.Format("CTeDistribuicaoDFe Enviando solicitação para sefaz, CNPJ Filial: {0}, XmlEnvio: {1}.", pFilial.cnpj, xml.InnerXml);
                     plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecuteConsultaSefazCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
 
                     retorno.LoadXml(wscteDistribuicaoDFe.cteDistDFeInteresse(xml).OuterXml);
@@ -250,7 +250,7 @@ namespace Repositorio.Services.PelmeLia
             bool lGerouerro = false;
 
             string filename = pRetdistdfeintlotedistdfeintdoczip.NSU + ".xml";
-            string pasta = AppDomain.CurrentDomain.BaseDirectory.ToString() + Path.Combine("TEMP", "CTE") + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
+            string pasta = AppDomain.CurrentDomain.BaseDirectory + Path.Combine("TEMP", "CTE") + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
             try
             {
                 Arquivo.CreateFolder(pasta);
@@ -287,7 +287,7 @@ namespace Repositorio.Services.PelmeLia
                     XmlNode infcte = XML.GetElementsByTagName("infCte")[0];
                     if (infcte == null)
                     {
-                        string msg = string.Format("Não foi possível obter a tag principal do xml, NSU: {0}, conteúdo: {1}.", pRetdistdfeintlotedistdfeintdoczip.NSU, XML.InnerXml.ToString());
+                        string msg = string.Format("Não foi possível obter a tag principal do xml, NSU: {0}, conteúdo: {1}.", pRetdistdfeintlotedistdfeintdoczip.NSU, XML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarArquivoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         lGerouerro = true;
                         retorno.erro = true;
@@ -298,11 +298,11 @@ namespace Repositorio.Services.PelmeLia
                     string versaolayout = infcte.Attributes["versao"].Value;
                     string chaveacesso = infcte.Attributes["Id"].Value;
                     chaveacesso = chaveacesso.Replace("CTe", "");
-                    string cnpjCodigoEmissor = infcte.SelectSingleNode("//*[local-name()='emit']/*[local-name()='CNPJ']").InnerXml.ToString();
+                    string cnpjCodigoEmissor = infcte.SelectSingleNode("//*[local-name()='emit']/*[local-name()='CNPJ']").InnerXml;
 
                     if (string.IsNullOrEmpty(chaveacesso))
                     {
-                        string msg = string.Format("Não foi possível obter a chave de acesso do xml, NSU: {0}, conteúdo: {1}.", pRetdistdfeintlotedistdfeintdoczip.NSU, XML.InnerXml.ToString());
+                        string msg = string.Format("Não foi possível obter a chave de acesso do xml, NSU: {0}, conteúdo: {1}.", pRetdistdfeintlotedistdfeintdoczip.NSU, XML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarArquivoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         lGerouerro = true;
                         retorno.erro = true;
@@ -311,7 +311,7 @@ namespace Repositorio.Services.PelmeLia
 
                     if (string.IsNullOrEmpty(versaolayout))
                     {
-                        string msg = string.Format("Não foi possível obter a versão do layout do xml, NSU: {0}, chaveacesso: {1}, conteúdo: {2}.", pRetdistdfeintlotedistdfeintdoczip.NSU, chaveacesso, XML.InnerXml.ToString());
+                        string msg = string.Format("Não foi possível obter a versão do layout do xml, NSU: {0}, chaveacesso: {1}, conteúdo: {2}.", pRetdistdfeintlotedistdfeintdoczip.NSU, chaveacesso, XML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarArquivoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         lGerouerro = true;
                         retorno.erro = true;
@@ -320,7 +320,7 @@ namespace Repositorio.Services.PelmeLia
 
                     if (string.IsNullOrEmpty(cnpjCodigoEmissor))
                     {
-                        string msg = string.Format("Não foi possível obter o cnpj do emissor do xml, NSU: {0}, chaveacesso: {1}, conteúdo: {2}.", pRetdistdfeintlotedistdfeintdoczip.NSU, chaveacesso, XML.InnerXml.ToString());
+                        string msg = string.Format("Não foi possível obter o cnpj do emissor do xml, NSU: {0}, chaveacesso: {1}, conteúdo: {2}.", pRetdistdfeintlotedistdfeintdoczip.NSU, chaveacesso, XML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarArquivoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         lGerouerro = true;
                         retorno.erro = true;
@@ -331,7 +331,7 @@ namespace Repositorio.Services.PelmeLia
                     {
                         if (_xmldocumentoeletronicoRepositorio.Get(x => x.chaveacesso == chaveacesso).FirstOrDefault() == null)
                         {
-                            string conteudoxml = XML.InnerXml.ToString();
+                            string conteudoxml = XML.InnerXml;
                             if (ParametroSistema.CaracteresEspeciaisUnicode)
                             {
                                 conteudoxml = conteudoxml.Replace("\\", "\\\\");
@@ -419,7 +419,7 @@ namespace Repositorio.Services.PelmeLia
             XmlNode infEvento = pXML.GetElementsByTagName("infEvento")[0];
             if (infEvento == null)
             {
-                string msg = string.Format("Não foi possível obter a tag principal do xml, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                string msg = string.Format("Não foi possível obter a tag principal do xml, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                 plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                 retorno.erro = true;
                 return retorno;
@@ -428,16 +428,16 @@ namespace Repositorio.Services.PelmeLia
             XmlNode tpEvento = infEvento.SelectSingleNode("//*[local-name()='tpEvento']");
             string strtpEvento = "";
             if (tpEvento != null)
-                strtpEvento = tpEvento.InnerXml.ToString();
+                strtpEvento = tpEvento.InnerXml;
 
             if (strtpEvento == "110111") //Cancelamento
             {
                 XmlNode chCTe = infEvento.SelectSingleNode("//*[local-name()='chCTe']");
-                string chaveacesso = chCTe.InnerXml.ToString();
+                string chaveacesso = chCTe.InnerXml;
 
                 if (string.IsNullOrEmpty(chaveacesso))
                 {
-                    string msg = string.Format("Não foi possível obter a chave de acesso do xml, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                    string msg = string.Format("Não foi possível obter a chave de acesso do xml, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                     retorno.erro = true;
                     return retorno;
@@ -458,7 +458,7 @@ namespace Repositorio.Services.PelmeLia
 
                 if (dtcancelamento == null)
                 {
-                    string msg = string.Format("Não foi possível obter a data do evento de cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                    string msg = string.Format("Não foi possível obter a data do evento de cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                     retorno.erro = true;
                     return retorno;
@@ -467,11 +467,11 @@ namespace Repositorio.Services.PelmeLia
                 XmlNode xJust = infEvento.SelectSingleNode("//*[local-name()='detEvento']/*[local-name()='evCancCTe']/*[local-name()='xJust']");
                 string strMotivo = "";
                 if (xJust != null)
-                    strMotivo = xJust.InnerXml.ToString();
+                    strMotivo = xJust.InnerXml;
 
                 if (string.IsNullOrEmpty(strMotivo))
                 {
-                    string msg = string.Format("Não foi possível obter a justificafiva do cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                    string msg = string.Format("Não foi possível obter a justificafiva do cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                     retorno.erro = true;
                     return retorno;
@@ -480,11 +480,11 @@ namespace Repositorio.Services.PelmeLia
                 XmlNode nProt = infEvento.SelectSingleNode("//*[local-name()='detEvento']/*[local-name()='evCancCTe']/*[local-name()='nProt']");
                 long nProtocolo = 0;
                 if (nProt != null)
-                    nProtocolo = ParseNSU(nProt.InnerXml.ToString());
+                    nProtocolo = ParseNSU(nProt.InnerXml);
 
                 if (nProtocolo == 0)
                 {
-                    string msg = string.Format("Não foi possível obter o número do protocolo do cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                    string msg = string.Format("Não foi possível obter o número do protocolo do cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoCTe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                     retorno.erro = true;
                     return retorno;
@@ -558,11 +558,11 @@ namespace Repositorio.Services.PelmeLia
                             {
                                 XmlNode tpEvento = infEvento.SelectSingleNode("//*[local-name()='tpEvento']");
                                 if (tpEvento != null)
-                                    tipoevento = tpEvento.InnerXml.ToString();
+                                    tipoevento = tpEvento.InnerXml;
 
                                 XmlNode chCTe = infEvento.SelectSingleNode("//*[local-name()='chCTe']");
                                 if (chCTe != null)
-                                    chaveacesso = chCTe.InnerXml.ToString();
+                                    chaveacesso = chCTe.InnerXml;
                             }
                         }
                         else if (retdistdfeintlotedistdfeintdoczip.schema.ToUpper().Contains("RESEVENTO"))
@@ -573,11 +573,11 @@ namespace Repositorio.Services.PelmeLia
                                 versaolayout = resEvento.Attributes["versao"].Value;
                                 XmlNode tpEvento = resEvento.SelectSingleNode("//*[local-name()='tpEvento']");
                                 if (tpEvento != null)
-                                    tipoevento = tpEvento.InnerXml.ToString();
+                                    tipoevento = tpEvento.InnerXml;
 
                                 XmlNode chNFe = resEvento.SelectSingleNode("//*[local-name()='chNFe']");
                                 if (chNFe != null)
-                                    chaveacesso = chNFe.InnerXml.ToString();
+                                    chaveacesso = chNFe.InnerXml;
                             }
                         }
 
@@ -587,7 +587,7 @@ namespace Repositorio.Services.PelmeLia
                         xmldf.chaveacesso = chaveacesso;
                         xmldf.versaolayout = versaolayout;
                         xmldf.tipoevento = tipoevento;
-                        xmldf.conteudoxml = XML.InnerXml.ToString();
+                        xmldf.conteudoxml = XML.InnerXml;
                         xmldf.dtinc = DateTime.Now;
 
                         _xmldistribuicaodfeRepositorio.Adicionar(xmldf);
@@ -836,7 +836,7 @@ namespace Repositorio.Services.PelmeLia
 
                     XmlDocument retorno = new XmlDocument();
 
-                    msg = string.Format("NFeDistribuicaoDFe Enviando solicitação para sefaz, CNPJ Filial: {0}, XmlEnvio: {1}.", pFilial.cnpj, xml.InnerXml.ToString());
+                    msg = string.Format("NFeDistribuicaoDFe Enviando solicitação para sefaz, CNPJ Filial: {0}, XmlEnvio: {1}.", pFilial.cnpj, xml.InnerXml);
                     plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".ExecuteConsultaSefazNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
 
                     retorno.LoadXml(wsnfeDistribuicaoDFe.nfeDistDFeInteresse(xml).OuterXml);
@@ -936,7 +936,7 @@ namespace Repositorio.Services.PelmeLia
             bool lGerouerro = false;
 
             string filename = pRetdistdfeintlotedistdfeintdoczip.NSU + ".xml";
-            string pasta = AppDomain.CurrentDomain.BaseDirectory.ToString() + Path.Combine("TEMP", "NFE") + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
+            string pasta = AppDomain.CurrentDomain.BaseDirectory + Path.Combine("TEMP", "NFE") + DateTime.Now.ToString("yyyyMMddHHmmss", culture);
             try
             {
                 Arquivo.CreateFolder(pasta);
@@ -984,7 +984,7 @@ namespace Repositorio.Services.PelmeLia
                     XmlNode infnfe = XML.GetElementsByTagName("infNFe")[0];
                     if (infnfe == null)
                     {
-                        string msg = string.Format("Não foi possível obter a tag principal do xml, NSU: {0}, conteúdo: {1}.", pRetdistdfeintlotedistdfeintdoczip.NSU, XML.InnerXml.ToString());
+                        string msg = string.Format("Não foi possível obter a tag principal do xml, NSU: {0}, conteúdo: {1}.", pRetdistdfeintlotedistdfeintdoczip.NSU, XML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarArquivoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         lGerouerro = true;
                         retorno.erro = true;
@@ -998,11 +998,11 @@ namespace Repositorio.Services.PelmeLia
                     XmlNode cpfcnpj = infnfe.SelectSingleNode("//*[local-name()='emit']/*[local-name()='CNPJ']");
                     if (cpfcnpj == null)
                         cpfcnpj = infnfe.SelectSingleNode("//*[local-name()='emit']/*[local-name()='CPF']");
-                    string cnpjCpfCodigoEmissor = cpfcnpj.InnerXml.ToString();
+                    string cnpjCpfCodigoEmissor = cpfcnpj.InnerXml;
 
                     if (string.IsNullOrEmpty(chaveacesso))
                     {
-                        string msg = string.Format("Não foi possível obter a chave de acesso do xml, NSU: {0}, conteúdo: {1}.", pRetdistdfeintlotedistdfeintdoczip.NSU, XML.InnerXml.ToString());
+                        string msg = string.Format("Não foi possível obter a chave de acesso do xml, NSU: {0}, conteúdo: {1}.", pRetdistdfeintlotedistdfeintdoczip.NSU, XML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarArquivoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         lGerouerro = true;
                         retorno.erro = true;
@@ -1011,7 +1011,7 @@ namespace Repositorio.Services.PelmeLia
 
                     if (string.IsNullOrEmpty(versaolayout))
                     {
-                        string msg = string.Format("Não foi possível obter a versão do layout do xml, NSU: {0}, chaveacesso: {1}, conteúdo: {2}.", pRetdistdfeintlotedistdfeintdoczip.NSU, chaveacesso, XML.InnerXml.ToString());
+                        string msg = string.Format("Não foi possível obter a versão do layout do xml, NSU: {0}, chaveacesso: {1}, conteúdo: {2}.", pRetdistdfeintlotedistdfeintdoczip.NSU, chaveacesso, XML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarArquivoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         lGerouerro = true;
                         retorno.erro = true;
@@ -1020,7 +1020,7 @@ namespace Repositorio.Services.PelmeLia
 
                     if (string.IsNullOrEmpty(cnpjCpfCodigoEmissor))
                     {
-                        string msg = string.Format("Não foi possível obter o cnpj do emissor do xml, NSU: {0}, chaveacesso: {1}, conteúdo: {2}.", pRetdistdfeintlotedistdfeintdoczip.NSU, chaveacesso, XML.InnerXml.ToString());
+                        string msg = string.Format("Não foi possível obter o cnpj do emissor do xml, NSU: {0}, chaveacesso: {1}, conteúdo: {2}.", pRetdistdfeintlotedistdfeintdoczip.NSU, chaveacesso, XML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarArquivoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                         lGerouerro = true;
                         retorno.erro = true;
@@ -1031,7 +1031,7 @@ namespace Repositorio.Services.PelmeLia
                     {
                         if (_xmldocumentoeletronicoRepositorio.Get(x => x.chaveacesso == chaveacesso).FirstOrDefault() == null)
                         {
-                            string conteudoxml = XML.InnerXml.ToString();
+                            string conteudoxml = XML.InnerXml;
                             if (ParametroSistema.CaracteresEspeciaisUnicode)
                             {
                                 conteudoxml = conteudoxml.Replace("\\", "\\\\");
@@ -1119,7 +1119,7 @@ namespace Repositorio.Services.PelmeLia
             XmlNode infEvento = pXML.GetElementsByTagName("infEvento")[0];
             if (infEvento == null)
             {
-                string msg = string.Format("Não foi possível obter a tag principal do xml, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                string msg = string.Format("Não foi possível obter a tag principal do xml, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                 plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                 retorno.erro = true;
                 return retorno;
@@ -1128,16 +1128,16 @@ namespace Repositorio.Services.PelmeLia
             XmlNode tpEvento = infEvento.SelectSingleNode("//*[local-name()='tpEvento']");
             string strtpEvento = "";
             if (tpEvento != null)
-                strtpEvento = tpEvento.InnerXml.ToString();
+                strtpEvento = tpEvento.InnerXml;
 
             if (strtpEvento == "110111") //Cancelamento
             {
                 XmlNode chNFe = infEvento.SelectSingleNode("//*[local-name()='chNFe']");
-                string chaveacesso = chNFe.InnerXml.ToString();
+                string chaveacesso = chNFe.InnerXml;
 
                 if (string.IsNullOrEmpty(chaveacesso))
                 {
-                    string msg = string.Format("Não foi possível obter a chave de acesso do xml, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                    string msg = string.Format("Não foi possível obter a chave de acesso do xml, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                     retorno.erro = true;
                     return retorno;
@@ -1158,7 +1158,7 @@ namespace Repositorio.Services.PelmeLia
 
                 if (dtcancelamento == null)
                 {
-                    string msg = string.Format("Não foi possível obter a data do evento de cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                    string msg = string.Format("Não foi possível obter a data do evento de cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                     retorno.erro = true;
                     return retorno;
@@ -1167,11 +1167,11 @@ namespace Repositorio.Services.PelmeLia
                 XmlNode xJust = infEvento.SelectSingleNode("//*[local-name()='detEvento']/*[local-name()='xJust']");
                 string strMotivo = "";
                 if (xJust != null)
-                    strMotivo = xJust.InnerXml.ToString();
+                    strMotivo = xJust.InnerXml;
 
                 if (string.IsNullOrEmpty(strMotivo))
                 {
-                    string msg = string.Format("Não foi possível obter a justificafiva do cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                    string msg = string.Format("Não foi possível obter a justificafiva do cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                     retorno.erro = true;
                     return retorno;
@@ -1180,11 +1180,11 @@ namespace Repositorio.Services.PelmeLia
                 XmlNode nProt = infEvento.SelectSingleNode("//*[local-name()='detEvento']/*[local-name()='nProt']");
                 long nProtocolo = 0;
                 if (nProt != null)
-                    nProtocolo = ParseNSU(nProt.InnerXml.ToString());
+                    nProtocolo = ParseNSU(nProt.InnerXml);
 
                 if (nProtocolo == 0)
                 {
-                    string msg = string.Format("Não foi possível obter o número do protocolo do cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml.ToString());
+                    string msg = string.Format("Não foi possível obter o número do protocolo do cancelamento, NSU: {0}, conteúdo: {1}.", pNSU, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ImportarDadosCancelamentoNFe", msg, null, null, pFilial.grupo, pFilial.empresa, pFilial.codigo);
                     retorno.erro = true;
                     return retorno;
@@ -1269,7 +1269,7 @@ namespace Repositorio.Services.PelmeLia
                                 versaolayout = node.Attributes["versao"].Value;
                                 XmlNode chNFe_resnfe = node.SelectSingleNode("//*[local-name()='chNFe']");
                                 if (chNFe_resnfe != null)
-                                    chaveacesso = chNFe_resnfe.InnerXml.ToString();
+                                    chaveacesso = chNFe_resnfe.InnerXml;
                             }
                         }
                         else if (retdistdfeintlotedistdfeintdoczip.schema.ToUpper().Contains("PROCEVENTONFE"))
@@ -1285,11 +1285,11 @@ namespace Repositorio.Services.PelmeLia
                             {
                                 XmlNode tpEvento = infEvento.SelectSingleNode("//*[local-name()='tpEvento']");
                                 if (tpEvento != null)
-                                    tipoevento = tpEvento.InnerXml.ToString();
+                                    tipoevento = tpEvento.InnerXml;
 
                                 XmlNode chNFe = infEvento.SelectSingleNode("//*[local-name()='chNFe']");
                                 if (chNFe != null)
-                                    chaveacesso = chNFe.InnerXml.ToString();
+                                    chaveacesso = chNFe.InnerXml;
                             }
                         }
                         else if (retdistdfeintlotedistdfeintdoczip.schema.ToUpper().Contains("RESEVENTO"))
@@ -1300,11 +1300,11 @@ namespace Repositorio.Services.PelmeLia
                                 versaolayout = resEvento.Attributes["versao"].Value;
                                 XmlNode tpEvento = resEvento.SelectSingleNode("//*[local-name()='tpEvento']");
                                 if (tpEvento != null)
-                                    tipoevento = tpEvento.InnerXml.ToString();
+                                    tipoevento = tpEvento.InnerXml;
 
                                 XmlNode chNFe = resEvento.SelectSingleNode("//*[local-name()='chNFe']");
                                 if (chNFe != null)
-                                    chaveacesso = chNFe.InnerXml.ToString();
+                                    chaveacesso = chNFe.InnerXml;
                             }
                         }
 
@@ -1314,7 +1314,7 @@ namespace Repositorio.Services.PelmeLia
                         xmldf.chaveacesso = chaveacesso;
                         xmldf.versaolayout = versaolayout;
                         xmldf.tipoevento = tipoevento;
-                        xmldf.conteudoxml = XML.InnerXml.ToString();
+                        xmldf.conteudoxml = XML.InnerXml;
                         xmldf.dtinc = DateTime.Now;
 
                         _xmldistribuicaodfeRepositorio.Adicionar(xmldf);
@@ -1392,11 +1392,11 @@ namespace Repositorio.Services.PelmeLia
             {
                 int tpAmb = ((ParametroSistema.ambienteEmissao == "producao") ? 1 : 2);
 
-                fnc_manifestacaodestinatario_incluir retorno = new fnc_manifestacaodestinatario_incluirFuncao(pTransacao.getContext()).Executar(filial.grupo, filial.empresa, filial.codigo, XML.InnerXml.ToString(), tpAmb);
+                fnc_manifestacaodestinatario_incluir retorno = new fnc_manifestacaodestinatario_incluirFuncao(pTransacao.getContext()).Executar(filial.grupo, filial.empresa, filial.codigo, XML.InnerXml, tpAmb);
 
                 if (retorno.erro)
                 {
-                    string msg = string.Format("Ocorreu um erro ao incluir a manifestação destinatário, Mensagem: {0}, xml: {1}.", retorno.mensagem, XML.InnerXml.ToString());
+                    string msg = string.Format("Ocorreu um erro ao incluir a manifestação destinatário, Mensagem: {0}, xml: {1}.", retorno.mensagem, XML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirManifestacaoDestinatario", msg, null, null);
                 }
             }

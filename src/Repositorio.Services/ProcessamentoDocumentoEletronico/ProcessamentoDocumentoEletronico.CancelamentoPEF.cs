@@ -63,9 +63,9 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 				}
 				catch (Exception exception)
 				{
-					string message = (exception.Message == null ? "" : exception.Message.ToString());
+					string message = (exception.Message == null ? "" : exception.Message);
 					string str1 = (exception.InnerException == null ? "" : exception.InnerException.ToString());
-					string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace.ToString());
+					string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace);
 					string connectionString = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString, @"(?i)(password|pwd)\s*=[^;]*", "$1=***");
 					string url = pEF.Url;
 					EventoWindows.GravarEvento(ProcessamentoDocumentoEletronico.EventoWindowsLog, ProcessamentoDocumentoEletronico.EventoWindowsFonte, string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};\r\n Conexao: {3};\r\n Url WebService: {4}", new object[] { message, str1, stackTrace, connectionString, url }), System.Diagnostics.EventLogEntryType.Error, null);
@@ -129,9 +129,9 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 				}
 				catch (Exception exception)
 				{
-					string message = (exception.Message == null ? "" : exception.Message.ToString());
+					string message = (exception.Message == null ? "" : exception.Message);
 					string str1 = (exception.InnerException == null ? "" : exception.InnerException.ToString());
-					string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace.ToString());
+					string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace);
 					string connectionString = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString, @"(?i)(password|pwd)\s*=[^;]*", "$1=***");
 					string url = solriRa.Url;
 					EventoWindows.GravarEvento(ProcessamentoDocumentoEletronico.EventoWindowsLog, ProcessamentoDocumentoEletronico.EventoWindowsFonte, string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};\r\n Conexao: {3};\r\n Url WebService: {4}", new object[] { message, str1, stackTrace, connectionString, url }), System.Diagnostics.EventLogEntryType.Error, null);
@@ -245,9 +245,9 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 			}
 			catch (Exception exception)
 			{
-				string message = (exception.Message == null ? "" : exception.Message.ToString());
+				string message = (exception.Message == null ? "" : exception.Message);
 				string str = (exception.InnerException == null ? "" : exception.InnerException.ToString());
-				string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace.ToString());
+				string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace);
 				string connectionString = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString, @"(?i)(password|pwd)\s*=[^;]*", "$1=***");
 				EventoWindows.GravarEvento(ProcessamentoDocumentoEletronico.EventoWindowsLog, ProcessamentoDocumentoEletronico.EventoWindowsFonte, string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};\r\n Conexao: {3}", new object[] { message, str, stackTrace, connectionString }), System.Diagnostics.EventLogEntryType.Error, null);
 			}
@@ -270,9 +270,9 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 			}
 			catch (Exception exception)
 			{
-				string str = (exception.Message == null ? "" : exception.Message.ToString());
+				string str = (exception.Message == null ? "" : exception.Message);
 				string innerException = (exception.InnerException == null ? "" : exception.InnerException.ToString());
-				string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace.ToString());
+				string stackTrace = (exception.StackTrace == null ? "" : exception.StackTrace);
 				EventoWindows.GravarEvento(ProcessamentoDocumentoEletronico.EventoWindowsLog, ProcessamentoDocumentoEletronico.EventoWindowsFonte, string.Format("Message: {0};\r\n InnerException: {1};\r\n StackTrace: {2};\r\n Conexao: {3}", new object[] { str, innerException, stackTrace, Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString, @"(?i)(password|pwd)\s*=[^;]*", "$1=***") }), System.Diagnostics.EventLogEntryType.Error, null);
 			}
 			return timeSpan;

@@ -280,9 +280,9 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             }
             catch (Exception ex)
             {
-                string Message = ex.Message == null ? "" : ex.Message.ToString();
+                string Message = ex.Message == null ? "" : ex.Message;
                 string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 string Connection = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString, @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
                 string cUrlWebServicecompleta = wsDrateVioVirt2.Url;
                 EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, "Message: " + Message + ";\r\n InnerException: " + InnerException + ";\r\n StackTrace: " + StackTrace + ";\r\n Conexao: " + Connection + ";\r\n Url WebService: " + cUrlWebServicecompleta, EventLogEntryType.Error, null);
@@ -377,9 +377,9 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             }
             catch (Exception ex)
             {
-                string Message = ex.Message == null ? "" : ex.Message.ToString();
+                string Message = ex.Message == null ? "" : ex.Message;
                 string InnerException = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string StackTrace = ex.StackTrace == null ? "" : ex.StackTrace;
                 string Connection = Regex.Replace(ConfigurationManager.ConnectionStrings["ConnDB"].ConnectionString, @"(?i)(password|pwd)\s*=\s*[^;]*", "$1=***");
                 string cUrlWebServicecompleta = wsNfse.Url;
                 EventoWindows.GravarEvento(EventoWindowsLog, EventoWindowsFonte, "Message: " + Message + ";\r\n InnerException: " + InnerException + ";\r\n StackTrace: " + StackTrace + ";\r\n Conexao: " + Connection + ";\r\n Url WebService: " + cUrlWebServicecompleta, EventLogEntryType.Error, null);

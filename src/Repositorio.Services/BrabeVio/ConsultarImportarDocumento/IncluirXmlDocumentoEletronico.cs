@@ -86,7 +86,7 @@ namespace Repositorio.Services.BrabeVio
                     string
                         mensagem = string.Format(
                         "Não foi possível obter a tag principal do xml contido no arquivo: {0}, conteúdo: {1}.",
-                        pNomeArquivo, pXML.InnerXml.ToString());
+                        pNomeArquivo, pXML.InnerXml);
                     plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                     return null;
                 }
@@ -99,7 +99,7 @@ namespace Repositorio.Services.BrabeVio
                         string
                             mensagem = string.Format(
                             "Não foi possível obter a tag principal do xml contido no arquivo: {0}, conteúdo: {1}.",
-                            pNomeArquivo, pXML.InnerXml.ToString());
+                            pNomeArquivo, pXML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                         return null;
                     }
@@ -109,7 +109,7 @@ namespace Repositorio.Services.BrabeVio
                         tpEvento = "";
                     if (xtpEvento != null)
                     {
-                        tpEvento = xtpEvento.InnerXml.ToString();
+                        tpEvento = xtpEvento.InnerXml;
                     }
 
                     if (tpEvento == "110111")
@@ -129,13 +129,13 @@ namespace Repositorio.Services.BrabeVio
                         }
                         XmlNode
                             chNFe = infEvento.SelectSingleNode(path);
-                        chaveacesso = chNFe.InnerXml.ToString();
+                        chaveacesso = chNFe.InnerXml;
                         if (string.IsNullOrEmpty(chaveacesso))
                         {
                             string
                                 mensagem = string.Format(
                                 "Não foi possível obter a chave de acesso do xml contido no arquivo: {0}, conteúdo: {1}.",
-                                pNomeArquivo, pXML.InnerXml.ToString());
+                                pNomeArquivo, pXML.InnerXml);
                             plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                             return null;
                         }
@@ -169,7 +169,7 @@ namespace Repositorio.Services.BrabeVio
                             string
                                 mensagem = string.Format(
                                     "Não foi possível obter a data do evento de cancelamento contido no arquivo: {0}, conteúdo: {1}.",
-                                    pNomeArquivo, pXML.InnerXml.ToString());
+                                    pNomeArquivo, pXML.InnerXml);
                             plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                             return null;
                         }
@@ -193,14 +193,14 @@ namespace Repositorio.Services.BrabeVio
                             motivocancelamento = "";
                         if (xJust != null)
                         {
-                            motivocancelamento = xJust.InnerXml.ToString();
+                            motivocancelamento = xJust.InnerXml;
                         }
                         if (string.IsNullOrEmpty(motivocancelamento))
                         {
                             string
                                 mensagem = string.Format(
                                     "Não foi possível obter a justificafiva do cancelamento contido no arquivo: {0}, conteúdo: {1}.",
-                                    pNomeArquivo, pXML.InnerXml.ToString());
+                                    pNomeArquivo, pXML.InnerXml);
                             plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                             return null;
                         }
@@ -224,14 +224,14 @@ namespace Repositorio.Services.BrabeVio
                             numeroprotocolocancelamento = 0;
                         if (xnProt != null)
                         {
-                            Int64.TryParse(xnProt.InnerXml.ToString(), out numeroprotocolocancelamento);
+                            Int64.TryParse(xnProt.InnerXml, out numeroprotocolocancelamento);
                         }
                         if (numeroprotocolocancelamento == 0)
                         {
                             string
                                 mensagem = string.Format(
                                     "Não foi possível obter o número do protocolo do cancelamento contido no arquivo: {0}, conteúdo: {1}.",
-                                    pNomeArquivo, pXML.InnerXml.ToString());
+                                    pNomeArquivo, pXML.InnerXml);
                             plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                             return null;
                         }
@@ -272,7 +272,7 @@ namespace Repositorio.Services.BrabeVio
                         chaveacesso = registro.Attributes["Id"].Value;
                         chaveacesso = chaveacesso.Replace("NFe", "");
                         cnpjcpfcodigoemissor = registro.SelectSingleNode(
-                            "//*[local-name()='emit']/*[local-name()='CNPJ' or local-name()='CPF']")?.InnerXml.ToString();
+                            "//*[local-name()='emit']/*[local-name()='CNPJ' or local-name()='CPF']")?.InnerXml;
                     }
                     else if (tipodocumento == (int)enuIDEETipoDocumento.CTE)
                     {
@@ -281,7 +281,7 @@ namespace Repositorio.Services.BrabeVio
                         chaveacesso = chaveacesso.Replace("CTe", "");
                         cnpjcpfcodigoemissor = registro.SelectSingleNode(
                             "//*[local-name()='emit']/*[local-name()='CNPJ']")
-                            .InnerXml.ToString();
+                            .InnerXml;
                     }
                     else
                     {
@@ -289,14 +289,14 @@ namespace Repositorio.Services.BrabeVio
                         chaveacesso = registro.Attributes["Id"].Value;
                         chaveacesso = chaveacesso.Replace("MDFe", "");
                         cnpjcpfcodigoemissor = registro.SelectSingleNode(
-                                "//*[local-name()='emit']/*[local-name()='CNPJ']").InnerXml.ToString();
+                                "//*[local-name()='emit']/*[local-name()='CNPJ']").InnerXml;
                     }
                     if (string.IsNullOrEmpty(chaveacesso))
                     {
                         string
                             mensagem = string.Format(
                             "Não foi possível obter a chave de acesso do xml contido no arquivo: {0}, conteúdo: {1}.",
-                            pNomeArquivo, pXML.InnerXml.ToString());
+                            pNomeArquivo, pXML.InnerXml);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                         return null;
                     }
@@ -305,7 +305,7 @@ namespace Repositorio.Services.BrabeVio
                         string
                             mensagem = string.Format(
                             "Não foi possível obter a versão do layout do xml contido no arquivo: {0}, conteúdo: {1}, chaveacesso: {2}.",
-                            pNomeArquivo, pXML.InnerXml.ToString(), chaveacesso);
+                            pNomeArquivo, pXML.InnerXml, chaveacesso);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                         return null;
                     }
@@ -314,7 +314,7 @@ namespace Repositorio.Services.BrabeVio
                         string
                             mensagem = string.Format(
                             "Não foi possível obter o cnpj do emissor do xml contido no arquivo: {0}, conteúdo: {1}, chaveacesso: {2}.",
-                            pNomeArquivo, pXML.InnerXml.ToString(), chaveacesso);
+                            pNomeArquivo, pXML.InnerXml, chaveacesso);
                         plog.GravarLog(enuTipoLog.Error, this.ToString() + ".IncluirXmlDocumentoEletronico", mensagem, null, null, pGrupo, pEmpresa, pFilial);
                         return null;
                     }
@@ -337,7 +337,7 @@ namespace Repositorio.Services.BrabeVio
                             novo.cnpjcpfcodigoemissor = cnpjcpfcodigoemissor;
                             novo.versaolayout = versaolayout;
                             novo.chaveacesso = chaveacesso;
-                            novo.conteudoxml = pXML.InnerXml.ToString();
+                            novo.conteudoxml = pXML.InnerXml;
                             novo.tipoinclusao = pTipoInclusaoXmlDocumentoEletronico;
                             novo.operacao = (int)enuOperacao.Insercao;
 

@@ -35,7 +35,7 @@ namespace Repositorio.Services.BrabeVio
                 //
                 if (string.IsNullOrEmpty(sEnderecoWebService))
                 {
-                    sRetorno = string.Format("URL do webservice não definida.");
+                    sRetorno = "URL do webservice não definida.";
                     plog.GravarLog(enuTipoLog.Erro, string.Concat(this.ToString(), ".", "ProcessarImportacaoMULTICTE_ImportarXMLCTe"), sRetorno, null, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null, null, null, null, null, pIntegXmlEmitxml.id);
                     return;
                 }
@@ -51,7 +51,7 @@ namespace Repositorio.Services.BrabeVio
                     {
                         if (pIntegXmlEmitxml.dtdataespecifica == null)
                         {
-                            sRetorno = string.Format("Data específica para importação não definida.");
+                            sRetorno = "Data específica para importação não definida.";
                             plog.GravarLog(enuTipoLog.Erro, string.Concat(this.ToString(), ".", "ProcessarImportacaoMULTICTE_ImportarXMLCTe"), sRetorno, null, null, null, pIntegXmlEmitxml.grupo, pIntegXmlEmitxml.empresa, pIntegXmlEmitxml.filial, null, null, null, null, null, null, pIntegXmlEmitxml.id);
                             return;
                         }
@@ -196,7 +196,7 @@ namespace Repositorio.Services.BrabeVio
                                 }
                                 else
                                 {
-                                    sRetorno = string.Format("Data específica desmarcada.");
+                                    sRetorno = "Data específica desmarcada.";
                                     plog.GravarLog(enuTipoLog.Informacao, string.Concat(this.ToString(), ".", "ProcessarImportacaoMULTICTE_ImportarXMLCTe"), sRetorno, null, null, Item.grupo, Item.empresa, Item.filial, null, null, null, null, null, null, null, Item.id);
                                     Item.consultardataespecifica = (int)Maintenance.Enums.enuSimNao.Nao;
                                     Item.dtdataespecifica = null;

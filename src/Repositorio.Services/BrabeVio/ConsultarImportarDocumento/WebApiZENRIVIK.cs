@@ -44,7 +44,7 @@ namespace Repositorio.Services.BrabeVio
             {
                 if (string.IsNullOrEmpty(cUrlNFeWebAPI))
                 {
-                    string msg = string.Format("URL webservice Consulta NFe não informado.");
+                    string msg = "URL webservice Consulta NFe não informado.";
                     plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".DownloadNFeCTe", msg, null, null, null, null, null, null, null, null, null, null, null, pXmlCte.chaveacesso);
                     return;
                 }
@@ -93,14 +93,14 @@ namespace Repositorio.Services.BrabeVio
 
                             if (deserializeZenrivikNFe == null)
                             {
-                                string msg = string.Format("Retorno webservice consulta NFe: serialização do xml retornou nulo.");
+                                string msg = "Retorno webservice consulta NFe: serialização do xml retornou nulo.";
                                 plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".DownloadNFeCTe", msg, null, null, null, null, null, null, null, null, null, null, null, pXmlCte.chaveacesso);
                                 return;
                             }
 
                             if (deserializeZenrivikNFe.Control == null)
                             {
-                                string msg = string.Format("Retorno webservice consulta NFe: tag Control está nula.");
+                                string msg = "Retorno webservice consulta NFe: tag Control está nula.";
                                 plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".DownloadNFeCTe", msg, null, null, null, null, null, null, null, null, null, null, null, pXmlCte.chaveacesso);
                                 return;
                             }
@@ -137,12 +137,12 @@ namespace Repositorio.Services.BrabeVio
                     Match matchInfdIfCteComp = Regex.Match(pXmlCte.conteudoxml, patternInfCteComp, RegexOptions.Multiline | RegexOptions.Singleline | RegexOptions.IgnoreCase);
                     if (matchInfdIfCteComp.Success)
                     {
-                        string msg = string.Format("Retorno webservice consulta NFe: tag infCteComp encontrada, ct-e complementar de valores.");
+                        string msg = "Retorno webservice consulta NFe: tag infCteComp encontrada, ct-e complementar de valores.";
                         plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".DownloadNFeCTe", msg, null, null, null, null, null, null, null, null, null, null, null, pXmlCte.chaveacesso);
                     }
                     else
                     {
-                        string msg = string.Format("Retorno webservice consulta NFe: tag  infDoc não encontrada.");
+                        string msg = "Retorno webservice consulta NFe: tag  infDoc não encontrada.";
                         plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".DownloadNFeCTe", msg, null, null, null, null, null, null, null, null, null, null, null, pXmlCte.chaveacesso);
                         return;
                     }
@@ -178,7 +178,7 @@ namespace Repositorio.Services.BrabeVio
             {
                 if (string.IsNullOrEmpty(cUrlCTeUploadWebAPI))
                 {
-                    string msg = string.Format("URL webservice upload CTe não informado.");
+                    string msg = "URL webservice upload CTe não informado.";
                     plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".UploadCTeSubcontratacao", msg, null, null, null, null, null, null, null, null, null, null, null, null);
                     return;
                 }
@@ -195,14 +195,14 @@ namespace Repositorio.Services.BrabeVio
                     retrecepDocSub deserializeZenrivikCTe = retrecepDocSub.Deserialize(pRetCTe.xmlRetorno);
                     if (deserializeZenrivikCTe == null)
                     {
-                        string msg = string.Format("Retorno Deserialize nulo.");
+                        string msg = "Retorno Deserialize nulo.";
                         plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".UploadCTeSubcontratacao", msg, pRetCTe.xmlRetorno, null, null, null, null, null, null, null, null, null, null, null);
                         return;
                     }
 
                     if (deserializeZenrivikCTe.grupoDoc == null)
                     {
-                        string msg = string.Format("GrupoDoc nulo.");
+                        string msg = "GrupoDoc nulo.";
                         plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".UploadCTeSubcontratacao", msg, null, null, null, null, null, null, null, null, null, null, null, null);
                         return;
                     }
@@ -375,9 +375,9 @@ namespace Repositorio.Services.BrabeVio
             }
             catch (Exception ex)
             {
-                string clearMsg = ex.Message == null ? "" : ex.Message.ToString();
+                string clearMsg = ex.Message == null ? "" : ex.Message;
                 string clearInner = ex.InnerException == null ? "" : ex.InnerException.ToString();
-                string clearStack = ex.StackTrace == null ? "" : ex.StackTrace.ToString();
+                string clearStack = ex.StackTrace == null ? "" : ex.StackTrace;
 
                 Repositorio.Util.EventoWindows.GravarEvento(
                         EventoWindowsLog, 
