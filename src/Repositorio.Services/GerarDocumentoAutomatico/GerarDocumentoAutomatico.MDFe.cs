@@ -42,14 +42,14 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                     {
                                         var mensagem = string.Format(@"Retorno método ""fnc_gerar_mdfe"" paramêtros({0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}): {11}{12}", "23", man.grupo, man.empresa, man.filial, man.unidade, man.diferenciadornumero, man.serie, man.numero, "NULL", gerardocaut.usuariocodigoemissor, gerardocaut.sequencia, Environment.NewLine, fncgeramdfe.mensagem);
                                         plog.GravarLog(enuTipoLog.Alerta, ToString() + ".GerarMDFeApartirColeta", mensagem, fncgeramdfe.exceptioncontext, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia);
-                                        plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                                        plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                                     }
                                 }
                                 else
                                 {
                                     var mensagem = string.Format(@"Manifesto cancelado mdfe não será gerado, pk({0},{1},{2},{3},{4},{5},{6}): ", man.grupo, man.empresa, man.filial, man.unidade, man.diferenciadornumero, man.serie, man.numero);
                                     plog.GravarLog(enuTipoLog.Alerta, ToString() + ".GerarMDFeApartirColeta", mensagem, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia);
-                                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                                 }
                             }
                             manifestoRepositorio.Dispose();
@@ -61,7 +61,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             catch (Exception ex)
             {
                 plog.GravarLog(enuTipoLog.Erro, ToString() + ".GerarMDFeApartirColeta.Manifesto", null, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, ex, EventoWindowsLog, EventoWindowsFonte);
-                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta.Manifesto", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta.Manifesto", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
             }
             #endregion
 
@@ -90,12 +90,12 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                             {
                                                 var mensagemencerrainut = string.Format(@"Retorno método ""fnc_gerardocumentoautomatico_processar_mdfe"" paramêtros({0},{1}): ", gerardocaut.usuariocodigoemissor, gerardocaut.sequencia) + Environment.NewLine + fncencerrainut.mensagem;
                                                 plog.GravarLog(enuTipoLog.Alerta, ToString() + ".GerarMDFeApartirColeta", mensagemencerrainut, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia);
-                                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagemencerrainut, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagemencerrainut, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                                             }
                                         }
                                         continue;
                                     }
-                                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                                 }
                             }
                         }
@@ -110,7 +110,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             {
                                 var mensagem = string.Format(@"Retorno método ""fnc_gerardocumentoautomatico_processar_mdfe"" paramêtros({0},{1}): ", gerardocaut.usuariocodigoemissor, gerardocaut.sequencia) + Environment.NewLine + fncaltera.mensagem;
                                 plog.GravarLog(enuTipoLog.Alerta, ToString() + ".GerarMDFeApartirColeta", mensagem, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia);
-                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta", mensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                             }
                         }
                     }
@@ -119,7 +119,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
             catch (Exception ex)
             {
                 plog.GravarLog(enuTipoLog.Erro, ToString() + ".GerarMDFeApartirColeta.Transporte", null, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, ex, EventoWindowsLog, EventoWindowsFonte);
-                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta.Transporte", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.PreparaCTeNFSeMDFesPendentes, ToString() + ".GerarMDFeApartirColeta.Transporte", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
             }
             #endregion
 

@@ -43,7 +43,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                         plog.GravarLog(enuTipoLog.Informacao, this.ToString() + ".GerarManifestoApartirColeta", mensagem, retorno.exceptioncontext, 
                                                        gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia);
 
-                        plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
+                        plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
                                                        gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                     }
                     else
@@ -55,7 +55,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             plog.GravarLog(enuTipoLog.Informacao, this.ToString() + ".GerarManifestoApartirColeta", mensagem, null, (int)enuTipoDocumento.Manifesto,
                                                            retorno.grupo, retorno.empresa, retorno.filial, retorno.unidade, retorno.diferenciadornumero, retorno.serie, retorno.numero, null, null, null, gerardocaut.sequencia);
 
-                            plog.GravarLogDocumentoAutomatico(3, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Atencao, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
                                                            (int)enuTipoDocumento.Manifesto, retorno.grupo, retorno.empresa, retorno.filial, retorno.unidade, retorno.diferenciadornumero, retorno.serie, retorno.numero);
                         }
 
@@ -66,7 +66,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             plog.GravarLog(enuTipoLog.Informacao, this.ToString() + ".GerarManifestoApartirColeta", mensagem, null, (int)enuTipoDocumento.Manifesto,
                                                            retorno.grupo, retorno.empresa, retorno.filial, retorno.unidade, retorno.diferenciadornumero, retorno.serie, retorno.numero, null, null, null, gerardocaut.sequencia);
 
-                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
                                                            (int)enuTipoDocumento.Manifesto, retorno.grupo, retorno.empresa, retorno.filial, retorno.unidade, retorno.diferenciadornumero, retorno.serie, retorno.numero);
                         }
 
@@ -77,7 +77,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             plog.GravarLog(enuTipoLog.Informacao, this.ToString() + ".GerarManifestoApartirColeta", mensagem, null, (int)enuTipoDocumento.Manifesto,
                                                            retorno.grupo, retorno.empresa, retorno.filial, retorno.unidade, retorno.diferenciadornumero, retorno.serie, retorno.numero, null, null, null, gerardocaut.sequencia);
 
-                            plog.GravarLogDocumentoAutomatico(3, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Atencao, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
                                                            (int)enuTipoDocumento.Manifesto, retorno.grupo, retorno.empresa, retorno.filial, retorno.unidade, retorno.diferenciadornumero, retorno.serie, retorno.numero);
                         }
 
@@ -88,7 +88,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             plog.GravarLog(enuTipoLog.Informacao, this.ToString() + ".GerarManifestoApartirColeta", mensagem, null, (int)enuTipoDocumento.Manifesto,
                                                            retorno.grupo, retorno.empresa, retorno.filial, retorno.unidade, retorno.diferenciadornumero, retorno.serie, retorno.numero, null, null, null, gerardocaut.sequencia);
 
-                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagem, gerardocaut.usuariocodigoemissor,
                                                            (int)enuTipoDocumento.Manifesto, retorno.grupo, retorno.empresa, retorno.filial, retorno.unidade, retorno.diferenciadornumero, retorno.serie, retorno.numero);
                         }
 
@@ -126,7 +126,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                         plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".GerarManifestoApartirColeta", mensagemBuscaValor, null, (int)enuTipoDocumento.Manifesto,
                                                                        manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero, null, null, null, gerardocaut.sequencia);
 
-                                                        plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagemBuscaValor, gerardocaut.usuariocodigoemissor,
+                                                        plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagemBuscaValor, gerardocaut.usuariocodigoemissor,
                                                                        (int)enuTipoDocumento.Manifesto, manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero);
                                                     }
                                                 }
@@ -138,7 +138,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                 plog.GravarLog(enuTipoLog.Debug, this.ToString() + ".GerarManifestoApartirColeta", aviso, null, (int)enuTipoDocumento.Manifesto,
                                                                manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero, null, null, null, gerardocaut.sequencia);
 
-                                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", aviso, gerardocaut.usuariocodigoemissor,
+                                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", aviso, gerardocaut.usuariocodigoemissor,
                                                                (int)enuTipoDocumento.Manifesto, manifesto.grupo, manifesto.empresa, manifesto.filial, manifesto.unidade, manifesto.diferenciadornumero, manifesto.serie, manifesto.numero);
                                             }
                                         }
@@ -150,7 +150,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                         plog.GravarLog(enuTipoLog.Informacao, this.ToString() + ".GerarManifestoApartirColeta", mensagemBuscaValorErro, null, gerardocaut.tipodocumento,
                                                        gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia);
 
-                                        plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagemBuscaValorErro, gerardocaut.usuariocodigoemissor,
+                                        plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", mensagemBuscaValorErro, gerardocaut.usuariocodigoemissor,
                                                        gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                                     }
                                 }
@@ -161,7 +161,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, null, ex, EventoWindowsLog,
                                                EventoWindowsFonte);
 
-                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", ex, gerardocaut.usuariocodigoemissor,
+                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", ex, gerardocaut.usuariocodigoemissor,
                                                        gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
                             }
                       }
@@ -174,7 +174,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia, ex, EventoWindowsLog,
                                EventoWindowsFonte);
 
-                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", ex, gerardocaut.usuariocodigoemissor,
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GerarManifesto, this.ToString() + ".GerarManifestoApartirColeta", ex, gerardocaut.usuariocodigoemissor,
                                                gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero);
             }
         }  

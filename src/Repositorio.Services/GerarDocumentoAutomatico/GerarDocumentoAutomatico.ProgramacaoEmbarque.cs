@@ -65,7 +65,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 									, null
 								);
 
-								plog.GravarLogDocumentoAutomatico(3, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".ProcessarProgramacaoEmbarque", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
+								plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Atencao, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".ProcessarProgramacaoEmbarque", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
 							}
 						}
 						else
@@ -94,7 +94,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 								, null
 							);
 
-							plog.GravarLogDocumentoAutomatico(3, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".ProcessarProgramacaoEmbarque", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
+							plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Atencao, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".ProcessarProgramacaoEmbarque", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
 						}
 
 						gerardocaut_notafiscalservicoRepositorio.Dispose();
@@ -162,7 +162,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 							, null
 						);
 
-						plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".GerarProgramacaoEmbarqueApartirColeta", msg, gerardocaut.usuariocodigoemissor, (int)enuDocumentoAutomatico.ProgramacaoEmbarque, retorno.grupo, retorno.empresa, null, null, retorno.diferenciadorprogramacaoembarque, 0, retorno.numeroprogramacaoembarque, null, null);
+						plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".GerarProgramacaoEmbarqueApartirColeta", msg, gerardocaut.usuariocodigoemissor, (int)enuDocumentoAutomatico.ProgramacaoEmbarque, retorno.grupo, retorno.empresa, null, null, retorno.diferenciadorprogramacaoembarque, 0, retorno.numeroprogramacaoembarque, null, null);
 					}
 					else
 					{
@@ -190,7 +190,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 							, null
 						);
 
-						plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".GerarProgramacaoEmbarqueApartirColeta", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
+						plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".GerarProgramacaoEmbarqueApartirColeta", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
 					}
 				}
 			}
@@ -218,7 +218,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 					, EventoWindowsFonte
 				);
 
-				plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".GerarProgramacaoEmbarqueApartirColeta", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
+				plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraProgramacaoEmbarqueColeta, ToString() + ".GerarProgramacaoEmbarqueApartirColeta", ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
 			}
 		}
 
@@ -288,7 +288,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 										, null
 									);
 
-									plog.GravarLogDocumentoAutomatico(3, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraRedespachoColeta, ToString() + ".ProcessarRedespacho", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
+									plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Atencao, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraRedespachoColeta, ToString() + ".ProcessarRedespacho", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
 								}
 							}
 							else
@@ -316,7 +316,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
 									, null
 								);
 
-								plog.GravarLogDocumentoAutomatico(3, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraRedespachoColeta, ToString() + ".ProcessarRedespacho", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
+								plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Atencao, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeraRedespachoColeta, ToString() + ".ProcessarRedespacho", msg, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa, gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
 							}
 						}
 					}

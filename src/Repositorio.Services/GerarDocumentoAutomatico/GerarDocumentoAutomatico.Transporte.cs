@@ -88,7 +88,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                 plog.GravarLog(enuTipoLog.Warning, Convert.ToString(this) + ".GerarRedespachoApartirColeta", xmensagem, item.exceptioncontext, 46, item.grupo, item.empresa,
                                                item.filial, item.unidade, item.diferenciadornumero, 0, item.numero, null, null, null, gerardocaut.sequencia);
 
-                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeracaoTransporte, Convert.ToString(this) + ".GerarRedespachoApartirColeta", xmensagem, gerardocaut.usuariocodigoemissor, 46, item.grupo, item.empresa,
+                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeracaoTransporte, Convert.ToString(this) + ".GerarRedespachoApartirColeta", xmensagem, gerardocaut.usuariocodigoemissor, 46, item.grupo, item.empresa,
                                                                   item.filial, item.unidade, item.diferenciadornumero, 0, item.numero, null, null); //nao executou, mas tem numero
                             }
                             else
@@ -110,7 +110,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                 plog.GravarLog(enuTipoLog.Warning, Convert.ToString(this) + ".GerarRedespachoApartirColeta", xmensagem, item.exceptioncontext, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa,
                                                gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia);
 
-                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeracaoTransporte, Convert.ToString(this) + ".GerarRedespachoApartirColeta", xmensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa,
+                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeracaoTransporte, Convert.ToString(this) + ".GerarRedespachoApartirColeta", xmensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa,
                                                                   gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
                             }
                         }
@@ -125,7 +125,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                 gerardocaut.unidade, null, null, null, null, null, null, gerardocaut.sequencia,
                                                 ex, EventoWindowsLog, EventoWindowsFonte);
 
-                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeracaoTransporte, Convert.ToString(this) + ".GerarRedespachoApartirColeta",
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.GeracaoTransporte, Convert.ToString(this) + ".GerarRedespachoApartirColeta",
                                                               ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa,
                                                               gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
 
@@ -218,7 +218,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                         plog.GravarLog(enuTipoLog.Warning, Convert.ToString(this) + ".GerarTransporte", xmensagem, null, 201, item.grupo, item.empresa, null, null, item.diferenciadortransporte, null, item.numerotransporte,
                                        null, null, null, gerardocaut.sequencia);
 
-                        plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.ProcessarTransporterFuturo, Convert.ToString(this) + ".GerarTransporte", xmensagem, gerardocaut.usuariocodigoemissor, 201, item.grupo, item.empresa, null, null, item.diferenciadortransporte, null, item.numerotransporte,
+                        plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.ProcessarTransporterFuturo, Convert.ToString(this) + ".GerarTransporte", xmensagem, gerardocaut.usuariocodigoemissor, 201, item.grupo, item.empresa, null, null, item.diferenciadortransporte, null, item.numerotransporte,
                                        null, null);
                     }
                     else
@@ -231,7 +231,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                         plog.GravarLog(enuTipoLog.Warning, Convert.ToString(this) + ".GerarTransporte", xmensagem, null, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa,
                                        gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null, null, gerardocaut.sequencia);
 
-                        plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.ProcessarTransporterFuturo, Convert.ToString(this) + ".GerarTransporte", xmensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa,
+                        plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.ProcessarTransporterFuturo, Convert.ToString(this) + ".GerarTransporte", xmensagem, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa,
                                                                   gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
                     }
 
@@ -250,7 +250,7 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                                                 null, null, null, gerardocaut.sequencia,
                                                 ex, EventoWindowsLog, EventoWindowsFonte);
 
-                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.ProcessarTransporterFuturo, Convert.ToString(this) + ".GerarTransporte",
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, gerardocaut.sequencia, enuRotinaEmissaoAutomatica.ProcessarTransporterFuturo, Convert.ToString(this) + ".GerarTransporte",
                                                               ex, gerardocaut.usuariocodigoemissor, gerardocaut.tipodocumento, gerardocaut.grupo, gerardocaut.empresa,
                                                               gerardocaut.filial, gerardocaut.unidade, gerardocaut.diferenciadornumero, gerardocaut.serie, gerardocaut.numero, null, null);
 

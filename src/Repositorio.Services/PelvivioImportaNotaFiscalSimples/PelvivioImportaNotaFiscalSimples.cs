@@ -128,21 +128,21 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                     var parametroUnidade = new unidade_parametroRepositorio(transacao.getContext()).Find(agenda.grupo, agenda.empresa, agenda.filial, agenda.unidade, 30);
                     if (parametroUnidade == null)
                     {
-                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros da unidade não definido para a GEFU: " + agenda.grupo + "/" + agenda.empresa + "/" + agenda.filial + "/" + agenda.unidade), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
+                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros da unidade não definido para a GEFU: " + agenda.grupo + "/" + agenda.empresa + "/" + agenda.filial + "/" + agenda.unidade), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, (int)Ati_tiporegra.Critica);
                         statusNota = 3;
                     }
 
                     var parametroEmpresa = new empresa_parametroRepositorio(transacao.getContext()).Find(agenda.grupo, agenda.empresa, 30);
                     if (parametroEmpresa == null)
                     {
-                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros da empresa não informados para o GE: " + agenda.grupo + "/" + agenda.empresa), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
+                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros da empresa não informados para o GE: " + agenda.grupo + "/" + agenda.empresa), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, (int)Ati_tiporegra.Critica);
                         statusNota = 3;
                     }
 
                     var parametroTipoDocumento = new cadastro_vinculo_parametrotipodocumentoRepositorio(transacao.getContext()).Find(agenda.grupo, agenda.empresa, agenda.cnpjcpfcodigo, 2, 30);
                     if (parametroTipoDocumento == null)
                     {
-                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros por tipo de documento não definidos para o CNPJ: " + agenda.cnpjcpfcodigo), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, 99);
+                        prenotafiscalsimples_erroRepositorio.insereErro(("Parametros por tipo de documento não definidos para o CNPJ: " + agenda.cnpjcpfcodigo), (int)pre_notafiscalsimplesrepositorio.NextVal("pre_notafiscalsimples_seq"), 1, (int)Ati_tiporegra.Critica);
                         statusNota = 3;
                     }
 
@@ -177,7 +177,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             }
                             if (verificacaoNotaNormalSimples == false)
                             {
-                                prenotafiscalsimples_erroRepositorio.insereErro(("Nota fiscal de entrada simplificada do Fornecedor: " + (agenda.tipoimportacao == (int)Ati_ProgramacaoTipoImportacao.Pedagio ? agenda.cnpjcpfcodigo : nf.fornecedor) + " e Número: " + nf.numero + " já cadastrada em nota fiscal de entrada normal."), next, 1, 99);
+                                prenotafiscalsimples_erroRepositorio.insereErro(("Nota fiscal de entrada simplificada do Fornecedor: " + (agenda.tipoimportacao == (int)Ati_ProgramacaoTipoImportacao.Pedagio ? agenda.cnpjcpfcodigo : nf.fornecedor) + " e Número: " + nf.numero + " já cadastrada em nota fiscal de entrada normal."), next, 1, (int)Ati_tiporegra.Critica);
                                 statusNota = 3;
                             }
 
@@ -185,12 +185,12 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             {
                                 if (nf.fornecedor == null)
                                 {
-                                    prenotafiscalsimples_erroRepositorio.insereErro("Fornecedor não localizado no arquivo ", next, 1, 99);
+                                    prenotafiscalsimples_erroRepositorio.insereErro("Fornecedor não localizado no arquivo ", next, 1, (int)Ati_tiporegra.Critica);
                                     statusNota = 3;
                                 }
                                 else if (new cadastroRepositorio(transacao.getContext()).Find(nf.fornecedor.Trim()) == null)
                                 {
-                                    prenotafiscalsimples_erroRepositorio.insereErro(("Fornecedor: " + nf.fornecedor + " não cadastrado "), next, 1, 99);
+                                    prenotafiscalsimples_erroRepositorio.insereErro(("Fornecedor: " + nf.fornecedor + " não cadastrado "), next, 1, (int)Ati_tiporegra.Critica);
                                     statusNota = 3;
                                 }
                             }
@@ -216,7 +216,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             var veiculo = new veiculoRepositorio(transacao.getContext()).Find(nf.veiculo);
                             if (veiculo == null)
                             {
-                                prenotafiscalsimples_erroRepositorio.insereErro("Veículo: " + nf.veiculo + " não cadastrado ", next, 1, 99);
+                                prenotafiscalsimples_erroRepositorio.insereErro("Veículo: " + nf.veiculo + " não cadastrado ", next, 1, (int)Ati_tiporegra.Critica);
                                 statusNota = 3;
                             }
                             else
@@ -274,7 +274,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                                     }
                                     else
                                     {
-                                        prenotafiscalsimples_erroRepositorio.insereErro("Produto padrão da importação de pedágio não informado", next, 1, 99);
+                                        prenotafiscalsimples_erroRepositorio.insereErro("Produto padrão da importação de pedágio não informado", next, 1, (int)Ati_tiporegra.Critica);
                                         statusNota = 3;
                                     }
                                 }
@@ -297,7 +297,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                                 }
                                 else
                                 {
-                                    prenotafiscalsimples_erroRepositorio.insereErro("Produto padrão da importação não informado", next, 1, 99);
+                                    prenotafiscalsimples_erroRepositorio.insereErro("Produto padrão da importação não informado", next, 1, (int)Ati_tiporegra.Critica);
                                     statusNota = 3;
                                 }
                             }
@@ -308,7 +308,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                             nf.unidade = agenda.unidade;
                             nf.id = next;
                             nf.dtinc = Convert.ToDateTime((DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss"));
-                            nf.tipodocumento = 30;
+                            nf.tipodocumento = (int)Ati_documento.CTF;
                             nf.codigousuario = agenda.usuarioimportacao;
                             nf.usuarioemissor = agenda.usuarioimportacao;
                             nf.semaforo = 0;

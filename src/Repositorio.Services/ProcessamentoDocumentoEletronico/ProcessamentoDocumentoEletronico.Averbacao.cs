@@ -143,7 +143,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                     plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarAverbacao.VerificarCodigoEnvioAnterior", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 
-                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, ToString() + ".ProcessarAverbacao.VerificarCodigoEnvioAnterior", cMensagem, (int)averbseg.usuarioemissor,
+                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, ToString() + ".ProcessarAverbacao.VerificarCodigoEnvioAnterior", cMensagem, (int)averbseg.usuarioemissor,
                                                       averbseg.tipodocumento, averbseg.grupo, averbseg.empresa, averbseg.filialdocumento, averbseg.unidadedocumento, averbseg.diferenciadornumerodocumento, averbseg.seriedocumento, averbseg.numerodocumento, averbseg.cnpjcpfcodigoemissordocumento, averbseg.dtemissaodocumento);
 
                     RegistroQtdDeTentativa = true;
@@ -192,7 +192,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                     plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarAverbacao.VerificarDocumentoComposicao", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 
-                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, ToString() + ".ProcessarAverbacao.VerificarDocumentoComposicao", cMensagem, (int)averbseg.usuarioemissor,
+                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, ToString() + ".ProcessarAverbacao.VerificarDocumentoComposicao", cMensagem, (int)averbseg.usuarioemissor,
                                                       averbseg.tipodocumento, averbseg.grupo, averbseg.empresa, averbseg.filialdocumento, averbseg.unidadedocumento, averbseg.diferenciadornumerodocumento, averbseg.seriedocumento, averbseg.numerodocumento, averbseg.cnpjcpfcodigoemissordocumento, averbseg.dtemissaodocumento);
 
                     RegistroQtdDeTentativa = true;
@@ -216,7 +216,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         //Caso seja um erro, gravo o log também no controle sincrono de documento
                         if (rRetornoWs.tipolog == enuTipoLog.Warning || rRetornoWs.tipolog == enuTipoLog.Error)
                         {
-                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, rRetornoWs.rotina, rRetornoWs.mensagem, (int)averbseg.usuarioemissor,
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, rRetornoWs.rotina, rRetornoWs.mensagem, (int)averbseg.usuarioemissor,
                                                               averbseg.tipodocumento, averbseg.grupo, averbseg.empresa, averbseg.filialdocumento, averbseg.unidadedocumento, averbseg.diferenciadornumerodocumento, averbseg.seriedocumento, averbseg.numerodocumento, averbseg.cnpjcpfcodigoemissordocumento, averbseg.dtemissaodocumento);
                         }
                         if (rRetornoWs.tipolog == enuTipoLog.Error)
@@ -233,7 +233,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                     plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarAverbacao.ChamarWebServiceAverbacao", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 
-                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, ToString() + ".ProcessarAverbacao.ChamarWebServiceAverbacao", cMensagem, (int)averbseg.usuarioemissor,
+                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, ToString() + ".ProcessarAverbacao.ChamarWebServiceAverbacao", cMensagem, (int)averbseg.usuarioemissor,
                                                       averbseg.tipodocumento, averbseg.grupo, averbseg.empresa, averbseg.filialdocumento, averbseg.unidadedocumento, averbseg.diferenciadornumerodocumento, averbseg.seriedocumento, averbseg.numerodocumento, averbseg.cnpjcpfcodigoemissordocumento, averbseg.dtemissaodocumento);
 
                     RegistroQtdDeTentativa = true;
@@ -249,7 +249,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                 plog.GravarLog(enuTipoLog.Error, ToString() + ".ProcessarAverbacao", cMensagem, null, 146, averbseg.grupo, averbseg.empresa, null, null, null, null, averbseg.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
 
-                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, ToString() + ".ProcessarAverbacao", cMensagem, (int)averbseg.usuarioemissor,
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.AverbarDocumentoPosEmissao, ToString() + ".ProcessarAverbacao", cMensagem, (int)averbseg.usuarioemissor,
                                                   averbseg.tipodocumento, averbseg.grupo, averbseg.empresa, averbseg.filialdocumento, averbseg.unidadedocumento, averbseg.diferenciadornumerodocumento, averbseg.seriedocumento, averbseg.numerodocumento, averbseg.cnpjcpfcodigoemissordocumento, averbseg.dtemissaodocumento);
 
                 RegistroQtdDeTentativa = true;

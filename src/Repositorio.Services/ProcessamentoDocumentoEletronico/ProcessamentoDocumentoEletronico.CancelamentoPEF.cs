@@ -215,7 +215,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 								}
 								string cMensagemLog = string.Format("Existe MDF-e não encerrado com mesmo veículo, UF carregamento e UF descarregamento:{0}{1}", Environment.NewLine, cMensagem);
 								plog.GravarLog(enuTipoLog.Warning, string.Concat(ToString(), ".EncerrarMDFeAnteriorEmAberto"), cMensagemLog, null, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), (int?)null, (int?)null, new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
-								plog.GravarLogDocumentoAutomatico(3, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".EncerrarMDFeAnteriorEmAberto", cMensagemLog, docEleLote.usuario.Value, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), new int?(docEleLote.filial), new int?(docEleLote.unidade), new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
+								plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Atencao, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".EncerrarMDFeAnteriorEmAberto", cMensagemLog, docEleLote.usuario.Value, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), new int?(docEleLote.filial), new int?(docEleLote.unidade), new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
 								bExisteAnteriorEmAberto = true;
 							}
 						}
@@ -225,7 +225,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 				catch (Exception exception)
 				{
 					plog.GravarLog(enuTipoLog.Error, string.Concat(ToString(), ".EncerrarMDFeAnteriorEmAberto"), null, null, null, null, null, null, null, null, null, null, null, null, null, null, exception, ProcessamentoDocumentoEletronico.EventoWindowsLog, ProcessamentoDocumentoEletronico.EventoWindowsFonte);
-					plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".EncerrarMDFeAnteriorEmAberto", exception, docEleLote.usuario.Value, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), new int?(docEleLote.filial), new int?(docEleLote.unidade), new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
+					plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".EncerrarMDFeAnteriorEmAberto", exception, docEleLote.usuario.Value, new int?(158), new int?(docEleLote.grupo), new int?(docEleLote.empresa), new int?(docEleLote.filial), new int?(docEleLote.unidade), new int?(docEleLote.tipodocumento), null, new long?(docEleLote.numerolote), docEleLote.uf, null);
 					bRetorno = false;
 				}
 			}

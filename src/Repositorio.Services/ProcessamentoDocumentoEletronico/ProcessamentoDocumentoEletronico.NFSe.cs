@@ -54,14 +54,14 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                 {
                                     String Msg = "Retorno do EDIWS método \"Enviar\" paramêtros("+ nfse.grupo + "," + nfse.empresa + "," + nfse.filial + "," + nfse.unidade + "," + nfse.diferenciadornumero + "," + nfse.serie + "," + nfse.numero + "): " + Retorno.Mensagem;
                                     plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarNFSE", Msg, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
+                                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                     bErro = true;
                                 }
                                 else if ( Retorno.SituacaoNFSe == Repositorio.Services.WS.NFSe.SituacaoArquivo.Item2)
                                 {
                                     String Msg = "Retorno do EDIWS método \"Enviar\" paramêtros(" + nfse.grupo + "," + nfse.empresa + "," + nfse.filial + "," + nfse.unidade + "," + nfse.diferenciadornumero + "," + nfse.serie + "," + nfse.numero + "): " + Retorno.Mensagem;
                                     plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarNFSE", Msg, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
+                                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                     bErro = true;
                                 }
                                 else if (Retorno.SituacaoProcessamento == SituacaoProcessamento.Item0 && Retorno.SituacaoNFSe == SituacaoArquivo.Item0)
@@ -76,7 +76,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                             {
                                                 String Msg = "Retorno do EDIWS método \"ProcessarRetornoNFSe\" paramêtros("+ nfse.grupo + "," + nfse.empresa + "," + nfse.filial + "," + nfse.unidade + "," + nfse.diferenciadornumero + "," + nfse.serie + "," + nfse.numero + "): " + RetornoSegundaTentativa.Mensagem;
                                                 plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarNFSE", Msg, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
+                                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                             }
                                         }
                                     }
@@ -85,7 +85,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                             catch (Exception e)
                             {
                                 plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ProcessarNFSE", null, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero, null, null, null, null, e, EventoWindowsLog, EventoWindowsFonte);
-                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", e, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
+                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", e, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                 bErro = true;
                             }
                         }
@@ -101,14 +101,14 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                 {
                                     String Msg = "Retorno do EDIWS método \"ProcessarRetornoNFSe\" paramêtros("+ nfse.grupo + "," + nfse.empresa + "," + nfse.filial + "," + nfse.unidade + "," + nfse.diferenciadornumero + "," + nfse.serie + "," + nfse.numero + "): " + Retorno.Mensagem;
                                     plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarNFSE", Msg, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
-                                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
+                                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", Msg, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                     bErro = true;
                                 }
                             }
                             catch (Exception e)
                             {
                                 plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ProcessarNFSE", null, null, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero, null, null, null, null, e, EventoWindowsLog, EventoWindowsFonte);
-                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", e, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
+                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ROTINA_PROCESSAMENTO_DOCUMENTO_ELETRONICO, this.ToString() + ".ProcessarNFSE", e, (int)nfse.codigousuario, 10, nfse.grupo, nfse.empresa, nfse.filial, nfse.unidade, nfse.diferenciadornumero, nfse.serie, nfse.numero);
                                 bErro = true;
                             }
                         }

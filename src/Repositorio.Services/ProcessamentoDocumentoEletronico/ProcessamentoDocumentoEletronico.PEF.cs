@@ -42,7 +42,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                     {
                                         string vMensagem = "Já foram efetuadas 3 tentativas de envio. Favor verifique o documento e se necessário atualize o documento para novo envio.";
                                         plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarPEF", vMensagem, null, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, null, null, null, null, vPEFAuto.sequencia, null, null);
-                                        plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, (long)0, enuRotinaEmissaoAutomatica.PEF, this.ToString() + ".ProcessarPEF", vMensagem, (int)vPEFAuto.codigousuario, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, vPEFAuto.filial, vPEFAuto.unidade, null, null, vPEFAuto.sequencia, null, null);
+                                        plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, (long)0, enuRotinaEmissaoAutomatica.PEF, this.ToString() + ".ProcessarPEF", vMensagem, (int)vPEFAuto.codigousuario, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, vPEFAuto.filial, vPEFAuto.unidade, null, null, vPEFAuto.sequencia, null, null);
                                         continue;
                                     }
                                     else
@@ -59,7 +59,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                             {
                                 string vMensagem = vSituacao.MensagemCompleta;
                                 plog.GravarLog(enuTipoLog.Warning, this.ToString() + ".ProcessarPEF", vMensagem, null, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, null, null, null, null, vPEFAuto.sequencia, null, null);
-                                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, (long)0, enuRotinaEmissaoAutomatica.PEF, this.ToString() + ".ProcessarPEF", vMensagem, (int)vPEFAuto.codigousuario, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, vPEFAuto.filial, vPEFAuto.unidade, null, null, vPEFAuto.sequencia, null, null);
+                                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, (long)0, enuRotinaEmissaoAutomatica.PEF, this.ToString() + ".ProcessarPEF", vMensagem, (int)vPEFAuto.codigousuario, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, vPEFAuto.filial, vPEFAuto.unidade, null, null, vPEFAuto.sequencia, null, null);
                             }
                             else
                             {
@@ -75,7 +75,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         catch (Exception ex)
                         {
                             plog.GravarLog(enuTipoLog.Error, this.ToString() + ".ProcessarPEF", null, null, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, null, null, null, null, vPEFAuto.sequencia, null, null, null, null, ex, EventoWindowsLog, EventoWindowsFonte);
-                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, (long)0, enuRotinaEmissaoAutomatica.PEF, this.ToString() + ".ProcessarPEF", ex, (int)vPEFAuto.codigousuario, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, vPEFAuto.filial, vPEFAuto.unidade, null, null, vPEFAuto.sequencia, null, null);
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, (long)0, enuRotinaEmissaoAutomatica.PEF, this.ToString() + ".ProcessarPEF", ex, (int)vPEFAuto.codigousuario, (int)enuTipoRetornoJson.Grupo_Empresa, vPEFAuto.grupo, vPEFAuto.empresa, vPEFAuto.filial, vPEFAuto.unidade, null, null, vPEFAuto.sequencia, null, null);
                             continue;
                         }
                     }

@@ -425,7 +425,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                         plog.GravarLog(retorno.erro ? enuTipoLog.Warning : enuTipoLog.Debug, ToString() + ".ProcessarEncerrarMDFe", cMensagem, null, 142, mdfe.grupo, mdfe.empresa,
                                        mdfe.filial, mdfe.unidade, mdfe.diferenciadornumero, mdfe.serie, mdfe.numero, null, null);
                         if (retorno.erro)
-                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".ProcessarEncerrarMDFe", cMensagem,
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.EncerraMDFeAnteriorEmAberto, ToString() + ".ProcessarEncerrarMDFe", cMensagem,
                                                               mdfe.usuario ?? 1, 142, mdfe.grupo, mdfe.empresa, mdfe.filial, mdfe.unidade, mdfe.diferenciadornumero, mdfe.serie, mdfe.numero);
                     }
                 }

@@ -33,7 +33,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                     string sMsgCancelar = "Não é possível consultar o retorno do Lote, número do recibo não informado.";
 
                     plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, pTipoDocumento: 158, pGrupo: docEleLote.grupo, pEmpresa: docEleLote.empresa, pFilial: docEleLote.filial, pUnidade: docEleLote.unidade, pSerie: docEleLote.tipodocumento, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
-                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
+                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMsgCancelar, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
 
                     RegistraQtdDeTentativas(true, pTransacao, plog, docEleLote);
 
@@ -55,7 +55,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                                                                                         + EDIWSretorno.Mensagem;
 
                     plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMensagemErro, pTipoDocumento: 158, pGrupo: docEleLote.grupo, pEmpresa: docEleLote.empresa, pFilial: docEleLote.filial, pUnidade: docEleLote.unidade, pSerie: docEleLote.tipodocumento, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
-                    plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
+                    plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
 
                     RegistraQtdDeTentativas(true, pTransacao, plog, docEleLote);
                 }
@@ -96,7 +96,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                             plog.GravarLog(enuTipoLog.Warning, ToString() + ".processarRetornoEnvioLote", sMensagemErro, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, null);
 
-                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
                         }
                         else
                         {
@@ -131,7 +131,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
                                         plog.GravarLog(retornoAverbarDocMDFe.tipolog, retornoAverbarDocMDFe.rotina, retornoAverbarDocMDFe.mensagem, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, docEleLoteDoc.cnpjcpfcodigoemissordocumento);
 
                                         if (retornoAverbarDocMDFe.tipolog == enuTipoLog.Warning || retornoAverbarDocMDFe.tipolog == enuTipoLog.Error)
-                                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, retornoAverbarDocMDFe.rotina, retornoAverbarDocMDFe.mensagem, (int)docEleLote.usuario, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
+                                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, retornoAverbarDocMDFe.rotina, retornoAverbarDocMDFe.mensagem, (int)docEleLote.usuario, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
                                     }
                                 }
 
@@ -145,7 +145,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
             {
                 string sMensagemErro = "Url WebService: " + EDIWS.Url + ",";
                 plog.GravarLog(enuTipoLog.Error, ToString() + ".processarRetornoEnvioLote", sMensagemErro, pTipoDocumento: 158, pGrupo: docEleLote.grupo, pEmpresa: docEleLote.empresa, pFilial: docEleLote.filial, pUnidade: docEleLote.unidade, pSerie: docEleLote.tipodocumento, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf, ex: ex, pEventoWindowsLog: EventoWindowsLog, pEventoWindowsFonte: EventoWindowsFonte);
-                plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
+                plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".processarRetornoEnvioLote", sMensagemErro, (int)docEleLote.usuario, 158, docEleLote.grupo, docEleLote.empresa, docEleLote.filial, docEleLote.unidade, docEleLote.tipodocumento, null, pNumeroSequencia: docEleLote.numerolote, pCnpjCpfCodigoEmissor: docEleLote.uf);
 
                 bRetornoTentativa = true;
             }
@@ -192,7 +192,7 @@ namespace Repositorio.Services.ProcessamentoDocumentoEletronico
 
                             sMensagemErro = "Retorno do EDIWS método \"ConsultarDocumentoEletronico\" paramêtros(xxx," + docEleLoteDoc.chaveacesso + "): " + Environment.NewLine + EDIWSXmlNodeMensagem.InnerXml;
                             plog.GravarLog(enuTipoLog.Error, ToString() + ".SincronizarLoteDocumento", sMensagemErro, null, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento, docEleLoteDoc.cnpjcpfcodigoemissordocumento);
-                            plog.GravarLogDocumentoAutomatico(2, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".SincronizarLoteDocumento", sMensagemErro, 1, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
+                            plog.GravarLogDocumentoAutomatico((int)enuLogProcesso.Error, ParametroSistema.CodigoServico, 0, enuRotinaEmissaoAutomatica.ProcessarRetornoLote, ToString() + ".SincronizarLoteDocumento", sMensagemErro, 1, docEleLoteDoc.tipodocumento, docEleLoteDoc.grupo, docEleLoteDoc.empresa, docEleLoteDoc.filialdocumento, docEleLoteDoc.unidadedocumento, docEleLoteDoc.diferenciadornumerodocumento, docEleLoteDoc.seriedocumento, docEleLoteDoc.numerosequenciadocumento);
 
                             bRetornoTentativa = true;
                         }
