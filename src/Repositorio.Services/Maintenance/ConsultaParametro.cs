@@ -269,7 +269,7 @@ namespace Repositorio.Services.Maintenance
         {
             object ret = new object();
 
-            string strWord;
+            string strValor;
             gerenciamentoservico_parametroRepositorio _gerenciamentoservico_parametroRepositorio = null;
 
 
@@ -305,7 +305,7 @@ namespace Repositorio.Services.Maintenance
 
                     _gerenciamentoservico_parametroRepositorio.SaveAll();
 
-                    strWord = ValorPadrao;
+                    strValor = ValorPadrao;
                 }
                 else
                 {
@@ -321,30 +321,30 @@ namespace Repositorio.Services.Maintenance
                         _gerenciamentoservico_parametroRepositorio.SaveAll();
                     }
 
-                    strWord = parametro.valorparametro;
+                    strValor = parametro.valorparametro;
                 }
 
                 switch (FormatoCampo)
                 {
                     case enuFormatoCampo.Varchar:
-                        ret = Convert.ToString(strWord);
+                        ret = Convert.ToString(strValor);
                         break;
 
                     case enuFormatoCampo.Integer:
-                        ret = Convert.ToInt32(strWord);
+                        ret = Convert.ToInt32(strValor);
                         break;
                     case enuFormatoCampo.Boolean:
-                        ret = Convert.ToBoolean(strWord);
+                        ret = Convert.ToBoolean(strValor);
                         break;
                     case enuFormatoCampo.Numeric:
-                        ret = Convert.ToDecimal(strWord);
+                        ret = Convert.ToDecimal(strValor);
                         break;
                     case enuFormatoCampo.DateTime:
-                        ret = Convert.ToDateTime(strWord);
+                        ret = Convert.ToDateTime(strValor);
                         break;
 
                     case enuFormatoCampo.BigInt:
-                        ret = Convert.ToInt64(strWord);
+                        ret = Convert.ToInt64(strValor);
                         break;
                 }
             }

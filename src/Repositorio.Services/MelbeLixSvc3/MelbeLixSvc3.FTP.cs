@@ -75,8 +75,8 @@ namespace Repositorio.Services.MelbeLixSvc3
                         }//obtem os dados do arquivo
                         #endregion DadosArquivo
 
-                        string nomeIntarnet = string.Format("{0}.{1}", Path.GetFileNameWithoutExtension(nomeArquivo), extensaoArquivo.Replace(".", ""));
-                        if (Path.GetExtension(nomeIntarnet).ToLower() == ".csv" || Path.GetExtension(nomeIntarnet).ToLower() == ".xls")
+                        string nomeInternet = string.Format("{0}.{1}", Path.GetFileNameWithoutExtension(nomeArquivo), extensaoArquivo.Replace(".", ""));
+                        if (Path.GetExtension(nomeInternet).ToLower() == ".csv" || Path.GetExtension(nomeInternet).ToLower() == ".xls")
                         {
                             conteudo = Encoding.Default.GetBytes(Encoding.UTF8.GetString(conteudo));
                         }
@@ -98,23 +98,23 @@ namespace Repositorio.Services.MelbeLixSvc3
                             {
                                 ExportacaoArquivoIncluirLog(pTransacao, plog,
                                                                         pRegistro.id,
-                                                                        string.Format("Gravando arquivo {0}", nomeIntarnet));
+                                                                        string.Format("Gravando arquivo {0}", nomeInternet));
                             }//logs Inicio FTP
                             #endregion LogInicioFTP
 
                             //FTP grava
-                            pFtp.uploadByteArray(nomeIntarnet, conteudo);
+                            pFtp.uploadByteArray(nomeInternet, conteudo);
 
 
                             #region LogVeririficando
                             {
                                 ExportacaoArquivoIncluirLog(pTransacao, plog,
                                                             pRegistro.id,
-                                                            string.Format("Verificando Arquivo Gravado {0}", nomeIntarnet));
+                                                            string.Format("Verificando Arquivo Gravado {0}", nomeInternet));
                             }
                             #endregion LogVeririficando
                             //FTP verifica
-                            long ntamanhoConteudoFTP = pFtp.listarArquivoDetalhe("", nomeIntarnet.ToUpper()).Size;
+                            long ntamanhoConteudoFTP = pFtp.listarArquivoDetalhe("", nomeInternet.ToUpper()).Size;
                             if (ntamanhoOriginalConteudoMemoryStream != ntamanhoConteudoFTP)
                             {
                                 if (ntamanhoConteudoFTP == -1)
@@ -123,18 +123,18 @@ namespace Repositorio.Services.MelbeLixSvc3
                                     {
                                         ExportacaoArquivoIncluirLog(pTransacao, plog,
                                                             pRegistro.id,
-                                                            string.Format("Não foi possível obter o tamanho do arquivo {0} após upload.", nomeIntarnet));
+                                                            string.Format("Não foi possível obter o tamanho do arquivo {0} após upload.", nomeInternet));
                                     }
                                     #endregion LogErroobterTamanho
                                 }
                                 else
                                 {
                                     //FTP exclui
-                                    pFtp.deleteFile(nomeIntarnet);
+                                    pFtp.deleteFile(nomeInternet);
 
                                     ret.erro = true;
 
-                                    ret.mensagem = string.Format("Processo Abortado! O arquivo {0} foi corrompido ", nomeIntarnet);
+                                    ret.mensagem = string.Format("Processo Abortado! O arquivo {0} foi corrompido ", nomeInternet);
 
                                     return ret;
                                 }
@@ -149,14 +149,14 @@ namespace Repositorio.Services.MelbeLixSvc3
                             {
                                 ExportacaoArquivoIncluirLog(pTransacao, plog,
                                                             pRegistro.id,
-                                                            string.Format("Ocorreu um erro ao tentar exportar o arquivo {0}", nomeIntarnet));
+                                                            string.Format("Ocorreu um erro ao tentar exportar o arquivo {0}", nomeInternet));
                             }
                             #endregion LogErro
 
                             //FTP exclui
                             try
                             {
-                                pFtp.deleteFile(nomeIntarnet);
+                                pFtp.deleteFile(nomeInternet);
                             }
                             catch
                             {
@@ -359,8 +359,8 @@ namespace Repositorio.Services.MelbeLixSvc3
                         }//obtem os dados do arquivo
                         #endregion DadosArquivo
 
-                        string nomeIntarnet = string.Format("{0}.{1}", Path.GetFileNameWithoutExtension(nomeArquivo), extensaoArquivo.Replace(".", ""));
-                        if (Path.GetExtension(nomeIntarnet).ToLower() == ".csv" || Path.GetExtension(nomeIntarnet).ToLower() == ".xls")
+                        string nomeInternet = string.Format("{0}.{1}", Path.GetFileNameWithoutExtension(nomeArquivo), extensaoArquivo.Replace(".", ""));
+                        if (Path.GetExtension(nomeInternet).ToLower() == ".csv" || Path.GetExtension(nomeInternet).ToLower() == ".xls")
                         {
                             conteudo = Encoding.Default.GetBytes(Encoding.UTF8.GetString(conteudo));
                         }
@@ -369,7 +369,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                         {
                             ExportacaoArquivoIncluirLog(pTransacao, plog,
                                                                     pRegistro.id,
-                                                                    string.Format("Gravando arquivo {0}", nomeIntarnet));
+                                                                    string.Format("Gravando arquivo {0}", nomeInternet));
                         }//logs Inicio FTP
                         #endregion LogInicioFTP
 
@@ -379,17 +379,17 @@ namespace Repositorio.Services.MelbeLixSvc3
                             using (var sw = new MemoryStream(conteudo))
                             {
                                 tamanho = sw.Length;
-                                pSFtp.upload(nomeIntarnet, sw);
+                                pSFtp.upload(nomeInternet, sw);
                             }
                             #region LogVeririficando
                             {
                                 ExportacaoArquivoIncluirLog(pTransacao, plog,
                                                             pRegistro.id,
-                                                            string.Format("Verificando Arquivo Gravado {0}", nomeIntarnet));
+                                                            string.Format("Verificando Arquivo Gravado {0}", nomeInternet));
                             }
                             #endregion LogVeririficando
 
-                            var _sftp_size = pSFtp.buscaTamanhoArquivo(nomeIntarnet);
+                            var _sftp_size = pSFtp.buscaTamanhoArquivo(nomeInternet);
 
                             //SFTP verifica
                             if (tamanho != _sftp_size)
@@ -401,18 +401,18 @@ namespace Repositorio.Services.MelbeLixSvc3
                                     {
                                         ExportacaoArquivoIncluirLog(pTransacao, plog,
                                                             pRegistro.id,
-                                                            string.Format("Não foi possível obter o tamanho do arquivo {0} após upload.", nomeIntarnet));
+                                                            string.Format("Não foi possível obter o tamanho do arquivo {0} após upload.", nomeInternet));
                                     }
                                     #endregion LogErroobterTamanho
                                 }
                                 else
                                 {
                                     //SFTP exclui
-                                    pSFtp.deleteFile(nomeIntarnet);
+                                    pSFtp.deleteFile(nomeInternet);
 
                                     ret.erro = true;
 
-                                    ret.mensagem = string.Format("Processo Abortado! O arquivo {0} foi corrompido ", nomeIntarnet);
+                                    ret.mensagem = string.Format("Processo Abortado! O arquivo {0} foi corrompido ", nomeInternet);
 
                                     return ret;
                                 }
@@ -427,14 +427,14 @@ namespace Repositorio.Services.MelbeLixSvc3
                             {
                                 ExportacaoArquivoIncluirLog(pTransacao, plog,
                                                             pRegistro.id,
-                                                            string.Format("Ocorreu um erro ao tentar exportar o arquivo {0}", nomeIntarnet));
+                                                            string.Format("Ocorreu um erro ao tentar exportar o arquivo {0}", nomeInternet));
                             }
                             #endregion LogErro
 
                             //SFTP exclui
                             try
                             {
-                                pSFtp.deleteFile(nomeIntarnet);
+                                pSFtp.deleteFile(nomeInternet);
                             }
                             catch
                             {
