@@ -62,10 +62,10 @@ namespace Repositorio.Services.GerarDocumentoAutomatico
                             }
                         }
                     }
-                }
-                else
-                {
-                    AtualizarColetaDtBloqueadoServico(pGerarDocAut.grupo.Value, pGerarDocAut.empresa.Value, pGerarDocAut.filial.Value, pGerarDocAut.unidade.Value, pGerarDocAut.diferenciadornumero.Value, pGerarDocAut.serie.Value, pGerarDocAut.numero.Value, pDataBloqueadoServico, pTransacao, plog);
+                    else
+                    {
+                        AtualizarColetaDtBloqueadoServico(pGerarDocAut.grupo.Value, pGerarDocAut.empresa.Value, pGerarDocAut.filial.Value, pGerarDocAut.unidade.Value, pGerarDocAut.diferenciadornumero.Value, pGerarDocAut.serie.Value, pGerarDocAut.numero.Value, pDataBloqueadoServico, pTransacao, plog);
+                    }
                 }
             }
             catch (Exception ex)
