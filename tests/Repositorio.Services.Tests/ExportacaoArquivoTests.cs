@@ -210,11 +210,14 @@ namespace Repositorio.Services.Tests
                 "'http://127.0.0.1:8090/Exportacao/', 'Recebimento.ashx', 2, 2, 2, 'cliente110', 'senha', 2");
             Registro(11051, 5, "wsurlenvio, wsresourseenvio, wsmetodoenvio, wstipoconteudo, wstipoautenticacao, wstipoclient",
                 "'http://127.0.0.1:8090/Exportacao/', 'Recebimento.ashx', 2, 2, 1, 2");
+            Registro(11052, 5, "wsurlenvio, wsresourseenvio, wsmetodoenvio, wstipoconteudo, wstipoautenticacao, wsusuario, wssenha, wstipoclient",
+                "'http://127.0.0.1:8090/Exportacao/', 'Recebimento.ashx', 2, 3, 2, 'cliente110', 'senha', 2");
             Banco.Valor("INSERT INTO arquivo.exportacaoarquivo_parametro (idexportacaoarquivo, nome, valor, tipo) VALUES (11050, 'lote', '7', 1)");
             ArquivoDoRegistro(11050, "pedido", "json", "{\"numero\":1}");
             ArquivoDoRegistro(11051, "pedido", "json", "{\"numero\":2}");
+            ArquivoDoRegistro(11052, "danfe", "pdf", "%PDF-1.4 ação");
 
-            bool enviou = Banco.ExecutarPartida("MelbeLixSvc3", () => Situacao(11050) == 2 && Situacao(11051) == 3);
+            bool enviou = Banco.ExecutarPartida("MelbeLixSvc3", () => Situacao(11050) == 2 && Situacao(11051) == 3 && Situacao(11052) == 2);
 
             Assert.True(enviou, "o envio ao web service não terminou: " + Log(11050) + " / " + Log(11051));
             string retorno = (string)Banco.Valor("SELECT convert_from(conteudoarquivo, 'UTF8') FROM arquivo.exportacaoarquivo_arquivobinario " +
@@ -223,6 +226,9 @@ namespace Repositorio.Services.Tests
                          "\"sha1\":\"" + string.Concat(System.Security.Cryptography.SHA1.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes("{\"numero\":1}")).Select(b => b.ToString("x2"))) + "\"}", retorno);
             Assert.Contains("Retorno do web service: " + retorno, Log(11050));
             Assert.True(Log(11051).Contains("Autenticação Basic necessária"), Log(11051));
+            string pdf = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("%PDF-1.4 ação"));
+            Assert.Contains("\"tipo\":\"application/pdf\",\"parametros\":\"\",\"tamanho\":" + pdf.Length + ",\"sha1\":\"" +
+                string.Concat(System.Security.Cryptography.SHA1.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(pdf)).Select(b => b.ToString("x2"))), Log(11052));
         }
 
         [Fact]

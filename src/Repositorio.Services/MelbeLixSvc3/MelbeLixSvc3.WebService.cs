@@ -162,7 +162,7 @@ namespace Repositorio.Services.MelbeLixSvc3
                         using (MemoryStream str = new MemoryStream(vConteudo))
                         {
                             if (pRegistro.wstipoconteudo == (int)Enums.ExportacaoArquivoWSTipoConteudo.PDF)
-                                c.postDados = str.ToString();
+                                c.postDados = Convert.ToBase64String(str.ToArray());
                             else
                             {
                                 using (StreamReader sr = new StreamReader(str, (Path.GetExtension(vFileName).ToLower() == ".csv" || Path.GetExtension(vFileName).ToLower() == ".xls") ? Encoding.Default : Encoding.UTF8))
