@@ -231,10 +231,10 @@ BEGIN
     RETURN 2;
 END $$ LANGUAGE plpgsql;
 
--- Bloqueio contábil da data da nota: acessoespecial 'S' quando o usuário pode ignorar o bloqueio; mensagem quando há bloqueio
+-- Bloqueio contábil da data da nota: acessoespecial 'S' quando não há bloqueio ou o usuário pode ignorá-lo; mensagem quando há bloqueio
 CREATE OR REPLACE FUNCTION fnc_verifica_bloqueio_contabilidade(pgrupo integer, pempresa integer, pdata timestamp, pusuario integer)
 RETURNS TABLE (acessoespecial text, mensagem text) AS $$
-    SELECT CASE WHEN EXISTS (SELECT 1 FROM bloqueiocontabilidade_usuario u WHERE u.grupo = b.grupo AND u.empresa = b.empresa AND u.usuario = pusuario)
+    SELECT CASE WHEN b.grupo IS NULL OR EXISTS (SELECT 1 FROM bloqueiocontabilidade_usuario u WHERE u.grupo = b.grupo AND u.empresa = b.empresa AND u.usuario = pusuario)
                 THEN 'S' ELSE 'N' END,
            'Período contábil bloqueado até ' || to_char(b.dtbloqueio, 'DD/MM/YYYY')
       FROM (SELECT pgrupo AS grupo, pempresa AS empresa) c

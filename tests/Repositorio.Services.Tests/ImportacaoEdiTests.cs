@@ -23,7 +23,7 @@ namespace Repositorio.Services.Tests
             "DELETE FROM unidade_parametro WHERE grupo = 94; DELETE FROM empresa_parametro WHERE grupo = 94; DELETE FROM cadastro_vinculo_parametro WHERE grupo = 94; " +
             "DELETE FROM cadastro_vinculo_parametrotipodocumento WHERE grupo = 94; DELETE FROM produto_clifor_fornecedor WHERE grupo = 94; " +
             "DELETE FROM produto_agrupamento WHERE grupo = 94; DELETE FROM veiculo WHERE placa LIKE 'TST94%'; DELETE FROM veiculo_motorista WHERE grupo = 94; " +
-            "DELETE FROM planoconta_habilitado_centrocusto WHERE grupo = 94";
+            "DELETE FROM planoconta_habilitado_centrocusto WHERE grupo = 94; DELETE FROM bloqueiocontabilidade WHERE grupo = 94; DELETE FROM bloqueiocontabilidade_usuario WHERE grupo = 94";
 
         private const string Cadastros =
             "INSERT INTO cadastro (cnpjcpfcodigo, razaosocial) VALUES ('" + Fornecedor + "', 'POSTO TESTE'); " +
@@ -194,6 +194,8 @@ namespace Repositorio.Services.Tests
         public void ProcessaNotaSimples_GeraNotaItemEContaAPagar()
         {
             Banco.Valor("INSERT INTO veiculo_motorista VALUES (94, 1, 'TST9401', 'MOTORISTA TESTE'); INSERT INTO planoconta_habilitado_centrocusto VALUES (94, 1, 4101, 300)");
+            // período contábil bloqueado, mas o usuário da importação (0) pode ignorar o bloqueio
+            Banco.Valor("INSERT INTO bloqueiocontabilidade VALUES (94, 1, '2026-12-31'); INSERT INTO bloqueiocontabilidade_usuario VALUES (94, 1, 0)");
             var arquivo = Gravar(Pasta, "ctf2010.txt", "000;TESTE9406;20261210\r\n001;" + Fornecedor + ";801;20261210;TST9401;130000;1;80;6;480;");
             var importacao = new PelvivioImportaNotaFiscalSimples.PelvivioImportaNotaFiscalSimples(new LogIncluir(Enums.enuCodigoServico.AvaImportEdi, "AvaImportEdi", "Teste"));
             importacao.executeImport(arquivo, AgendaCombustivel());

@@ -479,7 +479,7 @@ namespace Repositorio.Services.PelvivioImportaNotaFiscalSimples
                 {
                     //Função que verifica o bloqueio por contabilidade (semáforo:8)
                     fnc_verifica_bloqueio_contabilidade oFncVerificaBloqueio = preNotaSimplesRepositorio.verificaBloqueioContabilidade(transacao, prenota);
-                    if (oFncVerificaBloqueio.UsuarioPossuiAcessoEspecialDocumentoParaAlterarIgnorandoBloqueioContabilidade == "S")
+                    if (oFncVerificaBloqueio.UsuarioPossuiAcessoEspecialDocumentoParaAlterarIgnorandoBloqueioContabilidade != "S")
                     {
                         gravarLogRetorno(transacao, oFncVerificaBloqueio.mensagem.ToString(), Convert.ToInt32(prenota.id));
                         transacao.Rollback();
